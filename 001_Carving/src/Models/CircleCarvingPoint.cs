@@ -1,0 +1,57 @@
+using System;
+using System.Windows;
+using Geometrys;
+
+namespace Carving.Models
+{
+	/// <summary>
+	/// Marks the end of a circular move around CenterX, CenterY; its radius is the distance from
+	/// the centre to X, Y.
+	/// </summary>
+	public class CircleCarvingPoint : CarvingPoint
+	{
+		public double CenterX { get; set; }
+		public double CenterY { get; set; }
+		public bool IsClockDirection { get; set; }
+
+		public override bool CanBeFirstPoint
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override CarvingPoint Copy()
+		{
+			return new CircleCarvingPoint() { CenterX = this.CenterX, CenterY = this.CenterY, X = this.X, Y = this.Y };
+		}
+
+		public override CarvingPoint Rotate(double angle, System.Windows.Point center)
+		{
+			CircleCarvingPoint p = base.Rotate(angle, center) as CircleCarvingPoint;
+
+			Point point = new Point(CenterX, CenterY);
+			// The centre turns about the origin, not the given centre the point itself turns
+			// about.
+			point = PointUtil.Rotate(point, new Point(0, 0), angle);
+
+			p.CenterX = point.X;
+			p.CenterY = point.Y;
+
+			return p;
+		}
+
+		/// <summary>
+		/// Distance to the circle, not to the end point: the gap between the two radii.
+		/// </summary>
+		public override double GetDistance(Point point)
+		{
+			Point center = new Point(this.CenterX, this.CenterY);
+			double r1 = (point - center).Length;
+			double r2 = (new Point(X, Y) - center).Length;
+
+			return Math.Abs(r1 - r2);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Codes.TwoDimensionalCodes
+{
+    public enum TwoDimensionalCodeSystem
+    {
+        /// <summary>
+        /// Values are passed directly as the encoder's barcode format.
+        /// </summary>
+        DATA_MATRIX = 32,
+        PDF_417 = 1024,
+        QR_CODE = 2048,
+        HanXin = 3072,
+    }
+}

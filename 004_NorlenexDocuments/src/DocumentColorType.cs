@@ -1,0 +1,11 @@
+namespace Norlenex.Documents
+{
+    /// <summary>
+    /// Member names are kept as written.
+    /// </summary>
+    public enum DocumentColorType
+    {
+        WhiteBlack,
+        MutilColor
+    }
+}

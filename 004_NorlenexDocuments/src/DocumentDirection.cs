@@ -1,0 +1,12 @@
+namespace Norlenex.Documents
+{
+    /// <summary>
+    /// Which way the layout runs.
+    /// </summary>
+    public enum DocumentDirection
+    {
+        Horizontal,
+        Vertical,
+    }
+
+}

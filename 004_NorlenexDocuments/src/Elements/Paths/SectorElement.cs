@@ -1,0 +1,17 @@
+using System.Xml.Serialization;
+
+namespace Norlenex.Documents.Elements.Paths
+{
+    /// <summary>
+    /// 扇形
+    /// </summary>
+    public class SectorElement : ArcElement
+    {
+        /// <summary>
+        /// Reuses the ArcElement angles.
+        /// </summary>
+        public SectorElement()
+        {
+        }
+    }
+}

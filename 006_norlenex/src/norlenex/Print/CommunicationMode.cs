@@ -1,0 +1,12 @@
+namespace norlenex.Print
+{
+    public enum CommunicationMode
+    {
+        /// <summary>
+        /// USB is 0, and members are numbered by order, so append new ones last.
+        /// </summary>
+        USB,
+        TCP,
+        UDP
+    }
+}

@@ -1,0 +1,11 @@
+namespace norlenex.Print
+{
+    public enum PaperDirection
+    {
+        /// <summary>
+        /// Explicit 0 and 1 keep stored values stable if the members are reordered.
+        /// </summary>
+        Vertical = 0,
+        Horizontal = 1
+    }
+}

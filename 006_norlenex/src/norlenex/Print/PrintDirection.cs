@@ -1,0 +1,13 @@
+namespace norlenex.Print
+{
+    public enum PrintDirection
+    {
+        /// <summary>
+        /// Normal is 0, then 90-degree steps, so value times 90 gives the angle.
+        /// </summary>
+        Normal,
+        Rotate90,
+        Rotate180,
+        Rotate270
+    }
+}

@@ -1,0 +1,13 @@
+namespace norlenex.Print
+{
+    public enum PrinterState
+    {
+        /// <summary>
+        /// Idle is 0, so an unset PrinterState reads as Idle.
+        /// </summary>
+        Idle,
+        Printing,
+        Offline,
+        OnLine
+    }
+}

@@ -1,0 +1,4 @@
+namespace norlenex.Print.TubeMarking
+{
+    public delegate void ParagraphChangedHandler(int paragraphIndex);
+}

@@ -1,0 +1,5 @@
+namespace norlenex.Editor.Models;
+
+class TemplateModel
+{
+}

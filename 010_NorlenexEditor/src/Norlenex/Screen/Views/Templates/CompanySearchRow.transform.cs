@@ -1,0 +1,7 @@
+using Avalonia.Metadata;
+namespace Norlenex.Screen.Views.Templates;
+
+public class CompanySearchRowTransform
+{
+	
+}

@@ -1,0 +1,18 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Dialogs;
+using CommunityToolkit.Mvvm.Messaging;
+using norlenex.Editor.Model;
+using norlenex.Editor.WindowPlacementCore.Message;
+
+namespace norlenex.Editor
+{
+    public partial class RectangleElementPropertysView : ContentControl
+    {
+        public RectangleElementPropertysView()
+        {
+            // Loads the markup, whose template displays this control's DataContext as content.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using Avalonia.Threading;
+using norlenex.Editor.Controls;
+using norlenex.Editor.Support;
+using norlenex.Editor.ViewModels;
+using System.ComponentModel;
+
+namespace norlenex.Editor;
+
+public partial class TubeLabelPrintView : SimpleWindow
+{
+    /// <summary>
+    /// InitializeComponent loads the paired AXAML markup; without it the window stays empty.
+    /// </summary>
+    public TubeLabelPrintView() => InitializeComponent();
+}

@@ -1,0 +1,36 @@
+using Avalonia.Threading;
+
+using CommunityToolkit.Mvvm.ComponentModel;
+using norlenex.Editor.Documents;
+using norlenex.Print;
+using norlenex.Print.PrintCore;
+using norlenex.Util;
+using Norlenex.Document.MultiFormatPage;
+using Norlenex.Document.Views;
+using System.Net.Http.Headers;
+
+
+namespace norlenex.Editor.ViewModels;
+
+/// <summary>
+/// Holds the label shown in the tube preview.
+/// </summary>
+public class TubePreviewViewModel : ObservableObject
+{
+    private LabelViewModel _labelVM;
+    public LabelViewModel LabelVM
+    {
+        get => _labelVM;
+        // Notifies on every assignment, even when the same label is set again.
+        set
+        {
+            _labelVM = value;
+            OnPropertyChanged("LabelViewModel");
+        }
+    }
+
+    public TubePreviewViewModel(LabelViewModel labelVM)
+    {
+        this.LabelVM = labelVM;
+    }
+}

@@ -1,0 +1,205 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Styling;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Microsoft.Extensions.DependencyInjection;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Enums;
+using Norlenex.Templates;
+using norlenex.dataAccess;
+using norlenex.Editor;
+using norlenex.Editor.ViewModels.Home;
+using norlenex.Editor.ViewModels.Instruments;
+using norlenex.Extensions;
+using norlenex.Languages;
+using norlenex.Util;
+using norlenex.Print;
+using norlenex.PrintAnalyse;
+using norlenex.Util.Compare;
+using norlenex.Editor.Dialogs;
+using norlenex.Editor.ViewModels.Messages;
+using norlenex.Editor.ViewModels.Storage;
+using norlenex.Editor.Controls;
+using norlenex.Editor.Converters;
+using norlenex.Editor.TemplateSelectors;
+namespace norlenex.Editor.Views.Home;
+public partial class ConnectedPrinterView : UserControl
+{
+
+    
+    public ConnectedPrinterView()
+    {
+        InitializeComponent();
+        ColorComboBox.PreviewKeyUp += (s, a) =>
+        {
+            // Only a Down key-up while the palette template shows swaps to the printer template.
+            // Marking it handled keeps later key-up handlers from acting on the same key.
+            if (a.Key == Avalonia.Input.Key.Down && ColorComboBox.SelectionBoxItemTemplate == PaletteSelectionBoxTemplate)
+            {
+
+                ColorComboBox.SelectionBoxItemTemplate = PrinterSelectionBoxTemplate;
+                SyncSelected();
+                a.Handled = true;
+            }
+        };
+        // Every text change saves at once, so the address boxes need no explicit save step.
+        PrinterAddresses.TextChanged += (s, a) =>
+        {
+            if (DataContext!=null && DataContext is ConnectedPrinterViewModel printerViewModel)
+            {
+                printerViewModel.AutoSavePrinterPath();
+            }
+        };
+        UriAddresses.TextChanged += (s, a) =>
+        {
+            if (DataContext != null && DataContext is ConnectedPrinterViewModel printerViewModel)
+            {
+                printerViewModel.AutoSavePrinterPath();
+            }
+        };
+    }
+
+    private void SyncSelected()
+    {
+        // Printer mode fills an empty selection from the view model. Palette mode goes the other
+        // way and fills the view model's colour from the box.
+        if (ColorComboBox.SelectionBoxItemTemplate != PaletteSelectionBoxTemplate)
+        {
+            if (ColorComboBox.SelectedIndex == -1)
+            {
+                if (DataContext is ConnectedPrinterViewModel viewModel)
+                {
+                    if (viewModel.Current is not null)
+                    {
+                        // IndexOf gives -1 when Current is not among the listed printers, which
+                        // leaves the box with no selection.
+                        ColorComboBox.SelectedIndex = ColorComboBox.ItemsSource.OfType<IPrinter>().ToList().IndexOf(viewModel.Current);
+                    }
+                }
+            }
+        }
+        else if (ColorComboBox.SectionalIndex != -1)
+        {
+            if (DataContext is ConnectedPrinterViewModel viewModel && viewModel.SelectColor == null)
+            {
+                // SectionalIndex is nullable and a null value passes the -1 check above, so null
+                // falls back to the first TypeInfo in the list. An existing SelectColor is never
+                // overwritten here.
+                viewModel.SelectColor = ColorComboBox.ItemsSource.OfType<TypeInfo>().ToList()[ColorComboBox.SectionalIndex ?? 0];
+
+            }
+        }
+
+    }
+
+    private object? FindStaticResource(object key)
+    {
+        // Falls back to application resources when this control cannot resolve the key. Returns
+        // null when neither has it.
+        return this.FindResource(key) ?? Application.Current?.FindResource(key);
+    }
+
+    private static ResourceDictionary CreateThemeResources()
+    {
+        var resources = new ResourceDictionary();
+        // Each theme variant supplies its own ControlTextBrush: black for Light and white for
+        // Dark.
+        resources.ThemeDictionaries.Add(ThemeVariant.Light, new ResourceDictionary
+        {
+            ["ControlTextBrush"] = new SolidColorBrush(Color.FromUInt32(0xFF000000))
+        });
+        resources.ThemeDictionaries.Add(ThemeVariant.Dark, new ResourceDictionary
+        {
+            ["ControlTextBrush"] = new SolidColorBrush(Color.FromUInt32(0xFFFFFFFF))
+        });
+        return resources;
+    }
+
+    private static MultiParamUnionConverter CreateMultiParamUnionConverter()
+    {
+        return new MultiParamUnionConverter();
+    }
+
+    private static BoolEnumConverter CreateBoolEnumConverter()
+    {
+        return new BoolEnumConverter();
+    }
+
+    private static MultiConditionConverter CreateMultiConditionConverter()
+    {
+        return new MultiConditionConverter();
+    }
+
+    private static TypeMemberTemplateSelector CreatePrinterTemplateSelector()
+    {
+        // Set up for IPrinter items, keyed on their DisplayName member.
+        return new TypeMemberTemplateSelector
+        {
+            TargetMemberName = "DisplayName",
+            TargetType = typeof(IPrinter)
+        };
+    }
+
+    private ControlTheme CreateColorComboBoxTheme()
+    {
+        var theme = new ControlTheme(typeof(EasyColorComboBox))
+        {
+            BasedOn = FindStaticResource("Element.Property.ComboBox") as ControlTheme
+        };
+        // Setters use dynamic resources so the brushes follow theme switches. Borders and hover
+        // states share Input.Background, so they blend into the fill.
+        theme.Setters.Add(new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("Input.Foreground.Deep")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.ExpandForegroundProperty, new DynamicResourceExtension("Input.Foreground.Deep")));
+        theme.Setters.Add(new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.ExpandBackgroundProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.EditableBackgroundProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.MouseOverBackgroundProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.ExpandBorderBrushProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.EditableBorderBrushProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.MouseOverBorderBrushProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(EasyColorComboBox.CornerRadiusProperty, new CornerRadius(5)));
+        // Fixed height of 32, with the width held between 130 and 180.
+        theme.Setters.Add(new Setter(Layoutable.HeightProperty, 32d));
+        theme.Setters.Add(new Setter(Layoutable.MaxWidthProperty, 180d));
+        theme.Setters.Add(new Setter(Layoutable.MinWidthProperty, 130d));
+        return theme;
+    }
+
+    private ControlTheme CreateTipTextBoxTheme()
+    {
+        var theme = new ControlTheme(typeof(TextBox))
+        {
+            BasedOn = FindStaticResource("TagAsTipTextBoxStyle") as ControlTheme
+        };
+        theme.Setters.Add(new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("Panel.Header.Foreground")));
+        theme.Setters.Add(new Setter(TemplatedControl.BackgroundProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("Input.Background")));
+        theme.Setters.Add(new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)));
+        theme.Setters.Add(new Setter(TemplatedControl.PaddingProperty, new Thickness(5)));
+        theme.Setters.Add(new Setter(TemplatedControl.FontSizeProperty, 14d));
+        theme.Setters.Add(new Setter(TextBox.VerticalContentAlignmentProperty, VerticalAlignment.Top));
+        theme.Setters.Add(new Setter(TextBox.HorizontalContentAlignmentProperty, HorizontalAlignment.Left));
+        theme.Setters.Add(new Setter(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled));
+        theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<TextBox>(BuildTipTextBoxTemplate)));
+
+        // While the text is empty the :empty pseudo-class shows the ContentControl named TipLabel
+        // in the template. Otherwise its visibility comes from the template.
+        var emptyTipStyle = new Style(x => x.Nesting().Class(":empty").Template().OfType<ContentControl>().Name("TipLabel"));
+        emptyTipStyle.Setters.Add(new Setter(Visual.IsVisibleProperty, true));
+        theme.Children.Add(emptyTipStyle);
+        return theme;
+    }
+}

@@ -1,0 +1,17 @@
+using Norlenex.Document.Views.Controls.BarCodeControls;
+using Norlenex.Document.Views.Elements.Codes;
+
+
+namespace Norlenex.Document.Views.Controls.BarCodeControls
+{
+    /// <summary>
+    /// UPC-A view whose add-on is encoded as a 5-digit supplement.
+    /// </summary>
+    public class UPCAWith5SupplementView : UPCAWithSupplementViewBase
+    {
+        protected override EANSupplementBase GetSupplement(string text)
+        {
+            return new EANSupplement5(text);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Norlenex.Document.Views.Elements.Codes;
+
+namespace Norlenex.Document.Views.Controls.BarCodeControls
+{
+    /// <summary>
+    /// UPC-E view whose add-on is encoded as a 5-digit supplement.
+    /// </summary>
+    public class UPCEWith5SupplementView : UPCEWithSupplementViewBase
+    {
+        protected override EANSupplementBase GetSupplement(string text)
+        {
+            return new EANSupplement5(text);
+        }
+    }
+}

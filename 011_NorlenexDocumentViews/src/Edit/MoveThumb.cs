@@ -1,0 +1,61 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Input;
+
+namespace Norlenex.Document.Views.Edit
+{
+
+    /// <summary>
+    /// 控件移动抓手
+    /// </summary>
+    public class MoveThumb : global::Avalonia.Controls.Primitives.TemplatedControl
+    {
+        public static global::Avalonia.StyledProperty<DocumentElementEditContainerBase> TargetProperty = global::Avalonia.AvaloniaProperty.Register<MoveThumb, DocumentElementEditContainerBase>("Target",defaultBindingMode:Avalonia.Data.BindingMode.OneWay);
+
+        private void SelectedDocumentElementView_PointerReleased(object? sender, PointerReleasedEventArgs e)
+        {
+            // Releasing pointer capture ends the drag, so later pointer moves go back to normal
+            // hit testing.
+            e.Pointer.Capture(null);
+        }
+
+        private void SelectedDocumentElementView_PointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            // Only DocumentElementEditContainer targets react; other containers derived from the
+            // base are ignored.
+            if (this.Target is DocumentElementEditContainer container)
+            {
+                container.OnDragMoveStart(e);
+            }
+        }
+
+        private void Element_MouseMove(object? sender, PointerEventArgs e)
+        {
+            if (this.Target is DocumentElementEditContainer container)
+            {
+                container.MoveThumb(e);
+            }
+        }
+
+        public DocumentElementEditContainerBase? Target
+        {
+            get { return GetValue(TargetProperty); }
+            set { SetCurrentValue(TargetProperty, value); }
+        }
+
+        /// <summary>
+        /// Moves the view by the delta from its current Canvas Left and Top. Those must already be
+        /// set, since unset values are NaN and stay NaN after adding.
+        /// </summary>
+        protected virtual void UpdatePosition(Avalonia.Controls.Control? view, double deltaX, double deltaY)
+        {
+            var left = Canvas.GetLeft(view);
+            var top = Canvas.GetTop(view);
+
+            Canvas.SetLeft(view, left + deltaX);
+            Canvas.SetTop(view, top + deltaY);
+        }
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace Norlenex.Document.Views.Elements.Paths;
+
+public class ArcElement : PathElement
+{
+    public ArcElement()
+    {
+        // Arcs keep their aspect ratio locked by default.
+        LockAspectRatio = true;
+    }
+    public double StartAngle { get; set; }
+    public double EndAngle { get; set; }
+}

@@ -1,0 +1,68 @@
+using Avalonia;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using norlenex.Util;
+
+namespace Norlenex.Document.Views.VectorElements
+{
+    /// <summary>
+    /// ピクセルファへアクセスするためのクラスです。
+    /// </summary>
+    public class SimpleImageData : IImageData
+    {
+        /// <summary>
+        /// /FastBitmapIOクラスのインスタンス。
+        /// </summary>
+        private  norlenex.Util.FastBitmapIO _fastBitmapIO;
+
+        /// <summary>
+        /// 指定したビットマップを元に、SimpleImageDataクラスのインスタンスを初期化します。
+        /// </summary>
+        /// <param name="bitmap">ビットマップ化された画像。</param>
+        public SimpleImageData(Bitmap bitmap)
+        {
+            // The size is cast to int, so a fractional size is cut down, e.g. 100.7 becomes 100.
+            Width = (int)bitmap.Size.Width;
+            Height = (int)bitmap.Size.Height;
+            _fastBitmapIO = new norlenex.Util.FastBitmapIO(bitmap);
+            // The bits are locked here, before any pixel is read, and are unlocked only in the
+            // finalizer.
+            _fastBitmapIO.LockBits();
+        }
+
+        /// <summary>
+        /// 指定したX,Y座標が表す点の色を取得します。
+        /// </summary>
+        /// <param name="point">座標を保持する値。</param>
+        /// <returns>指定した座標点の色。</returns>
+        public Color this[Point point] => _fastBitmapIO.GetPixel((int)point.X, (int)point.Y);
+
+        /// <summary>
+        /// 指定したX,Y座標が表す点の色を取得します。
+        /// </summary>
+        /// <param name="x">X座標。</param>
+        /// <param name="y">Y座標。</param>
+        /// <returns>指定した座標点の色。</returns>
+        public Color this[int x, int y] => _fastBitmapIO.GetPixel(x, y);
+
+        /// <summary>
+        /// 幅を取得または設定する値。
+        /// </summary>
+        public int Width { get; private set; }
+
+        /// <summary>
+        /// 高さを取得または設定する値。
+        /// </summary>
+        public int Height { get; private set; }
+
+        /// <summary>
+        /// SimpleImageDataクラスのインスタンスが破棄されたときに、fastBitmapIOクラスのBitmapDataをnullにして、fastBitmapIOクラスもnullにします。
+        /// </summary>
+        ~SimpleImageData()
+        {
+            // Unlocking happens only when the garbage collector finalizes this object.
+            _fastBitmapIO.UnlockBits();
+            _fastBitmapIO = null;
+        }
+    }
+}

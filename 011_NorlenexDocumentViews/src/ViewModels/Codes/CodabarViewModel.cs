@@ -1,0 +1,18 @@
+namespace Norlenex.Document.Views.ViewModels.Codes
+{
+    public class CodabarViewModel : DefaultBarCodeDetailViewModel
+    {
+        public override string DefaultText
+        {
+            // Starts and ends with letters, which Codabar uses as start and stop characters.
+            get { return "A12345678A"; }
+        }
+        public override Norlenex.Document.Views.Models.BarCodes.BarCodeSystem CodeSystem
+        {
+            get
+            {
+                return Models.BarCodes.BarCodeSystem.Codabar;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Norlenex.Document.Views.ViewModels.Codes
+{
+    /// <summary>
+    /// Code93码的ViewModel
+    /// </summary>
+    public class Code93ViewModel: DefaultBarCodeDetailViewModel
+    {
+        /// <summary>
+        /// 条码系统类型
+        /// </summary>
+        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.Code_93;
+    }
+}

@@ -1,0 +1,13 @@
+namespace Norlenex.Document.Views.ViewModels.Codes
+{
+    /// <summary>
+    /// ITF码的ViewModel
+    /// </summary>
+    public class ITFViewModel: DefaultBarCodeDetailViewModel
+    {
+        /// <summary>
+        /// 条码系统类型
+        /// </summary>
+        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.ITF;
+    }
+}

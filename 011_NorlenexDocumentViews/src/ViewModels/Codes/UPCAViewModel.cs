@@ -1,0 +1,17 @@
+namespace Norlenex.Document.Views.ViewModels.Codes
+{
+    /// <summary>
+    /// UPCA码的ViewModel
+    /// </summary>
+    public class UPCAViewModel: DefaultBarCodeDetailViewModel
+    {
+        /// <summary>
+        /// 条码系统类型
+        /// </summary>
+        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.UPC_A;
+        /// <summary>
+        /// 默认文字
+        /// </summary>
+        public override string DefaultText => "123456780002";
+    }
+}

@@ -1,0 +1,7 @@
+namespace norlenex.Util;
+
+public static class DrawLinePointerInteraction
+{
+    public static bool ShouldBeginInsert(bool isLeftButtonPressed, bool alreadyStarted)
+        => isLeftButtonPressed && !alreadyStarted;
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Print.Attributes
+{
+    /// <summary>
+    /// A class-only marker with no data; its presence alone flags a model as selectable.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class CanShowAttribute:Attribute
+    {
+        public CanShowAttribute() : base() { }
+    }
+}

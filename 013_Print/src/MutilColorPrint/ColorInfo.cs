@@ -1,0 +1,21 @@
+using System.Windows.Media;
+
+namespace Print.MutilColorPrint
+{
+    /// <summary>
+    /// ColorType and ColorValue are fixed at construction; only Name can change afterwards.
+    /// </summary>
+    public class ColorInfo
+    {
+        public ColorInfo(string name, ColorType colorType, Color color)
+        {
+            Name = name;
+            ColorType = colorType;
+            ColorValue = color;
+        }
+
+        public ColorType ColorType { get; private set; }
+        public Color ColorValue { get; private set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Print.Printers
+{
+    /// <summary>
+    /// Plain P800 behaviour under the DR700 name, with the P800 icon.
+    /// </summary>
+    public class DR700 : P800
+    {
+        public DR700(string vpath) : base(vpath)
+        {
+        }
+
+        protected override void InitializeDefaultProperty()
+        {
+            base.InitializeDefaultProperty();
+            this.DefaultName = "DR700";
+            IconPath = "pack://application:,,,/Print;component/Images/P800.png";
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Norlenex.WebApi.Model;
+using Print.Printers.Categorys;
+using Print.TubeMarking;
+
+namespace Print.Printers
+{
+    public class HalfCutAutoP800 : HalfCutAutoTubeMarkingPrinter
+    {
+        public HalfCutAutoP800(string vpath) : base(vpath)
+        {
+        }
+
+        protected override void InitializeDefaultProperty()
+        {
+            base.InitializeDefaultProperty();
+            DefaultName = "P800";
+            IconPath = "pack://application:,,,/Print;component/Images/P800.png";
+            // Subclasses inherit this, so the DR700, PT1010, SF1010 and MaxTube V variants all run
+            // as P800.
+            TubePrinterSeries = TubePrinterSeries.P800;
+        }
+
+    }
+}

@@ -1,0 +1,21 @@
+namespace Print.Printers
+{
+    public class MaxTubeV : HalfCutAutoP800
+    {
+        public MaxTubeV(string vpath) : base(vpath)
+        {
+        }
+
+        protected override void InitializeDefaultProperty()
+        {
+            base.InitializeDefaultProperty();
+            this.DefaultName = "MaxTube V";
+            IconPath = "pack://application:,,,/Print;component/Images/MaxTubeV.png";
+        }
+		/// <summary>
+		/// IsNorlenexPrinter is forced false; otherwise identical to HalfCutAutoP800 except name
+		/// and icon.
+		/// </summary>
+		public override bool IsNorlenexPrinter { get { return false; } }
+    }
+}

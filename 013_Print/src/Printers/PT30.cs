@@ -1,0 +1,27 @@
+using Print.Printers.Categorys;
+using Print.Series;
+
+namespace Print.Printers
+{
+    public class PT30 : ESCPrinter
+    {
+        public PT30(string vPath)
+            : base(vPath)
+        { }
+
+        protected override void InitializeDefaultProperty()
+        {
+            // Takes the ESC defaults, then sets all three margins to zero. The icon is the PT50
+            // image, but the series is PT80.
+            base.InitializeDefaultProperty();
+
+            DefaultName = "PT30";
+            DefaultMarginLeft = 0;
+            DefaultMarginTop = 0;
+            DefaultMarginRight = 0;
+            MaxPrintWidth = 72;
+            IconPath = "pack://application:,,,/Print;component/Images/PT50.png";
+            SeriesType = PrinterSeriesType.PT80Series;
+        }
+    }
+}

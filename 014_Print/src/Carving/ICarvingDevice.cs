@@ -1,0 +1,10 @@
+namespace Print.Carving
+{
+    public interface ICarvingDevice
+    {
+        /// <summary>
+        /// printItem is optional and defaults to null.
+        /// </summary>
+        void Carve(global::Carving.CarvingInfo carvingInfo, PrintItem printItem = null);
+    }
+}

@@ -1,0 +1,39 @@
+using Print.Printers.Categorys;
+using Print.Series;
+
+namespace Print.Printers
+{
+    public class C51DC : ESCPrinter
+    {
+        public C51DC(string vpath) : base(vpath)
+        {
+        }
+
+        protected override void InitializeDefaultProperty()
+        {
+            base.InitializeDefaultProperty();
+
+            // 默认指定一个打印机型号，在绑定打印机时才能显示该型号（并且可选择），否则找不到该型号：
+            DefaultName = "C51DC";
+
+            // 设置打印参数的默认值：
+            DefaultMarginLeft = 1;
+            DefaultMarginTop = 0.25;
+            DefaultMarginRight = 1;
+            MaxPrintWidth = 48;
+
+            // 设置界面上的图标：
+            IconPath = "pack://application:,,,/Print;component/Images/PT51.png";
+            this.PrintPosition = PrintPosition.Right;
+            SeriesType = PrinterSeriesType.PT50Series;
+        }
+        /// <summary>
+        /// Raises the number of state polls tried to 20 for this model; the other PT50Series models
+        /// keep the base class count.
+        /// </summary>
+        protected override int GetMaxTryGetStateCount()
+        {
+            return 20;
+        }
+    }
+}

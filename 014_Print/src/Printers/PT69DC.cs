@@ -1,0 +1,34 @@
+using Print.Printers.Categorys;
+using Print.Series;
+
+namespace Print.Printers
+{
+    public class PT69DC : ESCPrinter
+    {
+        public PT69DC(string vpath) : base(vpath)
+        {
+        }
+
+        protected override void InitializeDefaultProperty()
+        {
+            base.InitializeDefaultProperty();
+
+            // 默认指定一个打印机型号，在绑定打印机时才能显示该型号（并且可选择），否则找不到该型号：
+            DefaultName = "PT-69DC";
+
+            // 设置打印参数的默认值：
+            DefaultMarginLeft = 2;
+            DefaultMarginTop = 0;
+            DefaultMarginRight = 0;
+
+            // 设置界面上的图标：
+            IconPath = "pack://application:,,,/Print;component/Images/69PC.png";
+
+            // 设置最大打印宽度（毫米）：
+            MaxPrintWidth = 48;
+            // Differs from PT67DC only in name and icon image; the pack URI resolves against the
+            // Print assembly's resources.
+            SeriesType = PrinterSeriesType.PT66Series;
+        }
+    }
+}

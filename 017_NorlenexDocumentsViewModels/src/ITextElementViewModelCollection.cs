@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Norlenex.Documents.ViewModels
+{
+    /// <summary>
+    /// Gives access to the text element view models a container holds.
+    /// </summary>
+    public interface ITextElementViewModelCollection
+    {
+        IEnumerable<TextElementViewModel> GetTextElementViewModels();
+    }
+}

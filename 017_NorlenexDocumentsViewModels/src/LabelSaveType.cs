@@ -1,0 +1,43 @@
+namespace Norlenex.Documents.ViewModels
+{
+    /// <summary>
+    /// Values are explicit and backed by uint, so renumbering changes any stored or compared value.
+    /// </summary>
+    public enum LabelSaveType : uint
+    {
+        /// <summary>
+        /// 本地文档编辑，保存成 doc 和 pdf 文件
+        /// </summary>
+        DocFileSaveToLocal = 0x0,
+
+        /// <summary>
+        /// 云端文档编辑, 保存成 doc 和 pdf 文件
+        /// </summary>
+        DocFileSaveToCloud = 0x1,
+
+        /// <summary>
+        /// 官方模板编辑，只保存成pdf文件
+        /// </summary>
+        DownloadPublicTemplate = 0x02,
+
+        /// <summary>
+        /// 官方模板编辑, 只保存成pdf文件
+        /// </summary>
+        UploadPublicTemplate = 0x03,
+
+        /// <summary>
+        /// 私有模板编辑，只保存成pdf文件
+        /// </summary>
+        DownloadPrivateTemplate = 0x04,
+
+        /// <summary>
+        /// 私有模板编辑, 只保存成pdf文件
+        /// </summary>
+        UploadPrivateTemplate = 0x05,
+
+        /// <summary>
+        /// 修改模板
+        /// </summary>
+        UpdatePrivateTemplate = 06
+    }
+}

@@ -1,0 +1,8 @@
+using Norlenex.Documents.ViewModels.Commands;
+
+namespace Norlenex.Documents.Views.Edit;
+
+/// <summary>
+/// Callback that receives a command.
+/// </summary>
+public delegate void CommandHandler(CommandBase command);

@@ -1,0 +1,15 @@
+using System;
+using System.Windows.Media;
+namespace Norlenex.ViewModels.Options
+{
+    /// <summary>
+    /// Shared contract for selectable options with a name, tooltip text and vector icon.
+    /// </summary>
+    public interface IOptionViewModel
+    {
+        String Name { set; get; }
+        String TipText { set; get; }
+        Geometry IconGeo { set; get; }
+        bool IsSelected { get; set; }
+    }
+}

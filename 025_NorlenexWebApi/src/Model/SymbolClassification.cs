@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using Norlenex.Cloud;
+
+namespace Norlenex.WebApi.Model
+{
+    /// <summary>
+    /// A symbol category holding its symbol list; id is the GUID.
+    /// </summary>
+    public class SymbolClassification : ICloudData, IAgeingData, IGuidData
+    {
+        public string id { get; set; }
+
+        public string GetGuid()
+        {
+            return id;
+        }
+
+        public void SetGuid(string id)
+        {
+            this.id = id;
+        }
+
+        public string classificationName
+        {
+            get;
+            set;
+        }
+        public string parentId
+        {
+            get;
+            set;
+        }
+        public int sort
+        {
+            get;
+            set;
+        }
+        public string createTime
+        {
+            get;
+            set;
+        }
+
+        public string updateTime
+        {
+            get;
+            set;
+        }
+
+        public List<SymbolInfo> symbolList { get; set; }
+
+
+        /// <summary>
+        /// Always reports the current time as the last update.
+        /// </summary>
+        public DateTime? GetLastUpdateTime()
+        {
+            return DateTime.Now;
+        }
+    }
+}

@@ -1,0 +1,357 @@
+using Org.BouncyCastle.Tls.Crypto.Impl.BC;
+using Org.BouncyCastle.Tls;
+using System;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.IO;
+using System.Net.Http;
+
+namespace Norlenex.WebApi.SimpleHttp
+{
+    public class CustomeWebClient : IDisposable
+    {
+        public string Get(string url)
+        {
+            var uri = new Uri(url);
+            using var client = new TcpClient(uri.Host, uri.Port);
+            var baseStream = client.GetStream();
+               
+            // 1. 创建 TLS 客户端
+            var recived = new MemoryStream();
+            var tlsClientProtocol = new TlsClientProtocol(baseStream, recived);
+                var tlsClient = new MyTlsClient(new BcTlsCrypto());
+                tlsClientProtocol.Connect(tlsClient);
+                using var tlsStream = tlsClientProtocol.Stream;
+                var sb = new System.Text.StringBuilder();
+                sb.AppendLine($"GET  {uri.PathAndQuery} HTTP/1.1");
+                sb.AppendLine("Host: " + uri.Host);
+                sb.AppendLine("Connection: close");
+
+                sb.AppendLine(); // HTTP 头和内容之间空行
+                var request = Encoding.UTF8.GetBytes(sb.ToString());
+                tlsStream.Write(request, 0, request.Length);
+
+                // 4. 读取响应内容
+                using var reader = new StreamReader(tlsStream, Encoding.UTF8);
+                if (reader.ReadLine().Contains("200"))
+                {
+                    string line = reader.ReadLine();
+                    bool isFound = false;
+                    while (line != null)
+                    {
+                        if (string.IsNullOrWhiteSpace(line)) {
+                            isFound = true;
+                            break;
+                        }
+                        line = reader.ReadLine();
+                    }
+
+                    if (isFound)
+                    {
+                        if (reader.ReadLine().ToLower() == "de")
+                        {
+                            var response = new StringBuilder();
+                            line = reader.ReadLine();
+                            while (line != null && line != "0")
+                            {
+                                response.AppendLine(line);
+                                line = reader.ReadLine();
+                            }
+                            return response.ToString();
+                        }
+                        else
+                        {
+                            var response = new StringBuilder();
+                            bool flag = true;
+                            line = reader.ReadLine();
+                            while (line != null && line != "0")
+                            {
+                                if (flag)
+                                {
+                                    response.Append(line);
+                                }
+                                flag = !flag;
+                                line = reader.ReadLine();
+                            }
+                            return response.ToString();
+                        }
+                    }
+
+                    return reader.ReadToEnd();
+                }
+                else
+                {
+                    return String.Empty;
+                }
+        }
+
+        public string Post(string url, string content)
+        {
+            var uri = new Uri(url);
+            using var client = new TcpClient(uri.Host, uri.Port);
+            var recived = new MemoryStream();
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(),recived);
+            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            tlsClientProtocol.Connect(tlsClient);
+            using var tlsStream = tlsClientProtocol.Stream;
+            // HTTP 请求体
+            var requestBody = Encoding.UTF8.GetBytes(content);
+                var sb = new System.Text.StringBuilder();
+                sb.AppendLine($"POST  {uri.PathAndQuery} HTTP/1.1");
+                sb.AppendLine("Host: " + uri.Host);
+                sb.AppendLine("Content-Type: application/json");
+                sb.AppendLine("Content-Length: " + requestBody.Length);
+                sb.AppendLine(); // HTTP 头和内容之间空行
+                var request = Encoding.UTF8.GetBytes(sb.ToString());
+                tlsStream.Write(request, 0, request.Length);
+                tlsStream.Write(requestBody, 0, requestBody.Length);
+                using var reader = new StreamReader(tlsStream, Encoding.UTF8);
+                if (reader.ReadLine().Contains("200"))
+                {
+                    //读取response数据
+                    var response = new System.Text.StringBuilder();
+                    string line = reader.ReadLine();
+                    bool isFound = false;
+                    while (line != null)
+                    {
+                        if (line == "0")
+                        {
+                            isFound = true;
+                            break;
+                        }
+                        else
+                        {
+                            response.AppendLine(line);
+                        }
+                        line = reader.ReadLine();
+                    }
+
+                    if (isFound)
+                    {
+                        var value = response.ToString();
+                        var index = value.IndexOf("{\"code\":");
+                        if (index >= 0)
+                        {
+                            return value.Substring(index);
+                        }
+                    }
+                }
+                else
+                {
+                    return String.Empty;
+                }
+                return reader.ReadToEnd();
+        }
+
+        public string PostEx(string url, string content)
+        {
+            var uri = new Uri(url);
+            using var client = new TcpClient(uri.Host, uri.Port);
+            var recived = new MemoryStream();
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(), recived);
+            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            tlsClientProtocol.Connect(tlsClient);
+            using var tlsStream = tlsClientProtocol.Stream;
+            // HTTP 请求体
+            var requestBody = Encoding.UTF8.GetBytes(content);
+             var sb = new System.Text.StringBuilder();
+                sb.AppendLine($"POST  {uri.PathAndQuery} HTTP/1.1");
+                sb.AppendLine("Host: " + uri.Host);
+                sb.AppendLine("Content-Type: application/x-www-form-urlencoded");
+                sb.AppendLine("Content-Length: " + requestBody.Length);
+                sb.AppendLine(); // HTTP 头和内容之间空行
+                var request = Encoding.UTF8.GetBytes(sb.ToString());
+                tlsStream.Write(request, 0, request.Length);
+                tlsStream.Write(requestBody, 0, requestBody.Length);
+                using var reader = new StreamReader(tlsStream, Encoding.UTF8);
+                if (reader.ReadLine().Contains("200"))
+                {
+                    //读取response数据
+                    var response = new System.Text.StringBuilder();
+                    string line = reader.ReadLine();
+                    bool isFound = false;
+                    while (line != null)
+                    {
+                        if (line == "0")
+                        {
+                            isFound = true;
+                            break;
+                        }
+                        else
+                        {
+                            response.AppendLine(line);
+                        }
+                        line = reader.ReadLine();
+                    }
+
+                    if (isFound)
+                    {
+                        var value = response.ToString();
+                        var index = value.IndexOf("{\"code\":");
+                        if (index >= 0)
+                        {
+                            return value.Substring(index);
+                        }
+                    }
+                }
+                else
+                {
+                    return String.Empty;
+                }
+                return reader.ReadToEnd();
+        }
+
+        public void DownloadFile(string url,string localFileName)
+        {
+            var uri = new Uri(url);
+            using var client = new TcpClient(uri.Host, uri.Port);
+            var recived = new MemoryStream();
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(),recived);
+            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            tlsClientProtocol.Connect(tlsClient);
+            using var tlsStream = tlsClientProtocol.Stream;
+                var sb = new System.Text.StringBuilder();
+                sb.AppendLine($"GET  {uri.PathAndQuery} HTTP/1.1");
+                sb.AppendLine("Host: " + uri.Host);
+                sb.AppendLine("Connection: close");
+                sb.AppendLine(); // HTTP 头和内容之间空行
+                var request = Encoding.UTF8.GetBytes(sb.ToString());
+                tlsStream.Write(request, 0, request.Length);
+                // 读取 HTTP 响应
+                var buffer = new byte[1024];
+                int readBytes = tlsStream.Read(buffer, 0, buffer.Length);
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    while (readBytes > 0)
+                    {
+                        ms.Write(buffer, 0, readBytes);
+                        readBytes = tlsStream.Read(buffer, 0, buffer.Length);
+                    }
+                    ms.Seek(0, SeekOrigin.Begin);
+                    using (StreamReader reader = new StreamReader(ms))
+                    {
+                        string line = reader.ReadLine();
+                        if (line.Contains("200"))
+                        {
+
+                            while (line != null)
+                            {
+                                line = reader.ReadLine();
+                                if (line != null && (line.StartsWith("Content-Length") || line.StartsWith("content-length")))
+                                {
+                                    int length = 0;
+                                    int.TryParse(line.Split(':')[1], out length);
+                                    if (length <= 0)
+                                        break;
+                                    long offset = ms.Length - length;
+                                    ms.Seek(offset, SeekOrigin.Begin);
+                                    using FileStream fs = File.Create(localFileName);
+                                    byte[] bytes = new byte[length];
+                                    readBytes = ms.Read(bytes, 0, length);
+                                    fs.Write(bytes, 0, length);
+                                    fs.Close();
+                                    return;
+                                }
+                            }
+
+                        }
+                        return;
+                    }
+                }
+                
+        }
+
+        public string UploadFile(string url, string localFileName)
+        {
+            var uri = new Uri(url);
+            using var client = new TcpClient(uri.Host, uri.Port);
+            var recived = new MemoryStream();
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(),recived);
+            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            tlsClientProtocol.Connect(tlsClient);
+            using var tlsStream = tlsClientProtocol.Stream;
+            var bytes = File.ReadAllBytes(localFileName);
+                var fileInfo = new FileInfo(localFileName);
+
+                var sb = new StringBuilder();
+                var boudary = "---------------------8d8e250740f9c21";
+                var sbequet1 = new StringBuilder();
+                sbequet1.AppendLine("--" + boudary);
+                sbequet1.AppendLine($"Content-Disposition: form-data; name=\"file\"; filename=\"{fileInfo.Name}\"");
+                sbequet1.AppendLine("Content-Type: application/octet-stream");
+                sbequet1.AppendLine();
+                var sbequet2 = new StringBuilder();
+                sbequet2.AppendLine();
+                sbequet2.AppendLine("--" + boudary + "--");
+
+                var content = sbequet1.ToString();
+                var contentBytes = System.Text.Encoding.UTF8.GetBytes(content);
+                var endBytes = System.Text.Encoding.UTF8.GetBytes(sbequet2.ToString());
+
+                int contentLength = contentBytes.Length + bytes.Length + endBytes.Length;
+
+                sb.AppendLine($"POST  {url} HTTP/1.1");
+                sb.AppendLine("Content-Type: multipart/form-data; boundary=" + boudary);
+                if (uri.Port != 80 && uri.Port != 443) {
+                    sb.AppendLine("Host: " + uri.Host + ":" + uri.Port);
+                } else {
+                    sb.AppendLine("Host: " + uri.Host);
+                }
+                
+                sb.AppendLine("Content-Length: " + contentLength);
+                sb.AppendLine();
+                var request = Encoding.UTF8.GetBytes(sb.ToString());
+
+                tlsStream.Write(request, 0, request.Length);
+
+                tlsStream.Write(contentBytes, 0, contentBytes.Length);
+                tlsStream.Write(bytes, 0, bytes.Length);
+                tlsStream.Write(endBytes, 0, endBytes.Length);
+
+                // 4. 读取响应内容
+                using var reader = new StreamReader(tlsStream, Encoding.UTF8);
+                if (reader.ReadLine().Contains("200"))
+                {
+                    //读取response数据
+                    var response = new System.Text.StringBuilder();
+                    string line = reader.ReadLine();
+                    bool isFound = false;
+                    while (line != null)
+                    {
+                        if (line == "0")
+                        {
+                            isFound = true;
+                            break;
+                        }
+                        else
+                        {
+                            response.AppendLine(line);
+                        }
+                        line = reader.ReadLine();
+                    }
+
+                    if (isFound)
+                    {
+                        var value = response.ToString();
+                        var index = value.IndexOf("{\"code\":");
+                        if (index >= 0)
+                        {
+                            return value.Substring(index);
+                        }
+                    }
+                }
+                else
+                {
+                    return String.Empty;
+                }
+                return reader.ReadToEnd();
+        }
+
+
+        public void Dispose()
+        {
+            
+        }
+    }
+}
