@@ -167,7 +167,7 @@ public static class ArabicUtils
     /// ranges are the Unicode Arabic block and Presentation Forms-A and -B. An empty string returns
     /// false.
     /// </summary>
-    public static bool IsArabic(string sub)
+    public static bool IsArabic(this string sub)
     {
         if (sub == null) return false; //空符为一切语言.
 

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input; // 核心剪贴板命名空间
+using Avalonia.Input.Platform;
 using Avalonia.Threading;
 using Avalonia.Interactivity; // 用于 RaiseEvent
 

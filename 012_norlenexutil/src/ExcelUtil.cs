@@ -529,6 +529,7 @@ namespace norlenex.Util
             try
             {
                 Log.Debug("开始加载Excel文件");
+#if SPIRE_XLS
                 var workbook = new Spire.Xls.Workbook();
                 workbook.LoadFromFile(excelFilePath);
 
@@ -547,6 +548,11 @@ namespace norlenex.Util
 
                 Log.Debug("完成另存csv");
                 return excelsheetfilePath;
+#else
+                // Spire.XLS is not served, so Read is left unreachable; Import reads the same sheet
+                // through NPOI (README, 012_norlenexutil).
+                throw new NotSupportedException("Spire.XLS is not available");
+#endif
             }
             catch (Exception ex)
             {

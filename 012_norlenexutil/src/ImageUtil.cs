@@ -608,30 +608,31 @@ public static class ImageUtil
 
     private static Bitmap DecodeWithImageSharp(byte[] data, int maxEdge = 0)
     {
-        using Image<Rgba32> image = Image.Load<Rgba32>(CreateDecoderOptions(maxEdge), data);
+        using Image<Rgba32> image = Image.Load<Rgba32>(data);
+        ShrinkToFit(image, maxEdge);
         return ConvertToBitmap(image);
     }
 
     private static Bitmap DecodeWithImageSharp(string filePath, int maxEdge = 0)
     {
-        using Image<Rgba32> image = Image.Load<Rgba32>(CreateDecoderOptions(maxEdge), filePath);
+        using Image<Rgba32> image = Image.Load<Rgba32>(filePath);
+        ShrinkToFit(image, maxEdge);
         return ConvertToBitmap(image);
     }
 
     /// <summary>
-    /// 构造解码器选项。maxEdge > 0 时启用 ImageSharp 的等比缩放解码,
-    /// 以 maxEdge x maxEdge 作为目标尺寸,在解码阶段就对大图降采样。
+    /// maxEdge > 0 时对大图等比降采样,以 maxEdge x maxEdge 作为目标尺寸。
     /// 输出保持等比缩放,调用方显示时仍需指定 Stretch=Uniform 以免拉伸变形。
     /// </summary>
-    private static DecoderOptions CreateDecoderOptions(int maxEdge)
+    private static void ShrinkToFit(Image<Rgba32> image, int maxEdge)
     {
-        // TargetSize makes the decoder shrink the image to fit a maxEdge × maxEdge box while
-        // keeping its proportions. With maxEdge 480, a 4000×3000 source comes out about 480×360.
-        // MaxFrames = 1 decodes only the first frame of animated GIF or WebP files. A maxEdge of 0
-        // or less decodes at full size.
-        return maxEdge > 0
-            ? new DecoderOptions { MaxFrames = 1, TargetSize = new SixLabors.ImageSharp.Size(maxEdge, maxEdge) }
-            : new DecoderOptions { MaxFrames = 1 };
+        // Shrinks the image to fit a maxEdge × maxEdge box while keeping its proportions. With
+        // maxEdge 480, a 4000×3000 source comes out 480×360. Only the first frame of an animated
+        // GIF or WebP file is drawn. A maxEdge of 0 or less keeps the full size.
+        if (maxEdge > 0 && (image.Width > maxEdge || image.Height > maxEdge))
+        {
+            image.Mutate(x => x.Resize(new ResizeOptions { Size = new SixLabors.ImageSharp.Size(maxEdge, maxEdge), Mode = ResizeMode.Max }));
+        }
     }
 
     //解码图片
@@ -753,7 +754,7 @@ public static class ImageUtil
         using SKImage resizedImage = SKImage.FromBitmap(skBitmap.Resize(
                                                          new SKImageInfo(newWidth, newHeight,
                                                              SKColorType.Bgra8888,
-                                                             SKAlphaType.Premul), SKSamplingOptions.Default));
+                                                             SKAlphaType.Premul), SKFilterQuality.None));
 
         // 保存到PNG格式
         using SKData data = resizedImage.Encode(SKEncodedImageFormat.Png, quality: 100);

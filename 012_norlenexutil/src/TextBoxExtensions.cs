@@ -38,7 +38,7 @@ public static partial class TextBoxExtensions
         if (textBox.Template == null) return default;
 
         // 通过可视化树查找TextPresenter
-        var presenter = FindVisualChild<TextPresenter>(textBox);
+        var presenter = textBox.FindDescendantOfType<TextPresenter>();
         // Each early return yields default, the empty rect at 0,0. A caller of
         // GetCharacterPosition then gets point (0,0), which looks the same as a real character at
         // the origin.

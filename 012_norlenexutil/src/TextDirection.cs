@@ -1,0 +1,20 @@
+namespace norlenex.Util
+{
+    /// <summary>
+    /// 控件文字排版方向 (the current copy of 008's Utils.TextDirection; the values are stored in
+    /// label files)
+    /// </summary>
+    public enum TextDirection
+    {
+        /// <summary>
+        /// 正向水平
+        /// </summary>
+        Horizontal,
+        /// <summary>
+        /// 旋转90度
+        /// </summary>
+        HorizontalRotateNeg90,
+        ///竖排文字
+        Vertical,
+    }
+}
