@@ -208,7 +208,9 @@ namespace norlenex.Util
                 }
                 catch (Exception)
                 {
-                    workbook = new HSSFWorkbook(fs);
+                    // The failed parser has closed the stream, so the file is read again.
+                    using var retry = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    workbook = new HSSFWorkbook(retry);
                 }
             }
             else if (suffix == ".xls")
@@ -219,7 +221,9 @@ namespace norlenex.Util
                 }
                 catch (Exception)
                 {
-                    workbook = new XSSFWorkbook(fs);
+                    // The failed parser has closed the stream, so the file is read again.
+                    using var retry = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    workbook = new XSSFWorkbook(retry);
                 }
             }
             return workbook;
@@ -329,7 +333,7 @@ namespace norlenex.Util
                             cellCount = Math.Min(cellCount, maxColumnCount);
 
                             startRow = 1;
-                            for (int i = firstRow.FirstCellNum; i <= cellCount; i++)
+                            for (int i = firstRow.FirstCellNum; i < cellCount; i++)
                             {
                                 cell = firstRow.GetCell(i);
 
