@@ -1,11 +1,3 @@
-using System.Precision.GeometryLib.Angle;
-using System.Precision.GeometryLib.Bezier;
-using System.Precision.GeometryLib.SegmentLib;
-
-
-using WPF.ActionGenerater;
-using WPF.Interface;
-using WPF.ManipulateLib;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
