@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi.Model;
 using Norlenex.WebApi;
 using System.IO;
@@ -21,6 +22,15 @@ namespace Norlenex.Templates
 
         public string Language { get; protected set; }
 
+        public override void DeleteCloudData(DataInfo<BorderClassification> info)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        protected override bool Upload(BorderClassification item)
+        {
+            throw new System.NotSupportedException();
+        }
 
         protected override Response<List<BorderClassification>> GetPageList(int pageIndex, int pageSize)
         {

@@ -1,7 +1,9 @@
 namespace Norlenex.Templates
 {
     using Utils;
-    using Norlenex.Cloud;
+    using Norlenex.Templates.Cloud;
+    using norlenex.Util;
+    using norlenex.util;
     using Norlenex.WebApi;
     using System.IO;
 
@@ -120,6 +122,11 @@ namespace Norlenex.Templates
             {
                  CommonApi.DownloadFile(RelativeUrl, LocalPath);
             }
+        }
+
+        public System.Threading.Tasks.Task DownloadAsync()
+        {
+            return System.Threading.Tasks.Task.Run(Download);
         }
 
         /// <summary>

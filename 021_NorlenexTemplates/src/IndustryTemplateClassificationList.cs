@@ -1,4 +1,5 @@
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using System;
@@ -30,11 +31,11 @@ namespace Norlenex.Templates
             throw new NotSupportedException();
         }
 
-        protected override Norlenex.Cloud.Response<List<Classification>> GetPageList(int pageIndex, int pageSize)
+        protected override Response<List<Classification>> GetPageList(int pageIndex, int pageSize)
         {
             // The page index and size are ignored; every call returns the whole list for the
             // language.
-            Norlenex.Cloud.Response<List<Classification>> response = TemplateApi.GetIndustryTemplateClassificationList(Language);
+            Response<List<Classification>> response = TemplateApi.GetIndustryTemplateClassificationList(Language);
 
             if (response != null && response.Data != null)
             {

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using System;

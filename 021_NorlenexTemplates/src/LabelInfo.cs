@@ -3,7 +3,8 @@ namespace Norlenex.Templates
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using Norlenex.Cloud;
+    using Norlenex.Templates.Cloud;
+    using norlenex.Util;
     using Norlenex.Documents;
     using Norlenex.WebApi.Model;
     using Print;

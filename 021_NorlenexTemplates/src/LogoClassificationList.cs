@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi.Model;
 using Norlenex.WebApi;
 using System.IO;
@@ -21,6 +22,15 @@ namespace Norlenex.Templates
 
         public string Language { get; protected set; }
 
+        public override void DeleteCloudData(DataInfo<Classification> info)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        protected override bool Upload(Classification item)
+        {
+            throw new System.NotSupportedException();
+        }
 
         protected override Response<List<Classification>> GetPageList(int pageIndex, int pageSize)
         {

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Utils;
 
 namespace Norlenex.Templates

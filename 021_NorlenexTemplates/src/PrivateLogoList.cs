@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Norlenex.WebApi.Model;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi;
 
 namespace Norlenex.Templates

@@ -1,5 +1,7 @@
 using Newtonsoft.Json;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
+using norlenex.util;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using System;

@@ -1,4 +1,5 @@
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi;
 using Models = Norlenex.WebApi.Model;
 using System.Collections.Generic;

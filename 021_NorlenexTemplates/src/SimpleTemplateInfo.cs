@@ -7,7 +7,7 @@ namespace Norlenex.Templates
     /// Summary of one template as kept in the info list. TemplateType holds a single classification
     /// id.
     /// </summary>
-    public class SimpleTemplateInfo : Cloud.DataInfo
+    public class SimpleTemplateInfo : norlenex.Util.DataInfo
     {
         public string Name { get; set; }
 

@@ -1,4 +1,5 @@
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using System;
@@ -31,9 +32,9 @@ namespace Norlenex.Templates
             throw new NotSupportedException();
         }
 
-        protected override Norlenex.Cloud.Response<List<SymbolClassification>> GetPageList(int pageIndex, int pageSize)
+        protected override Response<List<SymbolClassification>> GetPageList(int pageIndex, int pageSize)
         {
-            Norlenex.Cloud.Response<List<SymbolClassification>> response = new Norlenex.Cloud.Response<List<SymbolClassification>>();
+            Response<List<SymbolClassification>> response = new Response<List<SymbolClassification>>();
             // The service numbers pages from one while the base list passes a zero-based index, so
             // page 0 is requested as 1.
             var serverResponse = SymbolApi.GetSymbolClassificationList(Language, pageSize, pageIndex + 1);

@@ -1,4 +1,5 @@
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using System;
@@ -57,7 +58,7 @@ namespace Norlenex.Templates
         protected override string GetInfoListFilePath()
         {
             // The language is part of the file name, so each language keeps its own cached list.
-            return Path.Combine(Utils.EnvironmentUtil.GetDocDataDir(true), Owner, DataType + "List." + Language + ".json");
+            return Path.Combine(EnvironmentUtil.GetDocDataDir(true), Owner, DataType + "List." + Language + ".json");
         }
     }
 }

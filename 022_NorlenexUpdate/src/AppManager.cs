@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using norlenex.Util;
 using Utils;
 
 namespace Norlenex.Update
@@ -255,7 +256,7 @@ namespace Norlenex.Update
 
                 // Must run on the UI thread; both callers reach this method through the
                 // dispatcher.
-                System.Windows.Application.Current.Shutdown();
+                (Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)?.Shutdown();
             }
             catch (Exception ex)
             {

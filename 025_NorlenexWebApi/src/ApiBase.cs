@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using Norlenex.Cloud;
+using norlenex.Util;
 using Utils;
 
 namespace Norlenex.WebApi

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Norlenex.Cloud;
+using norlenex.Util;
 
 using Utils;
 using Norlenex.WebApi.Model;
+using FileInfo = Norlenex.WebApi.Model.FileInfo;
 
 namespace Norlenex.WebApi
 {

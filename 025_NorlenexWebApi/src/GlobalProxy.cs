@@ -1,4 +1,4 @@
-using Norlenex.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi.Model;
 
 namespace Norlenex.WebApi

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Norlenex.Languages;
+using norlenex.Languages;
 using Norlenex.WebApi.Model;
 using Utils;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Norlenex.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi.Model;
 using Norlenex.Update;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Norlenex.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi.Model;
 
 namespace Norlenex.WebApi

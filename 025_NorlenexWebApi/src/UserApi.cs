@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Norlenex.Cloud;
+using norlenex.Util;
 using Norlenex.WebApi.Model;
 
 namespace Norlenex.WebApi
@@ -68,7 +68,7 @@ namespace Norlenex.WebApi
             // The sign value is the sign string, "&" and the local time. The "m" minute format has
             // no leading zero, so 09:05:07 becomes "09:5:07".
             var signValue = SignString + "&" + DateTime.Now.ToString("yyyy-MM-dd HH:m:ss");
-            string signStr = Utils.RSAUtil.Encrypt(PublicKeyXml, signValue);
+            string signStr = RSAUtil.Encrypt(PublicKeyXml, signValue);
             var parameters = new Dictionary<string, string>();
             parameters["state"] = state;
             parameters["signStr"] = signStr;
@@ -79,11 +79,12 @@ namespace Norlenex.WebApi
         /// Polls using the login state; on success it saves the session, and on failure it maps
         /// server codes onto the client's error codes.
         /// </summary>
-        public static Response<UserInfo> GetWeChatUserInfo(string state)
+        public static Response<UserInfo> GetWeChatUserInfo(string state, int clientType = (int)ClientType.PC)
         {
             var parameters = new Dictionary<string, string>();
 
             parameters["state"] = state;
+            parameters["client_type"] = clientType.ToString();
             Response<UserInfo> response = WeChatApiGet<UserInfo>(Actions.GetWeChatUserInfo, parameters);
 
             if (response.IsSuccess)

@@ -8,6 +8,14 @@ namespace Norlenex.WebApi
     public class WebUtil
     {
         /// <summary>
+        /// Opens the address in the system's default browser (xdg-open on Linux).
+        /// </summary>
+        public static void OpenUrlInDefaultBrowser(string url)
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+        }
+
+        /// <summary>
         /// Only on Windows versions below 6 are HTTPS URLs routed through SimpleHttp; every other
         /// case uses the WebClient subclass. new Uri throws on a relative or malformed URL.
         /// </summary>
@@ -24,7 +32,7 @@ namespace Norlenex.WebApi
         {
             if(UseCustomWebClient(url))
             {
-                var wc = new SimpleHttp.MyWebClient();
+                var wc = new SimpleHttp.CustomeWebClient();
                 return wc.Get(url);
             }
             else
@@ -43,7 +51,7 @@ namespace Norlenex.WebApi
         {
             if (UseCustomWebClient(url))
             {
-                var wc = new SimpleHttp.MyWebClient();
+                var wc = new SimpleHttp.CustomeWebClient();
                 return wc.Post(url, content);
             }
             else
@@ -70,7 +78,7 @@ namespace Norlenex.WebApi
 
             if(UseCustomWebClient(url))
             {
-                var wc = new SimpleHttp.MyWebClient();
+                var wc = new SimpleHttp.CustomeWebClient();
                 wc.DownloadFile(url, localFileName);
             }
             else
@@ -104,7 +112,7 @@ namespace Norlenex.WebApi
         {
             if (UseCustomWebClient(url))
             {
-                var wc = new SimpleHttp.MyWebClient();
+                var wc = new SimpleHttp.CustomeWebClient();
                 return wc.UploadFile(url, localFileName);
                    
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using norlenex.Util;
 
 namespace Norlenex.Templates.Cloud;

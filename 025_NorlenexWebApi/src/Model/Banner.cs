@@ -1,5 +1,5 @@
 using System;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
 
 namespace Norlenex.WebApi.Model
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
 
 namespace Norlenex.WebApi.Model
 {

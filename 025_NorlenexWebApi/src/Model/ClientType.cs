@@ -23,6 +23,22 @@ namespace Norlenex.WebApi.Model
 		/// <summary>
 		/// 微信小程序客户端
 		/// </summary>
-		SmallApp = 3
+		SmallApp = 3,
+
+		/// <summary>
+		/// 桌面客户端
+		/// </summary>
+		Desktop = 4,
+
+		LeaDesignerDesktop = 5,
+
+		USBD3Editor = 6,
+
+		/// <summary>
+		/// A label made in this application; a tube-marking (RFID tube printer) label.
+		/// </summary>
+		app = PC,
+
+		TubeMarking = 7
 	}
 }

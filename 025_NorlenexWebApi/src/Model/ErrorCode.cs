@@ -28,6 +28,18 @@ namespace Norlenex.WebApi.Model
 		/// </summary>
 		NetworkError = -100000,//网络错误
 		TimeOut = -100001, //访问超时
+		/// <summary>
+		/// Client-side failures the editor reports itself: no connection, a network error, a
+		/// request or operation that ran out of time, an unknown error, and new passwords that
+		/// differ.
+		/// </summary>
+		ConnectFailed = -100002,
+		NetWorkError = -100003,
+		HttpTimeOut = -100004,
+		REQUEST_TIMEOUT = -100005,
+		Unknown_TimeOut = -100006,
+		Unknow = -100007,
+		PasswordNotSame = -100008,
 
 		// account.login error
 		LoginError = -6,

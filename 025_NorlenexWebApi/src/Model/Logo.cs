@@ -1,4 +1,4 @@
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
 using System;
 
 namespace Norlenex.WebApi.Model

@@ -1,4 +1,4 @@
-using Norlenex.Cloud;
+using Norlenex.Templates.Cloud;
 using System;
 using System.Collections.Generic;
 

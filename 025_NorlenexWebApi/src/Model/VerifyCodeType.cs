@@ -15,6 +15,14 @@ namespace Norlenex.WebApi.Model
         /// 注销
         /// </summary>
         Cancellation = 6,
+        /// <summary>
+        /// Names the editor uses: finding a lost password, registering, moving to a new phone
+        /// number share the codes above; binding a sign-in to an account has its own.
+        /// </summary>
+        FindPassword = ResetPassword,
+        Registration = Regist,
+        MobilePhone2New = UpdatePhoneNumber,
+        Binding = 7,
 	}
 
 }

@@ -2,6 +2,7 @@ using Org.BouncyCastle.Asn1.Mozilla;
 using Org.BouncyCastle.Crypto.Signers;
 using Org.BouncyCastle.Tls.Crypto.Impl.BC;
 using Org.BouncyCastle.Tls;
+using Org.BouncyCastle.Tls.Crypto;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using Org.BouncyCastle.Utilities;

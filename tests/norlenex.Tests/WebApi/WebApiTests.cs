@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Norlenex.WebApi;
+using Norlenex.WebApi.Model;
+using Xunit;
+
+namespace norlenex.Tests.WebApi
+{
+    /// <summary>
+    /// Starts the stand-in web API server (stubs/WebApiServer) on a free loopback port with its own
+    /// data folder, and points the program's ServerUrl setting at it before WebConfig reads it.
+    /// </summary>
+    public sealed class StandInServer : IDisposable
+    {
+        private readonly WebApplication _app;
+
+        public StandInServer()
+        {
+            DataDir = Path.Combine(Path.GetTempPath(), "webapi-tests-" + Guid.NewGuid().ToString("N"));
+            _app = WebApiServer.StandIn.Build(new[] { "--Port=0", "--DataDir=" + DataDir });
+            _app.StartAsync().GetAwaiter().GetResult();
+            Utils.ConfigUtil.SetConfigValue("ServerUrl", WebApiServer.StandIn.ServerUrl(_app));
+        }
+
+        public string DataDir { get; }
+
+        /// <summary>The verification code last handed out for the number (the server's codes.log).</summary>
+        public string LastCode(string mobile) =>
+            File.ReadAllLines(Path.Combine(DataDir, "codes.log")).Last(l => l.StartsWith(mobile + " ")).Split(' ')[1];
+
+        public void Dispose()
+        {
+            _app.StopAsync().GetAwaiter().GetResult();
+            Directory.Delete(DataDir, true);
+        }
+    }
+
+    public class WebApiTests : IClassFixture<StandInServer>
+    {
+        private readonly StandInServer _server;
+
+        public WebApiTests(StandInServer server)
+        {
+            _server = server;
+        }
+
+        private void SignUpAndLogIn(string mobile, string password)
+        {
+            Assert.True(UserApi.SendVerifyCode(mobile, VerifyCodeType.Registration, 86).IsSuccess);
+            Assert.True(UserApi.Regist(mobile, password, _server.LastCode(mobile), 86, ClientType.Desktop).IsSuccess);
+            Assert.True(UserApi.Login(mobile, password, 86, ClientType.LeaDesignerDesktop).IsSuccess);
+        }
+
+        [Fact]
+        public void RegisteredUser_LogsIn_UploadsListsAndDeletesTemplate()
+        {
+            SignUpAndLogIn("13900000001", "secret1");
+            Assert.True(ApiBase.IsLogined);
+
+            var added = TemplateApi.AddTemplate(new Template { template_name = "Shelf label", content = "[]", width = 50, height = 30 });
+            Assert.True(added.IsSuccess);
+            var listed = Assert.Single(TemplateApi.GetPrivateTemplateList(1, 10).Data);
+            Assert.Equal(added.Data.template_id, listed.template_id);
+            Assert.Equal("Shelf label", listed.template_name);
+
+            Assert.True(TemplateApi.DeleteTemplate(added.Data.template_id).IsSuccess);
+            Assert.Empty(TemplateApi.GetPrivateTemplateList(1, 10).Data);
+        }
+
+        [Fact]
+        public void FailedLogin_LeavesClientSignedOut()
+        {
+            SignUpAndLogIn("13900000002", "secret2");
+            UserApi.Logout();
+
+            var response = UserApi.Login("13900000002", "not-it", 86, ClientType.Desktop);
+
+            Assert.Equal((int)ErrorCode.WrongPassword, response.Code);
+            Assert.False(ApiBase.IsLogined);
+        }
+
+        [Fact]
+        public void RequestWithoutSession_ClearsLoginAndRaisesLoginError()
+        {
+            SignUpAndLogIn("13900000003", "secret3");
+            var raised = 0;
+            EventHandler onLoginError = (s, e) => raised++;
+            ApiBase.LoginError += onLoginError;
+            try
+            {
+                UserApi.Logout();
+                var response = TemplateApi.GetPrivateTemplateList(1, 10);
+
+                Assert.Equal((int)ResultCodes.NeedLogin, response.Code);
+                Assert.False(ApiBase.IsLogined);
+                Assert.Equal(1, raised);
+            }
+            finally
+            {
+                ApiBase.LoginError -= onLoginError;
+            }
+        }
+
+        [Fact]
+        public void UploadedFile_DownloadsFromItsUrl()
+        {
+            var local = Path.Combine(_server.DataDir, "preview.png");
+            File.WriteAllBytes(local, new byte[] { 137, 80, 78, 71, 1, 2, 3 });
+
+            var uploaded = CommonApi.UploadFile(local);
+            Assert.True(uploaded.IsSuccess);
+            var copy = Path.Combine(_server.DataDir, "copy", "preview.png");
+            CommonApi.DownloadFile(uploaded.Data.file_url, copy);
+
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(copy));
+        }
+    }
+}
