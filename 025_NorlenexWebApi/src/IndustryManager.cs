@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using norlenex.Languages;
 using Norlenex.WebApi.Model;
+using norlenex.Util;
 using Utils;
 
 namespace Norlenex.WebApi
