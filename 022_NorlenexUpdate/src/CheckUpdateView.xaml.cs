@@ -1,4 +1,4 @@
-using Common.Apps;
+using norlenex.Util;
 using System;
 using System.Threading;
 using System.Windows;
@@ -59,7 +59,7 @@ namespace Norlenex.Update
                     //关闭本窗体
                     this.Close();
 
-                    var result = WPF.Windows.CustomMessageBox.Show(Utils.ResourceUtil.GetString("Updater.NeedUpdateTip"), Utils.ResourceUtil.GetString("MessageBox.Tip"), MessageBoxButton.YesNo);
+                    var result = WPF.Windows.CustomMessageBox.Show(norlenex.Util.ResourceUtil.GetString("Updater.NeedUpdateTip"), norlenex.Util.ResourceUtil.GetString("MessageBox.Tip"), MessageBoxButton.YesNo);
                     if (result == MessageBoxResult.Yes)
                     {
                         //开始更新程序

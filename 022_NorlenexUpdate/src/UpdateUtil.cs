@@ -20,7 +20,7 @@ namespace Norlenex.Update
         public static void StartCheckUpdate(bool showProgressView=false)
         {
             // With updates disabled, neither the progress view nor the background check runs.
-            if (Common.Apps.AppConfigManager.CurrentAppInfo.IsUpdateEnabled == false)
+            if (norlenex.Util.AppConfigManager.CurrentAppInfo.IsUpdateEnabled == false)
                 return;
 
             // ShowDialog blocks the caller until the view closes, so this branch must be called on
@@ -62,7 +62,7 @@ namespace Norlenex.Update
                         // caught here on the UI thread.
                         try
                         {
-                            var result = WPF.Windows.CustomMessageBox.Show(Utils.ResourceUtil.GetString("Updater.NeedUpdateTip"), Utils.ResourceUtil.GetString("MessageBox.Tip"), MessageBoxButton.YesNo);
+                            var result = WPF.Windows.CustomMessageBox.Show(norlenex.Util.ResourceUtil.GetString("Updater.NeedUpdateTip"), norlenex.Util.ResourceUtil.GetString("MessageBox.Tip"), MessageBoxButton.YesNo);
                             if (result == MessageBoxResult.Yes)
                             {
                                 //开始更新程序

@@ -1,0 +1,9 @@
+namespace WPF.Windows
+{
+    /// <summary>
+    /// Plain dialog window of the WPF version (CheckUpdateView, NoNeedUpdateView).
+    /// </summary>
+    public class SimpleWindow : CustomWindow
+    {
+    }
+}
