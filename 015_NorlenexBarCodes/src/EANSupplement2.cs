@@ -23,6 +23,11 @@ namespace Norlenex.BarCodes
         protected override bool[] GetOddOrEven(string numberString)
         {
             // Example "34": 34 % 4 = 2 gives {false,true}, first digit even, second odd.
+            return GetParity(numberString);
+        }
+
+        internal static bool[] GetParity(string numberString)
+        {
             int number = int.Parse(numberString);
             int parityCase = number % 4;
             return _parityPattern[parityCase];

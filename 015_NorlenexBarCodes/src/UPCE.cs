@@ -83,9 +83,8 @@ namespace Norlenex.BarCodes
             if (Text.Length == 8)
             {
                 int actual_checkdigit = (Text.Last() - '0');
-                // The checksum is taken over the 7 digits as written, not over their UPC-A
-                // expansion as GetCheckSum does.
-                int? checkdigit = EAN.GetStandardUPCEANChecksum(Text.Substring(0, 7));
+                // The check digit is that of the UPC-A expansion, as GetCheckSum gives it.
+                int? checkdigit = EAN.GetStandardUPCEANChecksum(convertUPCEtoUPCA(Text.Substring(0, 7)));
                 if (!checkdigit.HasValue || checkdigit.Value != actual_checkdigit)
                 {
                     return false;

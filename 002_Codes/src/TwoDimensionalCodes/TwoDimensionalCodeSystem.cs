@@ -9,5 +9,7 @@ namespace Codes.TwoDimensionalCodes
         PDF_417 = 1024,
         QR_CODE = 2048,
         HanXin = 3072,
+        // The value the factories compare with to leave out the error-correction hint.
+        CODE_128 = 1,
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Norlenex.Documents.Common;
 using System.Windows.Data;
 using System.Globalization;
 
