@@ -1,5 +1,4 @@
 using LibUsbDotNet;
-using LibUsbDotNet.Info;
 using LibUsbDotNet.LibUsb;
 using LibUsbDotNet.Main;
 using Microsoft.Win32.SafeHandles;
@@ -14,7 +13,6 @@ using System.Runtime.Versioning;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
-using UsbInfo;
 
 namespace norlenex.USB
 {

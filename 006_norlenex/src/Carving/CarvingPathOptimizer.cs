@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
 using Geometrys;
-using Print.Carving.Models;
+using Carving.Models;
 
 namespace Carving
 {

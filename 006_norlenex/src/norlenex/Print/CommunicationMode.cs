@@ -7,6 +7,10 @@ namespace norlenex.Print
         /// </summary>
         USB,
         TCP,
-        UDP
+        UDP,
+        /// <summary>
+        /// The editor's (010) choice between USB and network cable.
+        /// </summary>
+        NetworkCable
     }
 }

@@ -1,3 +1,5 @@
+using Carving;
+
 namespace norlenex.Print
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Carving;
 using norlenex.Util;
 
 namespace norlenex.Print

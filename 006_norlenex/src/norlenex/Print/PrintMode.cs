@@ -8,6 +8,15 @@ namespace norlenex.Print
         Usb,
         Driver,
         Mix,
-        NetWork
+        NetWork,
+        /// <summary>
+        /// Application print modes the editor (010) reads from its settings.
+        /// </summary>
+        AllInPlatform,
+        Native,
+        Glue,
+        Print,
+        Tspl,
+        UsbTspl
     }
 }

@@ -4,27 +4,10 @@ using Avalonia.Media;
 using System;
 using System.Collections.Generic;
 using norlenex.Util;
-using norlenex.Print.Properties;
 using norlenex.Print.RFID;
 using norlenex.USB;
 using AI = norlenex.Util.AsyncMethodInvoker;
-
-public delegate Control? GetPrintUIHandler(int pageNumber, double scale);
-public delegate norlenex.Util.IImage? GetPrintImageHandler(int pageNumber);
-public delegate CarvingInfo? GetCarvingPathsHandler(int pageNumber);
-
-public delegate byte[]? GetRFIDDataHandler(int pageNumber);
-
-public delegate void PrinterStateChangedEventHandler(object sender, PrinterState state);
-
-public delegate void PrintProgressChangedEventHandler(object sender, int progress);
-
-public delegate void PrintTaskStateChangedEventHandler(object sender, PrintTaskState state);
-
-public delegate void OnPrinterStatusChangedEventHandler(PrinterError? printerError);
-public delegate void ColorPrintedEventHandler(object sender, Avalonia.Media.Color color);
-
-public delegate Color? GetPrintColorHandler(int pageNumber);
+using Carving;
 
 
 /// <summary>

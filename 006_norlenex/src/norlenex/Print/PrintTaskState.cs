@@ -2,8 +2,6 @@ using norlenex.Print.MutilColorPrint;
 using norlenex.Print.RFID;
 using norlenex.Print.TubeMarking;
 using norlenex.Util;
-using norlenex.webApi;
-using norlenex.webApi.ApiQueryIncludes;
 
 namespace norlenex.Print
 {
@@ -22,6 +20,19 @@ namespace norlenex.Print
         WrongColorRibbon,
         Pausing,
         DataProcessing,
-        PrinterBusy
+        PrinterBusy,
+        /// <summary>
+        /// Names the editor (010) uses: Finnished, Cancelled and Paused name the states above.
+        /// </summary>
+        Finnished = Completed,
+        Cancelled = Canceled,
+        Paused = Pausing,
+        Created = PrinterBusy + 1,
+        Starting,
+        Running,
+        Writing,
+        WaitingPageOver,
+        NoPaper,
+        NoRibbon
     }
 }

@@ -1,4 +1,4 @@
-using norlenex.Usb;
+using norlenex.USB;
 using norlenex.Util;
 using Avalonia.Media.Imaging;
 using System;

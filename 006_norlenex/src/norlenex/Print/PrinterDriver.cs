@@ -8,6 +8,7 @@ using System.Threading;
 using Avalonia.Controls;
 using norlenex.Util;
 using norlenex.Print.TubeMarking;
+using RFID;
 
 namespace norlenex.Print
 {

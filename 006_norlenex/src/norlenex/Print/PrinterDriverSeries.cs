@@ -2,7 +2,7 @@ using Avalonia.Media.Imaging;
 using norlenex.Print;
 using norlenex.Print.Series;
 using norlenex.Util;
-using norlenex.WebApi;
+using System.Collections.Generic;
 
 namespace norlenex.Print
 {

@@ -9,6 +9,10 @@ namespace norlenex.Print
         /// </summary>
         UnknowError = -1,
         NoError = 0x00000000,
+        /// <summary>
+        /// The editor's (010) name for NoError.
+        /// </summary>
+        None = NoError,
         CancelError = 0x00000001,
         OutOfPaper = 0x00000002,
         LidOpened = 0x00000003,

@@ -6,6 +6,12 @@ using norlenex.USB;
 using norlenex.USB.Driver.Basic;
 using norlenex.Util;
 using System.Threading.Channels;
+using Carving;
+using RFID;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 
 namespace norlenex.Print
 {

@@ -8,6 +8,12 @@ namespace norlenex.Print
         Idle,
         Printing,
         Offline,
-        OnLine
+        OnLine,
+        /// <summary>
+        /// Network printer states the editor (010) shows.
+        /// </summary>
+        Connected,
+        Disconnect,
+        Error
     }
 }

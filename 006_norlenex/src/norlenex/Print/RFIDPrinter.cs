@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Threading;
 using norlenex.Print.RFID;
 using norlenex.USB;
+using global::RFID;
 
 using norlenex.Util;
 using AI = norlenex.Util.AsyncMethodInvoker;

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using norlenex.Util;
 using norlenex.USB;
 namespace norlenex.Print

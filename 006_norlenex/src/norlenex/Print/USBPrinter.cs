@@ -2,7 +2,9 @@ using Norlenex.WebApi.Model;
 using norlenex.Information;
 using norlenex.Util;
 using norlenex.USB;
-using norlenex.WebApi.Controller;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace norlenex.Print
 {
@@ -237,7 +239,7 @@ namespace norlenex.Print
         public override PrintItem GetActualPrintItem(PrintItem printItem)
         {
             var result = base.GetActualPrintItem(printItem);
-            if (printItem.Direction == PrintDirection.Rotate0)
+            if (printItem.Direction == PrintDirection.Normal)
             {
                 return result;
             }

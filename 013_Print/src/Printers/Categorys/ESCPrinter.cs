@@ -1,11 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing;
+using Avalonia.Media;
 using System.Threading;
-using Utils;
+using norlenex.Util;
+using IImage = norlenex.Util.IImage;
 
-namespace Print.Printers.Categorys
+namespace norlenex.Print
 {
     public class ESCPrinter : USBPrinter
     {
@@ -14,7 +15,7 @@ namespace Print.Printers.Categorys
         //新的argb版本标志位
         public int PrintColorFlag = 150;
 
-        public ESCPrinter(string vPath) : base(vPath)
+        public ESCPrinter(string vid, string pid) : base(vid, pid)
         {
         }
 
@@ -76,19 +77,19 @@ namespace Print.Printers.Categorys
             // A 90 or 270 degree rotation swaps width and height before layout.
             if (printItem.Direction == PrintDirection.Rotate270)
             {
-                image.Direction = ImageDirection._270;
+                image.Direction = ImageDirection.Rotate270;
                 tempPrintItem.Width = printItem.Height;
                 tempPrintItem.Height = printItem.Width;
             }
             else if (printItem.Direction == PrintDirection.Rotate90)
             {
-                image.Direction = ImageDirection._90;
+                image.Direction = ImageDirection.Rotate90;
                 tempPrintItem.Width = printItem.Height;
                 tempPrintItem.Height = printItem.Width;
             }
             else if (printItem.Direction == PrintDirection.Rotate180)
             {
-                image.Direction = ImageDirection._180;
+                image.Direction = ImageDirection.Rotate180;
             }
 
             //计算打印的格式
@@ -203,7 +204,7 @@ namespace Print.Printers.Categorys
         /// <returns></returns>
         public override byte[] GetPrintData(PrintItem printItem)
         {
-            IImage image = GetActualPrintBitmap(printItem);
+            TransformImage image = (TransformImage)GetActualPrintBitmap(printItem);
 
             double byteWidth = 8; // 一个多少个像素点代表一个byte
             // Whole bytes only, so pixels past the last multiple of 8 are dropped. Example: width
@@ -307,7 +308,7 @@ namespace Print.Printers.Categorys
                     System.GC.Collect();
                 }catch(Exception ex)
                 {
-                    LogUtil.Log(ex, "");
+                    Log.Error($"Error:{ex}");
                 }
             });
             // A background thread does not keep the process alive, and the collection does not

@@ -1,4 +1,3 @@
-using norlenex.webApi;
 using Avalonia.Media;
 
 namespace norlenex.Print.MutilColorPrint

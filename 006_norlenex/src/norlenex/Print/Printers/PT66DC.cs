@@ -1,5 +1,4 @@
 using norlenex.Print.Series;
-using norlenex.Print.Upgrader;
 using norlenex.Util;
 using System;
 using System.Linq;

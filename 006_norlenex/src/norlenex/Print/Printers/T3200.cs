@@ -1,7 +1,9 @@
 using norlenex.Print.Series;
 using norlenex.USB;
 using norlenex.Util;
+using System;
 using System.Collections;
+using System.Threading;
 
 namespace norlenex.Print.Printers {
     /// <summary>

@@ -28,7 +28,7 @@ namespace norlenex.Print.Printers {
         public override string DisplayName {
             get {
                 // In USB mode this gives "T32Series(usb)".
-                if (PrintMode == WidePrinterPrintMode.Usb) {
+                if (PrintMode == PrintMode.Usb) {
                     return DefaultName + "(usb)";
                 }
                 return DefaultName;

@@ -1,6 +1,8 @@
 using norlenex.Print.Series;
 using norlenex.Util;
+using System;
 using System.Collections;
+using System.Threading;
 
 namespace norlenex.Print.Printers {
     public class T3300 : WidePrinter {

@@ -1,10 +1,8 @@
 using Avalonia;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using norlenex.Print.PrintItems;
 using norlenex.USB;
 using norlenex.Util;
-using norlenex.WebApi.Controllers.v1;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

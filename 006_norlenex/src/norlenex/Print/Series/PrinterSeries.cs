@@ -3,6 +3,7 @@ using SixLabors.ImageSharp;
 using norlenex.Util;
 using System.Collections.Generic;
 using System.IO;
+using RFID;
 
 
 

@@ -44,7 +44,7 @@ namespace norlenex.Print.TubeMarking
             return 5;
         }
         /// <summary>
-        /// Returns null for a series it does not list, such as Un_Define.
+        /// Returns null for a series it does not list, such as UnKnown.
         /// </summary>
         public static List<TubeConsumablesType> MakeTypes(TubePrinterSeries printerSeries)
         {

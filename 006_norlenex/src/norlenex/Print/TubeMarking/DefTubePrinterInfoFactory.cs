@@ -1,4 +1,5 @@
 using Norlenex.WebApi.Model;
+using norlenex.Print.Series;
 
 namespace norlenex.Print.TubeMarking
 {
@@ -9,12 +10,12 @@ namespace norlenex.Print.TubeMarking
     public class DefTubePrinterInfoFactory
     {
         /// <summary>
-        /// Un_Define gives null. Any other series not handled below gets a PrinterInfo that holds
+        /// UnKnown gives null. Any other series not handled below gets a PrinterInfo that holds
         /// only the constructor's defaults.
         /// </summary>
         public static PrinterInfo MakeInfo(TubePrinterSeries printerSeries)
         {
-            if (printerSeries == TubePrinterSeries.Un_Define)
+            if (printerSeries == TubePrinterSeries.UnKnown)
             {
                 return null;
             }

@@ -8,6 +8,7 @@ using Avalonia.Media;
 using norlenex.Print.Series;
 using norlenex.Print.TubeMarking;
 using norlenex.Util;
+using IImage = norlenex.Util.IImage;
 
 namespace norlenex.Print.Printers.Categorys
 {
@@ -800,7 +801,7 @@ namespace norlenex.Print.Printers.Categorys
             var tmpImage = new TransformImage(printItem.Image);
             tmpImage.Width = printItem.Image.Height;
             tmpImage.Height = printItem.Image.Width;
-            tmpImage.Direction = ImageDirection.Left;
+            tmpImage.Direction = ImageDirection.Rotate270;
             double leftOffset = 0;
             double rightOffset = 0;
             double baseOffset = 0;

@@ -1,0 +1,125 @@
+// Stand-in for a USB label printer behind the LibUsbDotNet stand-in; not a printer emulation.
+// Settings (environment variables):
+//   NORLENEX_STUB_USB_VID / NORLENEX_STUB_USB_PID  hex ids of the one device presented (e.g. 195F / 0001);
+//                                                  unset: no device is presented.
+//   NORLENEX_STUB_USB_FILE                         file that every byte the device receives is appended to.
+//   NORLENEX_STUB_USB_NAME                         name the device reports to a name query.
+// It answers the status and name queries of the printers' protocols (Replies) and nothing else.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+namespace LibUsbDotNet
+{
+    public sealed class StandInPrinter
+    {
+        private static readonly object Sync = new object();
+        private static StandInPrinter _current;
+        private readonly Queue<byte[]> _replies = new Queue<byte[]>();
+
+        private StandInPrinter(int vid, int pid, string file, string name)
+        {
+            VendorId = vid;
+            ProductId = pid;
+            FilePath = file;
+            Name = name;
+        }
+
+        public int VendorId { get; }
+        public int ProductId { get; }
+        public string FilePath { get; }
+        public string Name { get; }
+
+        /// <summary>The device the settings describe now, or null when no ids are set.</summary>
+        public static StandInPrinter Current
+        {
+            get
+            {
+                string vid = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_VID");
+                string pid = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_PID");
+                string file = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_FILE");
+                string name = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_NAME");
+                lock (Sync)
+                {
+                    if (string.IsNullOrWhiteSpace(vid) || string.IsNullOrWhiteSpace(pid))
+                    {
+                        _current = null;
+                        return null;
+                    }
+                    int v = Convert.ToInt32(vid, 16), p = Convert.ToInt32(pid, 16);
+                    if (_current == null || _current.VendorId != v || _current.ProductId != p
+                        || _current.FilePath != file || _current.Name != name)
+                    {
+                        _current = new StandInPrinter(v, p, file, name);
+                    }
+                    return _current;
+                }
+            }
+        }
+
+        /// <summary>Queries of the printers' protocols and the reply of a ready device.</summary>
+        private IEnumerable<(byte[] Query, byte[] Reply)> Replies()
+        {
+            byte[] name = Encoding.ASCII.GetBytes((Name ?? string.Empty) + "\0");
+            // Wide printers (&ER&): 0x0D, -, 0x63, -, error 0, state 0 (not busy), -.
+            yield return (Encoding.ASCII.GetBytes("&ER&"), new byte[] { 0x0D, 0x00, 0x63, 0x00, 0x00, 0x00, 0x00 });
+            // TSPL status (ESC ! ?): 0 = ready.
+            yield return (new byte[] { 0x1B, 0x21, 0x3F }, new byte[] { 0x00 });
+            if (!string.IsNullOrEmpty(Name))
+            {
+                // Name queries (PrintCmdBytes.GetNameCmd / GetNameCmd2, see the README).
+                yield return (new byte[] { 0x1F, 0x4E, 0x01 }, name);
+                yield return (new byte[] { 0x1F, 0x4E, 0x02 }, name);
+            }
+            // ESC state query (ESCCommandBytes.GetState, see the README): bit 4 paper out, bit 5 busy.
+            yield return (new byte[] { 0x10, 0x04, 0x01 }, new byte[] { 0x00 });
+        }
+
+        /// <summary>Appends what the device receives to the file and queues the answer to a query.</summary>
+        public void Receive(byte[] buffer, int offset, int count)
+        {
+            byte[] data = new byte[count];
+            Array.Copy(buffer, offset, data, 0, count);
+            lock (Sync)
+            {
+                if (!string.IsNullOrEmpty(FilePath))
+                {
+                    using (var stream = new FileStream(FilePath, FileMode.Append, FileAccess.Write))
+                    {
+                        stream.Write(data, 0, data.Length);
+                    }
+                }
+                var answer = Replies().FirstOrDefault(r => r.Query.SequenceEqual(data));
+                if (answer.Reply != null)
+                {
+                    _replies.Enqueue(answer.Reply);
+                    Monitor.PulseAll(Sync);
+                }
+            }
+        }
+
+        /// <summary>Waits up to timeout ms for an answer; 0 bytes when none comes.</summary>
+        public int Send(byte[] buffer, int timeout)
+        {
+            lock (Sync)
+            {
+                var deadline = DateTime.UtcNow.AddMilliseconds(timeout);
+                while (_replies.Count == 0)
+                {
+                    var left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !Monitor.Wait(Sync, left))
+                    {
+                        return 0;
+                    }
+                }
+                byte[] reply = _replies.Dequeue();
+                int length = Math.Min(reply.Length, buffer.Length);
+                Array.Copy(reply, buffer, length);
+                return length;
+            }
+        }
+    }
+}
