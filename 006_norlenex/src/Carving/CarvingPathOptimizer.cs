@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
 using Geometrys;
-using Carving.Models;
+using norlenex.Print.Carving.Models;
 
 namespace Carving
 {

@@ -1,5 +1,3 @@
-using Carving;
-
 namespace norlenex.Print
 {
     /// <summary>

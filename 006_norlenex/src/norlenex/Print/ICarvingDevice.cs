@@ -1,4 +1,3 @@
-using Carving;
 using norlenex.Util;
 
 namespace norlenex.Print

@@ -8,6 +8,10 @@ namespace norlenex.Print
         Normal,
         Rotate90,
         Rotate180,
-        Rotate270
+        Rotate270,
+        /// <summary>
+        /// The editor's (010) name for printing unturned.
+        /// </summary>
+        Horizontal = Normal
     }
 }

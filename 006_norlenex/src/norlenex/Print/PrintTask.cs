@@ -7,7 +7,6 @@ using norlenex.Util;
 using norlenex.Print.RFID;
 using norlenex.USB;
 using AI = norlenex.Util.AsyncMethodInvoker;
-using Carving;
 
 
 /// <summary>

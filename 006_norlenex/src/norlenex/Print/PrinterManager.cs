@@ -6,7 +6,6 @@ using norlenex.USB;
 using norlenex.USB.Driver.Basic;
 using norlenex.Util;
 using System.Threading.Channels;
-using Carving;
 using RFID;
 using System;
 using System.Collections.Generic;
