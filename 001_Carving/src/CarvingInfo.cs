@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Carving.Models;
+using norlenex.Print.Carving.Models;
 
-namespace Carving
+namespace norlenex.Print
 {
 	public class CarvingInfo
 	{

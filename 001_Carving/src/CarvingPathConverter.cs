@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Carving.Models;
-using System.Windows.Media;
-using System.Windows;
-using Geometrys;
+using norlenex.Print.Carving.Models;
+using Avalonia;
+using Avalonia.Media;
+using norlenex.util;
+using Print.Geometrys;
 
-namespace Carving
+namespace norlenex.Print.Carving
 {
 	public class CarvingPathConverter
 	{
@@ -108,7 +109,8 @@ namespace Carving
 		{
 			List<List<CarvingPoint>> list = new List<List<CarvingPoint>>();
 
-			Rect rect = new Rect(ellipseGeometry.Center.X - ellipseGeometry.RadiusX, ellipseGeometry.Center.Y - ellipseGeometry.RadiusY, ellipseGeometry.RadiusX * 2, ellipseGeometry.RadiusY * 2);
+			// An ellipse given by its bounds keeps them in Rect and leaves Center and the radii at zero.
+			Rect rect = ellipseGeometry.Rect != default ? ellipseGeometry.Rect : new Rect(ellipseGeometry.Center.X - ellipseGeometry.RadiusX, ellipseGeometry.Center.Y - ellipseGeometry.RadiusY, ellipseGeometry.RadiusX * 2, ellipseGeometry.RadiusY * 2);
 			Ellipse ellipse = new Ellipse(rect);
 			// The step count aims at about 0.5 units per step around the perimeter, taking Height
 			// as the short axis. For 100 by 40 that is (2π·20 + 4·30)/0.5 = 492 points.

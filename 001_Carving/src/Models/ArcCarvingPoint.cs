@@ -1,7 +1,4 @@
-using System.Windows;
-using Geometrys;
-
-namespace Carving.Models
+namespace norlenex.Print.Carving.Models
 {
 	/// <summary>
 	/// End of an arc move; it always reports clockwise unless set otherwise.

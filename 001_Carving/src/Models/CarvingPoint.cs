@@ -1,7 +1,7 @@
-using System.Windows;
+using Avalonia;
 using Geometrys;
 
-namespace Carving.Models
+namespace norlenex.Print.Carving.Models
 {
 	/// <summary>
 	/// A plain end point of a straight move; subclasses mark curved moves ending at X, Y.
@@ -45,7 +45,7 @@ namespace Carving.Models
 		{
 			Point p1 = new Point(this.X, this.Y);
 
-			return (p1 - point).Length;
+			return ((Vector)(p1 - point)).Length;
 		}
 	}
 }

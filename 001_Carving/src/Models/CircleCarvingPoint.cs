@@ -1,8 +1,8 @@
 using System;
-using System.Windows;
+using Avalonia;
 using Geometrys;
 
-namespace Carving.Models
+namespace norlenex.Print.Carving.Models
 {
 	/// <summary>
 	/// Marks the end of a circular move around CenterX, CenterY; its radius is the distance from
@@ -27,7 +27,7 @@ namespace Carving.Models
 			return new CircleCarvingPoint() { CenterX = this.CenterX, CenterY = this.CenterY, X = this.X, Y = this.Y };
 		}
 
-		public override CarvingPoint Rotate(double angle, System.Windows.Point center)
+		public override CarvingPoint Rotate(double angle, Point center)
 		{
 			CircleCarvingPoint p = base.Rotate(angle, center) as CircleCarvingPoint;
 
@@ -48,8 +48,8 @@ namespace Carving.Models
 		public override double GetDistance(Point point)
 		{
 			Point center = new Point(this.CenterX, this.CenterY);
-			double r1 = (point - center).Length;
-			double r2 = (new Point(X, Y) - center).Length;
+			double r1 = ((Vector)(point - center)).Length;
+			double r2 = ((Vector)(new Point(X, Y) - center)).Length;
 
 			return Math.Abs(r1 - r2);
 		}

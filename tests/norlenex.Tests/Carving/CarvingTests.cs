@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using Avalonia;
+using Avalonia.Media;
+using norlenex.Print.Carving;
+using norlenex.Print.Carving.Models;
+using Xunit;
+
+namespace norlenex.Tests.Carving
+{
+    public class CarvingTests
+    {
+        [Fact]
+        public void Converter_ClosesFiguresAndTurnsThemAboutTheElementCentre()
+        {
+            var figure = new PathFigure
+            {
+                StartPoint = new Point(0, 0),
+                IsClosed = true,
+                Segments = new PathSegments
+                {
+                    new LineSegment { Point = new Point(10, 0) },
+                    new PolyLineSegment { Points = new Points { new Point(10, 4), new Point(0, 4) } },
+                },
+            };
+            var geometry = new PathGeometry { Figures = new PathFigures { figure } };
+
+            // A 10 x 4 element at (100, 50) turned half a circle.
+            var path = Assert.Single(new CarvingPathConverter(100, 50, 10, 4, 180).ToCarvingPaths(geometry));
+
+            Assert.Equal(new[] { (110.0, 54.0), (100.0, 54.0), (100.0, 50.0), (110.0, 50.0), (110.0, 54.0) },
+                path.Select(p => (Math.Round(p.X, 6), Math.Round(p.Y, 6))));
+        }
+
+        [Fact]
+        public void Converter_WalksAnEllipseAsAClosedRing()
+        {
+            var geometry = new EllipseGeometry(new Rect(0, 0, 4, 2));
+
+            var path = Assert.Single(new CarvingPathConverter(0, 0, 4, 2, 0).ToCarvingPaths(geometry));
+
+            Assert.True(path.Count > 60);
+            Assert.Equal((path[0].X, path[0].Y), (path[^1].X, path[^1].Y));
+            Assert.All(path, p => Assert.Equal(1, Math.Pow((p.X - 2) / 2, 2) + Math.Pow(p.Y - 1, 2), 6));
+        }
+
+        [Fact]
+        public void CirclePoint_MeasuresTheGapToItsCircle()
+        {
+            var point = new CircleCarvingPoint { CenterX = 0, CenterY = 0, X = 3, Y = 0 };
+
+            Assert.Equal(2, point.GetDistance(new Point(0, 5)), 6);
+            Assert.Equal(5, new CarvingPoint { X = 3, Y = 0 }.GetDistance(new Point(0, 4)), 6);
+        }
+    }
+}
