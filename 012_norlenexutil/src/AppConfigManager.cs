@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Controls;
 using Newtonsoft.Json;
+using norlenex.Print.Series;
 
 namespace norlenex.Util
 {
