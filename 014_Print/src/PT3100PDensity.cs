@@ -1,10 +1,7 @@
-using System.Windows;
-using USB;
-using Utils;
-using Print.Recognizers;
-using System.Windows.Media;
-using Res = System.Drawing.Image;
-namespace Print
+using norlenex.USB;
+using norlenex.Util;
+using norlenex.Print.Recognizers;
+namespace norlenex.Print
 {
     /// <summary>
     /// Offsets around Normal: Strong is +1, Light is -1.

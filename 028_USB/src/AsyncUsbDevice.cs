@@ -5,7 +5,7 @@ using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using Utils;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// 异步方式操作设备

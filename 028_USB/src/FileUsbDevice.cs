@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// 文件读写方式操作USB设备

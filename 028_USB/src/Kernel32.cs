@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// Kernel32的相关的方法

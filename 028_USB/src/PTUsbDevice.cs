@@ -1,6 +1,6 @@
 using System;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// 

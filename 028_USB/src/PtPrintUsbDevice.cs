@@ -1,7 +1,7 @@
 using System;
 using Utils;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// PT3080打印机旧指令，CAN般规定

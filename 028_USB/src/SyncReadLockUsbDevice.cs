@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Utils;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// USBHID同步读锁设备类

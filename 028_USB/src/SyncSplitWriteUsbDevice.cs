@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-namespace USB
+namespace norlenex.USB
 {
     ///根据需求，写操作异步，不阻塞线程，读操作同步，阻塞线程
     ///同步写数据，只能写一次，不然之前写入的会被覆盖

@@ -1,15 +1,15 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
-using USB;
+
 using Microsoft.Win32.SafeHandles;
 
-namespace USB
+namespace norlenex.USB
 {
     /// <summary>
     /// 支持超时和重连
     /// </summary>
-    public class TimeoutUSBDevice : USB.IUsbDevice, IDisposable
+    public class TimeoutUSBDevice : IUsbDevice, IDisposable
     {
         /// <summary>
         /// Dispose自动调用

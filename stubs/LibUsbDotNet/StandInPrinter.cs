@@ -71,8 +71,8 @@ namespace LibUsbDotNet
             if (!string.IsNullOrEmpty(Name))
             {
                 // Name queries (PrintCmdBytes.GetNameCmd / GetNameCmd2, see the README).
-                yield return (new byte[] { 0x1F, 0x4E, 0x01 }, name);
-                yield return (new byte[] { 0x1F, 0x4E, 0x02 }, name);
+                yield return (new byte[] { 0x1D, 0x49, 0x43 }, name);
+                yield return (new byte[] { 0x1B, 0x40, 0x1D, 0x49, 0x43 }, name);
             }
             // ESC state query (ESCCommandBytes.GetState, see the README): bit 4 paper out, bit 5 busy.
             yield return (new byte[] { 0x10, 0x04, 0x01 }, new byte[] { 0x00 });

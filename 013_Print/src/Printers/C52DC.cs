@@ -1,12 +1,12 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class C52DC : ESCPrinter
     {
-        public C52DC(string vpath)
-            : base(vpath) { }
+        public C52DC(string vid, string pid)
+            : base(vid, pid) { }
 
         protected override void InitializeDefaultProperty()
         {

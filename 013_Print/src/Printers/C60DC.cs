@@ -1,14 +1,14 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// C-60DC
     /// </summary>
     public class C60DC : ESCPrinter
     {
-        public C60DC(string vpath) : base(vpath)
+        public C60DC(string vid, string pid) : base(vid, pid)
         {
 
         }

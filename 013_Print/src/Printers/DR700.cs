@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Plain P800 behaviour under the DR700 name, with the P800 icon.
     /// </summary>
     public class DR700 : P800
     {
-        public DR700(string vpath) : base(vpath)
+        public DR700(string vid, string pid) : base(vid, pid)
         {
         }
 

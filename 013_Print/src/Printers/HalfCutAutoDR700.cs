@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// HalfCutAutoP800 under the DR700 name; shares the P800 icon and tube series.
     /// </summary>
     public class HalfCutAutoDR700 : HalfCutAutoP800
     {
-        public HalfCutAutoDR700(string vpath) : base(vpath)
+        public HalfCutAutoDR700(string vid, string pid) : base(vid, pid)
         {
         }
 

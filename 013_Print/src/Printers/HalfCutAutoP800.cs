@@ -1,12 +1,12 @@
 using Norlenex.WebApi.Model;
-using Print.Printers.Categorys;
-using Print.TubeMarking;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.TubeMarking;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class HalfCutAutoP800 : HalfCutAutoTubeMarkingPrinter
     {
-        public HalfCutAutoP800(string vpath) : base(vpath)
+        public HalfCutAutoP800(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// HalfCutAutoP800 under the PT1010 name; everything else, icon included, comes from P800.
     /// </summary>
     public class HalfCutAutoPT1010 : HalfCutAutoP800
     {
-        public HalfCutAutoPT1010(string vpath) : base(vpath)
+        public HalfCutAutoPT1010(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Behaves as HalfCutAutoP800, P800 tube series included; only name and icon change.
     /// </summary>
     public class HalfCutAutoSF1010 : HalfCutAutoP800
     {
-        public HalfCutAutoSF1010(string vpath) : base(vpath)
+        public HalfCutAutoSF1010(string vid, string pid) : base(vid, pid)
         {
         }
 

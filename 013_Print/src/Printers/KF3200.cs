@@ -1,4 +1,4 @@
-using Print.Carving;
+using norlenex.Print.Carving;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -6,14 +6,14 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using norlenex.Util;
 using Utils;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class KF3200 : T3300
     {
         private Thread fillDataThread;
-        protected USB.USBListener _usbListener;
         private int curCount = 0;
         private bool needFillData = true;
         private bool isContinue = false;
@@ -21,8 +21,8 @@ namespace Print.Printers
         private Queue<byte[]> pageDatas = new Queue<byte[]>();
         private int printedPaged = 0;
 
-        public KF3200(string vPath)
-            :base(vPath)
+        public KF3200(string vid, string pid)
+            :base(vid, pid)
         {
         }
 
@@ -41,7 +41,7 @@ namespace Print.Printers
             MaxLabelHeight = 2000;
             MaxLabelWidth = 2000;
             DefaultMarginRight = -1.0;
-            IconPath = string.Format("{0}{1}", "pack://application:,,,/Print;component/", Common.Apps.AppResHelper.CombinePathWithAttachAppCode("Images/", "TU900N.png", "App", true));
+            IconPath = string.Format("{0}{1}", "pack://application:,,,/Print;component/", AppResHelper.CombinePathWithAttachAppCode("Images/", "TU900N.png", "App", true));
         }
 
         protected override void DoSomething(PrintTask printTask)
@@ -112,7 +112,7 @@ namespace Print.Printers
                     {
                         printTask.PrintItem.Image = printTask.GetBitmap(1);
                         var error = PrintWithCopy(printTask.PrintItem, printCount);
-                        if (error != Print.PrinterError.NoError)
+                        if (error != PrinterError.NoError)
                         {
                             if (IsEndPrintTask(error, printTask))
                             {
@@ -290,7 +290,7 @@ namespace Print.Printers
 
                                     // A missing image ends the job only for non-carving devices,
                                     // and only while the state is Printing.
-                                    if (printTask.PrintItem.Image == null && !(this is Print.Carving.ICarvingDevice))
+                                    if (printTask.PrintItem.Image == null && !(this is ICarvingDevice))
                                     {
                                         if (printTask.State == PrintTaskState.Printing)
                                         {

@@ -1,8 +1,8 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class M780 : P900
     {
-        public M780(string vpath) : base(vpath)
+        public M780(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,8 +1,8 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class M790 : P900
     {
-        public M790(string vpath) : base(vpath)
+        public M790(string vid, string pid) : base(vid, pid)
         {
         }
 

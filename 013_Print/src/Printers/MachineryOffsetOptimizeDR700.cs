@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Inherits the P800 offset fixes and half-cut depth range; only name and icon change.
     /// </summary>
     public class MachineryOffsetOptimizeDR700 : MachineryOffsetOptimizeP800
     {
-        public MachineryOffsetOptimizeDR700(string vpath) : base(vpath)
+        public MachineryOffsetOptimizeDR700(string vid, string pid) : base(vid, pid)
         {
         }
 

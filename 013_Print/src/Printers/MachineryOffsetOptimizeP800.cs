@@ -1,8 +1,8 @@
 using Norlenex.WebApi.Model;
-using Print.Printers.Categorys;
-using Print.TubeMarking;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.TubeMarking;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// 机械偏移已优化（需要重写GetTop,GetLeft方法增加坐标补偿）
@@ -11,7 +11,7 @@ namespace Print.Printers
     /// </summary>
     public class MachineryOffsetOptimizeP800 : TubeMarkingPrinter
     {
-        public MachineryOffsetOptimizeP800(string vpath) : base(vpath)
+        public MachineryOffsetOptimizeP800(string vid, string pid) : base(vid, pid)
         {
         }
 

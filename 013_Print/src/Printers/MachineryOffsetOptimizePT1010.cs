@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Same offset fixes and depth handling as MachineryOffsetOptimizeP800, shown as PT1010.
     /// </summary>
     public class MachineryOffsetOptimizePT1010 : MachineryOffsetOptimizeP800
     {
-        public MachineryOffsetOptimizePT1010(string vpath) : base(vpath)
+        public MachineryOffsetOptimizePT1010(string vid, string pid) : base(vid, pid)
         {
         }
 

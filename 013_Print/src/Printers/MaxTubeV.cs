@@ -1,8 +1,8 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class MaxTubeV : HalfCutAutoP800
     {
-        public MaxTubeV(string vpath) : base(vpath)
+        public MaxTubeV(string vid, string pid) : base(vid, pid)
         {
         }
 

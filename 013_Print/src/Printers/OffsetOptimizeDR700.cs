@@ -1,4 +1,4 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// 机械偏移已优化
@@ -7,7 +7,7 @@ namespace Print.Printers
     /// </summary>
     public class OffsetOptimizeDR700 : OffsetOptimizeP800
     {
-        public OffsetOptimizeDR700(string vpath) : base(vpath)
+        public OffsetOptimizeDR700(string vid, string pid) : base(vid, pid)
         {
         }
 

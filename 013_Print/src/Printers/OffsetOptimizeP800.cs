@@ -1,16 +1,16 @@
-using Print.Printers.Categorys;
+using norlenex.Print.Printers.Categorys;
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
-using Utils;
+using norlenex.Print.TubeMarking;
+using norlenex.Util;
 
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 专门用来偏移的P800
     /// </summary>
     public class OffsetOptimizeP800 : TubeMarkingPrinter {
-        public OffsetOptimizeP800(string vpath)
-            : base(vpath) {
+        public OffsetOptimizeP800(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>

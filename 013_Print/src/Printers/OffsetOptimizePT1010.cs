@@ -1,16 +1,16 @@
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
+using norlenex.Print.TubeMarking;
 using System.IO.Ports;
-using Utils;
-using Print.Printers.Categorys;
+using norlenex.Util;
+using norlenex.Print.Printers.Categorys;
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 专门用来偏移的PT1010
     /// </summary>
     public class OffsetOptimizePT1010 : OffsetOptimizeP800 {
-        public OffsetOptimizePT1010(string vpath)
-            : base(vpath) {
+        public OffsetOptimizePT1010(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>

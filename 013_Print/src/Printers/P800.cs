@@ -1,16 +1,16 @@
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
+using norlenex.Print.TubeMarking;
 using System.IO.Ports;
-using Utils;
-using Print.Printers.Categorys;
+using norlenex.Util;
+using norlenex.Print.Printers.Categorys;
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 扫管机P800
     /// </summary>
     public class P800 : TubeMarkingPrinter {
-        public P800(string vpath)
-            : base(vpath) {
+        public P800(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace Print.Printers {
 
             DefaultName = "P800";
             IconPath = "pack://application:,,,/Print;component/Images/P800.png";
-            TubePrinterSeries = Print.TubeMarking.TubePrinterSeries.P800;
+            TubePrinterSeries = TubePrinterSeries.P800;
         }
 
         /// <summary>

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Print.Printers.Categorys;
+using norlenex.Print.Printers.Categorys;
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
-using Utils;
-using Utils.RFID;
+using norlenex.Print.TubeMarking;
+using norlenex.Util;
+using IImage = norlenex.Util.IImage;
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 扫管机P900
     /// </summary>
@@ -15,8 +15,8 @@ namespace Print.Printers {
         /// 半切转全切需要走的距离
         /// </summary>
         protected readonly byte HalfCutToFullCutLength = 118;
-        public P900(string vpath)
-            : base(vpath) {
+        public P900(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Print.Printers {
 
             DefaultName = "P900";
             IconPath = "pack://application:,,,/Print;component/Images/P900.png";
-            TubePrinterSeries = Print.TubeMarking.TubePrinterSeries.P900;
+            TubePrinterSeries = TubePrinterSeries.P900;
 
             MaxPrintWidth = 300;
             MaxLabelWidth = 300;
@@ -273,14 +273,14 @@ namespace Print.Printers {
             return result;
         }
 
-        public override Utils.IImage GetActualPrintImage(PrintItem printItem) {
+        public override IImage GetActualPrintImage(PrintItem printItem) {
             // Width and height are swapped before rotating, so transform.Width starts as the
             // source image height.
             TransformImage transform = new TransformImage(printItem.Image);
             transform.Width = printItem.Image.Height;
             transform.Height = printItem.Image.Width;
 
-            transform.Direction = ImageDirection.RotateLeftBottom;
+            transform.Direction = ImageDirection.Rotate270;
 
             // 因为是反向送出打印，所以需要把左偏移对应成右偏移进行一些处理
             double slitFix = 0;

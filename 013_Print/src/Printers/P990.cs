@@ -1,16 +1,15 @@
-using Print.Printers.Categorys;
+using norlenex.Print.Printers.Categorys;
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
-using Utils;
-using Utils.RFID;
+using norlenex.Print.TubeMarking;
+using norlenex.Util;
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 扫管机P990
     /// </summary>
     public class P990 : P900 {
-        public P990(string vpath)
-            : base(vpath) {
+        public P990(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>

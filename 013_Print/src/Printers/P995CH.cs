@@ -1,11 +1,11 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Same as P900 apart from the name; it reuses the P990 icon.
     /// </summary>
     public class P995CH : P900
     {
-        public P995CH(string vpath) : base(vpath)
+        public P995CH(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,15 +1,15 @@
-using Print.Printers.Categorys;
+using norlenex.Print.Printers.Categorys;
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
-using Utils;
+using norlenex.Print.TubeMarking;
+using norlenex.Util;
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 扫管机PT1010
     /// </summary>
     public class PT1010 : P800 {
-        public PT1010(string vpath)
-            : base(vpath) {
+        public PT1010(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>

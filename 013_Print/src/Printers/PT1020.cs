@@ -1,15 +1,15 @@
-using Print.Printers.Categorys;
+using norlenex.Print.Printers.Categorys;
 using Norlenex.WebApi.Model;
-using Print.TubeMarking;
-using Utils;
+using norlenex.Print.TubeMarking;
+using norlenex.Util;
 
-namespace Print.Printers {
+namespace norlenex.Print.Printers {
     /// <summary>
     /// 扫管机PT1020
     /// </summary>
     public class PT1020 : P900 {
-        public PT1020(string vpath)
-            : base(vpath) {
+        public PT1020(string vid, string pid)
+            : base(vid, pid) {
         }
 
         /// <summary>

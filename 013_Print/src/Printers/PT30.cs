@@ -1,12 +1,12 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class PT30 : ESCPrinter
     {
-        public PT30(string vPath)
-            : base(vPath)
+        public PT30(string vid, string pid)
+            : base(vid, pid)
         { }
 
         protected override void InitializeDefaultProperty()

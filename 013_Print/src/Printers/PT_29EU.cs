@@ -1,12 +1,13 @@
 using System;
 using System.Collections;
 using System.Threading;
-using Print.Printers.Categorys;
-using Print.Series;
-using USB;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
+using norlenex.USB;
+using norlenex.Util;
 using Utils;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// ESC printer that prints each task on its own background thread and checks a one-byte status
@@ -24,8 +25,8 @@ namespace Print.Printers
         /// </summary>
         protected DateTime? PauseStartTime = null;
 
-        public PT_29EU(string vpath)
-            : base(vpath)
+        public PT_29EU(string vid, string pid)
+            : base(vid, pid)
         { }
 
         #region override
@@ -130,7 +131,7 @@ namespace Print.Printers
 
                                 // A carving device may work from paths alone. For any other
                                 // printer, a missing image ends the task as a fault.
-                                if (printTask.PrintItem.Image == null && !(this is Carving.ICarvingDevice))
+                                if (printTask.PrintItem.Image == null && !(this is ICarvingDevice))
                                 {
                                     if (printTask.State == PrintTaskState.Printing)
                                     {

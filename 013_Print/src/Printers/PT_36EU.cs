@@ -1,12 +1,12 @@
 using System;
 using System.Collections;
 using System.Threading;
-using Print.Printers.Categorys;
-using Print.Series;
-using USB;
-using Utils;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
+using norlenex.USB;
+using norlenex.Util;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Same pause, resume and status rules as PT-29EU, but this model keeps the base print loop and
@@ -24,8 +24,8 @@ namespace Print.Printers
         /// </summary>
         protected DateTime? PauseStartTime = null;
 
-        public PT_36EU(string vpath)
-            : base(vpath)
+        public PT_36EU(string vid, string pid)
+            : base(vid, pid)
         { }
 
         #region override

@@ -1,11 +1,11 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class C56DC : ESCPrinter
     {
-        public C56DC(string vPath) : base(vPath)
+        public C56DC(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,11 +1,11 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class C64DC : ESCPrinter
     {
-        public C64DC(string vpath) : base(vpath)
+        public C64DC(string vid, string pid) : base(vid, pid)
         {
         }
 

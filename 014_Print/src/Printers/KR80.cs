@@ -1,14 +1,14 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// KR-80无光标打印机详细设置
     /// </summary>
     public class KR80 : ESCPrinter
     {
-        public KR80(string vPath) : base(vPath)
+        public KR80(string vid, string pid) : base(vid, pid)
         {
         }
 

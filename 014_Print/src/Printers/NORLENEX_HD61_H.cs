@@ -1,11 +1,11 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class NORLENEX_HD61_H : ESCPrinter
     {
-        public NORLENEX_HD61_H(string vpath) : base(vpath)
+        public NORLENEX_HD61_H(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,6 +1,6 @@
-using Print.Series;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Derives from PT82DC, so those defaults run first and every value set below replaces them,
@@ -8,7 +8,7 @@ namespace Print.Printers
     /// </summary>
     public class PT112DC : PT82DC
     {
-        public PT112DC(string vPath) : base(vPath)
+        public PT112DC(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -2,23 +2,22 @@ using Drawing = System.Drawing;
 using System.Drawing.Imaging;
 using System.Security.Permissions;
 using System.Collections;
-using System.Windows.Media;
-using Common.Apps;
 using System.Threading;
+using norlenex.Util;
 using Utils;
-using USB;
-using Print.Series;
-using Print.Printers.Categorys;
+using norlenex.USB;
+using norlenex.Print.Series;
+using norlenex.Print.Printers.Categorys;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// T型热敏ESC，PT50, PT20
     /// </summary>
     public class PT20 : ESCPrinter
     {
-        public PT20(string vPath)
-            : base(vPath)
+        public PT20(string vid, string pid)
+            : base(vid, pid)
         {
         }
         /// <summary>

@@ -5,22 +5,20 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Security.Permissions;
 using System.Collections.Generic;
-using System.Windows.Media;
-using Common.Apps;
-using Utils;
-using USB;
-using Print.Series;
-using Print.Printers.Categorys;
+using norlenex.Util;
+using norlenex.USB;
+using norlenex.Print.Series;
+using norlenex.Print.Printers.Categorys;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// PT210E型号打印机
     /// </summary>
     public class PT210E : SmallBufferESCPrinter, IGetPaperSizeEnabledPrinter
     {
-        public PT210E(string vPath)
-            : base(vPath)
+        public PT210E(string vid, string pid)
+            : base(vid, pid)
         {
 
         }
@@ -101,7 +99,7 @@ namespace Print.Printers
             if (printItem.Direction == PrintDirection.Rotate90)
             {
                 bitmap = new TransformImage(printItem.Image);
-                bitmap.Direction = ImageDirection.D270;
+                bitmap.Direction = ImageDirection.Rotate270;
                 bitmap.OffsetY = (int)(printItem.OffsetX * PixelCountPerMM);
                 bitmap.OffsetX = (int)(-printItem.OffsetY * PixelCountPerMM);
                 bitmap.Width = printItem.Image.Height + bitmap.OffsetX;
@@ -110,7 +108,7 @@ namespace Print.Printers
             else
             {
                 bitmap = new TransformImage(printItem.Image);
-                bitmap.Direction = ImageDirection.D180;
+                bitmap.Direction = ImageDirection.Rotate180;
                 bitmap.OffsetX = (int)(printItem.OffsetX * PixelCountPerMM);
                 bitmap.OffsetY = (int)(printItem.OffsetY * PixelCountPerMM);
                 bitmap.Width = printItem.Image.Height + bitmap.OffsetX;

@@ -1,21 +1,19 @@
 using Drawing = System.Drawing;
 using System.Drawing.Imaging;
 using System.Security.Permissions;
-using System.Windows.Media;
-using Common.Apps;
-using Utils;
-using Print.Series;
-using USB;
-using Print.Printers.Categorys;
+using norlenex.Util;
+using norlenex.Print.Series;
+using norlenex.USB;
+using norlenex.Print.Printers.Categorys;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// PT20 with its own name and icon; status polling and defaults come from PT20.
     /// </summary>
     public class PT26 : PT20
     {
-        public PT26(string vPath) : base(vPath) { }
+        public PT26(string vid, string pid) : base(vid, pid) { }
 
         protected override void InitializeDefaultProperty()
         {

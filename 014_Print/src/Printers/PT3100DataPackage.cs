@@ -1,8 +1,8 @@
-using Print.Printers;
+using norlenex.Print.Printers;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Frame is 0x53, the escaped bytes of sequence, type, status, parameters and checksum, then

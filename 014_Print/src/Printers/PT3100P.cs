@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
+using Avalonia.Media;
 using System.Linq;
 using System.Text;
-using USB;
+using norlenex.USB;
+using norlenex.Util;
 using Utils;
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Tape model with its own packet protocol over USB: every exchange writes PT3100DataPackage
@@ -22,7 +23,7 @@ namespace Print.Printers
         /// </summary>
         public int PrintColorFlag = 150;
 
-        public PT3100P(string vPath) : base(vPath)
+        public PT3100P(string vid, string pid) : base(vid, pid)
         {
         }
         protected override IUsbDevice CreateUsbDevice()
@@ -108,14 +109,14 @@ namespace Print.Printers
             else return PrinterError.NoError;
         }
 
-        protected override Utils.IImage GetActualPrintBitmap(PrintItem printItem)
+        protected override norlenex.Util.IImage GetActualPrintBitmap(PrintItem printItem)
         {
-            Utils.IImage image = printItem.Image;
+            norlenex.Util.IImage image = printItem.Image;
             // 6 mm tape is shifted down half a millimetre, and the height grows by the same amount
             // so no rows are lost.
             if (printItem.Height == 6) //6mm纸张偏0.5mm处理  
             {
-                Utils.TransformImage transImage = new Utils.TransformImage(printItem.Image);
+                norlenex.Util.TransformImage transImage = new norlenex.Util.TransformImage(printItem.Image);
                 transImage.OffsetY = (int)(0.5 * PixelCountPerMM);
                 transImage.Height = printItem.Image.Height + transImage.OffsetY;
                 image = transImage;
@@ -124,7 +125,7 @@ namespace Print.Printers
             // offset in each direction.
             if (printItem.OffsetY != 0 || printItem.OffsetX != 0)
             {
-                Utils.TransformImage transImage = new Utils.TransformImage(image);
+                norlenex.Util.TransformImage transImage = new norlenex.Util.TransformImage(image);
                 transImage.OffsetY = (int)(printItem.OffsetY * PixelCountPerMM);
                 transImage.Height = image.Height + transImage.OffsetY;
                 transImage.OffsetX = (int)(printItem.OffsetX * PixelCountPerMM);
@@ -138,7 +139,7 @@ namespace Print.Printers
         /// Scans the image in bands of 8 rows and sends each run of inked columns as one
         /// WriteBuffer packet; all-white bands send nothing.
         /// </summary>
-        private List<PT3100DataPackage> GetImageData(Utils.IImage image)
+        private List<PT3100DataPackage> GetImageData(norlenex.Util.IImage image)
         {
             List<PT3100DataPackage> packages = new List<PT3100DataPackage>();
             int[] weights = new int[] { 128, 64, 32, 16, 8, 4, 2, 1 };

@@ -1,4 +1,4 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Values 1 and 2 match RFIDError.InvalidParameters and TimeOut.

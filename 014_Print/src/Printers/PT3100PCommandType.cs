@@ -1,4 +1,4 @@
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Command byte values for PT3100P-series printers.

@@ -1,14 +1,14 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// PT-50DC热敏打印机详细设置
     /// </summary>
     public class PT50DC : ESCPrinter
     {
-        public PT50DC(string vPath) : base(vPath)
+        public PT50DC(string vid, string pid) : base(vid, pid)
         {
         }
 

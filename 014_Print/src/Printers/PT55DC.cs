@@ -1,11 +1,11 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class PT55DC : ESCPrinter
     {
-        public PT55DC(string vPath) : base(vPath)
+        public PT55DC(string vid, string pid) : base(vid, pid)
         {
         }
 

@@ -1,9 +1,9 @@
 using RFID;
 using System.Collections.Generic;
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// ESC model with card reading: unlike the PT66Series siblings it belongs to PT68Series and
@@ -11,7 +11,7 @@ namespace Print.Printers
     /// </summary>
     public class PT60DC : ESCPrinter
     {
-        public PT60DC(string vPath) : base(vPath)
+        public PT60DC(string vid, string pid) : base(vid, pid)
         {
         }
 
@@ -27,7 +27,7 @@ namespace Print.Printers
             MaxPrintWidth = 48;
             IsRFIDEnabled = true;
             RFIDTypes = new List<RFIDType>();
-            RFIDTypes.Add(RFID.RFIDType.MifareNormal);
+            RFIDTypes.Add(RFIDType.MifareNormal);
             SeriesType = PrinterSeriesType.PT68Series;
         }
     }

@@ -1,11 +1,11 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class PT63DC : ESCPrinter
     {
-        public PT63DC(string vpath) : base(vpath)
+        public PT63DC(string vid, string pid) : base(vid, pid)
         {
         }
 

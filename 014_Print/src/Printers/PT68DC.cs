@@ -1,13 +1,13 @@
 using RFID;
 using System.Collections.Generic;
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class PT68DC : RFIDPrinter
     {
-        public PT68DC(string vPath) : base(vPath)
+        public PT68DC(string vid, string pid) : base(vid, pid)
         {
         }
 
@@ -25,7 +25,7 @@ namespace Print.Printers
 
             IsRFIDEnabled = true;
             RFIDTypes = new List<RFIDType>();
-            RFIDTypes.Add(RFID.RFIDType.AnticollisionRFID);
+            RFIDTypes.Add(RFIDType.AnticollisionRFID);
             SeriesType = PrinterSeriesType.PT68Series;
         }
     }

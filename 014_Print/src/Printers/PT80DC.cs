@@ -1,7 +1,7 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// Built on ESCPrinter2 rather than ESCPrinter, with a 72 mm maximum width against 80 mm for
@@ -9,7 +9,7 @@ namespace Print.Printers
     /// </summary>
     public class PT80DC : ESCPrinter2
     {
-        public PT80DC(string vPath) : base(vPath)
+        public PT80DC(string vid, string pid) : base(vid, pid)
         {
         }
 

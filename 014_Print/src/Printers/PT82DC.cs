@@ -1,7 +1,7 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     /// <summary>
     /// A default added here also reaches PT112DC, which derives from this class, unless PT112DC
@@ -9,7 +9,7 @@ namespace Print.Printers
     /// </summary>
     public class PT82DC : ESCPrinter
     {
-        public PT82DC(string vPath) : base(vPath)
+        public PT82DC(string vid, string pid) : base(vid, pid)
         {
         }
 

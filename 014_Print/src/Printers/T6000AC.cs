@@ -1,15 +1,15 @@
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using USB;
+using norlenex.USB;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class T6000AC : GarviMexPrinter
     {
-        public T6000AC(string vPath) : base(vPath)
+        public T6000AC(string vid, string pid) : base(vid, pid)
         {
         }
 

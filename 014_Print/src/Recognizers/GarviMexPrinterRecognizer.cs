@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Print.Printers;
-using Print.Printers.Categorys;
-using Print.Printers.MS;
-using USB;
+using norlenex.Print.Printers;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Printers.MS;
+using norlenex.USB;
 
-namespace Print.Recognizers
+namespace norlenex.Print.Recognizers
 {
     /// <summary>
     /// One USB VID/PID pair is shared by several models, which are told apart by an MsType code.
@@ -58,7 +58,7 @@ namespace Print.Recognizers
         public override USBPrinter GetPrinter(UsbPrinterID printerID)
         {
             string vPath = printerID.VPath;
-            IUsbDevice device = USBPrinter.GetUsbDevice(vPath);
+            IUsbDevice device = USBPrinter.GetUsbDevice(printerID.VID, printerID.PID);
             int? msType = GarviMexPrinter.GetPrinterType(device, 10);
             USBPrinter printer = null;
             if (msType != null)
@@ -66,7 +66,7 @@ namespace Print.Recognizers
                 if (_printerTypes.ContainsKey(msType.Value))
                 {
                     Type printerType = _printerTypes[msType.Value];
-                    printer = (USBPrinter)Activator.CreateInstance(printerType, printerID.VPath);
+                    printer = (USBPrinter)Activator.CreateInstance(printerType, printerID.VID, printerID.PID);
                     if (_printerNames.ContainsKey(msType.Value))
                     {
                         // The name is applied even when it is null or empty.
@@ -76,7 +76,7 @@ namespace Print.Recognizers
             }
             else
             {
-                printer = new T6000AC(vPath);
+                printer = new T6000AC(printerID.VID, printerID.PID);
             }
             return printer;
         }
@@ -104,6 +104,10 @@ namespace Print.Recognizers
             }
             // Registers even when MsType is 0.
             Register(printerID.MsType, printerType, printerID.Name);
+        }
+
+        public override void CancelGetPrintName()
+        {
         }
     }
 }

@@ -16,4 +16,9 @@ public static class PrintCmdBytes
     /// The same query after ESC @ (initialize).
     /// </summary>
     public static byte[] GetNameCmd2 => new byte[] { 0x1B, 0x40, 0x1D, 0x49, 0x43 };
+
+    /// <summary>
+    /// ESCPrinter2's job setting, byte 7 the copy count (not in the code: a GS ( K placeholder).
+    /// </summary>
+    public static byte[] ESCBackCmd => new byte[] { 0x1D, 0x28, 0x4B, 0x03, 0x00, 0x3F, 0x30, 0x00 };
 }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using norlenex.Print.Series;
 using norlenex.Print.TubeMarking;
+using RFID;
 
 namespace norlenex.Print;
 
@@ -210,6 +211,10 @@ public abstract class Printer : IPrinter
         get;
         protected set;
     }
+    /// <summary>
+    /// 支持的RFID类型 (set by the RFID models, as PrinterDriver's)
+    /// </summary>
+    public List<RFIDType> RFIDTypes { get; protected set; }
     /// <summary>
     /// 该机器是否支持多色打印
     /// </summary>

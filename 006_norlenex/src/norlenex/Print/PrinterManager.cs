@@ -40,6 +40,9 @@ namespace norlenex.Print
             AddRecoognizer(new EscPrinterRecognizer());
             AddRecoognizer(new DefaultUsbPrinterRecognizer());
             AddRecoognizer(new TubePrinterRecognizer());
+            // The base types T320PLUS/T320PRO/PTM_300HC (VID 0519, PID 2013, by MsType) are
+            // recognized by this one alone.
+            AddRecoognizer(new GarviMexPrinterRecognizer());
             
             //USB设备初始化
             var surportedDevices = GetSurportedDevices();
@@ -532,6 +535,7 @@ namespace norlenex.Print
 
         public int Speed { get; set; }
         public int Density { get; set; }
+        public PT3100PDensity PT3100PDensity { get; set; }
 
         public double Width { get; set; }
 

@@ -1,18 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Drawing;
-using Utils;
+using Avalonia.Media;
+using norlenex.Util;
+using IImage = norlenex.Util.IImage;
 
-namespace Print.Printers.Categorys
+namespace norlenex.Print
 {
   /// <summary>
   /// 条码打印机
   /// </summary>
   public class ESCPrinter2 : USBPrinter
   {
-    public ESCPrinter2(string vPath)
-      : base(vPath)
+    public ESCPrinter2(string vid, string pid)
+      : base(vid, pid)
     {
 
     }

@@ -1,21 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Print.TubeMarking;
+using norlenex.Print.TubeMarking;
 using System.Diagnostics;
-using System.Drawing;
+using Avalonia.Media;
 using Norlenex.WebApi.Model;
+using norlenex.Util;
 using Utils;
+using IImage = norlenex.Util.IImage;
 
-namespace Print.Printers.Categorys
+namespace norlenex.Print.Printers.Categorys
 {
   /// <summary>
   /// 管路自动打印机_半切
   /// </summary>
   public class HalfCutAutoTubeMarkingPrinter : TubeMarkingPrinter
   {
-    public HalfCutAutoTubeMarkingPrinter(string vpath)
-      : base(vpath)
+    public HalfCutAutoTubeMarkingPrinter(string vid, string pid)
+      : base(vid, pid)
     {
     }
 
@@ -381,7 +383,7 @@ namespace Print.Printers.Categorys
       TransformImage image = new TransformImage(printItem.Image);
       image.Width = printItem.Image.Height;
       image.Height = printItem.Image.Width;
-      image.Direction = ImageDirection.R90;
+      image.Direction = ImageDirection.Rotate90;
       double offsetLeftMM = 0;
       double backMarginMM = 0;
       double reservedPxWidth = 0;

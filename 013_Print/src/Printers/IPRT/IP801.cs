@@ -3,18 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Ast;
-using Utils;
+using norlenex.Util;
 
-namespace Print.Printers.IPRT
+namespace norlenex.Print.Printers.IPRT
 {
   /// <summary>
   /// 图章打印机
   /// </summary>
   public class IP801 : TSPLPrinter
   {
-    public IP801(string vPath)
-      : base(vPath)
+    public IP801(string vid, string pid)
+      : base(vid, pid)
     {
 
     }

@@ -1,18 +1,20 @@
 using Carving;
-using Carving.Models;
+using norlenex.Print.Carving.Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Utils;
-using System.Drawing;
-using Print.MutilColorPrint;
+using norlenex.Util;
+using Print;
+using IImage = norlenex.Util.IImage;
+using Avalonia.Media;
+using norlenex.Print.MutilColorPrint;
 using System.Threading;
-using System.Windows;
-using Print.Carving;
+using Utils;
+using norlenex.Print.Carving;
 
-namespace Print.Printers.Categorys
+namespace norlenex.Print.Printers.Categorys
 {
     /// <summary>
     /// 美颂雕刻打印机  
@@ -54,8 +56,8 @@ namespace Print.Printers.Categorys
         /// 构造函数
         /// </summary>
         /// <param name="vPath"></param>
-        public GarviMexCarvingPrinter(string vPath)
-            : base(vPath)
+        public GarviMexCarvingPrinter(string vid, string pid)
+            : base(vid, pid)
         {
             // Carving and multi-colour support are on by default for this model.
             DefaultCarvingSpeed = 7000;
@@ -117,7 +119,7 @@ namespace Print.Printers.Categorys
             tImage.Height = bottomPx;
             tImage.OffsetX = leftPx;
             tImage.OffsetY = topPx;
-            newPrintItem.Image = CutNoPrintArea(tImage, printItem.PagerGapType);
+            newPrintItem.Image = CutNoPrintArea(tImage, printItem.PagerGapType, printItem.Width);
             return newPrintItem;
         }
 
@@ -594,7 +596,7 @@ namespace Print.Printers.Categorys
         {
             carvingInfo = GetActualCarvingInfo(carvingInfo);
             CarvingPathOptimizer opter = new CarvingPathOptimizer();
-            var newPathList = opter.Optimize(carvingInfo.PathList, new System.Windows.Point(0, 0));
+            var newPathList = opter.Optimize(carvingInfo.PathList, new Avalonia.Point(0, 0));
             StringBuilder carvingCmdStr = new StringBuilder();
             // The two TB26 values are the mark height, then the mark width, each minus the
             // thickness and scaled by 40. For example, 50 mm gives (50 - 0.5) * 40 = 1980.

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using Utils;
+using Avalonia.Media;
+using norlenex.Util;
+using Print;
+using IImage = norlenex.Util.IImage;
 
-namespace Print.Printers.Categorys
+namespace norlenex.Print.Printers.Categorys
 {
     /// <summary>
     /// Driver that sends a label as one settings packet, then the raster rows with blank runs
@@ -12,8 +14,8 @@ namespace Print.Printers.Categorys
     /// </summary>
     public class GarviMexPrinter : USBPrinter
     {
-        public GarviMexPrinter(string vPath)
-            : base(vPath)
+        public GarviMexPrinter(string vid, string pid)
+            : base(vid, pid)
         { }
 
         protected override void InitializeDefaultProperty()
@@ -28,7 +30,7 @@ namespace Print.Printers.Categorys
 
             MaxLabelHeight = 2000;
             MaxLabelWidth = 2000;
-            IconPath = string.Format("{0}{1}", "pack://application:,,,/Print;component/", Common.Apps.AppResHelper.CombinePathWithAttachAppCode("Images/", "T3200.png", "App", true));
+            IconPath = string.Format("{0}{1}", "pack://application:,,,/Print;component/", AppResHelper.CombinePathWithAttachAppCode("Images/", "T3200.png", "App", true));
 
             // 8 dots per millimetre, so a 40 mm label is 320 dots.
             PixelCountPerMM = 8.00;
@@ -332,17 +334,17 @@ namespace Print.Printers.Categorys
                     switch (buffer[1])
                     {
                         case 0x0B:
-                            return Color.Black;
+                            return Colors.Black;
                         case 0x0C:
-                            return Color.Red;
+                            return Colors.Red;
                         case 0x0D:
-                            return Color.Blue;
+                            return Colors.Blue;
                         case 0x0E:
-                            return Color.Green;
+                            return Colors.Green;
                         case 0x0F:
-                            return Color.White;
+                            return Colors.White;
                         case 0x10:
-                            return Color.Yellow;
+                            return Colors.Yellow;
                         default: break;
                     }
                 }

@@ -1,13 +1,13 @@
-using Print;
-using Print.Printers.Categorys;
-using Print.Series;
+using norlenex.Print;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
 
-namespace Print.Printers.MS
+namespace norlenex.Print.Printers.MS
 {
 	public class PTM_300HC : GarviMexCarvingPrinter
 	{
-		public PTM_300HC(string vPath)
-			: base(vPath)
+		public PTM_300HC(string vid, string pid)
+			: base(vid, pid)
 		{
 		}
 

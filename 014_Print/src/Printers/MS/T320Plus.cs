@@ -1,13 +1,13 @@
-using Print;
-using Print.Printers.Categorys;
-using Print.Series;
-using Utils;
+using norlenex.Print;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
+using norlenex.Util;
 
-namespace Print.Printers.MS
+namespace norlenex.Print.Printers.MS
 {
 	public class T320Plus : GarviMexPrinter
 	{
-		public T320Plus(string vPath) : base(vPath)
+		public T320Plus(string vid, string pid) : base(vid, pid)
 		{
 		}
 

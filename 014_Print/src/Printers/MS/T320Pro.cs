@@ -1,14 +1,14 @@
 using System.Collections.Generic;
-using Print;
-using Print.Printers.Categorys;
-using Print.Series;
-using Utils;
+using norlenex.Print;
+using norlenex.Print.Printers.Categorys;
+using norlenex.Print.Series;
+using norlenex.Util;
 
-namespace Print.Printers.MS
+namespace norlenex.Print.Printers.MS
 {
 	public class T320Pro : GarviMexPrinter
 	{
-		public T320Pro(string vPath) : base(vPath)
+		public T320Pro(string vid, string pid) : base(vid, pid)
 		{
 		}
 

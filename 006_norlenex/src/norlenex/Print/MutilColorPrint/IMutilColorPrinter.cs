@@ -1,13 +1,13 @@
 using norlenex.Util;
-using System.Drawing;
+using Avalonia.Media;
 
 namespace norlenex.Print.MutilColorPrint
 {
     public interface IMutilColorPrinter
     {
         /// <summary>
-        /// Returns System.Drawing.Color, unlike the Avalonia Color in ColorInfo; convert before
-        /// comparing.
+        /// The loaded ribbon's colour, an Avalonia Color as ColorInfo's and the print task's
+        /// colours (GarviMexCarvingPrinter compares them); null when the printer does not say.
         /// </summary>
         Color? GetPrinterRibbonColor();
     }

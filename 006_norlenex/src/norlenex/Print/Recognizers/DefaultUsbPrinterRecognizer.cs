@@ -1,4 +1,5 @@
 using norlenex.Print.Printers;
+using norlenex.Print.Printers.IPRT;
 using System;
 
 
@@ -23,6 +24,13 @@ namespace norlenex.Print.Recognizers
             // Same VID and PID as T3300. The dictionary keeps the last assignment, so this ID
             // creates TU900N.
             Regiester("0483", "5732", typeof(TU900N));
+            // The models joined from 013/014, registered as 013's recognizer did.
+            Regiester("0483", "5A19", typeof(PT80DC));
+            Regiester("09C5", "0588", typeof(IP801));
+            Regiester("0483", "5054", typeof(PT3100P));
+            Regiester("28E9", "028D", typeof(PT210E));
+            Regiester("0483", "5730", typeof(PT_36EU));
+            Regiester("0483", "5737", typeof(KF3200));
         }
 
         public void Regiester(string vid, string pid, Type printerType)

@@ -44,6 +44,43 @@ namespace norlenex.Print.Recognizers
             }
 
             Register("PT-66DC", typeof(PT66DC));
+
+            // The models joined from 013/014, registered as 013's recognizer did (PT20 and PT26
+            // as 014's: 013's PT20Pro/PT26Pro stay out).
+            Register("PT20", typeof(PT20));
+            Register("Q20", typeof(PT20));
+            Register("Q21", typeof(PT20));
+            Register("PT26", typeof(PT26));
+            Register("C64DC", typeof(C64DC));
+            Register("C-64dc", typeof(C64DC));
+            Register("PT-65DC", typeof(PT65DC));
+            Register("C-60DC", typeof(C60DC));
+            Register("TE37", typeof(PT66DC));
+            Register("norlenex-hd61-h", typeof(NORLENEX_HD61_H));
+            Register("pt-60dc", typeof(PT60DC));
+            Register("pt-63dc", typeof(PT63DC));
+            Register("pt-67dc", typeof(PT67DC));
+            Register("pt-68dc", typeof(PT68DC));
+            Register("pt-69dc", typeof(PT69DC));
+            Register("c51dc", typeof(C51DC));
+            Register("c52dc", typeof(C52DC));
+            Register("c56dc", typeof(C56DC));
+            Register("PT-55DC", typeof(PT55DC));
+            Register("PT-51DC", typeof(PT51DC));
+            Register("PT-50DC", typeof(PT50DC));
+            Register("PT-82DC", typeof(PT82DC));
+            Register("PT-81DC", typeof(PT82DC));
+            Register("kr80", typeof(KR80));
+            Register("pt-112dc", typeof(PT112DC));
+            Register("T-100EU", typeof(PT112DC));
+            Register("pt-128dc", typeof(PT112DC));
+            Register("pt-29eu", typeof(PT_29EU));
+            Register("pt29eu", typeof(PT_29EU));
+            Register("pt-36eu", typeof(PT_36EU));
+            Register("xc300", typeof(PT_29EU));
+            Register("P25", typeof(PT_29EU));
+            Register("T30", typeof(PT_29EU));
+            Register("pt30", typeof(PT30));
         }
 
         /// <summary>

@@ -29,6 +29,37 @@ namespace norlenex.Print.Recognizers
             AddSupportedPrinter("0483", "5734");
             AddSupportedPrinter("0483", "5731");
             AddSupportedPrinter("0483", "5736");
+
+            // The tube printers joined from 013, registered as 013's recognizer did.
+            Register("0483", "5720", "P800", typeof(P800));
+            Register("0483", "5720", "PT1010", typeof(PT1010));
+            Register("0483", "5720", "SPT2022", typeof(PT1010));
+            Register("0483", "5720", "PC2600", typeof(PT1010));
+            Register("0483", "5720", "DR700", typeof(DR700));
+            Register("0483", "5720", "P900", typeof(P900));
+            Register("0483", "5720", "PT1020", typeof(PT1020));
+            Register("0483", "5720", "P995CH", typeof(P995CH));
+            Register("0483", "5720", "M780", typeof(M780));
+            Register("0483", "5720", "M790", typeof(M790));
+            Register("0483", "5720", "P990", typeof(P990));
+            Register("0483", "5734", "P800", typeof(OffsetOptimizeP800));
+            Register("0483", "5734", "PT1010", typeof(OffsetOptimizePT1010));
+            Register("0483", "5734", "SPT2022", typeof(OffsetOptimizePT1010));
+            Register("0483", "5734", "PC2600", typeof(OffsetOptimizePT1010));
+            Register("0483", "5734", "DR700", typeof(OffsetOptimizeDR700));
+            Register("0483", "5731", "P800", typeof(MachineryOffsetOptimizeP800));
+            Register("0483", "5731", "PT1010", typeof(MachineryOffsetOptimizePT1010));
+            Register("0483", "5731", "SPT2022", typeof(MachineryOffsetOptimizePT1010));
+            Register("0483", "5731", "PC2600", typeof(MachineryOffsetOptimizePT1010));
+            Register("0483", "5731", "DR700", typeof(MachineryOffsetOptimizeDR700));
+            Register("0483", "5736", "P800", typeof(HalfCutAutoP800));
+            Register("0483", "5736", "PT1010", typeof(HalfCutAutoPT1010));
+            Register("0483", "5736", "SPT2022", typeof(HalfCutAutoPT1010));
+            Register("0483", "5736", "PC2600", typeof(HalfCutAutoPT1010));
+            Register("0483", "5736", "DR700", typeof(HalfCutAutoDR700));
+            Register("0483", "5736", "MAXTUBE V", typeof(MaxTubeV));
+            Register("0483", "5736", "RN-2000", typeof(HalfCutAutoPT1010));
+            Register("0483", "5736", "SF1010", typeof(HalfCutAutoP800));
         }
 
         /// <summary>
@@ -196,18 +227,17 @@ namespace norlenex.Print.Recognizers
         /// <param name="name"></param>
         /// <param name="vpath"></param>
         /// <returns></returns>
-        protected USBPrinter GetPrinterByNameWithPath(string name,string vpath)
+        protected USBPrinter GetPrinterByNameWithPath(string name, UsbPrinterID deviceID)
         {
             USBPrinter printer = null;
-            // VID and PID come from VPath here, not from the caller's printerID.
-            var printerId = GetUsbPrinterID(vpath);
+            // VID and PID come from the device's ID (USBManager gives no VPath on Linux).
+            var printerId = new UsbPrinterID() { VID = deviceID.VID, PID = deviceID.PID, VPath = deviceID.VPath };
             printerId.Name = name;
-            printerId.VPath = vpath;
             var printerType = this.GetPrinterType(printerId);
             if (printerType != null)
             {
-                // Every registered type needs a (vpath) constructor.
-                printer = (USBPrinter)Activator.CreateInstance(printerType, vpath);
+                // Every registered type needs a (vid, pid) constructor.
+                printer = (USBPrinter)Activator.CreateInstance(printerType, printerId.VID, printerId.PID);
             }
             if (printer != null && !string.IsNullOrEmpty(name))
             {
@@ -238,7 +268,7 @@ namespace norlenex.Print.Recognizers
                     {
                         return null;
                     }
-                    printer = GetPrinterByNameWithPath(name, printerID.VPath);
+                    printer = GetPrinterByNameWithPath(name, printerID);
                 }
                 count++;
             }

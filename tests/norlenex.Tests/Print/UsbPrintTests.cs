@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Media;
+using norlenex.Print;
+using norlenex.Util;
+using Xunit;
+using IImage = norlenex.Util.IImage;
+
+namespace norlenex.Tests.Print
+{
+    public class UsbPrintTests
+    {
+        /// <summary>
+        /// The stand-in USB printer 195F:0001 is found by PrinterManager, recognised as a PT2600
+        /// (wide printer), asked for its state (&ER&) and sent one page: the wide printers' command
+        /// stream with the page's rows, which decode back to the label's black square.
+        /// </summary>
+        [AvaloniaFact]
+        public void PrintsOnePageToTheStandInWidePrinter()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", "195F");
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", "0001");
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_FILE", file);
+            try
+            {
+                var inserted = new ManualResetEventSlim();
+                IPrinter printer = null;
+                var manager = new PrinterManager();
+                manager.PrinterInserted += (s, p) => { printer = p; inserted.Set(); };
+                Assert.True(inserted.Wait(20000), "no printer inserted");
+                Assert.Equal("PT2600", printer.Name);
+
+                // A 10 x 5 mm label (80 x 40 dots) with a black 16 x 8 square at (8, 4).
+                var canvas = new Canvas { Width = 80, Height = 40, Background = Brushes.White };
+                var square = new Rectangle { Width = 16, Height = 8, Fill = Brushes.Black };
+                Canvas.SetLeft(square, 8);
+                Canvas.SetTop(square, 4);
+                canvas.Children.Add(square);
+                canvas.Measure(new Avalonia.Size(80, 40));
+                canvas.Arrange(new Avalonia.Rect(0, 0, 80, 40));
+                IImage page = new BigUIImage(canvas);
+
+                var item = new PrintItem { Width = 10, Height = 5, Density = 6, Speed = 3, PagerGapType = PaperGapType.Black };
+                PrintTask task = printer.CreatePrintTask(item, 1);
+                task.GetPrintImageHandler = n => page;
+                var done = new ManualResetEventSlim();
+                task.StateChanged += (s, state) =>
+                {
+                    if (state == PrintTaskState.Completed || state == PrintTaskState.Fault) done.Set();
+                };
+                printer.Do(task);
+                Assert.True(done.Wait(30000), "the task did not end");
+                Assert.Equal(PrintTaskState.Completed, task.State);
+
+                byte[] sent = File.ReadAllBytes(file);
+                string text = Encoding.ASCII.GetString(sent);
+                Assert.StartsWith("&ER&", text);
+                // PT2600 centres the label on 200 mm paper: 1600 dots wide, the label from 760.
+                string header = $"&WK&&DY&1&G40K1600&&WH{(int)PaperGapType.Black}&&H6&&S3&&YK&&KW&0&";
+                int start = text.IndexOf(header, StringComparison.Ordinal);
+                Assert.True(start > 0, "no page header");
+                Assert.EndsWith("&YJ&&WJ&", text);
+                var rows = DecodeRows(sent, start + header.Length, sent.Length - "&YJ&&WJ&".Length);
+                Assert.Equal(40, rows.Count);
+                for (int y = 0; y < 40; y++)
+                {
+                    for (int x = 0; x < 1600; x++)
+                    {
+                        bool black = (rows[y][x / 8] & (0x80 >> (x % 8))) != 0;
+                        bool expected = x >= 768 && x < 784 && y >= 4 && y < 12;
+                        Assert.True(expected == black, $"dot ({x}, {y})");
+                    }
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", null);
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", null);
+                USBPrinter.RemoveAllDeviceCache();
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// Rows as the printer reads them: "&HA&n&" and n bytes (raw if n is the row's length,
+        /// else run-length coded), "&KH&0&    r&" repeating the last row r times.
+        /// </summary>
+        private static List<byte[]> DecodeRows(byte[] data, int pos, int end)
+        {
+            var rows = new List<byte[]>();
+            int rowLength = 200;
+            while (pos < end)
+            {
+                string rest = Encoding.ASCII.GetString(data, pos, Math.Min(16, end - pos));
+                var m = System.Text.RegularExpressions.Regex.Match(rest, @"^&(HA|KH)&(0&\s*)?(\d+)&");
+                Assert.True(m.Success, $"unexpected bytes at {pos}");
+                pos += m.Length;
+                int n = int.Parse(m.Groups[3].Value);
+                if (m.Groups[1].Value == "KH")
+                {
+                    for (int i = 0; i < n; i++) rows.Add(rows.Last());
+                    continue;
+                }
+                var chunk = data.Skip(pos).Take(n).ToArray();
+                pos += n;
+                if (n == rowLength)
+                {
+                    rows.Add(chunk);
+                    continue;
+                }
+                var row = new List<byte>();
+                for (int i = 0; i < chunk.Length; i++)
+                {
+                    if (chunk[i] > 0xC0) row.AddRange(Enumerable.Repeat(chunk[++i], chunk[i - 1] - 0xC0));
+                    else row.Add(chunk[i]);
+                }
+                rows.Add(row.ToArray());
+            }
+            return rows;
+        }
+    }
+}
