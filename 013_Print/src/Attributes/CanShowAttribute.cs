@@ -1,6 +1,6 @@
 using System;
 
-namespace Print.Attributes
+namespace norlenex.Print.Attributes
 {
     /// <summary>
     /// A class-only marker with no data; its presence alone flags a model as selectable.

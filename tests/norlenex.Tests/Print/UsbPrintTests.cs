@@ -116,15 +116,62 @@ namespace norlenex.Tests.Print
                     rows.Add(chunk);
                     continue;
                 }
-                var row = new List<byte>();
-                for (int i = 0; i < chunk.Length; i++)
-                {
-                    if (chunk[i] > 0xC0) row.AddRange(Enumerable.Repeat(chunk[++i], chunk[i - 1] - 0xC0));
-                    else row.Add(chunk[i]);
-                }
-                rows.Add(row.ToArray());
+                rows.Add(DecodeRunLength(chunk));
             }
             return rows;
+        }
+
+        /// <summary>
+        /// A byte above 0xC0 repeats the next byte (its value - 0xC0) times; others stand alone.
+        /// </summary>
+        private static byte[] DecodeRunLength(byte[] data)
+        {
+            var row = new List<byte>();
+            for (int i = 0; i < data.Length; i++)
+            {
+                if (data[i] > 0xC0) row.AddRange(Enumerable.Repeat(data[++i], data[i - 1] - 0xC0));
+                else row.Add(data[i]);
+            }
+            return row.ToArray();
+        }
+
+        /// <summary>
+        /// Wide printers' run-length rows: runs of up to 63, single bytes above 192 marked with
+        /// 0xC1, and a row that ends in a single byte keeps it.
+        /// </summary>
+        [Fact]
+        public void RunLengthRowsDecodeToTheRow()
+        {
+            byte[] row = Enumerable.Repeat((byte)0, 70).Concat(new byte[] { 0xF0, 0x05, 0x05, 0xC8 }).ToArray();
+            byte[] coded = WidePrinter.ToRleRowDataArray(row);
+            Assert.Equal(new byte[] { 0xFF, 0x00, 0xC7, 0x00, 0xC1, 0xF0, 0xC2, 0x05, 0xC1, 0xC8 }, coded);
+            Assert.Equal(row, DecodeRunLength(coded));
+        }
+
+        /// <summary>
+        /// A write longer than one USB transfer (5000 bytes) reaches the printer whole and in order.
+        /// </summary>
+        [Fact]
+        public void LongWritesReachThePrinterWhole()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", "195F");
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", "0002");
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_FILE", file);
+            try
+            {
+                byte[] data = Enumerable.Range(0, 12001).Select(i => (byte)(i * 7)).ToArray();
+                var device = new norlenex.USB.SyncUsbDevice("195F", "0002");
+                Assert.True(device.Write(data, 10000));
+                device.Close(true, false);
+                Assert.Equal(data, File.ReadAllBytes(file));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", null);
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", null);
+                File.Delete(file);
+            }
         }
     }
 }

@@ -500,7 +500,7 @@ namespace norlenex.Print
                     previosData = srcData[i];
                     sameCount = 1;
                 }
-                //判断行尾如果data是集中编码那么需要将其加入列表，如果是直接数组中已加入
+                //判断行尾: a run is added after the loop, a single last byte here
                 if (i == srcData.Length - 1)
                 {
                     if (sameCount == 1)//单个数据
@@ -509,6 +509,7 @@ namespace norlenex.Print
                         {
                             rltBlocks.Add(0xc1);
                         }
+                        rltBlocks.Add(previosData);
                     }
                 }
             }

@@ -1,15 +1,16 @@
 using System;
 using System.Linq;
 using System.Text;
-using System.Drawing;
-using Utils;
+using Avalonia.Media;
+using norlenex.Util;
+using IImage = norlenex.Util.IImage;
 
-namespace Print.Printers.Categorys
+namespace norlenex.Print
 {
   public class CPCLPrinter : USBPrinter
   {
-    public CPCLPrinter(string vPath)
-      : base(vPath)
+    public CPCLPrinter(string vid, string pid)
+      : base(vid, pid)
     {
 
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using norlenex.Util;
+using norlenex.Print.Series;
 
 namespace norlenex.Print.Printers.IPRT
 {
