@@ -20,6 +20,11 @@ public static class PrinterIconLoader
             return iconPath;
         }
 
+        // The printing part's assets are built into norlenex.Editor.
+        if (iconPath.StartsWith("avares://norlenex.Print/", StringComparison.OrdinalIgnoreCase))
+        {
+            return "avares://norlenex.Editor/" + iconPath.Substring("avares://norlenex.Print/".Length);
+        }
         if (!iconPath.StartsWith(PackApplicationPrefix, StringComparison.OrdinalIgnoreCase))
         {
             return iconPath;
@@ -38,7 +43,7 @@ public static class PrinterIconLoader
         // Only these two assembly names are remapped. Any other name is kept as written.
         if (string.Equals(assemblyName, "Print", StringComparison.OrdinalIgnoreCase))
         {
-            assemblyName = "norlenex.Print";
+            assemblyName = "norlenex.Editor";
         }
         else if (string.Equals(assemblyName, "Norlenex.Views", StringComparison.OrdinalIgnoreCase))
         {
