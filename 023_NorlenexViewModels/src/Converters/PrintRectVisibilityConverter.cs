@@ -2,7 +2,7 @@ using System;
 using System.Windows.Data;
 using System.Windows;
 using System.Globalization;
-using Print;
+using norlenex.Print;
 
 namespace Norlenex.ViewModels.Converters
 {
