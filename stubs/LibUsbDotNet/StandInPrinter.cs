@@ -76,6 +76,10 @@ namespace LibUsbDotNet
             }
             // ESC state query (ESCCommandBytes.GetState, see the README): bit 4 paper out, bit 5 busy.
             yield return (new byte[] { 0x10, 0x04, 0x01 }, new byte[] { 0x00 });
+            // Tube printers' state and error queries (CustomCommandBytes, see the README): bit 4
+            // ready, no error bits.
+            yield return (new byte[] { 0x1F, 0x3E, 0x03 }, new byte[] { 0x10 });
+            yield return (new byte[] { 0x1F, 0x3E, 0x04 }, new byte[] { 0x00 });
         }
 
         /// <summary>Appends what the device receives to the file and queues the answer to a query.</summary>

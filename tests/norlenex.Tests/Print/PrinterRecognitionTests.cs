@@ -5,6 +5,7 @@ using Xunit;
 
 namespace norlenex.Tests.Print
 {
+    [Collection("USB stand-in")]
     public class PrinterRecognitionTests
     {
         /// <summary>

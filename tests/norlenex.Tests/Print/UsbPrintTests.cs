@@ -15,6 +15,7 @@ using IImage = norlenex.Util.IImage;
 
 namespace norlenex.Tests.Print
 {
+    [Collection("USB stand-in")]
     public class UsbPrintTests
     {
         /// <summary>
