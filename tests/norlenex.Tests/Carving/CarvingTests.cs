@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Avalonia;
+using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using norlenex.Print.Carving;
 using norlenex.Print.Carving.Models;
@@ -10,7 +11,7 @@ namespace norlenex.Tests.Carving
 {
     public class CarvingTests
     {
-        [Fact]
+        [AvaloniaFact]
         public void Converter_ClosesFiguresAndTurnsThemAboutTheElementCentre()
         {
             var figure = new PathFigure
@@ -32,7 +33,7 @@ namespace norlenex.Tests.Carving
                 path.Select(p => (Math.Round(p.X, 6), Math.Round(p.Y, 6))));
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void Converter_WalksAnEllipseAsAClosedRing()
         {
             var geometry = new EllipseGeometry(new Rect(0, 0, 4, 2));
@@ -44,7 +45,7 @@ namespace norlenex.Tests.Carving
             Assert.All(path, p => Assert.Equal(1, Math.Pow((p.X - 2) / 2, 2) + Math.Pow(p.Y - 1, 2), 6));
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void CirclePoint_MeasuresTheGapToItsCircle()
         {
             var point = new CircleCarvingPoint { CenterX = 0, CenterY = 0, X = 3, Y = 0 };
