@@ -1,10 +1,10 @@
-using Print.Printers.Categorys;
+using norlenex.Print.Printers.Categorys;
 
-namespace Print.Printers
+namespace norlenex.Print.Printers
 {
     public class SP60 : ESCPrinter
     {
-        public SP60(string vpath) : base(vpath)
+        public SP60(string vid, string pid) : base(vid, pid)
         {
         }
 
