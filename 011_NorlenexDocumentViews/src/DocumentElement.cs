@@ -2,8 +2,6 @@ using System;
 using System.Reflection.Metadata;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using FZM.MarkupCode.PainterHelper;
-using Norlenex.CommonData.Models.ExternalDataSourceModels;
 using Norlenex.Document.Views.DataBindings;
 using Norlenex.Document.Views.DateTimes;
 using Norlenex.Document.Views.Elements;
@@ -12,9 +10,9 @@ using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Document.Views.Elements.Tables;
 using Norlenex.Document.Views.Elements.Terminals;
 using Norlenex.Document.Views.Image;
-using Norlenex.Document.Views.SerialNumbers;
 using Norlenex.Document.Views.ViewModels;
-using Norlenex.Language.Models;
+using Norlenex.Documents.Elements.Codes;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views;
 

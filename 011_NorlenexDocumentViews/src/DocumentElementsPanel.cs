@@ -9,6 +9,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using Norlenex.Documents;
+using Norlenex.Documents.Views;
 
 namespace Norlenex.Document.Views
 {

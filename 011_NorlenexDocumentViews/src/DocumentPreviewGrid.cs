@@ -6,7 +6,6 @@ using Avalonia.Media.TextFormatting.Unicode;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.ViewModels;
 using norlenex.Util;
-using Norlenex.Document.Views.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.Converters;
+using Norlenex.Documents;
 
 namespace Norlenex.Document.Views
 {

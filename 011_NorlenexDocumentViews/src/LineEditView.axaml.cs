@@ -1,7 +1,6 @@
 using Norlenex.Document.Views.Edit.Adorners;
 using Norlenex.Document.Views.Edit;
 using Avalonia.Controls;
-using Norlenex.Document.Data.Extensions;
 
 namespace Norlenex.Document.Views;
 

@@ -3,6 +3,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.Views.Edit.AdornerViews;
 
 namespace Norlenex.Document.Views;
 

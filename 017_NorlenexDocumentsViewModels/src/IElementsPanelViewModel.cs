@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Norlenex.Document.Views.ViewModels;
 
 
 namespace Norlenex.Documents.ViewModels

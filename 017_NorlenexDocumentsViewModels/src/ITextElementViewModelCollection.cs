@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Norlenex.Document.Views.ViewModels;
 
 namespace Norlenex.Documents.ViewModels
 {

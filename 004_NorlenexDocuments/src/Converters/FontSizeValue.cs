@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+#if WINDOWS
 using System.Windows.Data;
+#endif
 using System.Globalization;
 
 
+#if WINDOWS
 namespace Norlenex.Documents.Converters
 {
     /// <summary>
@@ -143,6 +146,7 @@ namespace Norlenex.Documents.Converters
     }
     
 }
+#endif
 
 namespace Norlenex.Documents
 {

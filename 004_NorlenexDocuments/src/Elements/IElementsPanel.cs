@@ -7,6 +7,15 @@ using Norlenex.Documents.Elements.Image;
 using Norlenex.Documents.Elements.Paths;
 using Norlenex.Documents.Elements.Tables;
 using Norlenex.Documents.Elements.Terminals;
+using Norlenex.Document.Views;
+using Norlenex.Document.Views.DataBindings;
+using Norlenex.Document.Views.DateTimes;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.Document.Views.Elements.Paths;
+using Norlenex.Document.Views.Elements.Tables;
+using Norlenex.Document.Views.Elements.Terminals;
+using Norlenex.Document.Views.Image;
 
 namespace Norlenex.Documents.Elements
 {

@@ -5,7 +5,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Metadata;
-using Norlenex.Document.Views.Models.Paths;
 using Norlenex.Document.Views.ViewModels.Paths;
 using System;
 using System.ComponentModel;

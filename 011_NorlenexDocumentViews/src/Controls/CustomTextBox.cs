@@ -16,6 +16,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using TextBox = Avalonia.Controls.TextBox;
 using TextAlignment = Avalonia.Media.TextAlignment;
+using FocusChangedEventArgs = Avalonia.Input.GotFocusEventArgs;
 
 namespace Norlenex.Document.Views.Controls
 {

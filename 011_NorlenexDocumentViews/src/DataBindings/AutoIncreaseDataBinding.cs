@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using norlenex.Util;
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.ViewModels.DataBindings;
 
 namespace Norlenex.Document.Views.DataBindings
 {

@@ -1,3 +1,4 @@
+using Norlenex.Documents.DataBindings;
 namespace Norlenex.Document.Views.DataBindings
 {
     public abstract class DataBinding

@@ -1,3 +1,5 @@
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.ViewModels.DataBindings;
 namespace Norlenex.Document.Views.DataBindings
 {
     public class DataBindingFactory

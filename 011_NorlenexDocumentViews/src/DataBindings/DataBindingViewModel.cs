@@ -1,6 +1,7 @@
 using Norlenex.Document.Views.Elements.Tables;
 using Avalonia.Controls.Platform;
 using CommunityToolkit.Mvvm.ComponentModel;
+using Norlenex.Documents.ViewModels.DataBindings;
 
 namespace Norlenex.Document.Views.DataBindings
 {

@@ -1,5 +1,8 @@
 using System.ComponentModel;
 using Norlenex.Document.Views.Elements.Tables;
+using Norlenex.Documents;
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.ViewModels.DataBindings;
 
 namespace Norlenex.Document.Views.DataBindings
 {

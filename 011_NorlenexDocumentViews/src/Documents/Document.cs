@@ -13,6 +13,9 @@ using Norlenex.Document.Views.DataBindings;
 using norlenex.Util;
 using Norlenex.Document.Views.Elements.Terminals;
 using System.Xml.Serialization;
+using Norlenex.Documents;
+using Norlenex.Documents.Elements.Codes;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.Documents
 {

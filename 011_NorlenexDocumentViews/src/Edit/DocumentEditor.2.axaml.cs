@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 using Avalonia.Markup.Xaml;
 using System.Numerics;
 using AvaloniaMath = System.Math;
+using Norlenex.Documents;
 
 namespace Norlenex.Document.Views.Edit;
 

@@ -1,3 +1,4 @@
+using ReflectionBinding = Avalonia.Data.Binding;
 namespace Norlenex.Document.Views.Edit;
 
 using System;
@@ -59,7 +60,7 @@ public partial class DocumentEditor : UserControl
         var reverseDoubleConverter = new ReverseDoubleConverter();
         var booleansToVisbilityMultiConverter = new BooleansToVisbilityMultiConverter();
         var layoutScaleConverter = new LayoutScaleConverter();
-        var multiConditionToVisibility = new MultiConditionToVisibility();
+        var multiConditionToVisibility = new MultiConditionVisibilityConverter();
         Resources = new ResourceDictionary
         {
             ["ReverseDoubleConverter"] = reverseDoubleConverter,
@@ -69,8 +70,8 @@ public partial class DocumentEditor : UserControl
             ["DisplayFontSizeConverter"] = new DisplayFontSizeConverter(),
         };
 
-        DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, _) => new BarCodeView()));
-        DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, _) => new TwoDimensionalCodeView()));
+        DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, _) => CreateDetailContent()));
+        DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, _) => CreateGeometryContent()));
 
         var elementViewStyle = new Style(x => x.OfType<DocumentElementView>());
         elementViewStyle.Setters.Add(new Setter(Canvas.LeftProperty, CreateLayoutScaleBinding(layoutScaleConverter, "Left")));

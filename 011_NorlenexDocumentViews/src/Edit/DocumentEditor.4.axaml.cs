@@ -7,6 +7,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Norlenex.Document.Views.Converters;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace Norlenex.Document.Views.Edit;
 
@@ -24,11 +25,6 @@ public partial class DocumentEditor : UserControl
         border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
         return border;
     });
-
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
 
     private static bool IsContextMenuOpen(Control control)
     {

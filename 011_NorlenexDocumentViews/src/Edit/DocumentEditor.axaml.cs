@@ -15,6 +15,8 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using Norlenex.Documents;
+using Norlenex.Documents.Views.Edit;
 
 namespace Norlenex.Document.Views.Edit;
 

@@ -17,9 +17,7 @@ using Avalonia.Styling;
 using Norlenex.Document.Views.Converters;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Codes;
-using Code128ControlView = Norlenex.Document.Views.Views.Codes.Code128;
-using QrCodesControlView = Norlenex.Document.Views.Views.Codes.QrCodes;
-using QrCodesDecorationControlView = Norlenex.Document.Views.Views.Codes.QrCodesDecoration;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace Norlenex.Document.Views.Edit
 {
@@ -74,9 +72,6 @@ namespace Norlenex.Document.Views.Edit
             rootRotate.Bind(RotateTransform.AngleProperty, new ReflectionBinding("RotateAngle") { Mode = BindingMode.TwoWay });
             root.RenderTransform = rootRotate;
 
-            root.DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, _) => new Code128ControlView()));
-            root.DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, _) => new QrCodesControlView()));
-            root.DataTemplates.Add(new FuncDataTemplate<Code128ViewModel>((_, _) => new QrCodesDecorationControlView()));
 
             root.Styles.Add(new Style(x => x.OfType<ContentControl>().Name("EditModePanel"))
             {
@@ -233,7 +228,7 @@ namespace Norlenex.Document.Views.Edit
             {
                 var image = new Image
                 {
-                    Source = new Bitmap(AssetLoader.Open(new Uri("avares://Norlenex.Document.Views/Resources/material/three-dots.png"))),
+                    Source = new Bitmap(AssetLoader.Open(new Uri("avares://norlenex.Editor/Resources/material/three-dots.png"))),
                     Stretch = Stretch.Fill
                 };
                 image.Bind(Visual.OpacityProperty, image.GetResourceObservable("ThumbCursorOpacity"));
@@ -292,19 +287,19 @@ namespace Norlenex.Document.Views.Edit
                     {
                         Mode = BindingMode.OneWay,
                         FallbackValue = "0.1",
-                        Converter = new DoubleScaleConverter()
+                        Converter = new ReverseDoubleConverter()
                     }),
                     new Setter(Layoutable.WidthProperty, new ReflectionBinding("OwnerDocument.ActualScale")
                     {
                         Mode = BindingMode.OneWay,
                         FallbackValue = "3",
-                        Converter = new DoubleScaleConverter()
+                        Converter = new ReverseDoubleConverter()
                     }),
                     new Setter(Layoutable.HeightProperty, new ReflectionBinding("OwnerDocument.ActualScale")
                     {
                         Mode = BindingMode.OneWay,
                         FallbackValue = "3",
-                        Converter = new DoubleScaleConverter()
+                        Converter = new ReverseDoubleConverter()
                     })
                 }
             };

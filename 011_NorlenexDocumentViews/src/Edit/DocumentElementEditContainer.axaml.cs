@@ -13,7 +13,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Media;
 using Norlenex.Document.Views.Edit.Adorners;
-using Norlenex.Document.Views.Models.Edit;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Codes;
 using Norlenex.Document.Views.ViewModels.Tables;

@@ -7,7 +7,6 @@ using System;
 using norlenex.Util;
 using Norlenex.Document.Views;
 using Norlenex.Document.Views.Edit;
-using Norlenex.Document.Views.Extentions;
 using Norlenex.Document.Views.ViewModels;
 
 

@@ -5,7 +5,6 @@ using Avalonia.Media;
 using System;
 using System.Collections.Generic;
 using Norlenex.Document.Views;
-using Norlenex.Document.Views.Extentions;
 using Norlenex.Document.Views.ViewModels;
 using AvaloniaShapes = Avalonia.Controls.Shapes;
 

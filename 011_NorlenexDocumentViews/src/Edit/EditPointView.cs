@@ -8,7 +8,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using System;
 using Norlenex.Document.Views.EditPointRules;
-using Norlenex.Document.Views.Extentions;
 using Norlenex.Document.Views.ViewModels;
 namespace Norlenex.Document.Views.Edit
 {

@@ -8,6 +8,8 @@ using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.ViewModels;
 using norlenex.Util;
 using System;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.Views.Edit;
 
 
 namespace Norlenex.Document.Views.Edit;

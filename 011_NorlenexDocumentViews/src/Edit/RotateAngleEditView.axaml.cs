@@ -7,6 +7,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Norlenex.Document.Views.Controls;
+using FocusChangedEventArgs = Avalonia.Input.GotFocusEventArgs;
 
 namespace Norlenex.Document.Views.Edit;
 

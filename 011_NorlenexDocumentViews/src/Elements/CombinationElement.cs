@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Norlenex.Documents.Elements;
 
 namespace Norlenex.Document.Views.Elements;
 

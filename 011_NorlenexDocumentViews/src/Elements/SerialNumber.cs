@@ -1,3 +1,4 @@
+using Norlenex.Documents.Elements;
 namespace Norlenex.Document.Views.Elements;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using Norlenex.Document.Views.Elements.Image;
+using Norlenex.Documents.Elements.Image;
 
 namespace Norlenex.Document.Views.Image;
 

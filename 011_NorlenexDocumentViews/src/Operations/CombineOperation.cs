@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Norlenex.Document.Views.ViewModels;
+using Norlenex.Documents.ViewModels.Operations;
 
 namespace Norlenex.Document.Views.Operations
 {

@@ -1,4 +1,6 @@
 using Norlenex.Document.Views.ViewModels;
+using Norlenex.Documents.ViewModels.Operations;
+using System.Collections.Generic;
 namespace Norlenex.Document.Views.Operations;
 /// <summary>
 /// Undo regroups Elements into a new group and keeps it, so the next Do can split that group again.

@@ -1,3 +1,5 @@
+using Norlenex.Documents.ViewModels.Operations;
+using System.Collections.Generic;
 namespace Norlenex.Document.Views.Operations;
 /// <summary>
 /// Records items removed from and added to a collection. Do removes OldItems then adds NewItems,

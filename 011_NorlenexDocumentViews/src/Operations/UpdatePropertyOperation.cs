@@ -1,4 +1,6 @@
 using Avalonia.Media;
+using Norlenex.Documents.ViewModels.Operations;
+using System.Collections.Generic;
 
 namespace Norlenex.Document.Views.Operations;
 /// <summary>

@@ -6,6 +6,7 @@ using System.ComponentModel;
 
 using Norlenex.Document.Views.Documents;
 using Norlenex.WebApi.Model;
+using Norlenex.Documents;
 
 namespace Norlenex.Document.Views.Templates;
 

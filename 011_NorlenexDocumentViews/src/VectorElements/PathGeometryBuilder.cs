@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
 using Avalonia.Media;
-using norlenex.Util.Geometrys;
+using Geometrys;
 using norlenex.util;
 using Avalonia.Collections;
 

@@ -3,14 +3,9 @@ using Avalonia.Input;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Norlenex.Document.Views.Elements;
-using Norlenex.Document.Views.Elements.Controls;
-using Norlenex.Document.Views.Elements.Documents;
-using Norlenex.Document.Views.Elements.Documents.Resources;
-using Norlenex.Document.Views.Elements.Other;
 using Norlenex.Document.Views.Elements.Paths;
-using Norlenex.Document.Views.Elements.Shapes;
 using Norlenex.Document.Views.Elements.Tables;
-using Norlenex.Document.Views.Elements.Web;
+using System.Collections.Generic;
 
 namespace Norlenex.Document.Views.ViewModels;
 /// <summary>

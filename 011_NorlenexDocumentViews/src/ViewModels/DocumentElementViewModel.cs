@@ -11,6 +11,12 @@ using norlenex.Util;
 using System.ComponentModel;
 using System.Windows.Input;
 using static norlenex.Util.CombinationLayout;
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.ViewModels.DataBindings;
+using Norlenex.Documents.ViewModels.Operations;
+using System;
+using System.Collections.Generic;
 
 namespace Norlenex.Document.Views.ViewModels;
 

@@ -20,41 +20,40 @@ using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Codes;
 using Norlenex.Document.Views.Elements.Tables;
 using Norlenex.Document.Views.Image;
-using Norlenex.Document.Views.ViewModels.AutoGrids;
 using Norlenex.Document.Views.ViewModels.Codes;
 using Norlenex.Document.Views.ViewModels.Commands;
-using Norlenex.Document.Views.ViewModels.DataBindings;
 using Norlenex.Document.Views.Operations;
 using Norlenex.Document.Views.ViewModels.Paths;
 using Norlenex.Document.Views.ViewModels.Tables;
 using norlenex.Util;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using norlenex.print.Carving;
+using norlenex.Print.Carving;
 using norlenex.Print.Carving.Models;
 using norlenex.Print.Series;
 using norlenex.Util.TableLayout;
-using norlenex.webApi;
+using Norlenex.WebApi;
 using System.Collections.ObjectModel;
 using norlenex.Languages;
 using Avalonia.Media.Fonts;
 using norlenex.util;
-using norlenex.print;
+using norlenex.Print;
 using Norlenex.Document.Views.Controls;
-using Norlenex.Document.Views.ViewModels.Qualcomm;
 using SkiaSharp;
-using Norlenex.Document.Views.Helpers;
-using Norlenex.Document.Views.Model.ElementsPanel;
-using Norlenex.Document.Views.Model;
 using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Document.Views.Elements.Terminals;
 using Norlenex.Document.Views.ViewModels.Terminals;
-using Norlenex.Document.Views.Utils;
-using norlenex.Document.Views.ViewModels.Keyes;
+using Norlenex.Documents;
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels;
+using Norlenex.Documents.ViewModels.Operations;
+using Norlenex.Documents.ViewModels.Paths;
 
 
 namespace Norlenex.Document.Views.ViewModels
 {
+    using Document = Norlenex.Document.Views.Documents.Document;
     /// <summary>
     /// View model over a Document. Its Elements mirror Model.Elements one to one, and it holds the
     /// undo and redo stacks, selection, paging over external data and the multi-label layout.
@@ -1437,7 +1436,7 @@ namespace Norlenex.Document.Views.ViewModels
             BarCodeElement barCodeElement = new BarCodeElement
             {
                 Text = "12345678",
-                System = Norlenex.Document.Views.Models.BarCodes.BarCodeSystem.Code_128,
+                System = Norlenex.BarCodes.BarCodeSystem.Code_128,
                 TextAlignment = Avalonia.Media.TextAlignment.Center,
             };
             OnDrawTextElement(barCodeElement);

@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Norlenex.Document.Views.VectorElements;
-using Norlenex.Document.Views.ViewModels.ExtendingViewModel;
 using norlenex.util;
 
 

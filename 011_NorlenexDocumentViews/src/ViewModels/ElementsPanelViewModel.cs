@@ -2,9 +2,10 @@ using System;
 using System.Collections.ObjectModel;
 using Avalonia.Media;
 using Norlenex.Document.Views.Elements;
-using Norlenex.Document.Views.ViewModels.ExtendingViewModel;
 using System.Linq;
 using System.Collections.Generic;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.ViewModels;
 
 namespace Norlenex.Document.Views.ViewModels
 {

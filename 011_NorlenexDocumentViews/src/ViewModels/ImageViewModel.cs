@@ -6,7 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
-using Norlenex.Document.Views.Elements.Image;
 using norlenex.util;
 using System.IO;
 using Norlenex.Document.Views.Elements;
@@ -14,6 +13,8 @@ using System.Threading.Tasks;
 using System.Text;
 using Norlenex.Document.Views.Image;
 using Util = norlenex.Util;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.Elements.Image;
 
 namespace Norlenex.Document.Views.ViewModels
 {

@@ -5,6 +5,7 @@ using Norlenex.Document.Views.Elements;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.Documents.Elements;
 
 namespace Norlenex.Document.Views.ViewModels;
 

@@ -4,7 +4,6 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json;
 using norlenex.Util;
-using Norlenex.Document.Views.Datas;
 using Norlenex.Document.Views.DataBindings;
 using Norlenex.Document.Views.Elements;
 using System;
@@ -13,6 +12,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using System.Windows.Input;
+using Norlenex.Documents.ViewModels;
 
 namespace Norlenex.Document.Views.ViewModels
 {

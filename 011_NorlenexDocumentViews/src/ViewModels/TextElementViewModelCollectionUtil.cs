@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Norlenex.Document.Views.Operations;
 using norlenex.Util;
+using Norlenex.Documents.ViewModels;
 
 namespace Norlenex.Document.Views.ViewModels;
 

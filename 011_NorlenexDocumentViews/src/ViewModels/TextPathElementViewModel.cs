@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Norlenex.Documents.ViewModels.Carving;
 
 namespace Norlenex.Document.Views.ViewModels
 {

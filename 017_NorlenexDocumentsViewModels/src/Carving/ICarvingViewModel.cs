@@ -1,4 +1,4 @@
-using System.Windows.Media;
+using Avalonia.Media;
 
 namespace Norlenex.Documents.ViewModels.Carving
 {

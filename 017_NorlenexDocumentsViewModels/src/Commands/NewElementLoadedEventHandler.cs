@@ -1,3 +1,4 @@
+using Norlenex.Document.Views;
 namespace Norlenex.Documents.ViewModels.Commands
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using Norlenex.Documents.ViewModels;
+using Norlenex.Document.Views.ViewModels;
 
 namespace Norlenex.Documents.ViewModels.DataBindings
 {

@@ -1,4 +1,4 @@
-using System.Windows;
+using Avalonia;
 
 namespace Norlenex.Documents.ViewModels.Paths
 {

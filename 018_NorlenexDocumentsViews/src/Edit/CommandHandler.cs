@@ -1,4 +1,4 @@
-using Norlenex.Documents.ViewModels.Commands;
+using Norlenex.Document.Views.ViewModels.Commands;
 
 namespace Norlenex.Documents.Views.Edit;
 

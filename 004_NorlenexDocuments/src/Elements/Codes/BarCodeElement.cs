@@ -1,4 +1,5 @@
-using Codes.BarCodes;
+using Norlenex.BarCodes;
+using Norlenex.Document.Views.Elements;
 
 namespace Norlenex.Documents.Elements.Codes
 {
@@ -12,8 +13,8 @@ namespace Norlenex.Documents.Elements.Codes
         /// </summary>
         public BarCodeElement()
         {
-            TextPosition = TextPosition.BelowCenter;
-            System = BarCodeSystem.Code128;
+            TextPosition = TextPosition.Bottom;
+            System = BarCodeSystem.Code_128;
         }
 
         /// <summary>

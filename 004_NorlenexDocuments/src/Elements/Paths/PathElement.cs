@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Norlenex.Document.Views;
 
 namespace Norlenex.Documents.Elements.Paths
 {

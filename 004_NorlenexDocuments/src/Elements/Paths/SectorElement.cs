@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Norlenex.Document.Views.Elements.Paths;
 
 namespace Norlenex.Documents.Elements.Paths
 {

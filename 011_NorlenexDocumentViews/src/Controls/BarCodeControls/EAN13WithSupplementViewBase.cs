@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Controls.BarCodeControls
 {
@@ -20,9 +21,9 @@ namespace Norlenex.Document.Views.Controls.BarCodeControls
         /// content.
         /// </summary>
         public static readonly StyledProperty<GridLength> FirstRow2HeightProperty =
-            AvaloniaProperty.Register<Code25View, GridLength>(nameof(FirstRow2Height), GridLength.Star);
+            AvaloniaProperty.Register<EAN13WithSupplementViewBase, GridLength>(nameof(FirstRow2Height), GridLength.Star);
         public static readonly StyledProperty<GridLength> SecondRow2HeightProperty =
-            AvaloniaProperty.Register<Code25View, GridLength>(nameof(SecondRow2Height), GridLength.Auto);
+            AvaloniaProperty.Register<EAN13WithSupplementViewBase, GridLength>(nameof(SecondRow2Height), GridLength.Auto);
 
         /// <summary>
         /// Reacts to every SupplementText change, including bindings and styles, not only the CLR

@@ -1,4 +1,5 @@
 using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Controls.BarCodeControls
 {

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Norlenex.Document.Views.Models.BarCodes;
 using System.Collections.Generic;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Controls.BarCodeControls
 {

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Controls.BarCodeControls
 {
@@ -19,9 +20,9 @@ namespace Norlenex.Document.Views.Controls.BarCodeControls
         /// content.
         /// </summary>
         public static readonly StyledProperty<GridLength> FirstRow2HeightProperty =
-            AvaloniaProperty.Register<Code25View, GridLength>(nameof(FirstRow2Height), GridLength.Star);
+            AvaloniaProperty.Register<UPCEWithSupplementViewBase, GridLength>(nameof(FirstRow2Height), GridLength.Star);
         public static readonly StyledProperty<GridLength> SecondRow2HeightProperty =
-            AvaloniaProperty.Register<Code25View, GridLength>(nameof(SecondRow2Height), GridLength.Auto);
+            AvaloniaProperty.Register<UPCEWithSupplementViewBase, GridLength>(nameof(SecondRow2Height), GridLength.Auto);
 
         /// <summary>
         /// Reacts to every SupplementText change, including bindings and styles, not only the CLR

@@ -5,6 +5,7 @@ using norlenex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.Documents.Views.Edit.Adorners;
 
 namespace Norlenex.Document.Views.Edit.Adorners;
 

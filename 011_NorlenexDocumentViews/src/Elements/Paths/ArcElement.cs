@@ -1,3 +1,4 @@
+using Norlenex.Documents.Elements.Paths;
 namespace Norlenex.Document.Views.Elements.Paths;
 
 public class ArcElement : PathElement

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Norlenex.Document.Views.DataBindings;
+using Norlenex.Documents.Elements.Tables;
 
 namespace Norlenex.Document.Views.Elements.Tables;
 

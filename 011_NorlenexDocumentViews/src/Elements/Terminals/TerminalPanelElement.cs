@@ -4,6 +4,7 @@ using Norlenex.Document.Views.DataBindings;
 using norlenex.Util;
 using Norlenex.Document.Views.Elements.Tables;
 using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.Elements.Terminals;
 
 namespace Norlenex.Document.Views.Elements.Terminals;
 

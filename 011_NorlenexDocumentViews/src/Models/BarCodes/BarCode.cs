@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Models.BarCodes
 {

@@ -1,10 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using Norlenex.Document.Views.Annotations;
 using Norlenex.Document.Views.Elements.Codes;
-using Norlenex.Document.Views.Messages;
 using Norlenex.Document.Views.Models.BarCodes;
 using System;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes
 {

@@ -1,15 +1,14 @@
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.Messaging;
-using Norlenex.Document.Views.Annotations;
 using Norlenex.Document.Views.Elements.Codes;
-using Norlenex.Document.Views.Languages;
-using Norlenex.Document.Views.Messages;
 using Norlenex.Document.Views.Models;
 using Norlenex.Document.Views.Models.BarCodes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.BarCodes;
+using Norlenex.Documents.Elements.Codes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes;
 

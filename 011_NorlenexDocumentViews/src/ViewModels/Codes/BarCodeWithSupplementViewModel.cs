@@ -13,7 +13,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// 主体数据的位长度
         /// </summary>
         public abstract int MainTextLength { get; }
-        protected abstract Models.BarCodes.BarCodeSystem MainCodeSystem { get; }
+        protected abstract Norlenex.BarCodes.BarCodeSystem MainCodeSystem { get; }
 
         /// <summary>
         /// Base for symbologies with an add-on. The text is MainTextLength main characters followed

@@ -7,11 +7,11 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             // Starts and ends with letters, which Codabar uses as start and stop characters.
             get { return "A12345678A"; }
         }
-        public override Norlenex.Document.Views.Models.BarCodes.BarCodeSystem CodeSystem
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem
         {
             get
             {
-                return Models.BarCodes.BarCodeSystem.Codabar;
+                return Norlenex.BarCodes.BarCodeSystem.Codabar;
             }
         }
     }

@@ -2,6 +2,7 @@ using Avalonia.Media;
 using Codes;
 using Norlenex.Document.Views.Elements.Codes;
 using Norlenex.Document.Views.Models.BarCodes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes
 {

@@ -13,6 +13,6 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.Code_128B;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.Code_128B;
     }
 }

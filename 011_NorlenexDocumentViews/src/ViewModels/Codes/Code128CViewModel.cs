@@ -8,7 +8,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.Code_128C;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.Code_128C;
 
         /// <summary>
         /// Text reaching the factory has already passed the digit and even-length checks below. The
@@ -22,7 +22,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             }
             var geometry = Models.BarCodes.BarCodeFactory.GetPathGeometry(new Models.BarCodes.BarCode()
             {
-                System = Models.BarCodes.BarCodeSystem.Code_128,
+                System = Norlenex.BarCodes.BarCodeSystem.Code_128,
                 Text = Parent.Text
             },
             500, 100);

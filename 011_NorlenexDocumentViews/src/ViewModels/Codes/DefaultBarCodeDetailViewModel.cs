@@ -46,12 +46,12 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// A missing parent counts as Bottom. Top gives row 0 Auto for the caption and row 1 Star
         /// for the bars; otherwise row 0 takes the bars.
         /// </summary>
-        public GridLength Row0Height=>(Parent?.TextPosition ?? Models.BarCodes.TextPosition.Bottom)!=TextPosition.Top ? GridLength.Star : GridLength.Auto;
+        public GridLength Row0Height=>(Parent?.TextPosition ?? Norlenex.BarCodes.TextPosition.Bottom)!=TextPosition.Top ? GridLength.Star : GridLength.Auto;
         public GridLength Row1Height
         {
             get
             {
-                var textPosition = Parent?.TextPosition ?? Models.BarCodes.TextPosition.Bottom;
+                var textPosition = Parent?.TextPosition ?? Norlenex.BarCodes.TextPosition.Bottom;
                 // None collapses row 1 to zero height, while the bars span both rows.
                 if (textPosition == TextPosition.None)
                 {
@@ -64,14 +64,14 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 return GridLength.Auto;
             }
         }
-        public int ImageRow => (Parent?.TextPosition ?? Models.BarCodes.TextPosition.Bottom) == TextPosition.Top ? 1 : 0;
-        public int TextRow => (Parent?.TextPosition ?? Models.BarCodes.TextPosition.Bottom) == TextPosition.Top ? 0 : 1;
-        public int ImageRowSpan => (Parent?.TextPosition ?? Models.BarCodes.TextPosition.Bottom) == TextPosition.None ? 2 : 1;
+        public int ImageRow => (Parent?.TextPosition ?? Norlenex.BarCodes.TextPosition.Bottom) == TextPosition.Top ? 1 : 0;
+        public int TextRow => (Parent?.TextPosition ?? Norlenex.BarCodes.TextPosition.Bottom) == TextPosition.Top ? 0 : 1;
+        public int ImageRowSpan => (Parent?.TextPosition ?? Norlenex.BarCodes.TextPosition.Bottom) == TextPosition.None ? 2 : 1;
         public bool ShowText
         {
             get
             {
-                var textPosition= Parent?.TextPosition ?? Models.BarCodes.TextPosition.Bottom;
+                var textPosition= Parent?.TextPosition ?? Norlenex.BarCodes.TextPosition.Bottom;
                 // An invalid code shows no caption either.
                 return IsValid && textPosition!= TextPosition.None;
             }

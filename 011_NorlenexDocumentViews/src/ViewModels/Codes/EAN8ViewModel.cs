@@ -9,7 +9,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.EAN_8;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.EAN_8;
         /// <summary>
         /// 默认文字
         /// </summary>

@@ -2,6 +2,7 @@ using Avalonia.Media;
 using Codes;
 using Norlenex.Document.Views.Elements.Codes;
 using Norlenex.Document.Views.Models.BarCodes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes
 {
@@ -14,11 +15,11 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.EAN_8_2;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.EAN_8_2;
         /// <summary>
         /// The first 8 digits are drawn as EAN-8; the rest is the supplement.
         /// </summary>
-        protected override BarCodeSystem MainCodeSystem => Models.BarCodes.BarCodeSystem.EAN_8;
+        protected override BarCodeSystem MainCodeSystem => Norlenex.BarCodes.BarCodeSystem.EAN_8;
         public override int MainTextLength => 8;
         /// <summary>
         /// 默认文字

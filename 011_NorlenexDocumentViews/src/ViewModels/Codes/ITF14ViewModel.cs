@@ -8,7 +8,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.ITF14;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.ITF14;
         /// <summary>
         /// 默认文字
         /// </summary>

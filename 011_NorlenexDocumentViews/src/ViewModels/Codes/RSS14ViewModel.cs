@@ -12,7 +12,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.RSS_14;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.RSS_14;
         /// <summary>
         /// 判断是否有效
         /// </summary>

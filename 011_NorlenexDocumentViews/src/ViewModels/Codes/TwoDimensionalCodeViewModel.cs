@@ -8,7 +8,6 @@ using Norlenex.Document.Views.DataBindings;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Codes;
-using Norlenex.Document.Views.Editors;
 using SixLabors.ImageSharp.PixelFormats;
 using SkiaSharp;
 using System;
@@ -16,6 +15,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
+using Codes;
+using Norlenex.Documents.Elements;
 
 namespace Norlenex.Document.Views.ViewModels.Codes
 {

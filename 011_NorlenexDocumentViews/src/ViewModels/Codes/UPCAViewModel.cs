@@ -8,7 +8,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         /// <summary>
         /// 条码系统类型
         /// </summary>
-        public override Models.BarCodes.BarCodeSystem CodeSystem => Models.BarCodes.BarCodeSystem.UPC_A;
+        public override Norlenex.BarCodes.BarCodeSystem CodeSystem => Norlenex.BarCodes.BarCodeSystem.UPC_A;
         /// <summary>
         /// 默认文字
         /// </summary>

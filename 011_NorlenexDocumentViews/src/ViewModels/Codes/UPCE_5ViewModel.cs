@@ -1,5 +1,6 @@
 using Norlenex.Document.Views.Elements.Codes;
 using Norlenex.Document.Views.Models.BarCodes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes;
 

@@ -1,3 +1,4 @@
+using Norlenex.Documents.ViewModels.Commands;
 namespace Norlenex.Document.Views.ViewModels.Commands
 {
     /// <summary>

@@ -4,7 +4,7 @@ using norlenex.Util;
 using System.Linq;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.ViewModels.Paths;
-using Norlenex.Document.Views.ViewModels.Elements;
+using Norlenex.Documents.ViewModels.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Commands {
     /// <summary>

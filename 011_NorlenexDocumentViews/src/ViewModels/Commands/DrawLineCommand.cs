@@ -1,5 +1,6 @@
 using Norlenex.Document.Views.VectorElements;
 using Norlenex.Document.Views.ViewModels.Paths;
+using Norlenex.Documents.ViewModels.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Commands {
     /// <summary>

@@ -4,7 +4,7 @@ using Avalonia.Input;
 using Avalonia.Media;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.Elements;
-using Norlenex.Document.Views.Geometrys;
+using Geometrys;
 using Norlenex.Document.Views.VectorElements;
 using Norlenex.Document.Views.ViewModels.Paths;
 using Norlenex.Documents.Views.Edit.Adorners;

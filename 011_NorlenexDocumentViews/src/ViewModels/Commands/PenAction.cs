@@ -2,7 +2,6 @@ using norlenex.util;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media;
-using Norlenex.Document.Commands;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Paths;

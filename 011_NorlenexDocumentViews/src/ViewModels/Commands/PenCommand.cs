@@ -1,4 +1,3 @@
-using Norlenex.Document.Commands;
 
 namespace Norlenex.Document.Views.ViewModels.Commands
 {

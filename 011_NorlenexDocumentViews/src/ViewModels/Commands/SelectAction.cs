@@ -4,7 +4,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using Norlenex.Document.Views.Annotations;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.ViewModels.Tables;
 using norlenex.Util.TableLayout;

@@ -6,6 +6,8 @@ using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Paths;
 using System.Collections.Generic;
 using System.Drawing;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels.Carving;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

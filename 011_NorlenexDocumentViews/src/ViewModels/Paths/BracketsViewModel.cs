@@ -4,11 +4,10 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Document.Views.EditPointRules;
-using Norlenex.Document.Views.Pages;
-using Norlenex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

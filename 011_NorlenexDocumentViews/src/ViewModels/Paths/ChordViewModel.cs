@@ -4,6 +4,7 @@ using Avalonia.Input;
 using Avalonia.Media;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Paths;
+using Norlenex.Documents.Elements.Paths;
 
 
 

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Document.Views.EditPointRules;
 using Avalonia.Collections;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

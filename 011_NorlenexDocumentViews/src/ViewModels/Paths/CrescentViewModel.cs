@@ -2,12 +2,13 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Input;
 using norlenex.util;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {
     public class CrescentViewModel : PathWithInnerPartViewModel
     {
-        public CrescentViewModel(Elements.Paths.CrescentElement element, DocumentViewModel parent) : base(element, parent)
+        public CrescentViewModel(CrescentElement element, DocumentViewModel parent) : base(element, parent)
         {
         }
 

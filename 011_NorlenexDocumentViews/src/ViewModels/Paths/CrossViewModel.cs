@@ -4,12 +4,13 @@ using Avalonia.Input;
 using Norlenex.Document.Views.EditPointRules;
 using norlenex.util;
 using System.Collections.Generic;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {
     public class CrossViewModel : PathWithInnerPartViewModel
     {
-        public CrossViewModel(Elements.Paths.CrossElement element, DocumentViewModel parent) : base(element, parent)
+        public CrossViewModel(CrossElement element, DocumentViewModel parent) : base(element, parent)
         {
         }
         /// <summary>

@@ -8,6 +8,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Input;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels.Carving;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

@@ -2,12 +2,13 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Input;
 using norlenex.util;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {
     public class FrameViewModel : PathWithInnerPartViewModel
     {
-        public FrameViewModel(Elements.Paths.FrameElement element, DocumentViewModel parent) : base(element, parent)
+        public FrameViewModel(FrameElement element, DocumentViewModel parent) : base(element, parent)
         {
         }
 

@@ -2,12 +2,13 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Input;
 using norlenex.util;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {
     public class HeartViewModel : PathViewModel
     {
-        public HeartViewModel(Elements.Paths.HeartElement element, DocumentViewModel parent) : base(element, parent)
+        public HeartViewModel(HeartElement element, DocumentViewModel parent) : base(element, parent)
         {
         }
 

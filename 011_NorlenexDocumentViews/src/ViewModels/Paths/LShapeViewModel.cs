@@ -2,12 +2,13 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Input;
 using norlenex.util;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {
     public class LShapeViewModel : PathWithTwoEditPointViewModel
     {
-        public LShapeViewModel(Elements.Paths.LShapeElement element, DocumentViewModel parent) : base(element, parent)
+        public LShapeViewModel(LShapeElement element, DocumentViewModel parent) : base(element, parent)
         {
         }
 

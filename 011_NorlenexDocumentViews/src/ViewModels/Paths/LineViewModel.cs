@@ -5,7 +5,9 @@ using Norlenex.Document.Views.Elements.Paths;
 using norlenex.util;
 using Avalonia.Input;
 using Norlenex.Document.Views.EditPointRules;
-using Norlenex.Document.Views.Geometrys;
+using Geometrys;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels.Paths;
 
 
 namespace Norlenex.Document.Views.ViewModels.Paths

@@ -2,11 +2,13 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Input;
 using Norlenex.Document.Views.Elements.Paths;
-using Norlenex.Document.Views.Geometrys;
+using Geometrys;
 using norlenex.util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

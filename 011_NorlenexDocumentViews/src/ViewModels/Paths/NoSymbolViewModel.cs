@@ -5,6 +5,7 @@ using Avalonia.Styling;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Paths;
 using System;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

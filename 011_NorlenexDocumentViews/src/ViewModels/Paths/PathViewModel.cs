@@ -8,6 +8,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels.Carving;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

@@ -4,6 +4,7 @@ using Norlenex.Document.Views.EditPointRules;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Paths;
 using System.Collections.Generic;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

@@ -4,6 +4,7 @@ using Avalonia.Media;
 using System;
 using System.Linq;
 using Norlenex.Document.Views.Elements.Paths;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

@@ -8,6 +8,8 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using norlenex.util;
 using Norlenex.Document.Views.Elements.Paths;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels.Carving;
 
 namespace Norlenex.Document.Views.ViewModels.Paths;
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Norlenex.Document.Views.Elements.Paths;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths
 {

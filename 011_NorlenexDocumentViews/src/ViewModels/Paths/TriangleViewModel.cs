@@ -3,7 +3,8 @@ using Avalonia;
 using Avalonia.Input;
 using Avalonia.Media;
 using Norlenex.Document.Views.Elements.Paths;
-using Norlenex.Document.Views.Geometrys;
+using Geometrys;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths;
 /// <summary>

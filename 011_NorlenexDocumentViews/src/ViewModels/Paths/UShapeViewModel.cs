@@ -3,6 +3,7 @@ using Avalonia.Input;
 using Avalonia.Media;
 using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Document.Views.EditPointRules;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Paths;
 

@@ -4,6 +4,7 @@ using Norlenex.Document.Views.Elements.Tables;
 using Norlenex.Document.Views.Operations;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Norlenex.Documents.ViewModels.Operations;
 
 namespace Norlenex.Document.Views.ViewModels.Tables
 {

@@ -12,6 +12,8 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using Norlenex.Documents.Elements.Tables;
+using Norlenex.Documents.ViewModels;
 
 namespace Norlenex.Document.Views.ViewModels.Tables
 {

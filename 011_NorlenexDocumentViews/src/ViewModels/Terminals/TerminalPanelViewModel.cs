@@ -10,6 +10,8 @@ using norlenex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.Elements.Terminals;
 
 namespace Norlenex.Document.Views.ViewModels.Terminals
 {

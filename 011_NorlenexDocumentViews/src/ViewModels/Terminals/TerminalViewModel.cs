@@ -15,6 +15,7 @@ using Norlenex.Document.Views.Elements.Terminals;
 using norlenex.Util;
 using System;
 using System.Linq;
+using Norlenex.Documents.DataBindings;
 
 namespace Norlenex.Document.Views.ViewModels.Terminals
 {

@@ -1,8 +1,8 @@
-using System.Windows;
+using Avalonia;
 
 namespace Norlenex.Documents.Views.Edit.AdornerViews;
 
 /// <summary>
 /// Reports the new selected rectangle.
 /// </summary>
-public delegate void SelectedRectChangedEventHandler(object sender, System.Windows.Rect newRect);
+public delegate void SelectedRectChangedEventHandler(object sender, Rect newRect);
