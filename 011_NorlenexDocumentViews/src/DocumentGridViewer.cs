@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Media.Imaging;
 using Norlenex.Document.Views.ViewModels;
 using System;
+using Norlenex.Documents.ViewModels;
 
 namespace Norlenex.Document.Views
 {

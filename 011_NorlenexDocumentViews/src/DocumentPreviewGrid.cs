@@ -9,6 +9,7 @@ using norlenex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norlenex.Documents.ViewModels;
 
 namespace Norlenex.Document.Views;
 

@@ -28,6 +28,21 @@ public partial class ElementMirrorEditView : DocumentElementEditContainerBase
         }
         DataContextChanged += (_, _) => UpdateContentPanelMargin();
         Loaded += (_, _) => UpdateContentPanelMargin();
+        AttachMoveInput();
+    }
+
+    /// <summary>
+    /// Presses on the mirror copy drag its original.
+    /// </summary>
+    private void AttachMoveInput()
+    {
+        if (_isMoveInputAttached)
+            return;
+        _isMoveInputAttached = true;
+        PointerPressed += MoveThumb_MouseLeftButtonDown;
+        PointerMoved += MoveThumb_MouseMove;
+        PointerReleased += MoveThumb_MouseLeftButtonUp;
+        PointerCaptureLost += MoveThumb_PointerCaptureLost;
     }
 
     private void UpdateContentPanelMargin()

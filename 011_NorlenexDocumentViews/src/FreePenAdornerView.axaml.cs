@@ -15,6 +15,30 @@ namespace Norlenex.Document.Views
 
         public event EventHandler? DrawCompleted;
 
+        public FreePenAdornerView(DocumentViewModel ownerDocument)
+        {
+            InitializeComponent();
+            _points = new List<Point>();
+            ViewModel = new PathViewModel(ownerDocument);
+            this.DataContext = ViewModel;
+            this.PointerPressed += DrawingCanvas_MouseDown;
+        }
+
+        private void DrawingCanvas_MouseDown(object? sender, PointerPressedEventArgs e)
+        {
+            this.PointerMoved -= DrawingCanvas_MouseMove;
+            this.PointerMoved += DrawingCanvas_MouseMove;
+            this.PointerReleased -= DrawingCanvas_MouseLeftButtonUp;
+            this.PointerReleased += DrawingCanvas_MouseLeftButtonUp;
+        }
+
+        private void OnMouseUp()
+        {
+            this.PointerMoved -= DrawingCanvas_MouseMove;
+            this.PointerReleased -= DrawingCanvas_MouseLeftButtonUp;
+            DrawCompleted?.Invoke(this, EventArgs.Empty);
+        }
+
         private void DrawingCanvas_MouseLeftButtonUp(object? sender, PointerReleasedEventArgs e)
         {
             OnMouseUp();

@@ -113,6 +113,21 @@ public class TableView : Canvas
         StrokeDashArrayProperty.Changed.AddClassHandler<TableView>((view, _) => view.Render());
     }
 
+    public TableView()
+    {
+        _rectSelectBorder = CreateSelectionBorder();
+        _rectSelectBorder.SetValue(ZIndexProperty, 4);
+        Children.Add(_rectSelectBorder);
+        Loaded += TableView_Loaded;
+        Unloaded += TableView_Unloaded;
+        DataContextChanged += TableView_DataContextChanged;
+        SizeChanged += TableView_SizeChanged;
+        PointerPressed += TableView_PointerPressed;
+        PointerMoved += TableView_PointerMoved;
+        PointerReleased += TableView_PointerReleased;
+        PointerCaptureLost += TableView_PointerCaptureLost;
+    }
+
     /// <summary>
     /// Stroke thickness follows OwnerDocument.ActualScale through the converter. The 1 applies only
     /// until that binding resolves.

@@ -14,7 +14,7 @@ namespace norlenex.Util
         /// <param name="b"></param>
         /// <param name="epsilon"></param>
         /// <returns></returns>
-        public static bool CompareWithTolerance(double a, double b, double epsilon)
+        public static bool CompareWithTolerance(this double a, double b, double epsilon)
         {
             return Math.Abs(a - b) < epsilon;
         }

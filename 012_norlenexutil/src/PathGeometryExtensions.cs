@@ -488,7 +488,7 @@ namespace norlenex.util
         /// </summary>
         /// <param name="combinedGeometry">Pódome combinado</param>
         /// <returns>Pódome de caminho resultante</returns>
-        public static PathGeometry ConvertCombinedGeometryToPathGeometry(CombinedGeometry combinedGeometry)
+        public static PathGeometry ConvertCombinedGeometryToPathGeometry(this CombinedGeometry combinedGeometry)
         {
             if (combinedGeometry == null)
                 return null;

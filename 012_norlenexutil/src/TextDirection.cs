@@ -16,5 +16,15 @@ namespace norlenex.Util
         HorizontalRotateNeg90,
         ///竖排文字
         Vertical,
+        // Directions the current editor draws (011 CustomTextBlock, TextElementViewModel),
+        // numbered after the three stored ones.
+        Normal,
+        HorizontalRotate,
+        Rotate90,
+        Bottom2Top,
+        IntervalHorizontal,
+        Horizontal180,
+        HorizontalLeftToRight,
+        HorizontalRightToLeft,
     }
 }

@@ -9,6 +9,9 @@ namespace Norlenex.Documents.ViewModels
         Default,
 
         // 自定义大小
-        Custom
+        Custom,
+
+        // Zoom by Scale; the current editor's DocumentViewModel reads it.
+        Scale
     }
 }

@@ -19,7 +19,7 @@ namespace Geometrys
         /// Returns where the segment ends. Poly segments use their last point, so an empty Points
         /// list makes Last throw. Any other segment type gives null.
         /// </summary>
-        public static Point? GetEndPoint(PathSegment segment)
+        public static Point? GetEndPoint(this PathSegment segment)
         {
             if (segment is LineSegment)
             {

@@ -54,6 +54,12 @@ namespace Norlenex.Document.Views.Controls
             return theme;
         }
 
+        public CustomTextBox()
+        {
+            GotFocus += CustomTextBox_GotFocus;
+            LostFocus += CustomTextBox_LostFocus;
+        }
+
         private void CustomTextBox_LostFocus(object? sender, RoutedEventArgs e)
         {
             if (_customCaret != null)

@@ -32,9 +32,9 @@ public partial class DocumentEditor : UserControl
     private Ruler rular = null!;
     private Grid EditOutGrid = null!;
     private DocumentAdornerLayer DocumentAdornerHost = null!;
-    private Canvas LayoutCanvas = null!;
+    internal Canvas LayoutCanvas = null!;
     private CustomViewBox EditViewBox = null!;
-    private Grid EditGrid = null!;
+    internal Grid EditGrid = null!;
     private Grid ContentGrid = null!;
     private Grid ItemsClipGrid = null!;
     private Grid ItemsGrid = null!;

@@ -8,6 +8,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Norlenex.Document.Views.Converters;
 using ReflectionBinding = Avalonia.Data.Binding;
+using Avalonia;
 
 namespace Norlenex.Document.Views.Edit;
 

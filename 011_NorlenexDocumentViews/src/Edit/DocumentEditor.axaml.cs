@@ -17,6 +17,7 @@ using System.Linq;
 using System.Windows.Input;
 using Norlenex.Documents;
 using Norlenex.Documents.Views.Edit;
+using Norlenex.Documents.ViewModels.Paths;
 
 namespace Norlenex.Document.Views.Edit;
 
@@ -27,6 +28,30 @@ public partial class DocumentEditor : UserControl
     Dictionary<string, List<CommandHandler>> _commandHandlers;
     private const double BestViewLayoutPercent = 0.8;
     private int _scaleToBestSizeRetries;
+
+    public DocumentEditor()
+    {
+        _commandHandlers = new Dictionary<string, List<CommandHandler>>();
+        InitializeComponent();
+        RegisteCommandHandler(DefaultCommandKeys.Select, OnSelectCommand);
+        RegisteCommandHandler(DefaultCommandKeys.AddElement, OnAddElementCommand);
+        RegisteCommandHandler(DefaultCommandKeys.GetImageOutline, OnGetImageOutlineCommand);
+        RegisteCommandHandler(DefaultCommandKeys.Erase, OnEraseCommand);
+        RegisteCommandHandler(DefaultCommandKeys.Pen, OnPenCommand);
+        RegisteCommandHandler(DefaultCommandKeys.FreePen, OnFreePenCommand);
+        RegisteCommandHandler(DefaultCommandKeys.DrawLine, OnDrawLineCommand);
+        BindingInsertCommand();
+        BindingAddCommand();
+        BindingCancelDrawCommand();
+        DataContextChanged += OnDataContextChanged;
+        Loaded += DocumentEditor_Loaded;
+        PointerWheelChanged += DocumentEditor_MouseWheel;
+        AddHandler(PointerPressedEvent, Editor_PointerPressedCloseContextMenu, Avalonia.Interactivity.RoutingStrategies.Tunnel);
+        EditViewBox.ScaleChanged += EditViewBox_ScaleChanged;
+        _itemsPanel.Loaded += ItemsPanel_Loaded;
+        _itemsPanel.PointerPressed += ItemsPanel_PointerPressed;
+        PasteMenuItem.AddHandler(PointerPressedEvent, PasteMenuItem_Click, Avalonia.Interactivity.RoutingStrategies.Tunnel, handledEventsToo: true);
+    }
 
     /// <summary>
     /// 当DataContext更改的时候

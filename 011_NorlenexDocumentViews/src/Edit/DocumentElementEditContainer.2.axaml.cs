@@ -43,7 +43,7 @@ public partial class DocumentElementEditContainer : DocumentElementEditContainer
         double y = location.Value.Y + e.Vector.Y;
         
         Point currPoint = new Point(x, y);
-        var center = TranslatePoint(new Point(Bounds.Width / 2, Bounds.Height / 2),
+        var center = this.TranslatePoint(new Point(Bounds.Width / 2, Bounds.Height / 2),
             Parent as Control);
         var diff = currPoint - center!.Value;
         // Adding 360 before % 360 maps any result in (-360, 360) into [0, 360).

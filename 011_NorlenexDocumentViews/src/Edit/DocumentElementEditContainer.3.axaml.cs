@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
@@ -201,7 +202,7 @@ namespace Norlenex.Document.Views.Edit
             rotateHandleRoot.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsSelected"));
             resizeGrid.Children.Add(rotateHandleRoot);
 
-            var rotateIconImage = new Image
+            var rotateIconImage = new Avalonia.Controls.Image
             {
                 Name = "RotateIconImage",
                 HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -226,7 +227,7 @@ namespace Norlenex.Document.Views.Edit
             thumbRotate.AddHandler(InputElement.PointerReleasedEvent, root.OnRotatePointerReleased, RoutingStrategies.Direct | RoutingStrategies.Bubble);
             thumbRotate.Template = new FuncControlTemplate<Thumb>((_, _) =>
             {
-                var image = new Image
+                var image = new Avalonia.Controls.Image
                 {
                     Source = new Bitmap(AssetLoader.Open(new Uri("avares://norlenex.Editor/Resources/material/three-dots.png"))),
                     Stretch = Stretch.Fill
@@ -304,5 +305,60 @@ namespace Norlenex.Document.Views.Edit
                 }
             };
         }
+
+        // The named parts of the layout that InitializeComponent(root) builds.
+        private Grid ResizeGrid;
+        private Grid SelectionFrame;
+        private ContentControl ContentPanel;
+        private ContentControl EditModePanel;
+        private Avalonia.Controls.Image RotateIconImage;
+        private Thumb ThumbRotate;
+
+        private void InitializeComponent()
+        {
+            InitializeComponent(this);
+            var nameScope = NameScope.GetNameScope(this);
+            ResizeGrid = nameScope.Find<Grid>("ResizeGrid");
+            SelectionFrame = nameScope.Find<Grid>("SelectionFrame");
+            ContentPanel = nameScope.Find<ContentControl>("ContentPanel");
+            EditModePanel = nameScope.Find<ContentControl>("EditModePanel");
+            RotateIconImage = nameScope.Find<Avalonia.Controls.Image>("RotateIconImage");
+            ThumbRotate = nameScope.Find<Thumb>("ThumbRotate");
+        }
+
+        // The converters the layout's resources name; handles and lines keep their screen size
+        // at any zoom (the values of DocumentElementEditContainer.axaml's resources).
+        private IValueConverter RotateThumbSizeConverter { get; } = new ReverseDoubleConverter { BaseValue = 16 };
+        private IValueConverter RotateThumbMarginConverter { get; } = new RotateThumbMarginConverter { HandleScreenSize = 24, ScreenSize = 72 };
+        private IValueConverter ResizeHandleSizeConverter { get; } = new ReverseDoubleConverter { BaseValue = 8 };
+        private IValueConverter ResizeHandleStrokeConverter { get; } = new ReverseDoubleConverter { BaseValue = 1 };
+        private IValueConverter ResizeHandleMarginTLConverter { get; } = new ResizeHandleMarginConverter { Left = true, Top = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginTConverter { get; } = new ResizeHandleMarginConverter { Top = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginTRConverter { get; } = new ResizeHandleMarginConverter { Right = true, Top = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginLConverter { get; } = new ResizeHandleMarginConverter { Left = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginRConverter { get; } = new ResizeHandleMarginConverter { Right = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginBLConverter { get; } = new ResizeHandleMarginConverter { Left = true, Bottom = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginBConverter { get; } = new ResizeHandleMarginConverter { Bottom = true, ScreenSize = 8 };
+        private IValueConverter ResizeHandleMarginBRConverter { get; } = new ResizeHandleMarginConverter { Right = true, Bottom = true, ScreenSize = 8 };
+        private IValueConverter TipThicknessConverter { get; } = new ReverseDoubleConverter { BaseValue = 2 };
+        private IValueConverter NegativeDoubleConverter { get; } = new NegativeDoubleConverter();
+        private IValueConverter StringCaseConverter { get; } = new StringCaseConverter();
+        private IValueConverter TextPositionToRowConverter { get; } = new TextPositionToRowConverter();
+        private IValueConverter TextPositionReverseToRowConverter { get; } = new TextPositionReverseToRowConverter();
+        private IValueConverter TextPositionToRowSpanConverter { get; } = new TextPositionToRowSpanConverter();
+        private IValueConverter TextPositionToVisibilityConverter { get; } = new TextPositionToVisibilityConverter();
+        private IValueConverter TextPositionToTopRowHeight { get; } = new TextPositionToTopRowHeightConverter();
+        private IValueConverter TextPositionToBottomRowHeight { get; } = new TextPositionToBottomRowHeightConverter();
+        private IMultiValueConverter MultiConditionConverter { get; } = new MultiConditionConverter();
+
+        /// <summary>
+        /// The edit panel's template: a presenter of its content and content template.
+        /// </summary>
+        private Control EditModePanelContent => new ContentPresenter
+        {
+            Name = "PART_ContentPresenter",
+            [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
+            [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty),
+        };
     }
 }

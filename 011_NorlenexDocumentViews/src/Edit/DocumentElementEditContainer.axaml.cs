@@ -96,6 +96,7 @@ namespace Norlenex.Document.Views.Edit
                 OnRotatePointerReleased,
                 RoutingStrategies.Tunnel);
             SubscribeResizeHandles();
+            AttachMoveInput();
             Loaded += DocumentElementEditContainer_Loaded;
             DataContextChanged += DocumentElementEditContainer_DataContextChanged;
 
@@ -120,7 +121,7 @@ namespace Norlenex.Document.Views.Edit
         {
             try
             {
-                var uri = new Uri("avares://Norlenex.Document.Views/Views/Themes/Images/rotate.png");
+                var uri = new Uri("avares://norlenex.Editor/Views/Themes/Images/rotate.png");
                 if (!AssetLoader.Exists(uri))
                 {
                     return null;
@@ -481,6 +482,21 @@ namespace Norlenex.Document.Views.Edit
             // earlier table DataContext.
             SelectionFrame.Margin = new Thickness(0);
         }
+        /// <summary>
+        /// Presses on the element start a drag move; a double tap starts editing.
+        /// </summary>
+        private void AttachMoveInput()
+        {
+            if (_isMoveInputAttached)
+                return;
+            _isMoveInputAttached = true;
+            PointerPressed += MoveThumb_MouseLeftButtonDown;
+            PointerMoved += MoveThumb_MouseMove;
+            PointerReleased += MoveThumb_MouseLeftButtonUp;
+            PointerCaptureLost += MoveThumb_PointerCaptureLost;
+            DoubleTapped += Target_MouseDoubleClick;
+        }
+
         private void MoveThumb_MouseLeftButtonUp(object? sender, PointerReleasedEventArgs e)
         {
             if (!_isDragging)

@@ -121,7 +121,7 @@ namespace Norlenex.Document.Views.Edit
         /// </summary>
         public virtual void RemoveSelectedAdorner()
         {
-            Visual? visualRoot = VisualRoot;
+            Visual? visualRoot = VisualRoot as Visual;
             if (visualRoot == null)
             {
                 return;

@@ -56,6 +56,31 @@ namespace Norlenex.Document.Views.Edit
 
         public static StyledProperty<Point> PointProperty = AvaloniaProperty.Register<DragMovePointView, Point>("Point");
 
+        private void DragMovePointView_PreviewMouseLeftButtonDown(object sender, PointerPressedEventArgs e)
+        {
+            if (this.Target == null || this.Target.IsLocked)
+                return;
+            // Positions are taken relative to the target's parent so the offset stays steady while
+            // the handle itself moves.
+            _mouseDownPoint = e.GetPosition(this.Target.Parent as Control);
+            _startPoint = this.Point;
+            this.OnResizeStart();
+            this.PointerMoved -= DragMovePointView_MouseMove;
+            this.PointerMoved += DragMovePointView_MouseMove;
+            this.PointerReleased -= DragMovePointView_MouseLeftButtonUp;
+            this.PointerReleased += DragMovePointView_MouseLeftButtonUp;
+            // Capture keeps move and release events coming when the pointer leaves the handle.
+            e.Pointer.Capture(this);
+        }
+
+        private void DragMovePointView_MouseLeftButtonUp(object sender, PointerReleasedEventArgs e)
+        {
+            e.Pointer.Capture(null);
+            this.PointerMoved -= DragMovePointView_MouseMove;
+            this.PointerReleased -= DragMovePointView_MouseLeftButtonUp;
+            this.OnMouseUp();
+        }
+
         private void OnMouseUp()
         {
             OnResizeCompleted();

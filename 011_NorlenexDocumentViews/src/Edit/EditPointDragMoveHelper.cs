@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Input;
 using System;
 using Norlenex.Document.Views.EditPointRules;
+using Avalonia.Controls;
 
 namespace Norlenex.Document.Views.Edit
 {

@@ -5,6 +5,7 @@ using Avalonia.Media;
 using norlenex;
 using Norlenex.Document.Views.ViewModels;
 using System;
+using Util = norlenex.Util;
 
 namespace Norlenex.Document.Views.Edit
 {

@@ -13,6 +13,13 @@ namespace Norlenex.Document.Views.Edit
     {
         public static global::Avalonia.StyledProperty<DocumentElementEditContainerBase> TargetProperty = global::Avalonia.AvaloniaProperty.Register<MoveThumb, DocumentElementEditContainerBase>("Target",defaultBindingMode:Avalonia.Data.BindingMode.OneWay);
 
+        public MoveThumb()
+        {
+            PointerPressed += SelectedDocumentElementView_PointerPressed;
+            PointerMoved += Element_MouseMove;
+            PointerReleased += SelectedDocumentElementView_PointerReleased;
+        }
+
         private void SelectedDocumentElementView_PointerReleased(object? sender, PointerReleasedEventArgs e)
         {
             // Releasing pointer capture ends the drag, so later pointer moves go back to normal

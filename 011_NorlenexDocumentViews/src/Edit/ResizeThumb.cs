@@ -366,6 +366,59 @@ public partial class ResizeThumb : Border
         }
     }
 
+    private IPointer? _pointer;
+
+    private void ResizeThumb_PreviewMouseLeftButtonUp(object? sender, PointerReleasedEventArgs? e)
+    {
+        this.PointerMoved -= ResizeThumb_MouseMove;
+        if (Target != null)
+        {
+            Target.SizeChanged -= Target_SizeChanged;
+        }
+        _pointer?.Capture(null);
+        OnResizeCompleted();
+    }
+
+    /// <summary>
+    /// Also called with e == null to restart a drag; the start point and captured pointer of the
+    /// running drag are then kept.
+    /// </summary>
+    private void ResizeThumb_PreviewMouseLeftButtonDown(object? sender, PointerPressedEventArgs? e)
+    {
+        if (Target == null || Target.IsLocked)
+            return;
+
+        if (e != null)
+        {
+            _startPoint = e.GetPosition(TopLevel.GetTopLevel(this));
+            _pointer = e.Pointer;
+        }
+        _startLeft = Canvas.GetLeft(Target);
+        _startTop = Canvas.GetTop(Target);
+        _startWidth = Target.Bounds.Width;
+        _startHeight = Target.Bounds.Height;
+        _resizeType = GetResizeType(this);
+
+        // A ratio of 1 is used when either start size is zero, which the fixed-ratio math would
+        // divide by.
+        _ratio = 1;
+        if (_startHeight != 0 && _startWidth != 0)
+            _ratio = _startHeight / _startWidth;
+
+        _pointer?.Capture(this);
+
+        // An axis the target sizes by itself needs SizeChanged tracking.
+        if (!Target.CanUpdateHeight || !Target.CanUpdateWidth)
+        {
+            Target.SizeChanged -= Target_SizeChanged;
+            Target.SizeChanged += Target_SizeChanged;
+        }
+
+        OnResizeStart();
+        this.PointerMoved -= ResizeThumb_MouseMove;
+        this.PointerMoved += ResizeThumb_MouseMove;
+    }
+
     private void Target_SizeChanged(object? sender, SizeChangedEventArgs e)
     {
         if (e.HeightChanged)

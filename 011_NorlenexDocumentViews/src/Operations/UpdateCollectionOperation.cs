@@ -1,5 +1,6 @@
 using Norlenex.Documents.ViewModels.Operations;
 using System.Collections.Generic;
+using System;
 namespace Norlenex.Document.Views.Operations;
 /// <summary>
 /// Records items removed from and added to a collection. Do removes OldItems then adds NewItems,

@@ -120,4 +120,30 @@ namespace norlenex.Util.TableLayout
             return !contentBoxOwnedByParentLayout;
         }
     }
+
+    /// <summary>
+    /// What the property panel edits when a table has selected cells: the one cell, or all the
+    /// selected cells together; the table itself when none is selected.
+    /// </summary>
+    public static class TableSelectionResolver
+    {
+        public static object Resolve(int selectedCellsCount, object firstCell, object selectedCells, object table)
+        {
+            if (selectedCellsCount <= 0)
+                return table;
+            return selectedCellsCount == 1 ? firstCell : selectedCells;
+        }
+    }
+
+    public static class TableWeightUtil
+    {
+        /// <summary>
+        /// The weight a new row or column takes: the mean of the others, or the default when there
+        /// are none.
+        /// </summary>
+        public static double AverageOrDefault(IList<double> weights, double defaultValue)
+        {
+            return weights == null || weights.Count == 0 ? defaultValue : weights.Average();
+        }
+    }
 }

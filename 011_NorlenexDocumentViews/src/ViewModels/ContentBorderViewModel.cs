@@ -5,6 +5,8 @@ using Avalonia.Platform;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Document.Views.NinePatch;
 using SkiaSharp;
+using System;
+using System.IO;
 
 
 namespace Norlenex.Document.Views.ViewModels;

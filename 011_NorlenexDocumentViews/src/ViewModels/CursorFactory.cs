@@ -6,6 +6,8 @@ using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Document.Views.Elements.Tables;
 using System.Collections.Generic;
+using Norlenex.Documents.Elements.Paths;
+using System;
 
 namespace Norlenex.Document.Views.ViewModels;
 /// <summary>
@@ -14,8 +16,8 @@ namespace Norlenex.Document.Views.ViewModels;
 /// </summary>
 public static class CursorFactory {
 
-    private const string ImageCursorsBase = "avares://Norlenex.Document.Views/ViewModels/ImageCursors/";
-    private const string ToolCursorsBase = "avares://Norlenex.Document.Views/Views/Themes/Images/Cursors/";
+    private const string ImageCursorsBase = "avares://norlenex.Editor/ViewModels/ImageCursors/";
+    private const string ToolCursorsBase = "avares://norlenex.Editor/Views/Themes/Images/Cursors/";
     private static readonly Dictionary<string, Bitmap?> BitmapCache = new(StringComparer.OrdinalIgnoreCase);
 
 

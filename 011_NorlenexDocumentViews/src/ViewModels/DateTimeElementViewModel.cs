@@ -353,36 +353,36 @@ namespace Norlenex.Document.Views.ViewModels
             string format = string.Empty;
             switch (dateFormat)
             {
-                case Documents.Elements.DateTimes.DateFormat.yyyyMMdd:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.yyyyMMdd:
                     // The year, month and day suffixes come from resources, so the output of these
                     // three formats depends on the resource text.
                     format += $"yyyy{GetYearName()}MM{GetMonthName()}dd{GetDayName()}";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.yyyyMM:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.yyyyMM:
                     format += $"yyyy{GetYearName()}MM{GetMonthName()}";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.MMdd:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.MMdd:
                     format += $"MM{GetMonthName()}dd{GetDayName()}";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.yyyy_MM_dd:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.yyyy_MM_dd:
                     format += "yyyy-MM-dd";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.yyyy_MM:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.yyyy_MM:
                     format += "yyyy-MM";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.MM_dd:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.MM_dd:
                     format += "MM-dd";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.yyyy__MM__dd:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.yyyy__MM__dd:
                     format += "yyyy/MM/dd";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.yyyy__MM:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.yyyy__MM:
                     format += "yyyy/MM";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.MM__dd:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.MM__dd:
                     format += "MM/dd";
                     break;
-                case Documents.Elements.DateTimes.DateFormat.None:
+                case Norlenex.Documents.Elements.DateTimes.DateFormat.None:
                 default:
                     break;
             }
@@ -400,16 +400,16 @@ namespace Norlenex.Document.Views.ViewModels
 
             switch (timeFormat)
             {
-                case Documents.Elements.DateTimes.TimeFormat.HHmmss:
+                case Norlenex.Documents.Elements.DateTimes.TimeFormat.HHmmss:
                     format += "HH:mm:ss";
                     break;
-                case Documents.Elements.DateTimes.TimeFormat.HHmm:
+                case Norlenex.Documents.Elements.DateTimes.TimeFormat.HHmm:
                     format += "HH:mm";
                     break;
-                case Documents.Elements.DateTimes.TimeFormat.mmss:
+                case Norlenex.Documents.Elements.DateTimes.TimeFormat.mmss:
                     format += "mm:ss";
                     break;
-                case Documents.Elements.DateTimes.TimeFormat.None:
+                case Norlenex.Documents.Elements.DateTimes.TimeFormat.None:
                 default:
                     break;
             }

@@ -49,6 +49,9 @@ using Norlenex.Documents.Elements.Paths;
 using Norlenex.Documents.ViewModels;
 using Norlenex.Documents.ViewModels.Operations;
 using Norlenex.Documents.ViewModels.Paths;
+using Norlenex.Documents.Elements;
+using Norlenex.Documents.Elements.Codes;
+using Norlenex.Documents.ViewModels.Carving;
 
 
 namespace Norlenex.Document.Views.ViewModels
@@ -408,13 +411,13 @@ namespace Norlenex.Document.Views.ViewModels
                         // Exact-height matching is turned off only for those series when the
                         // document auto-sizes its width.
                         viewModel.Initialize(
-                            isClockWist: !isT,
-                            isCounterClockWise: !isT,
-                            canUpdateWidth: isT || isIndustry,
-                            canUpdateHeight: isIndustry && !isT,
-                            isFill: isFill,
-                            showChangeLineAndNotPrintHeader: (element as TextElement).IsPrintColumnHeader,
-                            isExactMatchHeightEnabled: isT ? !IsAutoWidth : true);
+                            !isT,
+                            !isT,
+                            isT || isIndustry,
+                            isIndustry && !isT,
+                            isFill,
+                            (element as TextElement).IsPrintColumnHeader,
+                            isT ? !IsAutoWidth : true);
 
                         // Only text view models are recorded, and the first one made for a given
                         // model is kept. Child documents read this map through the parent
@@ -3237,7 +3240,7 @@ namespace Norlenex.Document.Views.ViewModels
                     case DocumentResizeMode.Scale:
                         {
                             //判断打印布局是否为像素单位
-                            if (this.Model.Unit == DocumentUnit.Pixel)
+                            if (this.Model.Unit == DocumentSizeUnit.Pixel)
                             {
                                 return 1;
                             }
@@ -3299,7 +3302,7 @@ namespace Norlenex.Document.Views.ViewModels
         {
             get
             {
-                if (this.Model.Unit == DocumentUnit.Pixel)
+                if (this.Model.Unit == DocumentSizeUnit.Pixel)
                 {
                     return 1;
                 }

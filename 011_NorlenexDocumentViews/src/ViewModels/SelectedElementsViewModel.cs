@@ -9,6 +9,8 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using Norlenex.Documents.ViewModels;
+using Norlenex.Documents;
 
 namespace Norlenex.Document.Views.ViewModels
 {
@@ -1236,7 +1238,7 @@ namespace Norlenex.Document.Views.ViewModels
             // In auto-width horizontal mode the target is the rightmost edge of every element in
             // the document, not only the selection. That is why at least two elements are
             // required.
-            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == Documents.DocumentDirection.Horizontal)
+            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == DocumentDirection.Horizontal)
             {
                 if (Owner.Elements.Count <= 1)
                 {
@@ -1345,7 +1347,7 @@ namespace Norlenex.Document.Views.ViewModels
                 return;
             }
             UpdatePropertysOperationList updatePropertysOperationList = new UpdatePropertysOperationList();
-            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == Documents.DocumentDirection.Vertical)
+            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == DocumentDirection.Vertical)
             {
                 if (Owner.Elements.Count <= 1)
                 {
@@ -1416,7 +1418,7 @@ namespace Norlenex.Document.Views.ViewModels
                 return;
             }
             UpdatePropertysOperationList updatePropertysOperationList = new UpdatePropertysOperationList();
-            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == Documents.DocumentDirection.Horizontal)
+            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == DocumentDirection.Horizontal)
             {
                 // In auto-width horizontal mode, items are centred on the unselected elements
                 // rather than on the page. Nothing moves when every element is selected.
@@ -1491,7 +1493,7 @@ namespace Norlenex.Document.Views.ViewModels
                 return;
             }
             UpdatePropertysOperationList updatePropertysOperationList = new UpdatePropertysOperationList();
-            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == Documents.DocumentDirection.Vertical)
+            if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == DocumentDirection.Vertical)
             {
                 var elements = Owner.Elements.Where(e => !this.Contains(e as DocumentElementViewModel)).ToList();
                 if (elements.Count < 1)

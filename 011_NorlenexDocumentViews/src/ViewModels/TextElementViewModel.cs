@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using System.Windows.Input;
 using Norlenex.Documents.ViewModels;
+using Norlenex.Documents.DataBindings;
 
 namespace Norlenex.Document.Views.ViewModels
 {
@@ -1100,7 +1101,7 @@ namespace Norlenex.Document.Views.ViewModels
         {
             base.OnBindingValueChanged();
             // Value bindings are skipped here; only other binding types refresh the shown text.
-            if (DataBindingType != DataBindingType.Value)
+            if (DataBindingType != DataBindingType.Input)
             {
                 OnPropertyChanged(nameof(Text));
                 OnPropertyChanged(nameof(InputText));

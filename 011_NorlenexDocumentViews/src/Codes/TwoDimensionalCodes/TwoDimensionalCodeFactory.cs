@@ -129,7 +129,7 @@ namespace Codes.TwoDimensionalCodes
 
                     // width and height are the requested matrix size; the converter then scales
                     // every cell of that matrix by its PointWidth.
-                    var matrix = writer.encode(text, code.System, width, height, hints);
+                    var matrix = writer.encode(text, (BarcodeFormat)code.System, width, height, hints);
                     pathGeometry = new BitMatrixToPathGeometryConverter().ToPathGeometry(matrix);
                 }
             }
@@ -201,7 +201,7 @@ namespace Codes.TwoDimensionalCodes
                     }
 
                     bitMatrix =
-                        writer.encode(code.Text, code.System, width, height, hints);
+                        writer.encode(code.Text, (BarcodeFormat)code.System, width, height, hints);
                 }
 
                 // 创建黑白二值图像

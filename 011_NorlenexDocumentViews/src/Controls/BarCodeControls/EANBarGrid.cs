@@ -140,6 +140,16 @@ namespace Norlenex.Document.Views.Controls.BarCodeControls
         }
 
         /// <summary>
+        /// One bar: a black rectangle drawn with aliased edges, as the base grid draws its bars.
+        /// </summary>
+        private static Rectangle CreateBar()
+        {
+            var bar = new Rectangle { Fill = Avalonia.Media.Brushes.Black };
+            Avalonia.Media.RenderOptions.SetEdgeMode(bar, Avalonia.Media.EdgeMode.Aliased);
+            return bar;
+        }
+
+        /// <summary>
         /// Default treats every column as text area, so every bar is shortened unless text is at
         /// the bottom.
         /// </summary>

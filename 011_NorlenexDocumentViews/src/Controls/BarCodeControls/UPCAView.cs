@@ -1,5 +1,6 @@
 using Avalonia;
 using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Controls.BarCodeControls
 {

@@ -7,6 +7,7 @@ using ZXing;
 using ZXing.Common;
 using ZXing.QrCode.Internal;
 using ZXing.Rendering;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.Models.BarCodes
 {
@@ -61,7 +62,7 @@ namespace Norlenex.Document.Views.Models.BarCodes
                 if (system == BarCodeSystem.Code_128B)
                 {
                     system = BarCodeSystem.Code_128;
-                    hints.Add(EncodeHintType.FORCE_CODE_SET_B, true);
+                    hints.Add(EncodeHintType.CODE128_FORCE_CODESET_B, true);
                 }
                 else if (system == BarCodeSystem.EAN_128)
                 {

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.Models.BarCodes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes
 {

@@ -1,6 +1,7 @@
 using Avalonia.Media;
 using Codes;
 using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.BarCodes;
 
 namespace Norlenex.Document.Views.ViewModels.Codes
 {

@@ -243,7 +243,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
                             segmentPoint = new Point(segmentPoint.X / scaleX, segmentPoint.Y / scaleY);
                             var distance = segmentPoint - earsorPoint;
                             // A point exactly at ActualRadius survives.
-                            if (distance.Length < ActualRadius) {
+                            if (((Vector)distance).Length < ActualRadius) {
                                 figureTemp.Segments.Remove(segment);
                                 _isPathChanged = true;
                             }
@@ -252,7 +252,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
                         {
                             var figurePoint = new Point(figureTemp.StartPoint.X / scaleX, figureTemp.StartPoint.Y / scaleY);
                             var distance = figurePoint - earsorPoint;
-                            if (distance.Length < ActualRadius) {
+                            if (((Vector)distance).Length < ActualRadius) {
                                 //碰到了第一个点
                                 if (figureTemp.Segments.Count > 2) {
                                     var firstSegment = figureTemp.Segments.First();

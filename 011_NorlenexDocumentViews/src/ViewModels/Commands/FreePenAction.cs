@@ -13,6 +13,7 @@ using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Paths;
 
 using norlenex.util;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Commands
 {

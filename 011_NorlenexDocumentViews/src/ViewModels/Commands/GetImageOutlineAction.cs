@@ -13,6 +13,7 @@ using Norlenex.Document.Views.VectorElements;
 using Norlenex.Document.Views.ViewModels.Paths;
 
 using norlenex.Util;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Commands
 {

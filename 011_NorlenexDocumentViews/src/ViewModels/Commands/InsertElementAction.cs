@@ -17,6 +17,7 @@ using Norlenex.Document.Views.VectorElements;
 using Norlenex.Document.Views.ViewModels.Paths;
 
 using norlenex.Util;
+using Norlenex.Documents.Elements;
 
 namespace Norlenex.Document.Views.ViewModels.Commands
 {
@@ -375,7 +376,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                     // The pointer must move at least 2 units before a rect starts, so a slightly
                     // shaky click stays a click. For example, a move of (1,1) has length about
                     // 1.41 and does not start a rect.
-                    if ((mousePosition - _mouseDownPoint).Length >= MinStartRectSelectLength)
+                    if (((Vector)(mousePosition - _mouseDownPoint)).Length >= MinStartRectSelectLength)
                     {
                         var adornerLayer = GetAdornerLayer();
                         if (adornerLayer != null)

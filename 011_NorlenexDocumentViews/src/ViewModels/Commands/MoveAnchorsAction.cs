@@ -239,7 +239,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                     var x = anchorPosition.X / widthRate;
                     var y = anchorPosition.Y / heightRate;
                     anchorPosition = new Point(x, y);
-                    var length = (anchorPosition - position).Length;
+                    var length = ((Vector)(anchorPosition - position)).Length;
                     if (length < ActualRadius)
                     {
                         list.Add(AnchorFactory.GetAnchorPoint(segment));
@@ -252,7 +252,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                         isIn = true;
                     }
                 }
-                var startLength = (new Point(figure.StartPoint.X / widthRate, figure.StartPoint.Y / heightRate) - position).Length;
+                var startLength = ((Vector)(new Point(figure.StartPoint.X / widthRate, figure.StartPoint.Y / heightRate) - position)).Length;
                 if (startLength < ActualRadius)
                 {
                     list.Add(new StartAnchor(figure));
@@ -373,8 +373,8 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                 // Anchors are picked again on every move, so the set changes as the circle passes
                 // over the path.
                 var anchors = GetSelectedAnchors(e.GetPosition(item), item);
-                var vector = position - _lastMousePosition.Value;
-                vector.Normalize();
+                var vector = (Vector)(position - _lastMousePosition.Value);
+                vector = vector.Normalize();
                 var pathViewModel = item.DataContext as SVGViewModel;
                 var pathData = pathViewModel.PathGeometry;
                 var oldBounds = pathData.Bounds;

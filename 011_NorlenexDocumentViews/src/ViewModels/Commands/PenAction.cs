@@ -10,6 +10,8 @@ using Norlenex.Document.Views.ViewModels.Paths;
 using Norlenex.Documents.Views.Edit.Adorners;
 using System;
 using System.Collections.Generic;
+using Avalonia.Interactivity;
+using Norlenex.Documents.Elements.Paths;
 
 namespace Norlenex.Document.Views.ViewModels.Commands
 {

@@ -308,7 +308,7 @@ public class SelectAction : EditAction
         if (_selectionView == null)
         {
             //判断是否达到了触发的距离
-            if ((currentPoint - _mouseDownPoint).Length < MinStartRectSelectLength)
+            if (((Vector)(currentPoint - _mouseDownPoint)).Length < MinStartRectSelectLength)
             {
                 //如果没有达到最小的启动矩形选择条件则。判断为拖动图形
                 return;

@@ -36,7 +36,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
             // property is renamed.
             return new List<EditPointRule> ()
             {
-                new RingEditPointRule(this, nameof(EditPoint)){ Position = RingEditPointPosition.LeftTop }
+                new RingEditPointRule(this, nameof(EditPoint)){ Position = RingEditPointPosition.Top }
             };
         }
 

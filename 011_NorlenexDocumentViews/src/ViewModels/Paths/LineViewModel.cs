@@ -111,7 +111,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                 // The box is rebuilt around the new segment: Width becomes its length, the box
                 // centre becomes its midpoint, and Height is kept. Start (0, 0) and end (30, 40)
                 // give Width 50, centre (15, 20) and Left -10.
-                double length = (endPoint - startPoint).Length;
+                double length = ((Vector)(endPoint - startPoint)).Length;
 
                 Point center = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
 
@@ -151,7 +151,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                 // about to change.
                 Point startPoint = StartPoint;
                 Point endPoint = value;
-                double length = (endPoint - startPoint).Length;
+                double length = ((Vector)(endPoint - startPoint)).Length;
 
                 Point center = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
 

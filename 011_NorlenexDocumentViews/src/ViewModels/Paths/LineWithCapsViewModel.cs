@@ -120,7 +120,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
             PathGeometry pg = new PathGeometry();
             // With no cap at either end, a plain line along the midline is returned and pg goes
             // unused.
-            if (StartCapType == CapType.None && EndCapType == CapType.None)
+            if (StartCapType == CapType.Normal && EndCapType == CapType.Normal)
             {
                 return new LineGeometry()
                 {
@@ -247,7 +247,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
 
                 // Start (0, 0) and end (30, 40) give Width 50, centre (15, 20), Left -10 and Top
                 // 20 - Height / 2.
-                double length = (endPoint - startPoint).Length;
+                double length = ((Vector)(endPoint - startPoint)).Length;
 
                 Point center = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
 
@@ -288,7 +288,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                 // about to change.
                 Point startPoint = StartPoint;
                 Point endPoint = value;
-                double length = (endPoint - startPoint).Length;
+                double length = ((Vector)(endPoint - startPoint)).Length;
 
                 Point center = new Point((startPoint.X + endPoint.X) / 2, (startPoint.Y + endPoint.Y) / 2);
 

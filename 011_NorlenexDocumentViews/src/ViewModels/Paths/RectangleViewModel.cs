@@ -137,7 +137,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
             {
                 // Square corners with a positive radius: the four sides are separate open figures
                 // that stop CornerRadius short of each corner, so the corners stay empty.
-                if (CornerType == Elements.Paths.CornerType.None)
+                if (CornerType == CornerType.None)
                 {
                     var pf1 = new PathFigure
                     {
@@ -179,7 +179,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                     geometry.Figures.Add(pf3);
                     geometry.Figures.Add(pf4);
                 }
-                else if (CornerType == Elements.Paths.CornerType.Bevel)
+                else if (CornerType == CornerType.Bevel)
                 {
                     // Bevel: each corner is cut by a straight line from cornerRadius along one
                     // side to cornerRadius along the next, e.g. a radius of 10 removes a 10 by 10
@@ -220,7 +220,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                         Point = new Point(0, cornerRadius),
                     });
                 }
-                else if (CornerType == Elements.Paths.CornerType.ContraAngle)
+                else if (CornerType == CornerType.ContraAngle)
                 {
                     // ContraAngle: each corner gets a square notch of cornerRadius by
                     // cornerRadius. Inner points such as (cornerRadius, Height - cornerRadius)
@@ -277,7 +277,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                         Point = new Point(0, cornerRadius),
                     });
                 }
-                else if (CornerType == Elements.Paths.CornerType.Sunken)
+                else if (CornerType == CornerType.Sunken)
                 {
                     // Sunken: each counter-clockwise quarter arc is centred on the rectangle
                     // corner itself, so the corner is scooped out instead of rounded.
@@ -421,7 +421,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
         {
             get
             {
-                if (CornerType == Elements.Paths.CornerType.None)
+                if (CornerType == CornerType.None)
                 {
                     return new RectangleGeometry(new Rect(0, 0, Width, Height));
                 }

@@ -10,6 +10,7 @@ using norlenex.util;
 using Norlenex.Document.Views.Elements.Paths;
 using Norlenex.Documents.Elements.Paths;
 using Norlenex.Documents.ViewModels.Carving;
+using Util = norlenex.Util;
 
 namespace Norlenex.Document.Views.ViewModels.Paths;
 
@@ -44,7 +45,9 @@ public class SVGViewModel : PathViewModel, ICarvingViewModel
         {
             if (_pathGeometry != value)
             {
+                if (_pathGeometry != null) _pathGeometry.Changed -= _pathGeometry_Changed;
                 _pathGeometry = value;
+                if (_pathGeometry != null) _pathGeometry.Changed += _pathGeometry_Changed;
                 OnPropertyChanged();
                 // GetGeometry returns PathGeometry, so Geometry changes with it.
                 OnPropertyChanged(nameof(Geometry));

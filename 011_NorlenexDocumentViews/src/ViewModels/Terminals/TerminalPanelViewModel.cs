@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Norlenex.Documents.DataBindings;
 using Norlenex.Documents.Elements.Terminals;
+using Norlenex.Documents.Elements.Tables;
 
 namespace Norlenex.Document.Views.ViewModels.Terminals
 {

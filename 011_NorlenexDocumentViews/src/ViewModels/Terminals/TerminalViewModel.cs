@@ -65,7 +65,7 @@ namespace Norlenex.Document.Views.ViewModels.Terminals
                 // here. Any other value reaches the panel only, until the next read overwrites it.
                 if (this.OwnerDocument.First<SerialNumberViewModel>() != null)
                 {
-                    if(value == DataBindingType.SerialNumbers)
+                    if(value == DataBindingType.AutoIncrease)
                     {
 
                         BindingType = value;

@@ -93,7 +93,7 @@ public class NonBlockingAdorner
             VerticalAlignment = VerticalAlignment.Top,
             Margin = new Thickness(-6), // 负边距使拖拽点悬浮在角落外
             IsHitTestVisible = true,
-            Cursor = new global::Avalonia.Input.Cursor(global::Avalonia.Input.StandardCursorType.SizeNorthWestSouthEast),
+            Cursor = new global::Avalonia.Input.Cursor(global::Avalonia.Input.StandardCursorType.TopLeftCorner),
             
         };
 
@@ -106,7 +106,7 @@ public class NonBlockingAdorner
             VerticalAlignment = VerticalAlignment.Top,
             Margin = new Thickness(-6),
             IsHitTestVisible = true,
-            Cursor = new global::Avalonia.Input.Cursor(global::Avalonia.Input.StandardCursorType.SizeNorthEastSouthWest)
+            Cursor = new global::Avalonia.Input.Cursor(global::Avalonia.Input.StandardCursorType.TopRightCorner)
         };
 
         // 添加到容器
