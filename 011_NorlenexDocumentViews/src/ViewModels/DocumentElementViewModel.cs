@@ -1646,9 +1646,9 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
             //key不一致
             if (!newValues.ContainsKey(key)) return true;
             //value 不一致
-            if ((dynamic)newValues[key] != oldValues[key])
+            if (!Equals(newValues[key], oldValues[key]))
             {
-                // dynamic != compares doubles and bools by value but brushes by reference.
+                // Equals compares doubles and bools by value but brushes by reference.
                 // Background builds a new brush on every read, so brushes are compared again by
                 // Color and Opacity. For example, two reads of a red Background count as
                 // unchanged. A brush replaced by null, or null replaced by a brush, counts as a
