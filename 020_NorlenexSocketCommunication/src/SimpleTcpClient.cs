@@ -4,15 +4,18 @@ using System.Threading;
 using System.IO;
 using System.Threading.Tasks;
 using System.Timers;
+using norlenex.USB;
 using Utils;
 
 namespace Norlenex.SocketCommunication
 {
     /// <summary>
     /// TCP transport for a print device: command/reply exchanges, a heartbeat every five seconds
-    /// and optional reconnection with back-off when the link drops.
+    /// and optional reconnection with back-off when the link drops. A network printer's client
+    /// stands where a USB printer's device does (USBPrinter.UsbDevice): a read that gets nothing
+    /// gives null there, as from the USB device.
     /// </summary>
-    public class SimpleTcpClient:INetworkPrintDevice
+    public class SimpleTcpClient:INetworkPrintDevice, IUsbDevice
     {
         private TcpClient client = null;
         private NetworkStream stream = null;
@@ -603,6 +606,18 @@ namespace Norlenex.SocketCommunication
                 LogUtil.Log(ex, "");
             }
         }
+
+        string IUsbDevice.Path => serverIp;
+        public string DeviceId { get; set; }
+        event USBDataCallbackHandler IUsbDevice.DataCallback { add { DataCallback += value.Invoke; } remove { DataCallback -= value.Invoke; } }
+        bool IUsbDevice.Open() => ConnectToServer(serverIp, int.Parse(remotePort));
+        string IUsbDevice.GetLastError() => string.Empty;
+        bool IUsbDevice.Write(byte[] data, int writeTimeOut) => WriteData(data, writeTimeOut);
+        byte[] IUsbDevice.Read(int readTimeOut) => NullIfEmpty(ReadData(readTimeOut));
+        byte[] IUsbDevice.WriteAndRead(byte[] command, int readTimeOut) => NullIfEmpty(WriteAndReadData(command, true, readTimeOut));
+        byte[] IUsbDevice.SyncReadData(int readTimeOut) => NullIfEmpty(ReadData(readTimeOut));
+        void IUsbDevice.CloseSomething() { }
+        private static byte[] NullIfEmpty(byte[] data) => data != null && data.Length > 0 ? data : null;
 
         /// <summary>
         /// 删除缓冲区

@@ -1,5 +1,6 @@
 using norlenex.Print;
 using norlenex.Print.MutilColorPrint;
+using norlenex.Print.Printers;
 using norlenex.Print.Recognizers;
 using norlenex.Print.Series;
 using norlenex.USB;
@@ -11,6 +12,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Norlenex.SocketCommunication;
+using Utils;
 
 namespace norlenex.Print
 {
@@ -388,6 +391,22 @@ namespace norlenex.Print
                 cache.Add(item.CurrentNameID, item);
             }
             return usbPrinters;
+        }
+
+        /// <summary>
+        /// Connects the network tube printer at ip (TF980S on the network: P900's commands and
+        /// ids, as its TF980S_Net record gives) on the port of the NetPrinterPort setting. Its TCP
+        /// client stands where a USB printer's device does; null when the connection fails.
+        /// </summary>
+        public USBPrinter ConnectNetPrinter(string ip)
+        {
+            string port = ConfigUtil.GetAppSettingValue("NetPrinterPort");
+            var device = new SimpleTcpClient(ip, port);
+            if (!device.ConnectToServer(ip, int.Parse(port)))
+            {
+                return null;
+            }
+            return new P900("0483", "5720") { UsbDevice = device };
         }
 
         List<IPrinter> GetUsbPrinters()
