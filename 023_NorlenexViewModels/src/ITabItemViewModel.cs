@@ -1,4 +1,4 @@
-namespace Norlenex.ViewModels {
+namespace norlenex.Editor.ViewModels {
     /// <summary>
     /// IsChanged is read-only, so the tab reports unsaved edits but callers cannot reset them.
     /// </summary>

@@ -1,10 +1,9 @@
-using System.Windows;
-using Norlenex.Models.Labels.Tubes;
+using Avalonia.Controls;
 
-namespace Norlenex.ViewModels
+namespace norlenex.Editor.ViewModels
 {
     /// <summary>
     /// Builds the print visual for one tube paragraph at the given scale.
     /// </summary>
-    public delegate FrameworkElement GetTubePrintUIHandler(ParagraphViewModel paragraphVM, double scale);
+    public delegate Control GetTubePrintUIHandler(ParagraphViewModel paragraphVM, double scale);
 }

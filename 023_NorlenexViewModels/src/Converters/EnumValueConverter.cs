@@ -1,9 +1,11 @@
 using System;
-using System.Windows;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data.Converters;
 
-namespace Norlenex.ViewModels.Converters
+namespace norlenex.Editor.Converters
 {
-    public class EnumValueConverter : System.Windows.Data.IValueConverter
+    public class EnumValueConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -16,7 +18,7 @@ namespace Norlenex.ViewModels.Converters
             string keyBase = value.GetType().Name;
             string key = Enum.GetName(value.GetType(), value);
 
-            return Application.Current.TryFindResource(keyBase + "." + key);
+            return Application.Current.FindResource(keyBase + "." + key);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -1,14 +1,15 @@
-using Norlenex.Languages;
+using Avalonia.Data.Converters;
+using norlenex.Editor.ViewModels;
+using norlenex.Languages;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Windows;
 using Utils;
 
-namespace Norlenex.ViewModels.Converters
+namespace norlenex.Editor.Converters
 {
-    public class PrinterNamesJoinToStringConverter : System.Windows.Data.IValueConverter
+    public class PrinterNamesJoinToStringConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -33,7 +34,7 @@ namespace Norlenex.ViewModels.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return DependencyProperty.UnsetValue;
+            return Avalonia.AvaloniaProperty.UnsetValue;
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace Norlenex.ViewModels.Navigates
+namespace norlenex.Editor.ViewModels.Navigates
 {
     /// <summary>
     /// The args parameter is optional and defaults to null, so handlers must accept a missing

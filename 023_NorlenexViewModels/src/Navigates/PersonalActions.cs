@@ -1,4 +1,4 @@
-namespace Norlenex.ViewModels.Navigates
+namespace norlenex.Editor.ViewModels.Navigates
 {
     /// <summary>
     /// Each value names one profile field edit, raised through the ModifyStart and ModifyEnd

@@ -1,6 +1,6 @@
 using System;
-using System.Windows.Media;
-namespace Norlenex.ViewModels.Options
+using Avalonia.Media;
+namespace norlenex.Editor.ViewModels.Options
 {
     /// <summary>
     /// Shared contract for selectable options with a name, tooltip text and vector icon.

@@ -1,8 +1,6 @@
 using Norlenex.WebApi.Model;
-using System.Runtime.CompilerServices;
-using System.Windows;
 
-namespace Norlenex.ViewModels.Users
+namespace norlenex.Editor.ViewModels.Users
 {
     /// <summary>
     /// Raised with the server ErrorCode when a third-party login fails.

@@ -1,8 +1,8 @@
 using System;
 using Norlenex.WebApi.Model;
-using Norlenex.ViewModels.Navigates;
+using norlenex.Editor.ViewModels.Navigates;
 
-namespace Norlenex.ViewModels.Users
+namespace norlenex.Editor.ViewModels.Users
 {
     public delegate void ErrorEventHandler(object sender,ErrorCode errorCode);
     /// <summary>

@@ -1,4 +1,4 @@
-namespace Norlenex.ViewModels.Users
+namespace norlenex.Editor.ViewModels.Users
 {
     /// <summary>
     /// Login signs in, while Bind, ChangeBind and Unbind manage the account link.
