@@ -6,8 +6,9 @@ namespace Norlenex.Templates
     using Norlenex.Templates.Cloud;
     using norlenex.Util;
     using Norlenex.Documents;
+    using Document = Norlenex.Document.Views.Documents.Document;
     using Norlenex.WebApi.Model;
-    using Print;
+    using norlenex.Print;
 
     /// <summary>
     /// Label document: printer settings, margins, RFID data and nested paragraphs. Every setter
@@ -23,7 +24,7 @@ namespace Norlenex.Templates
             // PaperGapTye is spelled as it stands. The event string below uses the same spelling,
             // so both must change together.
             PaperGapTye = PaperGapType.white_marks;
-            TailDirection = TailDirection.down;
+            TailDirection = TailDirection.Down;
             IsAutoCut = true;
             ParagraphRepeatCount = 1;
         }

@@ -1,6 +1,6 @@
 namespace Norlenex.Templates
 {
-    using Norlenex.Documents.Elements;
+    using Norlenex.Document.Views.Elements;
     using RFID;
 
     public class RFIDElement : TextElement

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Windows;
+using Avalonia;
+using Avalonia.Media;
 using Codes;
 using Codes.TwoDimensionalCodes;
 using Norlenex.Documents;
@@ -12,6 +13,15 @@ using Norlenex.Documents.Elements.Image;
 using Norlenex.Documents.Elements.Paths;
 using Norlenex.WebApi;
 using Utils;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Document.Views.Elements.Paths;
+using Norlenex.Document.Views.DateTimes;
+using norlenex.Util;
+using norlenex.util;
+using Norlenex.Document.Views;
+using Norlenex.Document.Views.Documents;
+using Norlenex.Document.Views.Image;
+using Norlenex.Document.Views.Elements.Codes;
 namespace Norlenex.Templates
 {
     public static class TemplateConvert
@@ -112,7 +122,7 @@ namespace Norlenex.Templates
 
             if (labelInfo.Elements != null)
             {
-                foreach (Norlenex.Documents.DocumentElement item in labelInfo.Elements)
+                foreach (Norlenex.Document.Views.DocumentElement item in labelInfo.Elements)
                 {
                     // Elements are only re-transformed for series outside the any-angle list.
                     // Those series get the swapped rotated box for 90°/270° elements. Series "9"
@@ -225,7 +235,7 @@ namespace Norlenex.Templates
                 pageNumStart = labelInfo.PageStartIndex,
                 pageNumEnd = labelInfo.PageEndIndex,
                 alignment = 0,
-                tSerialNumber = labelInfo.Elements.FirstOrDefault(e => e is Documents.Elements.SerialNumber) != null ? 1 : 0// 1：含有序列条码；0或者null：不含有序列条码
+                tSerialNumber = labelInfo.Elements.FirstOrDefault(e => e is Norlenex.Document.Views.Elements.SerialNumber) != null ? 1 : 0// 1：含有序列条码；0或者null：不含有序列条码
 
             };
 
@@ -237,7 +247,7 @@ namespace Norlenex.Templates
 
             if (labelInfo.Elements != null)
             {
-                foreach (Norlenex.Documents.DocumentElement item in labelInfo.Elements)
+                foreach (Norlenex.Document.Views.DocumentElement item in labelInfo.Elements)
                 {
                     Norlenex.Templates.Mobile.TemplateElement element = ConvertToElement(item, !IsEnabledAnyAngleRotate(labelInfo.SeriesID));
                     if (element != null)
@@ -278,10 +288,10 @@ namespace Norlenex.Templates
                         OffsetY = appTemplate.tOffsetY,
 
                         PreviewImage = appTemplate.tPreviewImage,
-                        PrintDirection = (Print.PrintDirection)appTemplate.tPrintDirection,
+                        PrintDirection = (norlenex.Print.PrintDirection)appTemplate.tPrintDirection,
                         PrintDensity = GetDensity(appTemplate.tPrintConcentration),
                         PrintSpeed = GetSpeed(appTemplate.tPrintSpeed),
-                        PaperGapTye = (Print.PaperGapType)appTemplate.tPaperType,
+                        PaperGapTye = (norlenex.Print.PaperGapType)appTemplate.tPaperType,
                         ClientType = (Norlenex.WebApi.Model.ClientType)appTemplate.tClientType,
                         TailDirection = (TailDirection)appTemplate.tailDirection,
                         TailLength = appTemplate.tailLength,
@@ -721,7 +731,7 @@ namespace Norlenex.Templates
         /// <summary>
         /// Values are comma-joined with no trailing comma. Example: rows of 5 and 7.5 give "5,7.5".
         /// </summary>
-        private static string GetRowsHegith(Norlenex.Documents.Elements.Tables.TableElement table)
+        private static string GetRowsHegith(Norlenex.Document.Views.Elements.Tables.TableElement table)
         {
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < table.Rows.Count; i++)
@@ -734,9 +744,9 @@ namespace Norlenex.Templates
             }
             return builder.ToString();
         }
-        private static List<Norlenex.Documents.Elements.Tables.TableRow> GetRows(Norlenex.Templates.Mobile.TemplateElement template)
+        private static List<Norlenex.Document.Views.Elements.Tables.TableRow> GetRows(Norlenex.Templates.Mobile.TemplateElement template)
         {
-            List<Norlenex.Documents.Elements.Tables.TableRow> rows = new List<Documents.Elements.Tables.TableRow>();
+            List<Norlenex.Document.Views.Elements.Tables.TableRow> rows = new List<Norlenex.Document.Views.Elements.Tables.TableRow>();
             if (!string.IsNullOrWhiteSpace(template.rowsHeight))
             {
                 // Heights are split on commas and parsed with double.Parse. Any non-numeric entry
@@ -744,21 +754,21 @@ namespace Norlenex.Templates
                 string[] strs = template.rowsHeight.Split(new char[] { ',' });
                 foreach (var str in strs)
                 {
-                    rows.Add(new Documents.Elements.Tables.TableRow() { Height = double.Parse(str) });
+                    rows.Add(new Norlenex.Document.Views.Elements.Tables.TableRow() { Height = double.Parse(str) });
                 }
             }
             return rows;
         }
 
-        private static List<Norlenex.Documents.Elements.Tables.TableRow> GetRowsTerminal(Norlenex.Templates.Mobile.TemplateElement template)
+        private static List<Norlenex.Document.Views.Elements.Tables.TableRow> GetRowsTerminal(Norlenex.Templates.Mobile.TemplateElement template)
         {
-            List<Norlenex.Documents.Elements.Tables.TableRow> rows = new List<Documents.Elements.Tables.TableRow>();
-            rows.Add(new Documents.Elements.Tables.TableRow() { Height = template.cellHeight });
+            List<Norlenex.Document.Views.Elements.Tables.TableRow> rows = new List<Norlenex.Document.Views.Elements.Tables.TableRow>();
+            rows.Add(new Norlenex.Document.Views.Elements.Tables.TableRow() { Height = template.cellHeight });
 
             return rows;
         }
 
-        private static string GetColumnsWidth(Norlenex.Documents.Elements.Tables.TableElement table)
+        private static string GetColumnsWidth(Norlenex.Document.Views.Elements.Tables.TableElement table)
         {
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < table.Columns.Count; i++)
@@ -772,28 +782,28 @@ namespace Norlenex.Templates
 
             return builder.ToString();
         }
-        private static List<Norlenex.Documents.Elements.Tables.TableColumn> GetColumns(Norlenex.Templates.Mobile.TemplateElement template)
+        private static List<Norlenex.Document.Views.Elements.Tables.TableColumn> GetColumns(Norlenex.Templates.Mobile.TemplateElement template)
         {
-            List<Norlenex.Documents.Elements.Tables.TableColumn> rows = new List<Documents.Elements.Tables.TableColumn>();
+            List<Norlenex.Document.Views.Elements.Tables.TableColumn> rows = new List<Norlenex.Document.Views.Elements.Tables.TableColumn>();
             if (!string.IsNullOrWhiteSpace(template.cellWidth))
             {
                 string[] strs = template.cellWidth.Split(new char[] { ',' });
                 foreach (var str in strs)
                 {
-                    rows.Add(new Documents.Elements.Tables.TableColumn() { Width = double.Parse(str) });
+                    rows.Add(new Norlenex.Document.Views.Elements.Tables.TableColumn() { Width = double.Parse(str) });
                 }
             }
             return rows;
         }
-        private static List<Norlenex.Documents.Elements.Tables.TableColumn> GetColumnsTerminal(Norlenex.Templates.Mobile.TemplateElement template)
+        private static List<Norlenex.Document.Views.Elements.Tables.TableColumn> GetColumnsTerminal(Norlenex.Templates.Mobile.TemplateElement template)
         {
-            List<Norlenex.Documents.Elements.Tables.TableColumn> columns = new List<Documents.Elements.Tables.TableColumn>();
+            List<Norlenex.Document.Views.Elements.Tables.TableColumn> columns = new List<Norlenex.Document.Views.Elements.Tables.TableColumn>();
 
             if (template.terminalCellBeans != null)
             {
                 foreach (var item in template.terminalCellBeans)
                 {
-                    columns.Add(new Documents.Elements.Tables.TableColumn() { Width = item.width });
+                    columns.Add(new Norlenex.Document.Views.Elements.Tables.TableColumn() { Width = item.width });
                 }
             }
 
@@ -812,40 +822,40 @@ namespace Norlenex.Templates
 
             switch (codeSystem)
             {
-                case TwoDimensionalCodeSystem.QRCode:
+                case TwoDimensionalCodeSystem.QR_CODE:
                     return 0;
-                case TwoDimensionalCodeSystem.DataMatrixCode:
+                case TwoDimensionalCodeSystem.DATA_MATRIX:
                     return 1;
-                case TwoDimensionalCodeSystem.PDF417Code:
+                case TwoDimensionalCodeSystem.PDF_417:
                     return 2;
-                case TwoDimensionalCodeSystem.MaxiCode:
+                case TwoDimensionalCodeSystem.HanXin:
                     return 3;
                 default:
                     return 0;
             }
         }
         /// <summary>
-        /// An unknown number reads as None, not as QR.
+        /// An unknown number reads as QR.
         /// </summary>
         private static TwoDimensionalCodeSystem GetTwoDimensionalCodeSystem(int codeSystem)
         {
             switch (codeSystem)
             {
                 case 0:
-                    return TwoDimensionalCodeSystem.QRCode;
+                    return TwoDimensionalCodeSystem.QR_CODE;
                 case 1:
-                    return TwoDimensionalCodeSystem.DataMatrixCode;
+                    return TwoDimensionalCodeSystem.DATA_MATRIX;
                 case 2:
-                    return TwoDimensionalCodeSystem.PDF417Code;
+                    return TwoDimensionalCodeSystem.PDF_417;
                 case 3:
-                    return TwoDimensionalCodeSystem.MaxiCode;
+                    return TwoDimensionalCodeSystem.HanXin;
                 default:
-                    return TwoDimensionalCodeSystem.None;
+                    return TwoDimensionalCodeSystem.QR_CODE;
             }
         }
 
 
-        public static Norlenex.Templates.Mobile.TemplateElement ConvertToElement(Norlenex.Documents.DocumentElement element, bool reTransfrom)
+        public static Norlenex.Templates.Mobile.TemplateElement ConvertToElement(Norlenex.Document.Views.DocumentElement element, bool reTransfrom)
         {
             Norlenex.Templates.Mobile.TemplateElement templateElement = new Norlenex.Templates.Mobile.TemplateElement()
             {
@@ -887,9 +897,9 @@ namespace Norlenex.Templates
             }
             templateElement.isAntiWhite = BoolToInt(element.IsAntiWhite);
             SetDataBinding(templateElement, element.DataBinding);
-            if (element is Documents.Elements.TextElement)
+            if (element is Norlenex.Document.Views.Elements.TextElement)
             {
-                Documents.Elements.TextElement tElement = element as Documents.Elements.TextElement;
+                Norlenex.Document.Views.Elements.TextElement tElement = element as Norlenex.Document.Views.Elements.TextElement;
                 templateElement._content = tElement.Text;
                 templateElement.fontBlod = BoolToInt(tElement.IsBold);
                 templateElement.fontIndex = tElement.FontSize;
@@ -905,18 +915,18 @@ namespace Norlenex.Templates
                 templateElement.textDirection = (int)tElement.TextDirection;
                 templateElement.IsPrintColumnHeader = BoolToInt(tElement.IsPrintColumnHeader);
             }
-            if (element is Documents.Elements.TextPathElement)
+            if (element is Norlenex.Document.Views.Elements.TextPathElement)
             {
-                Documents.Elements.TextPathElement tElement = element as Documents.Elements.TextPathElement;
+                Norlenex.Document.Views.Elements.TextPathElement tElement = element as Norlenex.Document.Views.Elements.TextPathElement;
                 templateElement.textOutlineOffset = tElement.WidenThickness;
             }
-            if (element is Documents.Elements.Image.ImageElement)
+            if (element is Norlenex.Document.Views.Image.ImageElement)
             {
-                Documents.Elements.Image.ImageElement imageElement = element as Documents.Elements.Image.ImageElement;
+                Norlenex.Document.Views.Image.ImageElement imageElement = element as Norlenex.Document.Views.Image.ImageElement;
                 templateElement.grayYZ = imageElement.Threshold;
                 templateElement.ImageMode = (int)imageElement.ImageType;
                 templateElement.tempBitmap = imageElement.Base64String;
-                templateElement.isblack = imageElement.ImageType == ImageType.Single ? 1 : 0;
+                templateElement.isblack = imageElement.ImageType == ImageType.BlackWhite ? 1 : 0;
                 templateElement.imageUrlString = imageElement.Source;
                 templateElement.isAntiWhite = BoolToInt(imageElement.IsInverseColors);
                 templateElement.lockAspectRatio = BoolToInt(imageElement.LockAspectRatio);
@@ -927,9 +937,9 @@ namespace Norlenex.Templates
                 templateElement.encoding = GetBarCodeSystem(barcodeElement.System);
                 templateElement.textPlace = (int)barcodeElement.TextPosition;
             }
-            else if (element is Documents.Elements.Codes.TwoDimensionalCodeElement)
+            else if (element is Norlenex.Document.Views.Elements.Codes.TwoDimensionalCodeElement)
             {
-                Documents.Elements.Codes.TwoDimensionalCodeElement twoDementionalCodeElement = element as Documents.Elements.Codes.TwoDimensionalCodeElement;
+                Norlenex.Document.Views.Elements.Codes.TwoDimensionalCodeElement twoDementionalCodeElement = element as Norlenex.Document.Views.Elements.Codes.TwoDimensionalCodeElement;
                 templateElement.encoding = (int)twoDementionalCodeElement.Code.Encoding;
                 templateElement._content = twoDementionalCodeElement.Code.Text;
                 templateElement.errorCorrectionLevel = twoDementionalCodeElement.Code.Level;
@@ -1029,9 +1039,9 @@ namespace Norlenex.Templates
                     templateElement.editPoint2Percent = pathWithTwoEditPoint.EditPoint2Percent;
                 }
             }
-            if (element is Norlenex.Documents.Elements.SerialNumber)
+            if (element is Norlenex.Document.Views.Elements.SerialNumber)
             {
-                Norlenex.Documents.Elements.SerialNumber serialNumber = element as Norlenex.Documents.Elements.SerialNumber;
+                Norlenex.Document.Views.Elements.SerialNumber serialNumber = element as Norlenex.Document.Views.Elements.SerialNumber;
                 templateElement.tSerialNumber = 1;//模板是1才是序列条码，其他情况都是普通模板
                 templateElement.orderNumberStyle = GetSerialNumberFormat(serialNumber.Format);
                 templateElement.orderNumberPrefix = serialNumber.Prefix;
@@ -1065,7 +1075,7 @@ namespace Norlenex.Templates
                 // With no offset both deviations are written as "0". Otherwise an empty value is
                 // written as "0", so the reader never sees an empty deviation. Content is always
                 // written empty for date/time elements.
-                if (dateTimeElement.DateTimeType == DateTimeType.None)
+                if (dateTimeElement.DateTimeType == DateTimeType.Now)
                 {
                     templateElement.timedeviation = "0";
                     templateElement.datedeviation = "0";
@@ -1092,11 +1102,11 @@ namespace Norlenex.Templates
                 templateElement._content = string.Empty;
             }
 
-            if (element is Norlenex.Documents.Elements.Terminals.TerminalPanelElement)
+            if (element is Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement)
             {
                 //端子排元素
-                Norlenex.Documents.Elements.Tables.TableElement tableElement = element as Norlenex.Documents.Elements.Tables.TableElement;
-                Norlenex.Documents.Elements.Terminals.TerminalPanelElement terminalPanelElement = element as Norlenex.Documents.Elements.Terminals.TerminalPanelElement;
+                Norlenex.Document.Views.Elements.Tables.TableElement tableElement = element as Norlenex.Document.Views.Elements.Tables.TableElement;
+                Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement terminalPanelElement = element as Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement;
                 templateElement.rows = tableElement.Rows.Count;
                 templateElement.cols = tableElement.Columns.Count;
                 templateElement.lineWidth = tableElement.BorderThickness;
@@ -1114,10 +1124,10 @@ namespace Norlenex.Templates
                         // The grid is written row by row with one entry per position. A position
                         // that has no cell gets a default 1×1 cell, so the reader can place cells
                         // by order.
-                        Norlenex.Documents.Elements.Tables.TableCell cell = tableElement.Cells.FirstOrDefault(c => c.Row == i && c.Column == j);
+                        Norlenex.Document.Views.Elements.Tables.TableCell cell = tableElement.Cells.FirstOrDefault(c => c.Row == i && c.Column == j);
                         if (cell == null)
                         {
-                            cell = new Norlenex.Documents.Elements.Tables.TableCell() { Row = i, Column = j, RowSpan = 1, ColumnSpan = 1 };
+                            cell = new Norlenex.Document.Views.Elements.Tables.TableCell() { Row = i, Column = j, RowSpan = 1, ColumnSpan = 1 };
                         }
 
                         var w = tableElement.Columns[j].Width;
@@ -1137,31 +1147,31 @@ namespace Norlenex.Templates
                         templateElement.textMode = GetTextMode(cell.TextAlignment);
                         templateElement.textCellSpace = cell.CharacterSpacing;
                         templateElement.textRowSpace = cell.LineSpacing;
-                        if (cell.DataBinding is Documents.DataBindings.ExternalDataBinding)
+                        if (cell.DataBinding is Norlenex.Document.Views.DataBindings.ExternalDataBinding)
                         {
-                            var binding = cell.DataBinding as Documents.DataBindings.ExternalDataBinding;
+                            var binding = cell.DataBinding as Norlenex.Document.Views.DataBindings.ExternalDataBinding;
                             templateElement.dataSourceColName = binding.ColumnName;
                             templateElement.dataSourceColIndex = binding.ColumnIndex;
                             templateElement.datamode = 1;
                         }
-                        else if (cell.DataBinding is Documents.DataBindings.AutoIncreaseDataBinding)
+                        else if (cell.DataBinding is Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding)
                         {
-                            var binding = cell.DataBinding as Documents.DataBindings.AutoIncreaseDataBinding;
+                            var binding = cell.DataBinding as Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding;
                             templateElement.ddStep = binding.Increment;
                         }
                     }
                 }
                 templateElement.terminalCellBeans = saveChilds;
-                var terminalPanel = element as Norlenex.Documents.Elements.Terminals.TerminalPanelElement;
+                var terminalPanel = element as Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement;
                 templateElement.isCheek = BoolToInt(terminalPanel.ShowOuterFrame);  //边线开关，1为开，0为关
                 templateElement.terminalorientation = (int)terminalPanel.TerminalDirection;
                 // The border type is written as BorderType + 1, and None is written as -1 + 1 = 0.
                 // Reading subtracts 1 again.
                 templateElement.lineType = GetBorderType(terminalPanel) + 1;
             }
-            else if (element is Norlenex.Documents.Elements.Tables.TableElement)
+            else if (element is Norlenex.Document.Views.Elements.Tables.TableElement)
             {
-                Norlenex.Documents.Elements.Tables.TableElement table = element as Norlenex.Documents.Elements.Tables.TableElement;
+                Norlenex.Document.Views.Elements.Tables.TableElement table = element as Norlenex.Document.Views.Elements.Tables.TableElement;
 
                 templateElement.rows = table.Rows.Count;
                 templateElement.cols = table.Columns.Count;
@@ -1175,10 +1185,10 @@ namespace Norlenex.Templates
                 {
                     for (int j = 0; j < table.Columns.Count; j++)
                     {
-                        Norlenex.Documents.Elements.Tables.TableCell cell = table.Cells.FirstOrDefault(c => c.Row == i && c.Column == j);
+                        Norlenex.Document.Views.Elements.Tables.TableCell cell = table.Cells.FirstOrDefault(c => c.Row == i && c.Column == j);
                         if (cell == null)
                         {
-                            cell = new Norlenex.Documents.Elements.Tables.TableCell() { Row = i, Column = j, RowSpan = 1, ColumnSpan = 1 };
+                            cell = new Norlenex.Document.Views.Elements.Tables.TableCell() { Row = i, Column = j, RowSpan = 1, ColumnSpan = 1 };
                         }
                         else if (cell.RowSpan > 1 || cell.ColumnSpan > 1)
                         {
@@ -1209,7 +1219,7 @@ namespace Norlenex.Templates
         /// The type is matched on the exact runtime class name, so subclasses fall to the default.
         /// Any path shape is 7, and any other unknown element is 1.
         /// </summary>
-        static int GetType(Norlenex.Documents.DocumentElement element)
+        static int GetType(Norlenex.Document.Views.DocumentElement element)
         {
             int templateType = 1;
             var elementType = element.GetType().Name;
@@ -1265,62 +1275,44 @@ namespace Norlenex.Templates
         /// becomes 3 and any unlisted system becomes 0. A template saved with 0 therefore comes
         /// back with 3.
         /// </summary>
-        static Codes.BarCodes.BarCodeSystem GetBarCodeSystem(int codeSystem)
+        static Norlenex.BarCodes.BarCodeSystem GetBarCodeSystem(int codeSystem)
         {
             switch (codeSystem)
             {
                 case 0:
-                    return Codes.BarCodes.BarCodeSystem.Code39;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_39;
                 case 1:
-                    return Codes.BarCodes.BarCodeSystem.EAN13Code;
+                    return Norlenex.BarCodes.BarCodeSystem.EAN_13;
                 case 2:
-                    return Codes.BarCodes.BarCodeSystem.Code128;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_128;
                 case 3:
-                    return Codes.BarCodes.BarCodeSystem.Code39;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_39;
                 case 4:
-                    return Codes.BarCodes.BarCodeSystem.UPCACode;
+                    return Norlenex.BarCodes.BarCodeSystem.UPC_A;
                 case 5:
-                    return Codes.BarCodes.BarCodeSystem.UPCECode;
+                    return Norlenex.BarCodes.BarCodeSystem.UPC_E;
                 case 6:
-                    return Codes.BarCodes.BarCodeSystem.Interleaved2of5Code;
+                    return Norlenex.BarCodes.BarCodeSystem.ITF;
                 case 7:
-                    return Codes.BarCodes.BarCodeSystem.ITF14;
+                    return Norlenex.BarCodes.BarCodeSystem.ITF14;
                 case 8:
-                    return Codes.BarCodes.BarCodeSystem.EAN8Code;
+                    return Norlenex.BarCodes.BarCodeSystem.EAN_8;
                 case 9:
-                    return Codes.BarCodes.BarCodeSystem.CodabarCode;
+                    return Norlenex.BarCodes.BarCodeSystem.Codabar;
                 case 10:
-                    return Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemA;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_128A;
                 case 11:
-                    return Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemC;
-                case 12:
-                    return Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemU;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_128C;
                 case 13:
-                    return Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemB;
-                case 14:
-                    return Codes.BarCodes.BarCodeSystem.Code49Code;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_128B;
                 case 15:
-                    return Codes.BarCodes.BarCodeSystem.Code93Code;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_93;
                 case 16:
-                    return Codes.BarCodes.BarCodeSystem.UCCEAN128Code;
-                case 17:
-                    return Codes.BarCodes.BarCodeSystem.UCCEAN128Code5;
-                case 18:
-                    return Codes.BarCodes.BarCodeSystem.CLCode;
-                case 19:
-                    return Codes.BarCodes.BarCodeSystem.MSI;
-                case 20:
-                    return Codes.BarCodes.BarCodeSystem.PharmacodeCode;
-                case 21:
-                    return Codes.BarCodes.BarCodeSystem.Plessey;
-                case 22:
-                    return Codes.BarCodes.BarCodeSystem.POSTNETCode;
+                    return Norlenex.BarCodes.BarCodeSystem.EAN_128;
                 case 23:
-                    return Codes.BarCodes.BarCodeSystem.EAN13ISBN;
-                case 24:
-                    return Codes.BarCodes.BarCodeSystem.DataMatrixCode;
+                    return Norlenex.BarCodes.BarCodeSystem.EAN_13;
                 default:
-                    return Codes.BarCodes.BarCodeSystem.Code39;
+                    return Norlenex.BarCodes.BarCodeSystem.Code_39;
             }
         }
 
@@ -1328,58 +1320,38 @@ namespace Norlenex.Templates
         /// This is the write-side barcode table. Each number must match the read-side table above,
         /// or the barcode type changes on reload.
         /// </summary>
-        static int GetBarCodeSystem(Codes.BarCodes.BarCodeSystem codeSystem)
+        static int GetBarCodeSystem(Norlenex.BarCodes.BarCodeSystem codeSystem)
         {
             switch (codeSystem)
             {
-                case Codes.BarCodes.BarCodeSystem.EAN13Code:
+                case Norlenex.BarCodes.BarCodeSystem.EAN_13:
                     return 1;
-                case Codes.BarCodes.BarCodeSystem.Code128:
+                case Norlenex.BarCodes.BarCodeSystem.Code_128:
                     return 2;
-                case Codes.BarCodes.BarCodeSystem.Code39:
+                case Norlenex.BarCodes.BarCodeSystem.Code_39:
                     return 3;
-                case Codes.BarCodes.BarCodeSystem.UPCACode:
+                case Norlenex.BarCodes.BarCodeSystem.UPC_A:
                     return 4;
-                case Codes.BarCodes.BarCodeSystem.UPCECode:
+                case Norlenex.BarCodes.BarCodeSystem.UPC_E:
                     return 5;
-                case Codes.BarCodes.BarCodeSystem.Interleaved2of5Code:
+                case Norlenex.BarCodes.BarCodeSystem.ITF:
                     return 6;
-                case Codes.BarCodes.BarCodeSystem.ITF14:
+                case Norlenex.BarCodes.BarCodeSystem.ITF14:
                     return 7;
-                case Codes.BarCodes.BarCodeSystem.EAN8Code:
+                case Norlenex.BarCodes.BarCodeSystem.EAN_8:
                     return 8;
-                case Codes.BarCodes.BarCodeSystem.CodabarCode:
+                case Norlenex.BarCodes.BarCodeSystem.Codabar:
                     return 9;
-                case Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemA:
+                case Norlenex.BarCodes.BarCodeSystem.Code_128A:
                     return 10;
-                case Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemC:
+                case Norlenex.BarCodes.BarCodeSystem.Code_128C:
                     return 11;
-                case Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemU:
-                    return 12;
-                case Codes.BarCodes.BarCodeSystem.CPITogetherCodeSystemB:
+                case Norlenex.BarCodes.BarCodeSystem.Code_128B:
                     return 13;
-                case Codes.BarCodes.BarCodeSystem.Code49Code:
-                    return 14;
-                case Codes.BarCodes.BarCodeSystem.Code93Code:
+                case Norlenex.BarCodes.BarCodeSystem.Code_93:
                     return 15;
-                case Codes.BarCodes.BarCodeSystem.UCCEAN128Code:
+                case Norlenex.BarCodes.BarCodeSystem.EAN_128:
                     return 16;
-                case Codes.BarCodes.BarCodeSystem.UCCEAN128Code5:
-                    return 17;
-                case Codes.BarCodes.BarCodeSystem.CLCode:
-                    return 18;
-                case Codes.BarCodes.BarCodeSystem.MSI:
-                    return 19;
-                case Codes.BarCodes.BarCodeSystem.PharmacodeCode:
-                    return 20;
-                case Codes.BarCodes.BarCodeSystem.Plessey:
-                    return 21;
-                case Codes.BarCodes.BarCodeSystem.POSTNETCode:
-                    return 22;
-                case Codes.BarCodes.BarCodeSystem.EAN13ISBN:
-                    return 23;
-                case Codes.BarCodes.BarCodeSystem.DataMatrixCode:
-                    return 24;
                 default:
                     return 0;
             }
@@ -1399,10 +1371,10 @@ namespace Norlenex.Templates
         /// <summary>
         /// 模板转换，协议元素转换为模板元素
         /// </summary>
-        public static Norlenex.Documents.DocumentElement ConvertToDocumentElement(Norlenex.Templates.Mobile.TemplateElement templateElement, bool reTransfrom)
+        public static Norlenex.Document.Views.DocumentElement ConvertToDocumentElement(Norlenex.Templates.Mobile.TemplateElement templateElement, bool reTransfrom)
         {
             Norlenex.Templates.Mobile.TemplateElementType type = (Templates.Mobile.TemplateElementType)templateElement.type;
-            Norlenex.Documents.DocumentElement element = null;
+            Norlenex.Document.Views.DocumentElement element = null;
 
             switch (type)
             {
@@ -1411,18 +1383,18 @@ namespace Norlenex.Templates
                     // element becomes plain text.
                     if (templateElement.textOutlineOffset != null)//描边属性不为空，转换为描边文本
                     {
-                        element = new Norlenex.Documents.Elements.TextPathElement() { Text = templateElement._content, WidenThickness = templateElement.textOutlineOffset.Value };
+                        element = new Norlenex.Document.Views.Elements.TextPathElement() { Text = templateElement._content, WidenThickness = templateElement.textOutlineOffset.Value };
                     }
                     else
                     {
-                        element = new Norlenex.Documents.Elements.TextElement() { Text = templateElement._content };
+                        element = new Norlenex.Document.Views.Elements.TextElement() { Text = templateElement._content };
                     }
                     break;
                 case Templates.Mobile.TemplateElementType.BarCode:
-                    element = new Norlenex.Documents.Elements.Codes.BarCodeElement() { Text = templateElement._content, System = GetBarCodeSystem(templateElement.encoding.GetValueOrDefault()), TextPosition = (Codes.BarCodes.TextPosition)templateElement.textPlace.GetValueOrDefault() };
+                    element = new Norlenex.Documents.Elements.Codes.BarCodeElement() { Text = templateElement._content, System = GetBarCodeSystem(templateElement.encoding.GetValueOrDefault()), TextPosition = (Norlenex.BarCodes.TextPosition)templateElement.textPlace.GetValueOrDefault() };
                     break;
                 case Templates.Mobile.TemplateElementType.TwoDimensionalCode:
-                    element = new Norlenex.Documents.Elements.Codes.TwoDimensionalCodeElement()
+                    element = new Norlenex.Document.Views.Elements.Codes.TwoDimensionalCodeElement()
                     {
                         Code = new Codes.TwoDimensionalCodes.TwoDimensionalCode()
                         {
@@ -1435,7 +1407,7 @@ namespace Norlenex.Templates
                     };
                     break;
                 case Templates.Mobile.TemplateElementType.Image:
-                    var image = new Norlenex.Documents.Elements.Image.ImageElement() { Threshold = templateElement.grayYZ.GetValueOrDefault(), ImageType = (ImageType)templateElement.ImageMode.GetValueOrDefault(), Base64String = templateElement.tempBitmap, Source = templateElement.imageUrlString, IsInverseColors = IntToBool(templateElement.isAntiWhite, false), LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false) };
+                    var image = new Norlenex.Document.Views.Image.ImageElement() { Threshold = templateElement.grayYZ.GetValueOrDefault(), ImageType = (ImageType)templateElement.ImageMode.GetValueOrDefault(), Base64String = templateElement.tempBitmap, Source = templateElement.imageUrlString, IsInverseColors = IntToBool(templateElement.isAntiWhite, false), LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false) };
                     element = image;
                     // When isblack is present, it overrides ImageMode: 1 means single-colour and
                     // anything else means gray.
@@ -1443,31 +1415,31 @@ namespace Norlenex.Templates
                     {
                         if (templateElement.isblack.Value == 1)
                         {
-                            image.ImageType = Documents.Elements.Image.ImageType.Single;
+                            image.ImageType = Documents.Elements.Image.ImageType.BlackWhite;
                         }
                         else
                         {
-                            image.ImageType = Documents.Elements.Image.ImageType.Gray;
+                            image.ImageType = Documents.Elements.Image.ImageType.Default;
                         }
                     }
                     break;
                 case Templates.Mobile.TemplateElementType.Border:
-                    var borderElement = new Norlenex.Documents.ContentBorder() { Threshold = templateElement.grayYZ.GetValueOrDefault(), ImageType = (ImageType)templateElement.ImageMode.GetValueOrDefault(), Base64String = templateElement.tempBitmap, Source = templateElement.imageUrlString, IsInverseColors = IntToBool(templateElement.isAntiWhite, false), LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false) };
+                    var borderElement = new Norlenex.Document.Views.Documents.ContentBorder() { Threshold = templateElement.grayYZ.GetValueOrDefault(), ImageType = (ImageType)templateElement.ImageMode.GetValueOrDefault(), Base64String = templateElement.tempBitmap, Source = templateElement.imageUrlString, IsInverseColors = IntToBool(templateElement.isAntiWhite, false), LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false) };
                     element = borderElement;
                     if (templateElement.isblack != null)
                     {
                         if (templateElement.isblack.Value == 1)
                         {
-                            borderElement.ImageType = Documents.Elements.Image.ImageType.Single;
+                            borderElement.ImageType = Documents.Elements.Image.ImageType.BlackWhite;
                         }
                         else
                         {
-                            borderElement.ImageType = Documents.Elements.Image.ImageType.Gray;
+                            borderElement.ImageType = Documents.Elements.Image.ImageType.Default;
                         }
                     }
                     break;
                 case Templates.Mobile.TemplateElementType.Table:
-                    element = ConvertToTableElement(new Norlenex.Documents.Elements.Tables.TableElement(), templateElement);
+                    element = ConvertToTableElement(new Norlenex.Document.Views.Elements.Tables.TableElement(), templateElement);
                     break;
                 case Templates.Mobile.TemplateElementType.Line:
                     element = new Norlenex.Documents.Elements.Paths.LineElement();
@@ -1477,15 +1449,15 @@ namespace Norlenex.Templates
                     break;
                 case Templates.Mobile.TemplateElementType.Logo:
                 case Templates.Mobile.TemplateElementType.Symbol:
-                    element = new Norlenex.Documents.Elements.Image.ImageElement() { Threshold = templateElement.grayYZ.GetValueOrDefault(), ImageType = (ImageType)templateElement.ImageMode.GetValueOrDefault(), Base64String = templateElement.tempBitmap, Source = templateElement.imageUrlString, IsInverseColors = IntToBool(templateElement.isAntiWhite, false), LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false) };
+                    element = new Norlenex.Document.Views.Image.ImageElement() { Threshold = templateElement.grayYZ.GetValueOrDefault(), ImageType = (ImageType)templateElement.ImageMode.GetValueOrDefault(), Base64String = templateElement.tempBitmap, Source = templateElement.imageUrlString, IsInverseColors = IntToBool(templateElement.isAntiWhite, false), LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false) };
                     break;
                 case Templates.Mobile.TemplateElementType.Time:
-                    element = new Norlenex.Documents.Elements.DateTimes.DateTimeElement()
+                    element = new Norlenex.Document.Views.DateTimes.DateTimeElement()
                     {
                         Text = templateElement._content,
                         DateFormat = (Documents.Elements.DateTimes.DateFormat)templateElement.date_format,
                         TimeFormat = (Documents.Elements.DateTimes.TimeFormat)templateElement.time_format,
-                        DateTimeType = (string.IsNullOrEmpty(templateElement.datedeviation) || templateElement.datedeviation == "0") && (string.IsNullOrEmpty(templateElement.timedeviation) || templateElement.timedeviation == "0") ? Documents.Elements.DateTimes.DateTimeType.None : Documents.Elements.DateTimes.DateTimeType.Offset,
+                        DateTimeType = (string.IsNullOrEmpty(templateElement.datedeviation) || templateElement.datedeviation == "0") && (string.IsNullOrEmpty(templateElement.timedeviation) || templateElement.timedeviation == "0") ? Documents.Elements.DateTimes.DateTimeType.Now : Documents.Elements.DateTimes.DateTimeType.Custom,
                         Date = templateElement.datedeviation,
                         Time = templateElement.timedeviation
                     };
@@ -1522,7 +1494,7 @@ namespace Norlenex.Templates
                     break;
                 case Mobile.TemplateElementType.TerminalStrip:
                     //端子排
-                    element = ConvertToTerminalElement(new Norlenex.Documents.Elements.Terminals.TerminalPanelElement(), templateElement);
+                    element = ConvertToTerminalElement(new Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement(), templateElement);
                     break;
             }
 
@@ -1556,22 +1528,22 @@ namespace Norlenex.Templates
             }
 
 
-            if (element is Norlenex.Documents.Elements.TextElement)
+            if (element is Norlenex.Document.Views.Elements.TextElement)
             {
-                (element as Norlenex.Documents.Elements.TextElement).Text = templateElement._content;
-                (element as Norlenex.Documents.Elements.TextElement).IsBold = IntToBool(templateElement.fontBlod, false);
-                (element as Norlenex.Documents.Elements.TextElement).FontSize = templateElement.fontIndex.GetValueOrDefault();
-                (element as Norlenex.Documents.Elements.TextElement).FontFamily = GetFontFamily(templateElement.familyName); ;
-                (element as Norlenex.Documents.Elements.TextElement).IsItalics = IntToBool(templateElement.fontItalic, false);
-                (element as Norlenex.Documents.Elements.TextElement).IsUnderline = IntToBool(templateElement.fontUnderline, false);
-                (element as Norlenex.Documents.Elements.TextElement).IsStrikethrough = IntToBool(templateElement.fontDelete, false);
-                (element as Norlenex.Documents.Elements.TextElement).TextAlignment = GetTextAlignment(templateElement.textMode.GetValueOrDefault());
-                (element as Norlenex.Documents.Elements.TextElement).CharacterSpacing = templateElement.textCellSpace.GetValueOrDefault();
-                (element as Norlenex.Documents.Elements.TextElement).LineSpacing = templateElement.textRowSpace.GetValueOrDefault();
-                (element as Norlenex.Documents.Elements.TextElement).VerticalAlignment = (System.Windows.VerticalAlignment)templateElement.VerticalAlignment.GetValueOrDefault();
-                (element as Norlenex.Documents.Elements.TextElement).IsFill = IntToBool(templateElement.fillRect, false);
-                (element as Norlenex.Documents.Elements.TextElement).TextDirection = (Utils.TextDirection)templateElement.textDirection;
-                (element as Norlenex.Documents.Elements.TextElement).IsPrintColumnHeader = IntToBool(templateElement.IsPrintColumnHeader, false);
+                (element as Norlenex.Document.Views.Elements.TextElement).Text = templateElement._content;
+                (element as Norlenex.Document.Views.Elements.TextElement).IsBold = IntToBool(templateElement.fontBlod, false);
+                (element as Norlenex.Document.Views.Elements.TextElement).FontSize = templateElement.fontIndex.GetValueOrDefault();
+                (element as Norlenex.Document.Views.Elements.TextElement).FontFamily = GetFontFamily(templateElement.familyName); ;
+                (element as Norlenex.Document.Views.Elements.TextElement).IsItalics = IntToBool(templateElement.fontItalic, false);
+                (element as Norlenex.Document.Views.Elements.TextElement).IsUnderline = IntToBool(templateElement.fontUnderline, false);
+                (element as Norlenex.Document.Views.Elements.TextElement).IsStrikethrough = IntToBool(templateElement.fontDelete, false);
+                (element as Norlenex.Document.Views.Elements.TextElement).TextAlignment = GetTextAlignment(templateElement.textMode.GetValueOrDefault());
+                (element as Norlenex.Document.Views.Elements.TextElement).CharacterSpacing = templateElement.textCellSpace.GetValueOrDefault();
+                (element as Norlenex.Document.Views.Elements.TextElement).LineSpacing = templateElement.textRowSpace.GetValueOrDefault();
+                (element as Norlenex.Document.Views.Elements.TextElement).VerticalAlignment = (Avalonia.Layout.VerticalAlignment)templateElement.VerticalAlignment.GetValueOrDefault();
+                (element as Norlenex.Document.Views.Elements.TextElement).IsFill = IntToBool(templateElement.fillRect, false);
+                (element as Norlenex.Document.Views.Elements.TextElement).TextDirection = (norlenex.Util.TextDirection)templateElement.textDirection;
+                (element as Norlenex.Document.Views.Elements.TextElement).IsPrintColumnHeader = IntToBool(templateElement.IsPrintColumnHeader, false);
             }
 
             if (element is Norlenex.Documents.Elements.Paths.PathElement)
@@ -1621,7 +1593,7 @@ namespace Norlenex.Templates
                 }
             }
 
-            if (element is Norlenex.Documents.Elements.Tables.TableElement)
+            if (element is Norlenex.Document.Views.Elements.Tables.TableElement)
             {
                 // A table without a z-index gets -1.
                 if (templateElement.zIndex == null)
@@ -1630,9 +1602,9 @@ namespace Norlenex.Templates
                 }
             }
 
-            if (element is Norlenex.Documents.Elements.Terminals.TerminalPanelElement)
+            if (element is Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement)
             {
-                Norlenex.Documents.Elements.Terminals.TerminalPanelElement panel = element as Norlenex.Documents.Elements.Terminals.TerminalPanelElement;
+                Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement panel = element as Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement;
                 // The stored line type is BorderType + 1, so 1 is subtracted here. A missing value
                 // reads as 0 - 1.
                 panel.BorderType = (Documents.Elements.Tables.BorderType)(templateElement.lineType.GetValueOrDefault() - 1);
@@ -1643,18 +1615,18 @@ namespace Norlenex.Templates
                 panel.ShowOuterFrame = IntToBool(templateElement.isCheek);
             }
 
-            if (element is Documents.Elements.SerialNumber)
+            if (element is Norlenex.Document.Views.Elements.SerialNumber)
             {
-                (element as Documents.Elements.SerialNumber).Format = GetSerialNumberFormat(templateElement.orderNumberStyle);
-                (element as Documents.Elements.SerialNumber).StartNumber = templateElement.orderNumberStarting;
-                (element as Documents.Elements.SerialNumber).EndNumber = templateElement.orderNumberEnd;
-                (element as Documents.Elements.SerialNumber).Prefix = templateElement.orderNumberPrefix;
-                (element as Documents.Elements.SerialNumber).Suffix = templateElement.orderNumberSuffix;
+                (element as Norlenex.Document.Views.Elements.SerialNumber).Format = GetSerialNumberFormat(templateElement.orderNumberStyle);
+                (element as Norlenex.Document.Views.Elements.SerialNumber).StartNumber = templateElement.orderNumberStarting;
+                (element as Norlenex.Document.Views.Elements.SerialNumber).EndNumber = templateElement.orderNumberEnd;
+                (element as Norlenex.Document.Views.Elements.SerialNumber).Prefix = templateElement.orderNumberPrefix;
+                (element as Norlenex.Document.Views.Elements.SerialNumber).Suffix = templateElement.orderNumberSuffix;
                 // int.TryParse sets num to 0 when the interval text does not parse. The 1 assigned
                 // above applies only on success paths that overwrite it.
                 int num = 1;
                 int.TryParse(templateElement.orderNumberInterval, out num);
-                (element as Documents.Elements.SerialNumber).Interval = num;
+                (element as Norlenex.Document.Views.Elements.SerialNumber).Interval = num;
             }
 
             // This is the inverse of the 90°/270° transform in ConvertToElement, and it runs last
@@ -1692,7 +1664,7 @@ namespace Norlenex.Templates
             }
         }
 
-        static int GetBorderType(Documents.Elements.Terminals.TerminalPanelElement terminalPanel)
+        static int GetBorderType(Norlenex.Document.Views.Elements.Terminals.TerminalPanelElement terminalPanel)
         {
             if (terminalPanel.BorderType == Documents.Elements.Tables.BorderType.None)
             {
@@ -1713,17 +1685,17 @@ namespace Norlenex.Templates
             switch (format)
             {
                 case "0-999":
-                    return Documents.Elements.SerialNumberFormat.Number_3;
+                    return Documents.Elements.SerialNumberFormat.Number;
                 case "00-999":
-                    return Documents.Elements.SerialNumberFormat.Number_3_Sm;
+                    return Documents.Elements.SerialNumberFormat.FixedDigits_2;
                 case "000-999":
-                    return Documents.Elements.SerialNumberFormat.Number_3_Sm2;
+                    return Documents.Elements.SerialNumberFormat.FixedDigits_3;
                 case "a-z":
-                    return Documents.Elements.SerialNumberFormat.Letter_Sm;
+                    return Documents.Elements.SerialNumberFormat.LowerCaseLetter;
                 case "A-Z":
-                    return Documents.Elements.SerialNumberFormat.Letter;
+                    return Documents.Elements.SerialNumberFormat.UpperCaseLetter;
                 default:
-                    return Documents.Elements.SerialNumberFormat.Number_3;
+                    return Documents.Elements.SerialNumberFormat.Number;
             }
         }
 
@@ -1734,15 +1706,15 @@ namespace Norlenex.Templates
         {
             switch (format)
             {
-                case Documents.Elements.SerialNumberFormat.Number_3:
+                case Documents.Elements.SerialNumberFormat.Number:
                     return "0-999";
-                case Documents.Elements.SerialNumberFormat.Number_3_Sm:
+                case Documents.Elements.SerialNumberFormat.FixedDigits_2:
                     return "00-999";
-                case Documents.Elements.SerialNumberFormat.Number_3_Sm2:
+                case Documents.Elements.SerialNumberFormat.FixedDigits_3:
                     return "000-999";
-                case Documents.Elements.SerialNumberFormat.Letter:
+                case Documents.Elements.SerialNumberFormat.UpperCaseLetter:
                     return "A-Z";
-                case Documents.Elements.SerialNumberFormat.Letter_Sm:
+                case Documents.Elements.SerialNumberFormat.LowerCaseLetter:
                     return "a-z";
                 default:
                     return string.Empty;
@@ -1795,7 +1767,7 @@ namespace Norlenex.Templates
         /// <summary>
         /// 模板转换，从模板表格元素转换为程序表格元素
         /// </summary>
-        private static Norlenex.Documents.Elements.Tables.TableElement ConvertToTerminalElement(Norlenex.Documents.Elements.Tables.TableElement tableElement, Norlenex.Templates.Mobile.TemplateElement templateElement)
+        private static Norlenex.Document.Views.Elements.Tables.TableElement ConvertToTerminalElement(Norlenex.Document.Views.Elements.Tables.TableElement tableElement, Norlenex.Templates.Mobile.TemplateElement templateElement)
         {
             tableElement.BorderThickness = templateElement.lineWidth.GetValueOrDefault();
             if (templateElement.terminalCellBeans != null)
@@ -1837,7 +1809,7 @@ namespace Norlenex.Templates
             tableElement.Columns = GetColumnsTerminal(templateElement);
             return tableElement;
         }
-        private static Norlenex.Documents.Elements.Tables.TableElement ConvertToTableElement(Norlenex.Documents.Elements.Tables.TableElement tableElement, Norlenex.Templates.Mobile.TemplateElement templateElement)
+        private static Norlenex.Document.Views.Elements.Tables.TableElement ConvertToTableElement(Norlenex.Document.Views.Elements.Tables.TableElement tableElement, Norlenex.Templates.Mobile.TemplateElement templateElement)
         {
             tableElement.BorderThickness = templateElement.lineWidth.GetValueOrDefault();
 
@@ -1965,7 +1937,7 @@ namespace Norlenex.Templates
             // Only the column names are written, never the rows.
             return JsonUtil.ToJsonString(rows);
         }
-        private static Documents.Elements.Tables.TableCell ConvertToTableCell(Documents.Elements.Tables.TableCell target, Mobile.TableCell cell)
+        private static Norlenex.Document.Views.Elements.Tables.TableCell ConvertToTableCell(Norlenex.Document.Views.Elements.Tables.TableCell target, Mobile.TableCell cell)
         {
             target.Row = cell.cellCurrentRow;
             target.Column = cell.cellCurrentColumn;
@@ -1983,14 +1955,14 @@ namespace Norlenex.Templates
             target.CharacterSpacing = cell.textCellSpace.GetValueOrDefault();
             target.LineSpacing = cell.textRowSpace.GetValueOrDefault();
             target.IsAntiWhite = IntToBool(cell.isAntiWhite, false);
-            target.TextDirection = (Utils.TextDirection)cell.textDirection;
+            target.TextDirection = (norlenex.Util.TextDirection)cell.textDirection;
             return target;
         }
         /// <summary>
         /// Font settings come from the parent element, because the shared terminal format stores
         /// them once per strip.
         /// </summary>
-        private static Documents.Elements.Tables.TableCell ConvertToTerminalCell(Documents.Elements.Tables.TableCell target, Mobile.TableCell cell, Mobile.TemplateElement templateElement)
+        private static Norlenex.Document.Views.Elements.Tables.TableCell ConvertToTerminalCell(Norlenex.Document.Views.Elements.Tables.TableCell target, Mobile.TableCell cell, Mobile.TemplateElement templateElement)
         {
             target.Text = cell.content;
             target.Width = cell.width;
@@ -2012,7 +1984,7 @@ namespace Norlenex.Templates
         /// A terminal cell only carries its text and width. Font settings travel on the parent
         /// element.
         /// </summary>
-        private static Mobile.TableCell ConvertToTerminalCell(Documents.Elements.Tables.TableCell cell)
+        private static Mobile.TableCell ConvertToTerminalCell(Norlenex.Document.Views.Elements.Tables.TableCell cell)
         {
 
             return new Mobile.TableCell()
@@ -2021,7 +1993,7 @@ namespace Norlenex.Templates
                 width = cell.Width
             };
         }
-        private static Mobile.TableCell ConvertToTableCell(Documents.Elements.Tables.TableCell cell)
+        private static Mobile.TableCell ConvertToTableCell(Norlenex.Document.Views.Elements.Tables.TableCell cell)
         {
             Mobile.TableCell target = new Mobile.TableCell()
             {
@@ -2042,23 +2014,23 @@ namespace Norlenex.Templates
                 textCellSpace = cell.CharacterSpacing,
                 textDirection = (int)cell.TextDirection
             };
-            if (cell.DataBinding is Documents.DataBindings.ExternalDataBinding)
+            if (cell.DataBinding is Norlenex.Document.Views.DataBindings.ExternalDataBinding)
             {
-                var binding = cell.DataBinding as Documents.DataBindings.ExternalDataBinding;
+                var binding = cell.DataBinding as Norlenex.Document.Views.DataBindings.ExternalDataBinding;
                 target.dataSourceColName = binding.ColumnName;
                 target.dataSourceColIndex = binding.ColumnIndex;
                 target.datamode = 1;
             }
-            else if (cell.DataBinding is Documents.DataBindings.AutoIncreaseDataBinding)
+            else if (cell.DataBinding is Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding)
             {
-                var binding = cell.DataBinding as Documents.DataBindings.AutoIncreaseDataBinding;
+                var binding = cell.DataBinding as Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding;
                 target.ddStep = binding.Increment;
             }
             return target;
         }
-        private static Documents.DataBindings.DataBinding GetDataBinding(Templates.Mobile.TemplateElement templateElement)
+        private static Norlenex.Document.Views.DataBindings.DataBinding GetDataBinding(Templates.Mobile.TemplateElement templateElement)
         {
-            Documents.DataBindings.DataBindingType bindingType = Documents.DataBindings.DataBindingType.None;
+            Documents.DataBindings.DataBindingType bindingType = Norlenex.Documents.DataBindings.DataBindingType.Input;
             // datamode 1 takes precedence over ddStep. A ddStep of exactly 0 or a missing ddStep
             // gives no binding.
             if (templateElement.datamode.GetValueOrDefault() == 1)
@@ -2074,29 +2046,29 @@ namespace Norlenex.Templates
             }
             switch (bindingType)
             {
-                case Documents.DataBindings.DataBindingType.None:
+                case Norlenex.Documents.DataBindings.DataBindingType.Input:
                     return null;
                 case Documents.DataBindings.DataBindingType.AutoIncrease:
-                    return new Documents.DataBindings.AutoIncreaseDataBinding() { Increment = templateElement.ddStep.GetValueOrDefault() };
+                    return new Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding() { Increment = templateElement.ddStep.GetValueOrDefault() };
                 case Documents.DataBindings.DataBindingType.ExternalData:
                     // IsPrintHeader is true only when IsPrintColumnHeader is exactly 1.
-                    return new Documents.DataBindings.ExternalDataBinding() { IsPrintHeader = templateElement.IsPrintColumnHeader.GetValueOrDefault() == 1, ColumnName = templateElement.dataSourceColName, ColumnIndex = templateElement.dataSourceColIndex.GetValueOrDefault() };
+                    return new Norlenex.Document.Views.DataBindings.ExternalDataBinding() { IsPrintHeader = templateElement.IsPrintColumnHeader.GetValueOrDefault() == 1, ColumnName = templateElement.dataSourceColName, ColumnIndex = templateElement.dataSourceColIndex.GetValueOrDefault() };
                 default:
                     return null;
             }
         }
 
-        private static void SetDataBinding(Templates.Mobile.TemplateElement templateElement, Norlenex.Documents.DataBindings.DataBinding binding)
+        private static void SetDataBinding(Templates.Mobile.TemplateElement templateElement, Norlenex.Document.Views.DataBindings.DataBinding binding)
         {
 
-            Documents.DataBindings.DataBindingType bindingType = Documents.DataBindings.DataBindingType.None;
+            Documents.DataBindings.DataBindingType bindingType = Norlenex.Documents.DataBindings.DataBindingType.Input;
             if (binding != null)
             {
                 bindingType = binding.GetBindingType();
             }
             switch (bindingType)
             {
-                case Documents.DataBindings.DataBindingType.None:
+                case Norlenex.Documents.DataBindings.DataBindingType.Input:
                     // With no binding, zeros and an empty column name are written, and they read
                     // back as no binding.
                     templateElement.datamode = BoolToInt(false);
@@ -2106,7 +2078,7 @@ namespace Norlenex.Templates
                     break;
                 case Documents.DataBindings.DataBindingType.AutoIncrease:
                     templateElement.datamode = BoolToInt(false);
-                    templateElement.ddStep = (binding as Documents.DataBindings.AutoIncreaseDataBinding).Increment;
+                    templateElement.ddStep = (binding as Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding).Increment;
                     templateElement.dataSourceColName = string.Empty;
                     templateElement.dataSourceColIndex = 0;
                     break;
@@ -2115,7 +2087,7 @@ namespace Norlenex.Templates
                 case Documents.DataBindings.DataBindingType.ExternalData:
                     templateElement.ddStep = 0;
                     templateElement.datamode = 1;
-                    var edb = binding as Documents.DataBindings.ExternalDataBinding;
+                    var edb = binding as Norlenex.Document.Views.DataBindings.ExternalDataBinding;
                     templateElement.dataSourceColName = edb.ColumnName;
                     templateElement.dataSourceColIndex = edb.ColumnIndex;
                     break;
@@ -2124,9 +2096,9 @@ namespace Norlenex.Templates
             }
 
         }
-        private static Documents.DataBindings.DataBinding GetDataBinding(Mobile.TableCell cell)
+        private static Norlenex.Document.Views.DataBindings.DataBinding GetDataBinding(Mobile.TableCell cell)
         {
-            Documents.DataBindings.DataBindingType bindingType = Documents.DataBindings.DataBindingType.None;
+            Documents.DataBindings.DataBindingType bindingType = Norlenex.Documents.DataBindings.DataBindingType.Input;
             // For table cells only a positive ddStep counts as auto-increase. Zero and negative
             // steps give no binding.
             if (cell.datamode == 1)
@@ -2139,12 +2111,12 @@ namespace Norlenex.Templates
             }
             switch (bindingType)
             {
-                case Documents.DataBindings.DataBindingType.None:
+                case Norlenex.Documents.DataBindings.DataBindingType.Input:
                     return null;
                 case Documents.DataBindings.DataBindingType.AutoIncrease:
-                    return new Documents.DataBindings.AutoIncreaseDataBinding() { Increment = cell.ddStep };
+                    return new Norlenex.Document.Views.DataBindings.AutoIncreaseDataBinding() { Increment = cell.ddStep };
                 case Documents.DataBindings.DataBindingType.ExternalData:
-                    return new Documents.DataBindings.ExternalDataBinding() { ColumnName = cell.dataSourceColName, ColumnIndex = cell.dataSourceColIndex };
+                    return new Norlenex.Document.Views.DataBindings.ExternalDataBinding() { ColumnName = cell.dataSourceColName, ColumnIndex = cell.dataSourceColIndex };
                 default:
                     return null;
             }
@@ -2161,16 +2133,16 @@ namespace Norlenex.Templates
             {
                 if ((element as RectangleElement).CornerRadius > 0)
                 {
-                    return (int)Documents.Elements.Paths.PathType.RoundRect;
+                    return (int)Documents.Elements.Paths.PathType.RoundedRectangle;
                 }
                 else
                 {
-                    return (int)Documents.Elements.Paths.PathType.Rect;
+                    return (int)Documents.Elements.Paths.PathType.Rectangle;
                 }
             }
             else
             {
-                var type = Documents.Elements.Paths.PathType.Rect;
+                var type = Documents.Elements.Paths.PathType.Rectangle;
                 // Other shapes are named by their class name without "Element". When the name is
                 // not a PathType member, Enum.TryParse leaves the default PathType value.
                 Enum.TryParse<Documents.Elements.Paths.PathType>(elementType.Replace("Element", ""), out type);
@@ -2187,16 +2159,13 @@ namespace Norlenex.Templates
             switch (pathType)
             {
 
-                case Documents.Elements.Paths.PathType.Rect:
+                case Documents.Elements.Paths.PathType.Rectangle:
                     pathElement = new Documents.Elements.Paths.RectangleElement();
                     break;
-                case Documents.Elements.Paths.PathType.RoundRect:
+                case Documents.Elements.Paths.PathType.RoundedRectangle:
                     pathElement = new Documents.Elements.Paths.RectangleElement() { CornerRadius = templateElement.rectRound.GetValueOrDefault() / 8 };
                     break;
 
-                case Documents.Elements.Paths.PathType.QuarterEllipse:
-                    pathElement = new Documents.Elements.Paths.EllipseElement() { EllipseType = EllipseType.Quarter };
-                    break;
                 case Documents.Elements.Paths.PathType.Ellipse:
                     pathElement = new Documents.Elements.Paths.EllipseElement() { EllipseType = EllipseType.Circle };
                     break;
@@ -2209,7 +2178,7 @@ namespace Norlenex.Templates
                 case Documents.Elements.Paths.PathType.SVG:
                     pathElement = new Documents.Elements.Paths.SVGElement(){Data = templateElement._content };
                     break;
-                case Documents.Elements.Paths.PathType.RoundTriangle:
+                case Documents.Elements.Paths.PathType.Triangle:
                     pathElement = new Documents.Elements.Paths.TriangleElement() { CornerRadius = templateElement.rectRound.GetValueOrDefault() };
                     break;
                 case Documents.Elements.Paths.PathType.Star:
@@ -2222,11 +2191,9 @@ namespace Norlenex.Templates
                     pathElement = new Documents.Elements.Paths.BracketsElement();
                     break;
                 case Documents.Elements.Paths.PathType.Arch:
-                    pathElement = new Documents.Elements.Paths.ArchElement() { InnerScale=templateElement.innerScale.GetValueOrDefault()};
+                    pathElement = new Norlenex.Document.Views.Elements.Paths.ArchElement() { InnerScale=templateElement.innerScale.GetValueOrDefault()};
                     break;
                 case Documents.Elements.Paths.PathType.Arc:
-                case Documents.Elements.Paths.PathType.Pie:
-                case Documents.Elements.Paths.PathType.PieCut:
                     break;
             }
 

@@ -2,9 +2,10 @@ using Norlenex.Templates.Mobile;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
-using System.Windows.Media;
+using Avalonia.Layout;
+using Avalonia.Media;
 using Utils;
+using norlenex.Util;
 
 namespace Norlenex.Templates
 {
@@ -129,7 +130,7 @@ namespace Norlenex.Templates
                                 dictionary[VerticalAlignmentPropertyName] = VerticalAlignment.Top;
                                 // The text is measured at the element's width to get its natural
                                 // height, which is then converted back to millimetres.
-                                var temp = new WPF.Controls.CustomTextBlock()
+                                var temp = new Norlenex.Document.Views.Controls.CustomTextBlock()
                                 {
                                     Text = dictionary.GetStringValue("_content"),
                                     FontFamily = GetFontFamily(dictionary.GetStringValue("familyName")),
