@@ -70,7 +70,7 @@ namespace Norlenex.Document.Views.Edit
             resources.AddDeferred("ResizeEdgeThumbStyle", _ => CreateResizeThumbStyle());
 
             var rootRotate = new RotateTransform();
-            rootRotate.Bind(RotateTransform.AngleProperty, new ReflectionBinding("RotateAngle") { Mode = BindingMode.TwoWay });
+            rootRotate.Bind(RotateTransform.AngleProperty, new ReflectionBinding("DataContext.RotateAngle") { Source = root, Mode = BindingMode.TwoWay });
             root.RenderTransform = rootRotate;
 
 
@@ -154,8 +154,9 @@ namespace Norlenex.Document.Views.Edit
                 RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute)
             };
             var tipRotate = new RotateTransform();
-            tipRotate.Bind(RotateTransform.AngleProperty, new ReflectionBinding("RotateAngle")
+            tipRotate.Bind(RotateTransform.AngleProperty, new ReflectionBinding("DataContext.RotateAngle")
             {
+                Source = root,
                 Mode = BindingMode.OneWay,
                 Converter = FindConverter("NegativeDoubleConverter")
             });

@@ -1,0 +1,43 @@
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Norlenex.Document.Views.Edit;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.Elements.Paths;
+using Xunit;
+
+namespace norlenex.Tests.DocumentViews
+{
+    public class DocumentEditorTests
+    {
+        [AvaloniaFact]
+        public void Editor_ShowsAnEditContainerPerElement_AndFramesTheSelectedOne()
+        {
+            var document = DocumentViewModelTests.NewLabel();
+            document.Add(new TextElement { Text = "Price", Width = 20, Height = 5, FontSize = 12 });
+            document.Add(new RectangleElement { Width = 10, Height = 10, Left = 30, Top = 15 });
+            var editor = new DocumentEditor { DataContext = document };
+            var window = new Window { Content = editor, Width = 800, Height = 600 };
+            window.Show();
+            Dispatcher.UIThread.RunJobs();
+
+            var containers = editor.ItemsPanel.Children.OfType<DocumentElementEditContainer>().ToList();
+            Assert.Equal(document.Elements, containers.Select(c => c.DataContext));
+
+            document.Elements[1].IsSelected = true;
+            Dispatcher.UIThread.RunJobs();
+            Grid Frame(DocumentElementEditContainer c) => c.GetVisualDescendants().OfType<Grid>().Single(g => g.Name == "SelectionFrame");
+            Assert.True(containers[1].IsSelected);
+            Assert.True(Frame(containers[1]).IsVisible);
+            Assert.False(Frame(containers[0]).IsVisible);
+
+            // A new element gets its container; an undone one loses it.
+            document.Add(new EllipseElement { Width = 5, Height = 5 });
+            Assert.Equal(3, editor.ItemsPanel.Children.OfType<DocumentElementEditContainer>().Count());
+            document.Undo();
+            Assert.Equal(2, editor.ItemsPanel.Children.OfType<DocumentElementEditContainer>().Count());
+        }
+    }
+}
