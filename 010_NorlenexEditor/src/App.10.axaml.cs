@@ -12,6 +12,7 @@ using norlenex.View.Controller.ServerContext;
 using Norlenex.Document.Views;
 using Norlenex.Document.Views.WPFSR1.DocumentAdapters;
 using System;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -15,6 +15,7 @@ using Avalonia.Controls.Primitives;
 using Norlenex.Document.Views.Controls;
 using norlenex.Util;
 using norlenex.Util.Resources;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

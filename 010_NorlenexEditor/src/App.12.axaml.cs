@@ -1,3 +1,4 @@
+using ReflectionBinding = Avalonia.Data.Binding;
 namespace norlenex.Editor;
 
 using Avalonia;

@@ -21,6 +21,7 @@ using norlenex.util.Models;
 using norlenex.languages;
 using norlenex.Editor.Configuration;
 using norlenex.Commons.ViewModels;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -9,6 +9,7 @@ using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using Norlenex.Document.Views.Class;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 public partial class App : global::Avalonia.Application

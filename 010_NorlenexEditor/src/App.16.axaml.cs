@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor {
     

@@ -17,6 +17,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using norlenex.util;
 using System.Runtime;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor
 {

@@ -20,6 +20,7 @@ using Norlenex.App.ViewModels;
 using Norlenex.Document.Views.Controls;
 using norlenex.print;
 using norlenex.util;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

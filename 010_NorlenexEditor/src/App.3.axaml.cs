@@ -7,6 +7,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 using ShapePath = Avalonia.Controls.Shapes.Path;
 
 namespace norlenex.Editor;

@@ -15,6 +15,7 @@ using Norlenex.Document.Views.Controls;
 using norlenex.print.utils;
 using norlenex.util;
 using norlenex.webApi.proxy;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -45,6 +45,7 @@ using norlenex.Editor.Services;
 using norlenex.Editor.Models.Svg;
 using norlenex.Editor.ViewModels;
 using Norlenex.Editor.Views;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor
 {

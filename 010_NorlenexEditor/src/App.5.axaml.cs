@@ -25,6 +25,7 @@ using ReactiveUI.Builder;
 using System;
 using System.IO;
 using ToolBarControls.Avalonia.Models;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 using static norlenex.ViewModels.DocumentViewModel;
 using static norlenex.ViewModels.ListViewModelCommon;

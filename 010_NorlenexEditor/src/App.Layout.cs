@@ -9,6 +9,7 @@ using Avalonia.Layout;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Norlenex.Document.Views;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -3,7 +3,6 @@ using Avalonia.Platform.Storage;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using norlenex.Editor.Controls;
-using norlenex.Resource;
 
 namespace norlenex.Editor;
 

@@ -8,6 +8,7 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels.Users;
 using norlenex.Util;
 using Norlenex.WebApi.Model;
+using System;
 
 namespace norlenex.Editor;
 

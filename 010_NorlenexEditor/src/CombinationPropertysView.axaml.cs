@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using norlenex.Editor.Controls;
-using norlenex.Editor.ViewModels.Entities.Element;
 using Norlenex.Document.Views.ViewModels;
 
 namespace norlenex.Editor;

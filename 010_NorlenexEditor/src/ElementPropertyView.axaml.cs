@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Norlenex.Document.Views.ViewModels;
-using ToolBarControls.Avalonia.PropertyEditors.Colors;
 using System.Runtime.CompilerServices;
 using norlenex.Editor.Controls;
 

@@ -6,7 +6,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
-using norlenex.languages;
+using norlenex.Languages;
 
 namespace norlenex.Editor;
 

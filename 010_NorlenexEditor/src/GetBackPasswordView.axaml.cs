@@ -7,7 +7,6 @@ using MsBox.Avalonia.Enums;
 using Norlenex.Document.Views.Controls;
 using norlenex.Editor.ViewModels.Users;
 using norlenex.Util;
-using PuTool;
 using System;
 using System.Text;
 

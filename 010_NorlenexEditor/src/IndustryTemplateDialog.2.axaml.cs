@@ -23,6 +23,7 @@ using Norlenex.WebApi.Model;
 using Avalonia.Controls.Templates;
 using Avalonia.Styling;
 using Avalonia.Metadata;
+using ReflectionBinding = Avalonia.Data.Binding;
 using Path = Avalonia.Controls.Shapes.Path;
 
 namespace norlenex.Editor;

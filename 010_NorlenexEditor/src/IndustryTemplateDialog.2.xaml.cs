@@ -6,12 +6,9 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using Norlenex.Templates.Database;
-using Norlenex.Templates.Models;
-using Norlenex.Templates.View;
-using norlenex.languages;
+using norlenex.Languages;
 using norlenex.util;
-using norlenex.webApi;
+using Norlenex.WebApi;
 
 namespace norlenex.Editor
 {

@@ -6,6 +6,7 @@ using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using norlenex.Editor.ViewModels;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor
 {

@@ -14,6 +14,7 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.Converters;
 using norlenex.Editor.TemplateSelectors;
 using Norlenex.Document.Views.Converters;
+using ReflectionBinding = Avalonia.Data.Binding;
 using ShapePath = Avalonia.Controls.Shapes.Path;
 
 namespace norlenex.Editor;
@@ -23,13 +24,6 @@ public partial class LabelPropertysView : UserControl
     public LabelPropertysView()
     {
         InitializeComponent();
-    }
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.1.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
     }
 
     private EnumTemplateSelector CreateTargetTemplateSelector()

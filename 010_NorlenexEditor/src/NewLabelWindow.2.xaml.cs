@@ -8,6 +8,7 @@ using Avalonia.Xaml.Interactivity;
 using Norlenex.Document.Views.Controls;
 using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor
 {

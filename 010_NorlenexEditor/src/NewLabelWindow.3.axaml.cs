@@ -16,13 +16,13 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using System;
 using System.Linq;
-using norlenex.Templates.Model;
 using norlenex.Editor.Views.Options.Controls;
 using Norlenex.WebApi.Model;
 using Norlenex.Document.Views.Controls;
 using System.ComponentModel;
 using norlenex.Editor.ViewModels.Options;
 using norlenex.Editor.Views.Options;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor
 {

@@ -10,12 +10,9 @@ using norlenex.Print.Series;
 using Norlenex.Templates;
 using Norlenex.WebApi.Model;
 using norlenex.Editor.Controls;
-using norlenex.Editor.Helpers;
-using norlenex.Editor.Interfaces;
 using norlenex.Editor.ViewModels;
 using norlenex.Print;
 using norlenex.Util;
-using norlenex.Editor.Views.Documents;
 
 namespace norlenex.Editor
 {

@@ -8,6 +8,7 @@ using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using Norlenex.Document.Views.Controls;
 using norlenex.Editor.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

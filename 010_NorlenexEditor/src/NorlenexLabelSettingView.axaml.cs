@@ -1,4 +1,3 @@
-using norlenex.Editor.ViewModels.Labels;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;

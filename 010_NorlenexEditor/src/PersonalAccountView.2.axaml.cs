@@ -11,6 +11,7 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using norlenex.Editor.Controls;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -1,7 +1,5 @@
 using norlenex.Editor.Controls;
 using norlenex.Editor.Converters;
-using norlenex.Editor.Models.Users;
-using norlenex.Editor.Services.Dialogs;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.util;
 using norlenex.Util;

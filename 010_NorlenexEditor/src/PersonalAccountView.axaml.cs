@@ -6,7 +6,6 @@ using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
 using norlenex.Editor.Controls;
 using norlenex.Editor.Services;
-using norlenex.Editor.ViewModels.CommonActions;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Editor.ViewModels.Users;
 using norlenex.Util;

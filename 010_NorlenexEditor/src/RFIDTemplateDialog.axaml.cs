@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Norlenex.Document.Views.Paragraphs;
 using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using norlenex.Print;

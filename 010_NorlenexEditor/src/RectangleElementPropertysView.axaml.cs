@@ -2,8 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Dialogs;
 using CommunityToolkit.Mvvm.Messaging;
-using norlenex.Editor.Model;
-using norlenex.Editor.WindowPlacementCore.Message;
 
 namespace norlenex.Editor
 {

@@ -7,6 +7,7 @@ using norlenex.Util;
 using Norlenex.Document.Views.Controls;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
+using System;
 
 namespace norlenex.Editor;
 

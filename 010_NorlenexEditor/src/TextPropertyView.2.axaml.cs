@@ -7,6 +7,7 @@ using Avalonia.Layout;
 using Avalonia.Styling;
 using norlenex.Editor.Converters;
 using norlenex.Editor.TemplateSelectors;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -14,24 +14,11 @@ using Avalonia.Media;
 using Avalonia.Styling;
 
 using norlenex.util;
-using norlenex.util.confofiguration.identificator;
-using norlenex.util.confofiguration.setting;
-using norlenex.util.exception;
-using norlenex.util.control;
-using static norlenex.util.control.PuttyMultipleTabControl;
 
 namespace norlenex.Editor
 {
     public partial class TextPropertyView : UserControl
     {
-        /// <summary>
-        /// インスタンスを初期化する
-        /// スタイルを設定する
-        /// </summary>
-        public TextPropertyView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// タブ項目のコントロールテーマを作成する

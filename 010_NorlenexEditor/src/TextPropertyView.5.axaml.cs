@@ -14,6 +14,7 @@ using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using norlenex.Editor.Controls;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 
@@ -22,10 +23,6 @@ namespace norlenex.Editor;
 /// </summary>
 public partial class TextPropertyView : UserControl
 {
-    public TextPropertyView()
-    {
-        InitializeComponent();
-    }
 
     private static RelativeSource FindTabControl() =>
         new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(TabControl) };

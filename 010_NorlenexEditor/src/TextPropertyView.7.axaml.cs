@@ -11,12 +11,9 @@ using Avalonia.Media;
 using Norlenex;
 using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels.Navigates;
-using norlenex.language;
-using Norlenex.Document.Models.IO;
-using norlenex.Editor.Views.Document.Elements;
-using norlenex.Editor.Views.Extensions;
-using norlenex.Editor.Views.Panel.Base;
+using norlenex.Languages;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 using ShapePath = Avalonia.Controls.Shapes.Path;
 
 namespace norlenex.Editor

@@ -7,6 +7,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Markup.Xaml;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 
 namespace norlenex.Editor;

@@ -11,6 +11,7 @@ using Avalonia.Styling;
 using Norlenex.Document.Views.Controls;
 using Norlenex.Document.Views.Converters;
 using ToolBarControls.Avalonia;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -15,20 +15,17 @@ using Avalonia.Platform;
 using Avalonia.Styling;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
-using Norlenex.Document.Common;
-using Norlenex.Document.Controls;
-using Norlenex.Document.Controls.TreeView;
 using Norlenex.Document.Views;
 using Norlenex.Document.Views.Controls;
 using norlenex.Editor.Models;
-using norlenex.Editor.Util;
 using norlenex.Editor.ViewModels;
 using norlenex.Editor.Views;
-using norlenex.languages;
+using norlenex.Languages;
 using norlenex.util;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using ToolBarControls.Avalonia;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

@@ -1,8 +1,6 @@
 using norlenex.Editor.Controls;
 using norlenex.Editor.TemplateSelectors;
-using norlenex.Editor.ViewModels.Print;
 using norlenex.Print;
-using static norlenex.Editor.Localizer;
 
 namespace norlenex.Editor;
 public partial class TubeLabelPrintView : SimpleWindow {

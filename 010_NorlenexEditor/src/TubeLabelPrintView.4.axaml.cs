@@ -4,7 +4,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using norlenex.Editor.Controls;
-using norlenex.Editor.Support;
 using norlenex.Editor.ViewModels;
 using System.ComponentModel;
 

@@ -4,6 +4,7 @@ using Avalonia.Data;
 using Avalonia.Layout;
 
 using norlenex.Editor.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 

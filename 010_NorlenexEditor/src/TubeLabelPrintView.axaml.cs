@@ -8,7 +8,6 @@ using norlenex.Editor.Services;
 using norlenex.Util;
 using System;
 using Avalonia.Media;
-using norlenex.Editor.ViewModels.Dialogs;
 using Norlenex.Document.Views;
 using norlenex.Editor.Controls;
 using Avalonia;

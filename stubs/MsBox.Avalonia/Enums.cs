@@ -28,6 +28,3 @@ namespace MsBox.Avalonia.Enums
     }
 }
 
-namespace MsBox.Avalonia.Dto
-{
-}

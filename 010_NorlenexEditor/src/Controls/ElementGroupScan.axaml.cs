@@ -3,9 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
-using norlenex.Document.Views.Controls;
-using norlenex.Editor.ExtensionFunction;
-using norlenex.Elements.WriteModels;
+using Norlenex.Document.Views.Controls;
 using norlenex.Util;
 
 namespace norlenex.Editor.Controls;

@@ -6,16 +6,9 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.VisualTree;
 using norlenex.Document.Views;
-using norlenex.Document.Views.Controls;
-using norlenex.Editor.ExtensionFunction;
-using norlenex.Editor.Message;
+using Norlenex.Document.Views.Controls;
 using norlenex.Editor.Services;
-using norlenex.Editor.ViewModels.PropertyEditor;
 using norlenex.Editor.Views.Document;
-using norlenex.Editor.Views.Helpers;
-using norlenex.Elements.Enums;
-using norlenex.Elements.ReadModels;
-using norlenex.Elements.WriteModels;
 using norlenex.Util;
 
 namespace norlenex.Editor.Controls;

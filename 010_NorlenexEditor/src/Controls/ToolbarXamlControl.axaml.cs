@@ -2,8 +2,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.VisualTree;
-using norlenex.Editor.ExtensionFunction;
-using norlenex.Elements.ReadModels;
 using norlenex.Editor.ViewModels;
 using Avalonia.Media;
 using Avalonia.Collections;

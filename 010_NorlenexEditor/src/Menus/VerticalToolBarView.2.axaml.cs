@@ -8,6 +8,7 @@ using Avalonia.Styling;
 using Norlenex.Document.Views.Controls;
 using Norlenex.Document.Views.Converters;
 using norlenex.Editor.Converters;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Menus
 {

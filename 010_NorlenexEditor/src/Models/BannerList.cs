@@ -3,6 +3,7 @@ using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using Norlenex.Templates;
 using Norlenex.Templates.Cloud;
+using System.Collections.Generic;
 
 namespace norlenex.Editor.Models;
 

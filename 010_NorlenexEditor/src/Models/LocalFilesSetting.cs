@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace norlenex.Editor.Models;
 
 public class LocalFilesSetting

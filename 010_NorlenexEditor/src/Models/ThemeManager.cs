@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace norlenex.Editor.Models;
 
 /// <summary>One-click theme card: code + avares resource URI.</summary>

@@ -14,7 +14,6 @@ using Norlenex.Document.Views.Converters;
 namespace norlenex.Editor.Tools;
 
 public partial class ShapesMenu : Popup {
-	public ShapesMenu() => InitializeComponent();
 
 	private ControlTheme CreateColorButtonTheme() {
 		// If the resource is missing or isn't a ControlTheme, the as-cast gives null and only the

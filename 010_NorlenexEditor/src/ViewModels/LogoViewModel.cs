@@ -4,6 +4,7 @@ using norlenex.util;
 using norlenex.Util;
 using Norlenex.WebApi.Model;
 using Norlenex.Templates;
+using System.Threading.Tasks;
 
 namespace norlenex.Editor.ViewModels;
 

@@ -5,6 +5,8 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Norlenex.Templates;
 using Norlenex.Templates.Cloud;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace norlenex.Editor.ViewModels
 {

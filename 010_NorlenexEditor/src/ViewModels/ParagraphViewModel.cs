@@ -10,15 +10,11 @@ using Norlenex.Document.Views.Controls;
 using Norlenex.Document.Views.DataBindings;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Document.Views.Elements;
-using Norlenex.Document.Views.Elements.DataBindings;
 using Norlenex.Document.Views.Operations;
 using Norlenex.Document.Views.ViewModels.Paths;
-using Norlenex.Document.Views.ViewModels.Stamps;
 using Norlenex.Document.Views.ViewModels.Tables;
 using Norlenex.Document.Views.ViewModels;
 
-using Norlenex.Editor.Operations;
-using Norlenex.Editor.Tube.Elements.DataBindings;
 using Norlenex.Templates;
 using ReactiveUI;
 
@@ -27,6 +23,7 @@ using System.ComponentModel;
 using System.Data;
 
 using Norlenex.Document.Views.ViewModels.Codes;
+using System.Collections.Generic;
 
 
 namespace norlenex.Editor.ViewModels

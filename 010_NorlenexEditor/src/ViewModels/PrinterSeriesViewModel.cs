@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using norlenex.Print.Series;
 using Avalonia.Controls;
 using Norlenex.Templates;
+using System;
 
 namespace norlenex.Editor.ViewModels
 {

@@ -14,12 +14,15 @@ using Norlenex.Templates;
 using Norlenex.Templates.Cloud;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
-using putyuos.Controls;
 using norlenex.Editor.Services;
 using norlenex.Util;
 using norlenex.util;
 using System.Text;
 using System.Windows.Input;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 
 namespace norlenex.Editor.ViewModels

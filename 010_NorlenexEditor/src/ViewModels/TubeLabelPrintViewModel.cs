@@ -5,19 +5,15 @@ using Avalonia.Input;
 using CommunityToolkit.Mvvm.Input;
 using norlenex.Print;
 using norlenex.Print.Series;
-using norlenex.Print.PrintCore;
-using norlenex.Print.Document;
 using norlenex.Print.TubeMarking;
 using norlenex.Util;
 using Norlenex.Document;
-using norlenex.Editor.Documents;
 using Norlenex.WebApi.Model;
 using System;
 using System.Collections.Generic;
 using norlenex.Print.Printers;
 using norlenex.Print.Printers.Categorys;
 using Avalonia.LogicalTree;
-using norlenex.Editor.Documents.ElementsV2;
 
 namespace norlenex.Editor.ViewModels;
 

@@ -1,11 +1,8 @@
 using Avalonia.Threading;
 
 using CommunityToolkit.Mvvm.ComponentModel;
-using norlenex.Editor.Documents;
 using norlenex.Print;
-using norlenex.Print.PrintCore;
 using norlenex.Util;
-using Norlenex.Document.MultiFormatPage;
 using Norlenex.Document.Views;
 using System.Net.Http.Headers;
 

@@ -7,7 +7,6 @@ using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Norlenex.Document.Views.Controls;
 using Norlenex.Document.Views.Converters;
-using Norlenex.Document.Views.Model;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Tables;
 using norlenex.Editor.Controls;

@@ -7,7 +7,6 @@ using Avalonia.Interactivity;
 using MsBox.Avalonia;
 using norlenex.Editor.Menus;
 using norlenex.Editor.ViewModels;
-using norlenex.Editor.Views.Document.Controls;
 using norlenex.Editor.Views.Settings;
 using Avalonia.Layout;
 using norlenex.Util;

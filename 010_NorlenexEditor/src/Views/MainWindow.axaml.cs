@@ -14,11 +14,11 @@ using norlenex.Editor.ViewModels.Files;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Print;
 using Norlenex.Templates;
-using ixnolio.Controls;
 using System.ComponentModel;
 using Norlenex.Document.Views.ViewModels;
 using norlenex.Editor.Views.Home;
 using norlenex.Util;
+using System;
 
 namespace norlenex.Editor.Views
 {

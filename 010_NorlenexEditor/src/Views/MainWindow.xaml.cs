@@ -23,6 +23,7 @@ using norlenex.Editor.TemplateSelectors;
 using norlenex.Editor.ViewModels;
 using norlenex.Editor.ViewModels.Home;
 using norlenex.Editor.Views.Home;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Views;
 

@@ -6,6 +6,8 @@ using norlenex.Util;
 using norlenex.util;
 using Norlenex.WebApi.Model;
 using Norlenex.Templates;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace norlenex.Editor.ViewModels.Borders;
 

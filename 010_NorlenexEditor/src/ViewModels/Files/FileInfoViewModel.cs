@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using norlenex.Editor.Controls;
 using norlenex.Editor.Models;
 using norlenex.Editor.ViewModels.Navigates;
-using norlenex.languages;
+using norlenex.Languages;
 using norlenex.util;
 using norlenex.Util;
 using Norlenex.Templates;

@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 using MsBox.Avalonia.Enums;
 using Norlenex.Document.Views.ViewModels;
 using norlenex.Editor.Controls;
-using norlenex.Editor.ViewModels.Labels;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Editor.ViewModels.Templates;
 using norlenex.Editor.ViewModels.Users;
@@ -29,7 +28,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using putyuos.Controls;
 
 namespace norlenex.Editor.ViewModels.Options
 {

@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using norlenex.Editor.Controls;
 using norlenex.Editor.Models;
 using norlenex.Editor.ViewModels.Navigates;
-using norlenex.print;
+using norlenex.Print;
 using Norlenex.Templates;
 using Norlenex.Templates.Mobile;
 using norlenex.util;

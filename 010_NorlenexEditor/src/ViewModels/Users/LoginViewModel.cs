@@ -7,6 +7,7 @@ using norlenex.Editor.ViewModels.Regions;
 using norlenex.util;
 using norlenex.Util;
 using Norlenex.WebApi;
+using System;
 
 namespace norlenex.Editor.ViewModels.Users;
 

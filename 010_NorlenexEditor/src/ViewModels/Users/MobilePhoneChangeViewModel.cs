@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using norlenex.Util;
+using System;
 
 namespace norlenex.Editor.ViewModels.Users;
 

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using norlenex.Util;
+using System;
 
 namespace norlenex.Editor.ViewModels.Users;
 

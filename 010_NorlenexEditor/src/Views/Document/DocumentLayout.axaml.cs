@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
-using norlenex.Editor.ViewModels.Controls.Document;
 
 namespace norlenex.Editor.Views.Document;
 

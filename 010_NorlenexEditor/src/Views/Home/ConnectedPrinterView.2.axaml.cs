@@ -16,6 +16,7 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using norlenex.Print;
 using Norlenex.Document.Views.Controls;
+using ReflectionBinding = Avalonia.Data.Binding;
 using Path = Avalonia.Controls.Shapes.Path;
 
 namespace norlenex.Editor.Views.Home

@@ -12,10 +12,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Norlenex.Document.Views.Controls;
-using norlenex.API.Sdk;
-using norlenex.API.Sdk.Models;
-using norlenex.Editor.ViewModel.Home;
-using norlenex.Editor.ViewModel.Printers;
 
 namespace norlenex.Editor.Views.Home;
 

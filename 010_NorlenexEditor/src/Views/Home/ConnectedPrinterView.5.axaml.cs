@@ -13,6 +13,7 @@ using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Views.Home
 {

@@ -13,6 +13,7 @@ using Avalonia.Layout;
 using Avalonia.Styling;
 using Avalonia.Xaml.Interactivity;
 using Avalonia.Xaml.Interactions.Core;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Views.Home;
 

@@ -6,6 +6,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using System.Reactive;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Views.Home;
 

@@ -12,6 +12,7 @@ using norlenex.Editor.ViewModels;
 using norlenex.Editor.ViewModels.Files;
 using norlenex.Editor.Views.Options.Controls;
 using System;
+using ReflectionBinding = Avalonia.Data.Binding;
 using Path = Avalonia.Controls.Shapes.Path;
 namespace norlenex.Editor.Views.Options;
 

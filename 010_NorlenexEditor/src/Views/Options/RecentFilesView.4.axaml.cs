@@ -11,8 +11,7 @@ using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Norlenex.Document.Views.Controls;
-using Norlenex.Util.Paths;
-using norlenex.util.Settings;
+using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Views.Options;
 

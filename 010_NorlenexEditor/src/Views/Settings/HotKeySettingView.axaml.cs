@@ -8,19 +8,8 @@ using norlenex.Editor.Views;
 
 namespace norlenex.Editor.Views.Settings;
 
-public class HotKeySettingView : SimpleWindow
+public partial class HotKeySettingView : SimpleWindow
 {
-    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.1.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-    {
-#pragma warning disable 0169
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-#pragma warning restore 0169
-    }
 
     public HotKeySettingView()
     {

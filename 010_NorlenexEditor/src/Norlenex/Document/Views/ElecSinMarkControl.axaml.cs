@@ -3,19 +3,9 @@ using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using norlenex.Editor.ExtensionFunction;
-using norlenex.Editor.Message;
 using norlenex.Editor.Services;
-using norlenex.Editor.ViewModels.PropertyEditor;
 using norlenex.Editor.Views.Document;
-using norlenex.Editor.Views.Helpers;
-using norlenex.Elements.Enums;
-using norlenex.Elements.ReadModels;
-using norlenex.Elements.SnapPoints;
-using norlenex.Elements.WriteModels;
-using norlenex.Print.Model;
 using norlenex.Util;
-using static norlenex.Elements.WriteModels.ElementManager;
 
 namespace norlenex.Document.Views;
 
