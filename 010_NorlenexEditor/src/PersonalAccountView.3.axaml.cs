@@ -27,13 +27,6 @@ namespace norlenex.Editor;
 
 public partial class PersonalAccountView : SimpleWindow
 {
-    public PersonalAccountView()
-    {
-        // This runs before InitializeComponent so the converters and themes already exist when the
-        // markup looks them up.
-        AddLayoutResources();
-        InitializeComponent();
-    }
 
     private void AddLayoutResources()
     {

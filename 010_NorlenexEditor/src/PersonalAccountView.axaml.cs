@@ -20,6 +20,9 @@ public partial class PersonalAccountView : SimpleWindow
 {
 	public PersonalAccountView()
 	{
+		// This runs before InitializeComponent so the converters and themes already exist when the
+		// markup looks them up.
+		AddLayoutResources();
 		InitializeComponent();
 		ViewModel = new PersonalAccountViewModel();
 		// These refreshes are not awaited, so the constructor returns and the window can show

@@ -19,15 +19,6 @@ namespace norlenex.Editor
 {
     public partial class PrintLabelView : SimpleWindow
     {
-        public PrintLabelView()
-        {
-            InitializeComponent();
-            // Tunnel routing lets the window see every press, move and release before any child
-            // control's handlers run for that event.
-            AddHandler(Window.PointerPressedEvent, OnPointerPressedTunnel, RoutingStrategies.Tunnel);
-            AddHandler(Window.PointerReleasedEvent, OnCanvasPointerReleased, RoutingStrategies.Tunnel);
-            AddHandler(Window.PointerMovedEvent, OnCanvasPointerMoved, RoutingStrategies.Tunnel);
-        }
 
         private static TypeMemberTemplateSelector CreatePrinterTemplateSelector()
         {

@@ -33,6 +33,11 @@ public partial class PrintLabelView : SimpleWindow
         InitializeComponent();
         this.Loaded += PrintLabelView_Loaded;
         base.Closed += PrintLabelView_Closed;
+        // Tunnel routing lets the window see every press, move and release before any child
+        // control's handlers run for that event.
+        AddHandler(Window.PointerPressedEvent, OnPointerPressedTunnel, RoutingStrategies.Tunnel);
+        AddHandler(Window.PointerReleasedEvent, OnCanvasPointerReleased, RoutingStrategies.Tunnel);
+        AddHandler(Window.PointerMovedEvent, OnCanvasPointerMoved, RoutingStrategies.Tunnel);
     }
 
     private Size? _lastLeftGridSize;

@@ -11,8 +11,4 @@ namespace norlenex.Editor;
 
 public partial class TubeLabelPrintView : SimpleWindow
 {
-    /// <summary>
-    /// InitializeComponent loads the paired AXAML markup; without it the window stays empty.
-    /// </summary>
-    public TubeLabelPrintView() => InitializeComponent();
 }

@@ -41,7 +41,7 @@ public partial class IpAddressControl : UserControl
     }
   }
 
-  private void OnPartGotFocus(object? sender, FocusChangedEventArgs e)
+  private void OnPartGotFocus(object? sender, GotFocusEventArgs e)
   {
     if (sender is TextBox box)
     {

@@ -446,7 +446,7 @@ namespace norlenex.Editor.Controls
             SyncTextFromValue();
             Dispatcher.UIThread.Post(() => { SyncTextFromValue(); }, DispatcherPriority.Loaded);
         }
-        protected override void OnGotFocus(FocusChangedEventArgs e)
+        protected override void OnGotFocus(GotFocusEventArgs e)
         {
             base.OnGotFocus(e);
             // Focus is forwarded to the inner text box so that typing goes to it.

@@ -90,7 +90,7 @@ namespace norlenex.Editor.Controls
             OnTextChanged();
         }
 
-        protected override void OnGotFocus(FocusChangedEventArgs e)
+        protected override void OnGotFocus(GotFocusEventArgs e)
         {
             base.OnGotFocus(e);
             // Deferred at Background priority so the caret placement runs after the current focus

@@ -180,7 +180,7 @@ namespace norlenex.Editor.Controls
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             // 禁用窗口标准装饰（使用自定义标题栏）
-            WindowDecorations = WindowDecorations.None;
+            SystemDecorations = SystemDecorations.None;
 
             // 设置透明级别
             TransparencyLevelHint = [WindowTransparencyLevel.Transparent];

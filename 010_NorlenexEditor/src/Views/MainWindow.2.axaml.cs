@@ -16,7 +16,6 @@ namespace norlenex.Editor.Views
 {
     public partial class MainWindow : Controls.CustomWindow
     {
-        public static readonly StyledProperty<GridLength> InsertToolBarWidthProperty = AvaloniaProperty.Register<MainWindow, GridLength>(nameof(InsertToolBarWidth), GridLength.Auto, false, BindingMode.OneWay);
 
         private void gridTitle_MouseLeftButtonUp(object sender, PointerReleasedEventArgs e)
         {

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Avalonia.Controls;
+
+namespace norlenex.Editor.Controls
+{
+    /// <summary>
+    /// A control that lists its item containers (the label tabs), which SimTabItemDropDownButton
+    /// offers in its drop-down.
+    /// </summary>
+    public interface IGetChilds
+    {
+        List<Control> GetChilds();
+    }
+}
