@@ -38,6 +38,27 @@ namespace Norlenex.Documents.ViewModels
         /// <summary>
         /// 修改模板
         /// </summary>
-        UpdatePrivateTemplate = 06
+        UpdatePrivateTemplate = 06,
+
+        /// <summary>
+        /// 010's saves of a label: Local (its file), SaveAs_OpenNew (a copy opened as a new tab),
+        /// NewFile and FileStoreType (a downloaded template's file), RenameFile, PublicPrint (a
+        /// public template's file, kept out of the recent files); SaveAs_Cloud (a new private
+        /// template), Upload and AsUploadLabelFile (the label's private template); FromCloud,
+        /// FromCloudFolder, SaveCopy and FromData (a paragraph of a tube-marking label)
+        /// </summary>
+        Local,
+        SaveAs_OpenNew,
+        NewFile,
+        FileStoreType,
+        RenameFile,
+        PublicPrint,
+        SaveAs_Cloud,
+        Upload,
+        AsUploadLabelFile,
+        FromCloud,
+        FromCloudFolder,
+        SaveCopy,
+        FromData
     }
 }

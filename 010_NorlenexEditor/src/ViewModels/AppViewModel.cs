@@ -2705,7 +2705,7 @@ namespace norlenex.Editor.ViewModels
             }
 
         }
-        private string PrivateBuildPreviewImage(Template template)
+        private string PrivateBuildPreviewImage(Norlenex.Templates.Mobile.Template template)
         {
             //生成预览
             LabelInfo label = TemplateConvert.ToLabelInfo(template, false);

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Norlenex.Document.Views.Templates;
 
 namespace norlenex.Editor.ViewModels
 {

@@ -1,24 +1,63 @@
 using System;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Platform.Storage;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
+using norlenex.Editor.Services;
+using norlenex.Editor.ViewModels.Files;
+using norlenex.Print.Series;
+using norlenex.Util;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Document.Views.Templates;
 using Norlenex.Document.Views.ViewModels;
-using norlenex.Util;
+using Norlenex.Documents.ViewModels;
+using Norlenex.Templates;
+using Norlenex.Templates.Cloud;
+using Norlenex.WebApi.Model;
 
 namespace norlenex.Editor.ViewModels
 {
     /// <summary>
-    /// An open label: the document of a LabelInfo as a tab of the main window (title, selection,
-    /// unsaved changes), with the printer series it is made for, its file and its cloud record.
-    /// Open, save and the label tabs run through it.
+    /// An open label: the document of a LabelInfo shown as a tab of the main window (title,
+    /// selection, unsaved changes), with the printer series it is made for, its file and its cloud
+    /// record (DataInfo). Open, save and the label tabs run through it; a tube-marking label holds
+    /// its paragraphs (ParagraphViewModel) and edits one of them at a time.
     /// </summary>
     public class LabelViewModel : DocumentViewModel, ITabItemViewModel
     {
+        private bool _isSelected;
+        private bool _isChanged;
+        private string _filePath;
+        private PrinterSeries _printerSeries;
+        private ObservableCollection<PrinterInfo> _printersInfo = new ObservableCollection<PrinterInfo>();
+        private PrinterInfo _selectedPrinterInfo;
+        private TubeConsumablesType _selectedTubeConsumablesType;
+        private NorlenexTubeConsumablesSpec _selectedTubeConsumablesSpec;
+        private ParagraphViewModel _editingParagraph;
+        private int _paragraphNumber = 1;
+        private RelayCommand _nextParagraphCommand;
+        private RelayCommand _previousParagraphCommand;
+
         public LabelViewModel(LabelInfo label, DataInfo dataInfo = null, bool isReadOnly = false, LabelViewModel parent = null)
             : base(label, isReadOnly, parent)
         {
             DataInfo = dataInfo;
             Parent = parent;
+            _printerSeries = FindPrinterSeries(label.SeriesID);
+            Paragraphs = new ObservableCollection<ParagraphViewModel>();
+            if (parent == null && label.Paragraphs != null)
+            {
+                foreach (var paragraph in label.Paragraphs)
+                {
+                    Paragraphs.Add(new ParagraphViewModel(paragraph, dataInfo as SimpleTemplateInfo, this));
+                }
+                _editingParagraph = Paragraphs.FirstOrDefault();
+            }
+            PropertyChanged += LabelViewModel_PropertyChanged;
+            Operations.CollectionChanged += (s, e) => IsChanged = true;
         }
 
         public LabelViewModel(LabelInfo label, DataInfo dataInfo, LabelViewModel parent)
@@ -26,8 +65,372 @@ namespace norlenex.Editor.ViewModels
         {
         }
 
+        /// <summary>The label as its file and the web API hold it.</summary>
+        public new LabelInfo Model => (LabelInfo)base.Model;
+
+        /// <summary>The tube-marking label a paragraph belongs to; null for a label.</summary>
+        public new LabelViewModel Parent { get; set; }
+
+        /// <summary>The label's record in the cloud template list (null for a label not uploaded).</summary>
         public DataInfo DataInfo { get; set; }
 
-        public new LabelInfo Model => (LabelInfo)base.Model;
+        public object Title
+        {
+            get => Model.Name;
+            set
+            {
+                if (Model.Name != value?.ToString())
+                {
+                    Model.Name = value?.ToString();
+                    OnPropertyChanged(nameof(Title));
+                }
+            }
+        }
+
+        public bool IsSelected
+        {
+            get => _isSelected;
+            set
+            {
+                if (_isSelected != value)
+                {
+                    _isSelected = value;
+                    OnPropertyChanged(nameof(IsSelected));
+                    if (value && AppViewModel.Instance != null)
+                    {
+                        AppViewModel.Instance.SelectedItem = this;
+                    }
+                }
+            }
+        }
+
+        /// <summary>Unsaved edits: set by every operation and document change, cleared by a save.</summary>
+        public bool IsChanged
+        {
+            get => _isChanged;
+            set
+            {
+                if (_isChanged != value)
+                {
+                    _isChanged = value;
+                    OnPropertyChanged(nameof(IsChanged));
+                }
+            }
+        }
+
+        /// <summary>The .pl file the label was opened from or saved to.</summary>
+        public virtual string FilePath
+        {
+            get => _filePath;
+            set
+            {
+                if (_filePath != value)
+                {
+                    _filePath = value;
+                    Model.FilePath = value;
+                    OnPropertyChanged(nameof(FilePath));
+                }
+            }
+        }
+
+        /// <summary>Whether the properties of the label (size, series) may be edited in place.</summary>
+        public bool CanEditProperty { get; set; } = true;
+
+        #region Printer series
+
+        public virtual PrinterSeries PrinterSeries
+        {
+            get => _printerSeries;
+            set
+            {
+                if (_printerSeries != value)
+                {
+                    var old = _printerSeries;
+                    _printerSeries = value;
+                    Model.SeriesID = value?.ID;
+                    OnPrinterSeriesChanged(old, value);
+                    OnPropertyChanged(nameof(PrinterSeries));
+                }
+            }
+        }
+
+        public virtual PrinterSeriesViewModel PrinterSeriesVM
+        {
+            get => AppViewModel.PrinterSeriesVMList.FirstOrDefault(vm => vm.Model == PrinterSeries);
+            set => PrinterSeries = value?.Model;
+        }
+
+        protected virtual void OnPrinterSeriesChanged(PrinterSeries oldSeries, PrinterSeries newSeries)
+        {
+            OnPropertyChanged(nameof(PrinterSeriesVM));
+            OnPropertyChanged(nameof(PrinterSeriesType));
+            OnPropertyChanged(nameof(IsTubeMarkingSeries));
+            OnPropertyChanged(nameof(IsUsbNetTF980Series));
+            ReloadPrinters();
+        }
+
+        public virtual PrinterSeriesType GetPrinterSeriesType()
+        {
+            return PrinterSeries?.PrinterSeriesType ?? default;
+        }
+
+        public PrinterSeriesType PrinterSeriesType => GetPrinterSeriesType();
+
+        public bool IsTubeMarkingSeries => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.TubeMarking;
+
+        public bool IsUsbNetTF980Series => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.UsbNetTF980;
+
+        /// <summary>The printers of the series that the label offers (tube-marking labels).</summary>
+        public virtual ObservableCollection<PrinterInfo> PrintersInfo
+        {
+            get => _printersInfo;
+            set
+            {
+                _printersInfo = value;
+                OnPropertyChanged(nameof(PrintersInfo));
+            }
+        }
+
+        public virtual PrinterInfo SelectedPrinterInfo
+        {
+            get => _selectedPrinterInfo;
+            set
+            {
+                if (_selectedPrinterInfo != value)
+                {
+                    _selectedPrinterInfo = value;
+                    OnPropertyChanged(nameof(SelectedPrinterInfo));
+                }
+            }
+        }
+
+        public virtual TubeConsumablesType SelectedTubeConsumablesType
+        {
+            get => _selectedTubeConsumablesType;
+            set
+            {
+                if (_selectedTubeConsumablesType != value)
+                {
+                    _selectedTubeConsumablesType = value;
+                    OnPropertyChanged(nameof(SelectedTubeConsumablesType));
+                }
+            }
+        }
+
+        public virtual NorlenexTubeConsumablesSpec SelectedTubeConsumablesSpec
+        {
+            get => _selectedTubeConsumablesSpec;
+            set
+            {
+                if (_selectedTubeConsumablesSpec != value)
+                {
+                    _selectedTubeConsumablesSpec = value;
+                    Model.TubeConsumablesSpecId = value?.Id;
+                    OnPropertyChanged(nameof(SelectedTubeConsumablesSpec));
+                }
+            }
+        }
+
+        /// <summary>Refills PrintersInfo with the printers of the label's series.</summary>
+        protected virtual void ReloadPrinters()
+        {
+            PrintersInfo.Clear();
+        }
+
+        /// <summary>The angle the selected printer turns its output by (none in the editor).</summary>
+        public virtual double OutPutAngle => 0;
+
+        /// <summary>Refreshes the paper types a print can choose (the print view overrides it).</summary>
+        protected virtual void UpdateSelectablePaperTypes()
+        {
+        }
+
+        private static PrinterSeries FindPrinterSeries(string seriesId)
+        {
+            if (string.IsNullOrEmpty(seriesId))
+            {
+                return null;
+            }
+            return AppViewModel.PrinterSeriesList.FirstOrDefault(s => s.ID == seriesId);
+        }
+
+        #endregion
+
+        #region Paragraphs (tube-marking labels)
+
+        public ObservableCollection<ParagraphViewModel> Paragraphs { get; private set; }
+
+        public ParagraphViewModel EditingParagraph
+        {
+            get => _editingParagraph;
+            set
+            {
+                if (_editingParagraph != value)
+                {
+                    _editingParagraph = value;
+                    OnPropertyChanged(nameof(EditingParagraph));
+                }
+            }
+        }
+
+        /// <summary>One-based number of the paragraph being edited or shown.</summary>
+        public int ParagraphNumber
+        {
+            get => _paragraphNumber;
+            set
+            {
+                if (value < StartParagraph || value > EndParagraph || _paragraphNumber == value)
+                {
+                    return;
+                }
+                _paragraphNumber = value;
+                EditingParagraph = Paragraphs.ElementAtOrDefault(value - 1);
+                OnPropertyChanged(nameof(ParagraphNumber));
+                NextParagraphCommand.NotifyCanExecuteChanged();
+                PreviousParagraphCommand.NotifyCanExecuteChanged();
+            }
+        }
+
+        public virtual int StartParagraph => 1;
+
+        public virtual int EndParagraph => Math.Max(1, Paragraphs.Count);
+
+        public virtual RelayCommand NextParagraphCommand =>
+            _nextParagraphCommand ??= new RelayCommand(NextParagraph, () => ParagraphNumber < EndParagraph);
+
+        public virtual void NextParagraph()
+        {
+            ParagraphNumber++;
+        }
+
+        public virtual RelayCommand PreviousParagraphCommand =>
+            _previousParagraphCommand ??= new RelayCommand(PreviousParagraph, () => ParagraphNumber > StartParagraph);
+
+        public virtual void PreviousParagraph()
+        {
+            ParagraphNumber--;
+        }
+
+        /// <summary>Sets up the paragraphs of a new tube-marking label.</summary>
+        public virtual void TubeMarkingInitialize(bool canInit = true)
+        {
+            if (!canInit || !IsTubeMarkingSeries || Paragraphs.Count > 0)
+            {
+                return;
+            }
+            var paragraph = new LabelInfo { Width = Model.Width, Height = Model.Height, SeriesID = Model.SeriesID };
+            Model.Paragraphs ??= new System.Collections.Generic.List<LabelInfo>();
+            Model.Paragraphs.Add(paragraph);
+            Paragraphs.Add(new ParagraphViewModel(paragraph, DataInfo as SimpleTemplateInfo, this));
+            EditingParagraph = Paragraphs.First();
+        }
+
+        #endregion
+
+        #region Open and save
+
+        /// <summary>Called when the label's tab opens.</summary>
+        public virtual void Open()
+        {
+            AppViewModel.Instance.CurrentPrinterSeries = Model.SeriesID;
+        }
+
+        /// <summary>Marks the label changed when the document does.</summary>
+        protected virtual void LabelViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case nameof(IsChanged):
+                case nameof(IsSelected):
+                case nameof(Title):
+                case nameof(FilePath):
+                case nameof(LayoutScale):
+                case nameof(IsReadOnly):
+                case nameof(EditingParagraph):
+                case nameof(ParagraphNumber):
+                case "CanPaste":
+                case "CanUndo":
+                case "CanRedo":
+                case "SelectedElements":
+                case "ContentBounds":
+                    return;
+            }
+            if (!IsReadOnly)
+            {
+                IsChanged = true;
+            }
+        }
+
+        /// <summary>
+        /// Writes the label: to the cloud (a new or updated private template) for the cloud save
+        /// types, else as the JSON of its template to FilePath, which then heads the recent files.
+        /// </summary>
+        public override void Save(LabelSaveType labelSaveType = LabelSaveType.DocFileSaveToLocal)
+        {
+            base.Save(labelSaveType);
+            Model.UpdateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            var template = TemplateConvert.ToTemplate(Model);
+            switch (labelSaveType)
+            {
+                case LabelSaveType.SaveAs_Cloud:
+                case LabelSaveType.Upload:
+                case LabelSaveType.AsUploadLabelFile:
+                    var templates = AppViewModel.Instance.PrivateTemplateList;
+                    if (labelSaveType != LabelSaveType.SaveAs_Cloud && DataInfo is SimpleTemplateInfo info)
+                    {
+                        templates.Update(template, info);
+                    }
+                    else
+                    {
+                        template.id = string.Empty;
+                        DataInfo = templates.AddSingle(template);
+                    }
+                    break;
+                default:
+                    if (string.IsNullOrEmpty(FilePath))
+                    {
+                        return;
+                    }
+                    FileManagerViewModel.Instance.SaveFile(FilePath, JsonUtil.ToJsonString(template),
+                        labelSaveType != LabelSaveType.PublicPrint);
+                    break;
+            }
+            IsChanged = false;
+        }
+
+        /// <summary>
+        /// Saves the label; a label with no file yet asks for one first (as Save As does). False when
+        /// the user cancels or the save fails.
+        /// </summary>
+        public async Task<bool> SaveAsync(LabelSaveType labelSaveType)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(FilePath))
+                {
+                    var ext = AppViewModel.Instance.LabelFileExtension;
+                    var file = await App.ServiceProvider.GetRequiredService<IFileDialogService>().SaveFileAsync(
+                        ResourceUtil.GetString("FileMenu.Save"),
+                        Model.Name,
+                        FileManagerViewModel.Instance.GetDefaultDirectory(),
+                        new FilePickerFileType(ext) { Patterns = new[] { "*." + ext } });
+                    var path = file?.TryGetLocalPath();
+                    if (string.IsNullOrEmpty(path))
+                    {
+                        return false;
+                    }
+                    FilePath = path;
+                }
+                Save(labelSaveType);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Error:{ex}");
+                return false;
+            }
+        }
+
+        #endregion
     }
 }

@@ -24,6 +24,9 @@ using System.Data;
 
 using Norlenex.Document.Views.ViewModels.Codes;
 using System.Collections.Generic;
+using Norlenex.Document.Views.Templates;
+using Norlenex.Documents.DataBindings;
+using Norlenex.Documents.ViewModels;
 
 
 namespace norlenex.Editor.ViewModels

@@ -8,7 +8,6 @@ using Norlenex.Document.Views.ViewModels.Tables;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Print;
 using global::Svg;
-using global::UI.Avalonia.Event;
 using norlenex.Util;
 using System;
 using System.Collections.ObjectModel;

@@ -6,6 +6,7 @@ using Norlenex.Templates;
 using norlenex.Util;
 using System;
 using System.Collections.Generic;
+using RFID;
 
 namespace norlenex.Editor.ViewModels
 {
