@@ -15,8 +15,7 @@ namespace norlenex.Editor
     /// <summary>
     /// 传入模板和模板预览模型
     /// </summary>
-    /// <param name="model"></param>
-    public partial class NewLabelWindow(LabelTemplateModel? model = null) : SimpleWindow
+    public partial class NewLabelWindow : SimpleWindow
     {
         /// <summary>
         /// Yields null when the key is missing or the resource is not a ControlTheme, so a control

@@ -43,18 +43,6 @@ namespace norlenex.Editor
         internal TextBlock itemsScrollToTopTransfer;
         internal SearchTextBox txtSearch;
 
-        public NewLabelWindow()
-        {
-            // InitializeComponent must run first, because it sets the Width that the next line
-            // reads.
-            InitializeComponent();
-            Icon = MainWindowViewModel.ApplicationIcon;
-            // Width is 870 at this point, so the window can never be narrowed below its designed
-            // width.
-            MinWidth = this.Width;
-            MinHeight = 300;
-        }
-
         /// <summary>
         /// Builds the whole tree in code. Named elements are registered in the name scope so that
         /// ElementName bindings such as "_this" and "contentGrid" resolve.
@@ -503,7 +491,7 @@ namespace norlenex.Editor
                                 }
                             }
                         }),
-                        new Setter(ItemsControl.ItemTemplateProperty, new FuncDataTemplate<TemplateViewModel>(BuildTemplateItem))
+                        new Setter(ItemsControl.ItemTemplateProperty, new FuncDataTemplate<TemplateViewModel>((_, _) => BuildTemplateItem()))
                     }
                 }
             };

@@ -26,7 +26,13 @@ namespace norlenex.Editor
         public NewLabelWindow(bool isCreate = true, LabelViewModel labelVM = null)
         {
             _layoutRelativeControls = new List<Control>();
+            // InitializeComponent must run first, because it sets the Width that the next line
+            // reads.
             InitializeComponent();
+            // Width is 870 at this point, so the window can never be narrowed below its designed
+            // width.
+            MinWidth = this.Width;
+            MinHeight = 300;
 
             IsCreate = isCreate;
 

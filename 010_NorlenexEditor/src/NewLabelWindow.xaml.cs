@@ -14,10 +14,6 @@ namespace norlenex.Editor;
 
 public partial class NewLabelWindow : SimpleWindow 
 {
-    public NewLabelWindow ()
-    {
-            InitializeComponent ();
-    }
 
     private Control CreateClassificationItem ()
     {
@@ -78,11 +74,11 @@ public partial class NewLabelWindow : SimpleWindow
         return root;
     }
 
-    private static DataTrigger CreateSelectionTrigger (string selected, TextBlock header, Control selectedFlag, string foregroundKey, string fontWeight)
+    private static DataTriggerBehavior CreateSelectionTrigger (string selected, TextBlock header, Control selectedFlag, string foregroundKey, string fontWeight)
     {
         // The same string is the trigger's match value and the value given to the flag's
         // IsVisible. The "True" trigger shows the underline and the "False" trigger hides it.
-        var trigger = new DataTrigger { Value = selected };
+        var trigger = new DataTriggerBehavior { Value = selected };
         // The binding walks up to the hosting ListBoxItem. Outside one it never resolves, neither
         // trigger fires, and the item keeps its initial look: flag hidden, header in its theme's
         // colours.

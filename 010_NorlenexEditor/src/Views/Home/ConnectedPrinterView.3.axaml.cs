@@ -25,77 +25,13 @@ using norlenex.Util;
 using norlenex.Print;
 using norlenex.Editor.Controls;
 using norlenex.Editor.Converters;
+using Norlenex.Document.Views.Converters;
 using norlenex.Editor.TemplateSelectors;
 namespace norlenex.Editor.Views.Home;
 public partial class ConnectedPrinterView : UserControl
 {
 
     
-    public ConnectedPrinterView()
-    {
-        InitializeComponent();
-        ColorComboBox.PreviewKeyUp += (s, a) =>
-        {
-            // Only a Down key-up while the palette template shows swaps to the printer template.
-            // Marking it handled keeps later key-up handlers from acting on the same key.
-            if (a.Key == Avalonia.Input.Key.Down && ColorComboBox.SelectionBoxItemTemplate == PaletteSelectionBoxTemplate)
-            {
-
-                ColorComboBox.SelectionBoxItemTemplate = PrinterSelectionBoxTemplate;
-                SyncSelected();
-                a.Handled = true;
-            }
-        };
-        // Every text change saves at once, so the address boxes need no explicit save step.
-        PrinterAddresses.TextChanged += (s, a) =>
-        {
-            if (DataContext!=null && DataContext is ConnectedPrinterViewModel printerViewModel)
-            {
-                printerViewModel.AutoSavePrinterPath();
-            }
-        };
-        UriAddresses.TextChanged += (s, a) =>
-        {
-            if (DataContext != null && DataContext is ConnectedPrinterViewModel printerViewModel)
-            {
-                printerViewModel.AutoSavePrinterPath();
-            }
-        };
-    }
-
-    private void SyncSelected()
-    {
-        // Printer mode fills an empty selection from the view model. Palette mode goes the other
-        // way and fills the view model's colour from the box.
-        if (ColorComboBox.SelectionBoxItemTemplate != PaletteSelectionBoxTemplate)
-        {
-            if (ColorComboBox.SelectedIndex == -1)
-            {
-                if (DataContext is ConnectedPrinterViewModel viewModel)
-                {
-                    if (viewModel.Current is not null)
-                    {
-                        // IndexOf gives -1 when Current is not among the listed printers, which
-                        // leaves the box with no selection.
-                        ColorComboBox.SelectedIndex = ColorComboBox.ItemsSource.OfType<IPrinter>().ToList().IndexOf(viewModel.Current);
-                    }
-                }
-            }
-        }
-        else if (ColorComboBox.SectionalIndex != -1)
-        {
-            if (DataContext is ConnectedPrinterViewModel viewModel && viewModel.SelectColor == null)
-            {
-                // SectionalIndex is nullable and a null value passes the -1 check above, so null
-                // falls back to the first TypeInfo in the list. An existing SelectColor is never
-                // overwritten here.
-                viewModel.SelectColor = ColorComboBox.ItemsSource.OfType<TypeInfo>().ToList()[ColorComboBox.SectionalIndex ?? 0];
-
-            }
-        }
-
-    }
-
     private object? FindStaticResource(object key)
     {
         // Falls back to application resources when this control cannot resolve the key. Returns

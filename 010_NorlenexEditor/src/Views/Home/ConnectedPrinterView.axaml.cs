@@ -6,7 +6,8 @@ public partial class ConnectedPrinterView : UserControl
 {
     public ConnectedPrinterView()
     {
-        // Loads the layout from markup; must run before controls are used.
-        InitializeComponent();
+        // The layout and its resources are built in code (ConnectedPrinterView.2); they must exist
+        // before controls are used.
+        BuildLayout(null, this);
     }
 }
