@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Linq;
 using Avalonia.Interactivity;
 using Norlenex.Document.Views.Documents;
-using Norlenex.Document.Views.Templates;
 using Log = norlenex.Util.Log;
 
 namespace norlenex.Editor

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Norlenex.Document.Views.Templates;
 
 namespace norlenex.Editor.ViewModels
 {

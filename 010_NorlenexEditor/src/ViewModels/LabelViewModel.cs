@@ -11,10 +11,9 @@ using norlenex.Editor.ViewModels.Files;
 using norlenex.Print.Series;
 using norlenex.Util;
 using Norlenex.Document.Views.Documents;
-using Norlenex.Document.Views.Templates;
+using Norlenex.Templates;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Documents.ViewModels;
-using Norlenex.Templates;
 using Norlenex.Templates.Cloud;
 using Norlenex.WebApi.Model;
 

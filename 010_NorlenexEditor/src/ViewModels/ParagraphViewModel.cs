@@ -24,7 +24,6 @@ using System.Data;
 
 using Norlenex.Document.Views.ViewModels.Codes;
 using System.Collections.Generic;
-using Norlenex.Document.Views.Templates;
 using Norlenex.Documents.DataBindings;
 using Norlenex.Documents.ViewModels;
 
