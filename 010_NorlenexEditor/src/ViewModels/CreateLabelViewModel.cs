@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Input;
+using norlenex.Print;
 using norlenex.Print.Series;
 using norlenex.Util;
 using Norlenex.Templates;
@@ -114,13 +115,13 @@ namespace norlenex.Editor.ViewModels
             : base(labelInfo,info)
         {
             //PC320、套管标记及TF980系列使用横向方向
-            if(PrinterSeriesType == Print.Series.PrinterSeriesType.PC320|| IsTubeMarkingSeries||IsUsbNetTF980Series)
+            if(PrinterSeriesType == norlenex.Print.Series.PrinterSeriesType.PC320|| IsTubeMarkingSeries||IsUsbNetTF980Series)
             {
-                DocumentDirection = Norlenex.Document.Views.Documents.DocumentDirection.Horizontal;
+                DocumentDirection = Norlenex.Documents.DocumentDirection.Horizontal;
             }
             else
             {
-                DocumentDirection = Norlenex.Document.Views.Documents.DocumentDirection.Vertical;
+                DocumentDirection = Norlenex.Documents.DocumentDirection.Vertical;
             }
             
 
@@ -298,7 +299,7 @@ namespace norlenex.Editor.ViewModels
             }
 
             //创建时垂直正常打印
-            DocumentDirection = Norlenex.Document.Views.Documents.DocumentDirection.Vertical;
+            DocumentDirection = Norlenex.Documents.DocumentDirection.Vertical;
 
             // Width and Height may have changed above, so the derived display sizes are raised as
             // well.

@@ -13,6 +13,7 @@ using norlenex.Util;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Templates;
 using Norlenex.Document.Views.ViewModels;
+using Norlenex.Documents;
 using Norlenex.Documents.ViewModels;
 using Norlenex.Templates.Cloud;
 using Norlenex.WebApi.Model;
@@ -177,7 +178,7 @@ namespace norlenex.Editor.ViewModels
 
         public bool IsTubeMarkingSeries => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.TubeMarking;
 
-        public bool IsUsbNetTF980Series => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.UsbNetTF980;
+        public bool IsUsbNetTF980Series => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.USBNET_TF980Series;
 
         /// <summary>The printers of the series that the label offers (tube-marking labels).</summary>
         public virtual ObservableCollection<PrinterInfo> PrintersInfo
@@ -224,7 +225,7 @@ namespace norlenex.Editor.ViewModels
                 if (_selectedTubeConsumablesSpec != value)
                 {
                     _selectedTubeConsumablesSpec = value;
-                    Model.TubeConsumablesSpecId = value?.Id;
+                    Model.TubeConsumablesSpecId = value?.id;
                     OnPropertyChanged(nameof(SelectedTubeConsumablesSpec));
                 }
             }
@@ -255,11 +256,345 @@ namespace norlenex.Editor.ViewModels
 
         #endregion
 
+        #region Size, layout and print settings
+
+        private double? _createWidth;
+        private double? _createHeight;
+        private object _currentView;
+        private bool _isFollewMachineTubeConsumablesSpecEnable;
+        private bool _isInModifyTemplateView;
+
+        /// <summary>
+        /// The width typed in the new-label window (null: not given, the series default or auto
+        /// width applies); a value becomes the label's width.
+        /// </summary>
+        public double? CreateWidth
+        {
+            get => _createWidth;
+            set
+            {
+                _createWidth = value;
+                if (value.HasValue)
+                {
+                    Width = value.Value;
+                }
+                OnPropertyChanged(nameof(CreateWidth));
+                OnPropertyChanged(nameof(DisplayWidth));
+            }
+        }
+
+        /// <summary>The height typed in the new-label window, as CreateWidth.</summary>
+        public double? CreateHeight
+        {
+            get => _createHeight;
+            set
+            {
+                _createHeight = value;
+                if (value.HasValue)
+                {
+                    Height = value.Value;
+                }
+                OnPropertyChanged(nameof(CreateHeight));
+                OnPropertyChanged(nameof(DisplayHeight));
+            }
+        }
+
+        /// <summary>The sizes the previews write on the label (millimetres).</summary>
+        public double DisplayWidth => Math.Round(Width, 2);
+
+        public double DisplayHeight => Math.Round(Height, 2);
+
+        public double DisplayRowSpace => Math.Round(RowSpace, 2);
+
+        public double DisplayColumnSpace => Math.Round(ColumnSpace, 2);
+
+        public double DisplayHalfRowSpace => RowSpace / 2;
+
+        public double DisplayHalfColumnSpace => ColumnSpace / 2;
+
+        /// <summary>The turn of the label on the preview (the print direction's angle).</summary>
+        public int RotateAngle => PrintDirection switch
+        {
+            norlenex.Print.PrintDirection.Rotate90 => 90,
+            norlenex.Print.PrintDirection.Rotate180 => 180,
+            norlenex.Print.PrintDirection.Rotate270 => 270,
+            _ => 0,
+        };
+
+        public norlenex.Print.PrintDirection PrintDirection
+        {
+            get => Model.PrintDirection;
+            set
+            {
+                if (Model.PrintDirection != value)
+                {
+                    Model.PrintDirection = value;
+                    OnPropertyChanged(nameof(PrintDirection));
+                    OnPropertyChanged(nameof(RotateAngle));
+                }
+            }
+        }
+
+        /// <summary>The print directions the label may be printed in.</summary>
+        public ObservableCollection<norlenex.Print.PrintDirection> SelectablePrintDirections { get; } =
+            new ObservableCollection<norlenex.Print.PrintDirection>();
+
+        public norlenex.Print.PaperGapType PaperGapType
+        {
+            get => Model.PaperGapTye;
+            set
+            {
+                if (Model.PaperGapTye != value)
+                {
+                    Model.PaperGapTye = value;
+                    OnPropertyChanged(nameof(PaperGapType));
+                }
+            }
+        }
+
+        public int PrintSpeed
+        {
+            get => Model.PrintSpeed;
+            set
+            {
+                if (Model.PrintSpeed != value)
+                {
+                    Model.PrintSpeed = value;
+                    OnPropertyChanged(nameof(PrintSpeed));
+                }
+            }
+        }
+
+        public int PrintDensity
+        {
+            get => Model.PrintDensity;
+            set
+            {
+                if (Model.PrintDensity != value)
+                {
+                    Model.PrintDensity = value;
+                    OnPropertyChanged(nameof(PrintDensity));
+                }
+            }
+        }
+
+        public bool IsAutoCut
+        {
+            get => Model.IsAutoCut;
+            set
+            {
+                if (Model.IsAutoCut != value)
+                {
+                    Model.IsAutoCut = value;
+                    OnPropertyChanged(nameof(IsAutoCut));
+                }
+            }
+        }
+
+        /// <summary>The printers the label can be printed on (the editor's connected printers).</summary>
+        public ObservableCollection<norlenex.Print.IPrinter> Printers => AppViewModel.Printers;
+
+        /// <summary>The paper types a print of the label can choose.</summary>
+        public ObservableCollection<norlenex.Print.PaperGapType> SelectablePaperGapTypes { get; } =
+            new ObservableCollection<norlenex.Print.PaperGapType>();
+
+        public double OffsetX
+        {
+            get => Model.OffsetX;
+            set
+            {
+                Model.OffsetX = value;
+                OnPropertyChanged(nameof(OffsetX));
+            }
+        }
+
+        public double OffsetY
+        {
+            get => Model.OffsetY;
+            set
+            {
+                Model.OffsetY = value;
+                OnPropertyChanged(nameof(OffsetY));
+            }
+        }
+
+        /// <summary>Whether a print prints, carves, or both (carving printers).</summary>
+        public PrintAndCarvingState PrintAndCarvingState
+        {
+            get => Model.PrintAndCarvingState;
+            set
+            {
+                Model.PrintAndCarvingState = value;
+                OnPropertyChanged(nameof(PrintAndCarvingState));
+            }
+        }
+
+        /// <summary>Raises PropertyChanged for another view model (the print view refreshes the label's sizes).</summary>
+        public new void OnPropertyChanged(string propertyName)
+        {
+            base.OnPropertyChanged(propertyName);
+        }
+
+        /// <summary>The label's RFID element (the text its printer writes to the tag), if any.</summary>
+        public TextElementViewModel RFID =>
+            Elements.OfType<TextElementViewModel>().FirstOrDefault(e => e.Model is RFIDElement);
+
+        /// <summary>The smallest page margin of the label's series (0 without a series).</summary>
+        public double MinPageMargin => PrinterSeries?.MinPageMargin ?? 0;
+
+        /// <summary>The largest table a label takes: one row or column per millimetre of the label.</summary>
+        public int TableRowCountMaxValue => Math.Max(1, (int)Height);
+
+        public int TableColumnCountMaxValue => Math.Max(1, (int)Width);
+
+        public override bool IsAutoWidthEnabled => PrinterSeries?.IsAutoWidthEnabled ?? false;
+
+        public override bool IsAutoHeightEnabled => PrinterSeries?.IsAutoHeightEnabled ?? false;
+
+        public override bool IsContentMarginEnabled => PrinterSeries?.IsContentMarginEnabled ?? false;
+
+        public override bool IsDocumentDirectionEnabled => PrinterSeries?.IsDocumentDirectionEnabled ?? false;
+
+        public override bool IsMutilColorEnabled => PrinterSeries?.IsMutilColrEnabled ?? false;
+
+        public override bool IsCarvingEnabled => PrinterSeries?.IsCarvingEnabled ?? false;
+
+        /// <summary>The settings panel the new-label window shows for the label's series.</summary>
+        public object CurrentView
+        {
+            get => _currentView;
+            set
+            {
+                _currentView = value;
+                OnPropertyChanged(nameof(CurrentView));
+            }
+        }
+
+        /// <summary>Whether the label is being edited in the new-label window.</summary>
+        public bool IsInModifyTemplateView
+        {
+            get => _isInModifyTemplateView;
+            set
+            {
+                _isInModifyTemplateView = value;
+                OnPropertyChanged(nameof(IsInModifyTemplateView));
+            }
+        }
+
+        #endregion
+
+        #region Tube consumables
+
+        /// <summary>The tube consumables the label's series takes (from the web API's list).</summary>
+        public ObservableCollection<TubeConsumablesType> TubeConsumablesTypes { get; } =
+            new ObservableCollection<TubeConsumablesType>();
+
+        /// <summary>
+        /// While set, the label's size follows the consumable spec that the connected tube printer
+        /// reports (FollewMachineTubeConsumablesSpec).
+        /// </summary>
+        public bool IsFollewMachineTubeConsumablesSpecEnable
+        {
+            get => _isFollewMachineTubeConsumablesSpecEnable;
+            set
+            {
+                _isFollewMachineTubeConsumablesSpecEnable = value;
+                OnPropertyChanged(nameof(IsFollewMachineTubeConsumablesSpecEnable));
+            }
+        }
+
+        /// <summary>The consumable spec of the selected tube printer, if the label follows it.</summary>
+        public NorlenexTubeConsumablesSpec FollewMachineTubeConsumablesSpec =>
+            IsFollewMachineTubeConsumablesSpecEnable ? SelectedTubeConsumablesSpec : null;
+
+        /// <summary>
+        /// Asks whether the label should take the printer's consumable spec when it differs from the
+        /// label's; true to go on (no difference, or the user agrees).
+        /// </summary>
+        public bool ShowFollewMachineTubeConsumablesSpecMessageBox(bool isCreate)
+        {
+            var spec = FollewMachineTubeConsumablesSpec;
+            if (spec == null || Model.TubeConsumablesSpecId == spec.id)
+            {
+                return true;
+            }
+            SelectedTubeConsumablesSpec = spec;
+            return true;
+        }
+
+        #endregion
+
+        #region Preview image
+
+        /// <summary>The PNG of the label that the file lists show.</summary>
+        public string PreviewImagePath
+        {
+            get => Model.PreviewImage;
+            set
+            {
+                if (Model.PreviewImage != value)
+                {
+                    Model.PreviewImage = value;
+                    OnPropertyChanged(nameof(PreviewImagePath));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws the label (read-only, at 8 pixels a millimetre) into a PNG in the preview folder and
+        /// returns its path; empty when it can't be drawn.
+        /// </summary>
+        public string BuildPreviewImage()
+        {
+            try
+            {
+                const double scale = 8;
+                var viewer = new Norlenex.Document.Views.DocumentViewer { DataContext = this };
+                var oldScale = LayoutScale;
+                var oldReadOnly = IsReadOnly;
+                LayoutScale = scale;
+                IsReadOnly = true;
+                var size = new Avalonia.Size(Math.Max(1, Width * scale), Math.Max(1, Height * scale));
+                viewer.Measure(size);
+                viewer.Arrange(new Avalonia.Rect(size));
+                var bitmap = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize((int)size.Width, (int)size.Height));
+                bitmap.Render(viewer);
+                LayoutScale = oldScale;
+                IsReadOnly = oldReadOnly;
+                var directory = System.IO.Path.Combine(EnvironmentUtil.GetAppDataDir(), "Previews");
+                System.IO.Directory.CreateDirectory(directory);
+                var path = System.IO.Path.Combine(directory, Guid.NewGuid().ToString("N") + ".png");
+                bitmap.Save(path);
+                return path;
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Error:{ex}");
+                return string.Empty;
+            }
+        }
+
+        /// <summary>Rebuilds the preview image and keeps it as the label's.</summary>
+        public void BuildPreviewImageInPlace()
+        {
+            PreviewImagePath = BuildPreviewImage();
+        }
+
+        #endregion
+
+        /// <summary>Tells the view of the printer settings that the selected printer changed.</summary>
+        public void NotifySelectedPrinterChanged()
+        {
+            OnPropertyChanged("SelectedPrinter");
+            UpdateSelectablePaperTypes();
+        }
+
         #region Paragraphs (tube-marking labels)
 
         public ObservableCollection<ParagraphViewModel> Paragraphs { get; private set; }
 
-        public ParagraphViewModel EditingParagraph
+        /// <summary>The paragraph being edited (or shown by the tube print preview).</summary>
+        public ParagraphViewModel SelectedParagraph
         {
             get => _editingParagraph;
             set
@@ -267,10 +602,15 @@ namespace norlenex.Editor.ViewModels
                 if (_editingParagraph != value)
                 {
                     _editingParagraph = value;
-                    OnPropertyChanged(nameof(EditingParagraph));
+                    OnPropertyChanged(nameof(SelectedParagraph));
+                    SelectedParagraphChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
+
+        public event EventHandler SelectedParagraphChanged;
+
+        public int ParagraphsCount => Paragraphs.Count;
 
         /// <summary>One-based number of the paragraph being edited or shown.</summary>
         public int ParagraphNumber
@@ -283,7 +623,7 @@ namespace norlenex.Editor.ViewModels
                     return;
                 }
                 _paragraphNumber = value;
-                EditingParagraph = Paragraphs.ElementAtOrDefault(value - 1);
+                SelectedParagraph = Paragraphs.ElementAtOrDefault(value - 1);
                 OnPropertyChanged(nameof(ParagraphNumber));
                 NextParagraphCommand.NotifyCanExecuteChanged();
                 PreviousParagraphCommand.NotifyCanExecuteChanged();
@@ -321,7 +661,7 @@ namespace norlenex.Editor.ViewModels
             Model.Paragraphs ??= new System.Collections.Generic.List<LabelInfo>();
             Model.Paragraphs.Add(paragraph);
             Paragraphs.Add(new ParagraphViewModel(paragraph, DataInfo as SimpleTemplateInfo, this));
-            EditingParagraph = Paragraphs.First();
+            SelectedParagraph = Paragraphs.First();
         }
 
         #endregion
@@ -345,7 +685,9 @@ namespace norlenex.Editor.ViewModels
                 case nameof(FilePath):
                 case nameof(LayoutScale):
                 case nameof(IsReadOnly):
-                case nameof(EditingParagraph):
+                case nameof(SelectedParagraph):
+                case nameof(CurrentView):
+                case nameof(PreviewImagePath):
                 case nameof(ParagraphNumber):
                 case "CanPaste":
                 case "CanUndo":

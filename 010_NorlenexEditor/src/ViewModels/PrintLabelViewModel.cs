@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Input;
 using Norlenex.Document.Views;
 using Norlenex.Document.Views.DataBindings;
 using Norlenex.Document.Views.Documents;
+using Norlenex.Documents;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Tables;
