@@ -40,6 +40,19 @@ namespace norlenex.Editor
         }
 
         /// <summary>
+        /// Imports an Excel sheet as the external data of the label (MainWindow's import command).
+        /// </summary>
+        public ExternalDataDialog(Window owner, LabelViewModel label) : this()
+        {
+            _label = label;
+            _viewModel = new ExternalDataViewModel();
+            _viewModel.ReadStart += _viewModel_ReadStart;
+            _viewModel.ReadCompleted += _viewModel_ReadCompleted;
+            DataContext = _viewModel;
+            KeyDown += ExternalDataDialog_KeyDown;
+        }
+
+        /// <summary>
         /// 读取数据完成
         /// </summary>
         private void _viewModel_ReadCompleted(object sender, EventArgs e)

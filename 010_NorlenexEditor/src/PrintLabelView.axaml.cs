@@ -40,6 +40,21 @@ public partial class PrintLabelView : SimpleWindow
         AddHandler(Window.PointerMovedEvent, OnCanvasPointerMoved, RoutingStrategies.Tunnel);
     }
 
+    /// <summary>
+    /// The print window of a label (MainWindow's print and multi-colour print): the view model
+    /// draws each page through this view's print UI.
+    /// </summary>
+    public PrintLabelView(PrintLabelViewModel viewModel) : this()
+    {
+        _viewModel = viewModel;
+        Current = this;
+        DataContext = viewModel;
+        viewModel.GetPrintUIHandler = GetPrintUI;
+        viewModel.PropertyChanged += ViewModel_PropertyChanged;
+        viewModel.SelectedPrinterChanged += ViewModel_SelectedPrinterChanged;
+        viewModel.PrintCanceled += _viewModel_PrintCanceled;
+    }
+
     private Size? _lastLeftGridSize;
     private double _scale; // 当前缩放比例
     private const double TipBarSize = 40; // 边距

@@ -25,6 +25,20 @@ namespace norlenex.Editor
         private const double MinScale = 0.3;
         TubeLabelPrintViewModel _viewModel;
         /// <summary>
+        /// The print window of a tube-marking label: the view model draws each paragraph through
+        /// this view's tube print UI.
+        /// </summary>
+        public TubeLabelPrintView(TubeLabelPrintViewModel viewModel) : this()
+        {
+            _viewModel = viewModel;
+            DataContext = viewModel;
+            viewModel.GetTubePrintUIHandler = GetTubePrintUIHandler;
+            viewModel.PrintCanceled += _viewModel_PrintCanceled;
+            Loaded += PrintLabelView_Loaded;
+            Closed += PrintLabelView_Closed;
+        }
+
+        /// <summary>
         /// 根据配置动态创建试管打印UI
         /// </summary>
         private Control GetTubePrintUIHandler(ParagraphViewModel paragraphViewModel, double scale)

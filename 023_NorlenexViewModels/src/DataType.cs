@@ -1,9 +1,9 @@
-using System.Windows;
+using Avalonia.Controls;
 
-namespace Norlenex.ViewModels
+namespace norlenex.Editor.ViewModels
 {
     /// <summary>
     /// Builds the visual for one page of a label at the given scale.
     /// </summary>
-    public delegate FrameworkElement GetPrintUIHandler(PrintLabelViewModel labelVM, int pageNumber, double scale);
+    public delegate Control GetPrintUIHandler(PrintLabelViewModel labelVM, int pageNumber, double scale);
 }

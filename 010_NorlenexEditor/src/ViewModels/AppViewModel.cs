@@ -36,11 +36,13 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using Norlenex.Documents.ViewModels;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Template = Norlenex.Templates.Mobile.Template;
 using System.Windows.Input;
 
 namespace norlenex.Editor.ViewModels
@@ -170,6 +172,15 @@ namespace norlenex.Editor.ViewModels
             DocumentClipboard.Instance.PropertyChanged -= Instance_PropertyChanged;
             DocumentClipboard.Instance.PropertyChanged += Instance_PropertyChanged;
             Log.Debug("have enter initial");
+        }
+
+        /// <summary>
+        /// After a sign-in the private template list is the signed-in user's; it is fetched from
+        /// the cloud in the background.
+        /// </summary>
+        private void OnLogin()
+        {
+            Task.Run(() => PrivateTemplateList.Refresh());
         }
 
         private void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -441,7 +452,7 @@ namespace norlenex.Editor.ViewModels
                 {
                     // When the item is not a LabelViewModel, the label being edited is saved
                     // instead.
-                    if (!(await Commands.SaveAsync(item as LabelViewModel ?? EditingLabel)))
+                    if (!(await Navigates.Commands.SaveAsync(item as LabelViewModel ?? EditingLabel)))
                     {
                         return false;
                     }
@@ -919,10 +930,10 @@ namespace norlenex.Editor.ViewModels
                     // Every entry sharing the removed printer's VPath goes, not just one. The
                     // selection is cleared only when the removed printer's DisplayName matches,
                     // and then falls back to the first remaining printer.
-                    this.Printers.Where(p => p.VPath == printer.VPath).ToList().ForEach(
+                    Printers.Where(p => p.VPath == printer.VPath).ToList().ForEach(
                         p =>
                         {
-                            this.Printers.Remove(p);
+                            Printers.Remove(p);
 
                         });
                     if (printer.DisplayName == SelectedPrinter?.DisplayName)
@@ -931,7 +942,7 @@ namespace norlenex.Editor.ViewModels
                     }
                     if (SelectedPrinter == null)
                     {
-                        IPrinter tmp_printer = this.Printers.FirstOrDefault();
+                        IPrinter tmp_printer = Printers.FirstOrDefault();
                         if (tmp_printer != null)
                         {
                             SelectedPrinter = tmp_printer;
@@ -961,10 +972,10 @@ namespace norlenex.Editor.ViewModels
                 {
                     // Any entry with the same VPath is removed first, so a device plugged in again
                     // replaces its old entry instead of appearing twice.
-                    this.Printers.Where(p => p.VPath == printer.VPath).ToList().ForEach(
+                    Printers.Where(p => p.VPath == printer.VPath).ToList().ForEach(
                         p =>
                         {
-                            this.Printers.Remove(p);
+                            Printers.Remove(p);
 
                         });
 
@@ -1967,7 +1978,7 @@ namespace norlenex.Editor.ViewModels
         {
             try
             {
-                FileInfo fileInfo = new FileInfo(filePath);
+                System.IO.FileInfo fileInfo = new System.IO.FileInfo(filePath);
 
                 string content = FileManagerViewModel.Instance.ReadFile(filePath, needLatest);
                 if (string.IsNullOrWhiteSpace(content))

@@ -863,7 +863,7 @@ namespace norlenex.Editor.ViewModels {
                 // When signed out, the login flow runs first. If the user is still not signed in
                 // afterwards, the upload stops and the flag is released.
                 if (!User.IsLogined) {
-                    Commands.Login();
+                    Navigates.Commands.Login();
                     if (!User.IsLogined) {
                         IsUploading = false;
                         return;

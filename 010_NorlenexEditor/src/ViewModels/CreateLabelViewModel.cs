@@ -17,6 +17,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Template = Norlenex.Templates.Mobile.Template;
 
 namespace norlenex.Editor.ViewModels
 {

@@ -601,14 +601,23 @@ namespace norlenex.Editor.ViewModels
             {
                 if (_editingParagraph != value)
                 {
+                    var old = _editingParagraph;
                     _editingParagraph = value;
                     OnPropertyChanged(nameof(SelectedParagraph));
-                    SelectedParagraphChanged?.Invoke(this, EventArgs.Empty);
+                    SelectedParagraphChanged?.Invoke(this, new CustomPropertyChangedEventArgs
+                    {
+                        PropertyName = nameof(SelectedParagraph),
+                        OldValue = old,
+                        NewValue = value
+                    });
                 }
             }
         }
 
-        public event EventHandler SelectedParagraphChanged;
+        public event EventHandler<CustomPropertyChangedEventArgs> SelectedParagraphChanged;
+
+        /// <summary>The paragraph being edited, as AppViewModel names it (SelectedParagraph).</summary>
+        public LabelViewModel EditingParagraph => SelectedParagraph;
 
         public int ParagraphsCount => Paragraphs.Count;
 

@@ -938,7 +938,7 @@ namespace norlenex.Editor.ViewModels
                 {
                     // Login is offered once. The state is checked again, and the command ends if
                     // the user is still not logged in.
-                    Commands.Login();
+                    Navigates.Commands.Login();
                     if (!AppViewModel.Instance.User.IsLogined)
                     {
                         return;

@@ -19,6 +19,9 @@ using Norlenex.Document.Views.ViewModels;
 using norlenex.Editor.Views.Home;
 using norlenex.Util;
 using System;
+using System.IO;
+using System.Linq;
+using Norlenex.Documents.ViewModels;
 
 namespace norlenex.Editor.Views
 {

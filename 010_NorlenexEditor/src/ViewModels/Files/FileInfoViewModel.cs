@@ -606,7 +606,7 @@ namespace norlenex.Editor.ViewModels.Files
                 {
                     return;
                 }
-                Commands.PrintNow(label);
+                Navigates.Commands.PrintNow(label);
             }
             catch (Exception ex)
             {

@@ -1,3 +1,4 @@
+using Norlenex.Documents.ViewModels;
 using Norlenex.Document.Views.ViewModels;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -28,6 +28,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Norlenex.Documents.ViewModels;
+using Template = Norlenex.Templates.Mobile.Template;
 
 namespace norlenex.Editor.ViewModels.Options
 {

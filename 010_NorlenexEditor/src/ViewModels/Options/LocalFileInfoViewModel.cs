@@ -606,7 +606,7 @@ namespace norlenex.Editor.ViewModels.Options
                 }
 
                 //立即打印
-                Commands.PrintNow(label);
+                Navigates.Commands.PrintNow(label);
             }
             catch (Exception ex)
             {

@@ -16,6 +16,7 @@ using Norlenex.WebApi;
 using Norlenex.Templates.Cloud;
 using norlenex.util;
 using System.Threading.Tasks;
+using Actions = norlenex.Editor.ViewModels.Navigates.Actions;
 
 namespace norlenex.Editor.ViewModels.Users
 {
@@ -547,7 +548,7 @@ namespace norlenex.Editor.ViewModels.Users
 
         public void Login()
         {
-            Commands.Login();
+            Navigates.Commands.Login();
         }
 
         /// <summary>
@@ -639,7 +640,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 return;
             }
-            Commands.ShowUserInfoView();
+            Navigates.Commands.ShowUserInfoView();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.VisualTree;
 using norlenex.Util;
+using System;
 
 namespace norlenex.Editor.Views.Options;
 
