@@ -50,6 +50,8 @@ namespace norlenex.Editor.Views
 
         public MainWindow()
         {
+            // The templates, converters and menu styles the markup names (MainWindow.xaml.cs).
+            InitializeResources();
             InitializeComponent();
             // Only MyInputBinding entries get this window as their target. Other key bindings are
             // left as they are.
