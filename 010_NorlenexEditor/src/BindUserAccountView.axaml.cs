@@ -45,7 +45,7 @@ public partial class BindUserAccountView : SimpleWindow
           WeChatLoginView.ResolveErrorMessage((int)errorCode),
           ResourceUtil.GetString("MessageBox.Caption"),
           ButtonEnum.Ok,
-          showCancel: true,
+          true,
           owner: this);
       }
       catch (Exception ex)

@@ -31,6 +31,9 @@ namespace norlenex.Editor;
 
 public partial class IndustryTemplateDialog : SimpleWindow
 {
+    private ListBox itemsContainer;
+    private Grid itemsScrollToTopPanel;
+
     private void BuildLayout()
     {
         var nameScope = new NameScope();
@@ -60,10 +63,10 @@ public partial class IndustryTemplateDialog : SimpleWindow
         // These resources must be added before any control that reads them is built. The
         // FindResource calls for the two converters further down run immediately, and a missing
         // key leaves Converter null with no error.
-        Resources.Add("ReverseBoolToVisibilityConverter", CreateReverseBoolToVisibilityConverter());
+        Resources.Add("ReverseBoolToVisibilityConverter", CreateReverseBoolConverter());
         Resources.Add("SolidColorBrushToColorConverter", CreateSolidColorBrushToColorConverter());
-        Resources.Add("class1.header.textblock", CreateClass1HeaderTextBlockTheme());
-        Resources.Add("class2.header.textblock", CreateClass2HeaderTextBlockTheme());
+        Resources.Add("class1.header.textblock", CreateTitleTextTheme());
+        Resources.Add("class2.header.textblock", CreatePanelHeaderTextTheme());
 
         var rootGrid = new Grid
         {
@@ -115,7 +118,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         printerSeriesComboBox.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("PrinterSeriesVMList", BindingMode.OneWay));
         printerSeriesComboBox.Bind(SelectingItemsControl.SelectedItemProperty, CreateBinding("PrinterSeriesVM"));
         printerSeriesComboBox.Theme = FindTheme("Home.Options.Toolbar.Template.Type.ComboBox.Style");
-        printerSeriesComboBox.ItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => BuildPrinterSeriesItem(), true);
+        printerSeriesComboBox.ItemTemplate = CreateNameItemTemplate();
         templateTypePanel.Children.Add(printerSeriesComboBox);
 
         var searchTextBox = new SearchTextBox();
@@ -174,9 +177,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         rootClassificationList.Bind(InputElement.IsEnabledProperty, CreateBinding("CanRefreshData", BindingMode.OneWay));
         rootClassificationList.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("RootClassifications"));
         rootClassificationList.Bind(SelectingItemsControl.SelectedItemProperty, CreateBinding("SelectedRootClassification"));
-        rootClassificationList.Theme = CreateClassificationListTheme(
-            () => BuildRootClassificationsPanel(),
-            (listBox, scope) => BuildRootClassificationsTemplate(listBox, scope));
+        rootClassificationList.Theme = CreateClassificationListTheme(CreateHorizontalItemsPanel(), CreateItemsControlTemplate());
         rootClassificationList.ItemTemplate = new FuncDataTemplate<Classification>((_, _) => BuildRootClassificationItem(), true);
         rootClassificationGrid.Children.Add(rootClassificationList);
 
@@ -201,9 +202,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         classificationList.Bind(InputElement.IsEnabledProperty, CreateBinding("CanRefreshData", BindingMode.OneWay));
         classificationList.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("Classifications"));
         classificationList.Bind(SelectingItemsControl.SelectedItemProperty, CreateBinding("SelectedClassification"));
-        classificationList.Theme = CreateClassificationListTheme(
-            () => BuildClassificationsPanel(),
-            (listBox, scope) => BuildClassificationsTemplate(listBox, scope));
+        classificationList.Theme = CreateClassificationListTheme(CreateHorizontalItemsPanel(), CreateItemsControlTemplate());
         classificationList.ItemTemplate = new FuncDataTemplate<Classification>((_, _) => BuildClassificationItem(), true);
         classificationGrid.Children.Add(classificationList);
 
@@ -213,7 +212,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         contentGrid.Children.Add(resultGrid);
 
         // Named and registered so it can be looked up through this window's name scope.
-        var itemsContainer = new ListBox { Name = "itemsContainer" };
+        itemsContainer = new ListBox { Name = "itemsContainer" };
         nameScope.Register("itemsContainer", itemsContainer);
         itemsContainer.Margin = new Thickness(0, 10, 23, 0);
         itemsContainer.Bind(Visual.IsVisibleProperty, CreateBinding("IsDisplayResult", BindingMode.OneWay));
@@ -255,7 +254,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         noDataText.Theme = FindTheme("Home.Options.NoDatasPage.TextBlock.Style");
         noDataGrid.Children.Add(noDataText);
 
-        var itemsScrollToTopPanel = new Grid { Name = "itemsScrollToTopPanel" };
+        itemsScrollToTopPanel = new Grid { Name = "itemsScrollToTopPanel" };
         nameScope.Register("itemsScrollToTopPanel", itemsScrollToTopPanel);
         resultGrid.Children.Add(itemsScrollToTopPanel);
 
@@ -372,17 +371,17 @@ public partial class IndustryTemplateDialog : SimpleWindow
     }
 
     /// <summary>
-    /// Shared theme for both classification lists. The factories run for each list that applies the
-    /// theme, so the two lists never share panel or template instances.
+    /// Shared theme for both classification lists. The templates build a new panel and template
+    /// tree for each list that applies the theme, so the two lists never share instances.
     /// </summary>
-    private ControlTheme CreateClassificationListTheme(Func<Panel?> buildPanel, Func<ListBox, INameScope, Control?> buildTemplate)
+    private ControlTheme CreateClassificationListTheme(ITemplate<Panel?> itemsPanel, IControlTemplate template)
     {
         var theme = new ControlTheme(typeof(ListBox))
         {
             BasedOn = FindTheme("Transparent.ListBox.Theme")
         };
-        theme.Setters.Add(new Setter(ItemsControl.ItemsPanelProperty, new FuncTemplate<Panel?>(buildPanel)));
-        theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<ListBox>(buildTemplate)));
+        theme.Setters.Add(new Setter(ItemsControl.ItemsPanelProperty, itemsPanel));
+        theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, template));
 
         // The nested :disabled selector matches the ListBox itself. It dims the list to 0.7
         // opacity whenever IsEnabled is false.

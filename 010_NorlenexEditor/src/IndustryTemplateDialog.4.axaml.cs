@@ -55,7 +55,7 @@ namespace norlenex.Editor
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) }
             });
-            var doubleTappedTrigger = new EventTrigger { EventName = "DoubleTapped" };
+            var doubleTappedTrigger = new EventTriggerBehavior { EventName = "DoubleTapped" };
             doubleTappedTrigger.Actions.Add(openAction);
             Interaction.GetBehaviors(itemButton).Add(doubleTappedTrigger);
 

@@ -15,7 +15,8 @@ public partial class IndustryTemplateDialog : SimpleWindow
 
     public IndustryTemplateDialog()
     {
-        InitializeComponent();
+        // The layout is built in code (IndustryTemplateDialog.2).
+        BuildLayout();
 
         itemsContainer.Loaded -= ItemsContainer_Loaded;
         itemsContainer.Loaded += ItemsContainer_Loaded;

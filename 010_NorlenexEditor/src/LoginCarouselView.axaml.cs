@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 
 using norlenex.Util;
+using Avalonia.Styling;
 
 namespace norlenex.Editor
 {

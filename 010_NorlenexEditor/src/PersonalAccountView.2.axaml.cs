@@ -12,14 +12,15 @@ using Avalonia.Styling;
 using norlenex.Editor.Controls;
 using Norlenex.Document.Views.Controls;
 using ReflectionBinding = Avalonia.Data.Binding;
+using Avalonia.Input;
 
 namespace norlenex.Editor;
 
 public partial class PersonalAccountView : SimpleWindow
 {
     /// <summary>
-    /// Builds the whole window in code. The deferred resources must be registered before any item
-    /// is created, because the item builders look up converters and themes by key through
+    /// Builds the whole window in code. The resources (AddLayoutResources, which the constructor
+    /// calls first) must be registered before any item is created, because the item builders look up converters and themes by key through
     /// StaticResource. The scroll content's right padding of 15 and the viewer's right margin of
     /// -15 cancel out, so the vertical scrollbar sits in the root's side margin instead of over the
     /// items.
@@ -40,14 +41,6 @@ public partial class PersonalAccountView : SimpleWindow
         BindResource(this, SimpleWindow.TitleBarForegroundProperty, "Panel.Personal.Header.Foreground.Deep");
         TitleBarHeight = 100d;
         TitleMargin = new Thickness(68d, 0d, 0d, 0d);
-
-        var resources = (ResourceDictionary)Resources;
-        resources.AddDeferred("SolidColorBrushToColorConverter", BuildSolidColorBrushToColorConverter);
-        resources.AddDeferred("ReverseBoolToVisibilityConverter", BuildReverseBoolToVisibilityConverter);
-        resources.AddDeferred("IndustryIdToNameConverter", BuildIndustryIdToNameConverter);
-        resources.AddDeferred("header.Textbloock.Style", BuildHeaderTextBlockTheme);
-        resources.AddDeferred("desc.Textbloock.Style", BuildDescTextBlockTheme);
-        resources.AddDeferred("modify.Button.Style", BuildModifyButtonTheme);
 
         var background = new LinearGradientBrush
         {

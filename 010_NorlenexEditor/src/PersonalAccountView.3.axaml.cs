@@ -31,7 +31,7 @@ public partial class PersonalAccountView : SimpleWindow
     private void AddLayoutResources()
     {
         Resources.Add("SolidColorBrushToColorConverter", new SolidColorBrushToColorConverter());
-        Resources.Add("ReverseBoolConverter", new ReverseBoolConverter());
+        Resources.Add("ReverseBoolToVisibilityConverter", new ReverseBoolConverter());
         Resources.Add("IndustryIdToNameConverter", new IndustryIdToNameConverter());
 
         var headerTheme = new ControlTheme(typeof(TextBlock))
@@ -40,7 +40,7 @@ public partial class PersonalAccountView : SimpleWindow
         };
         headerTheme.Setters.Add(new Setter(TextBlock.FontSizeProperty, 16d));
         headerTheme.Setters.Add(new Setter(TextBlock.ForegroundProperty, new DynamicResourceExtension("Panel.Personal.Header.Foreground.Deep")));
-        Resources.Add("PersonalAccount.Header.TextBlock.Theme", headerTheme);
+        Resources.Add("header.Textbloock.Style", headerTheme);
 
         var descTheme = new ControlTheme(typeof(TextBlock))
         {
@@ -48,7 +48,7 @@ public partial class PersonalAccountView : SimpleWindow
         };
         descTheme.Setters.Add(new Setter(TextBlock.FontSizeProperty, 14d));
         descTheme.Setters.Add(new Setter(TextBlock.ForegroundProperty, new DynamicResourceExtension("Panel.Personal.Desc.Foreground")));
-        Resources.Add("PersonalAccount.Desc.TextBlock.Theme", descTheme);
+        Resources.Add("desc.Textbloock.Style", descTheme);
 
         var modifyButtonTheme = new ControlTheme(typeof(EasyColorButton))
         {
@@ -57,7 +57,7 @@ public partial class PersonalAccountView : SimpleWindow
         modifyButtonTheme.Setters.Add(new Setter(Grid.ColumnProperty, 1));
         modifyButtonTheme.Setters.Add(new Setter(Grid.RowProperty, 0));
         modifyButtonTheme.Setters.Add(new Setter(Grid.RowSpanProperty, 3));
-        Resources.Add("PersonalAccount.Modify.Button.Grid.Theme", modifyButtonTheme);
+        Resources.Add("modify.Button.Style", modifyButtonTheme);
     }
 
     protected void ShowProfilePictureUploadView(System.IO.FileInfo imgFile,Action successAction, Action errorAction)
@@ -134,7 +134,7 @@ public partial class PersonalAccountView : SimpleWindow
                 var r = Norlenex.WebApi.UserApi.UpdateUserHeadImg(res.Data.file_url);
                 if (r.IsSuccess)
                 {
-                    ViewModel.OnModifySuccess(this);
+                    ViewModel.OnModifySuccess(this, null);
                 }
                 else
                 {

@@ -97,7 +97,7 @@ public partial class PersonalAccountView : SimpleWindow
 						// whichever thread raised ModifySuccess.
 						this.Close();
 						string msg = ResourceUtil.GetString("LoginView.ResetPasswordSuccess");
-						await MessageBoxManager.GetMessageBoxStandard(string.Empty, msg, ButtonEnum.Ok, Icon.None).ShowAsync();
+						await MessageBoxManager.GetMessageBoxStandard(string.Empty, msg, ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.None).ShowAsync();
 						// Stays empty unless the event carries a DataEventArgs<string>, so sign-in
 						// may open with no account filled in.
 						string account = string.Empty;
@@ -129,7 +129,7 @@ public partial class PersonalAccountView : SimpleWindow
 					{
 						this.Close();
 						string msg = ResourceUtil.GetString("AccountModifyView.BindSuccess.WeChat");
-						await MessageBoxManager.GetMessageBoxStandard(string.Empty, msg, ButtonEnum.Ok, Icon.None).ShowAsync();
+						await MessageBoxManager.GetMessageBoxStandard(string.Empty, msg, ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.None).ShowAsync();
 						string account = string.Empty;
 						if (agrs is DataEventArgs<string> args)
 						{
@@ -193,27 +193,12 @@ public partial class PersonalAccountView : SimpleWindow
 			// Errors from choosing the file are shown to the user as well as logged. The upload
 			// itself is never started.
 			UIAction.Run(async () => await MessageBoxManager.GetMessageBoxStandard(string.Empty, exc.Message,
-									ButtonEnum.Ok, Icon.None).ShowAsync());
+									ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.None).ShowAsync());
 			return;
 		}
 		// The upload runs on a worker thread and is not awaited, so this method returns while the
-		// progress ring is still up.
-		Task.Run(async () =>
-		{
-			var uploadVM = new ProfilePictureUploadViewModel();
-			uploadVM.ModifyStart -= ViewModel.OnModifyStart;
-			uploadVM.ModifyStart += ViewModel.OnModifyStart;
-			uploadVM.ModifyEnd -= ViewModel.OnModifyEnd;
-			uploadVM.ModifyEnd += ViewModel.OnModifyEnd;
-			uploadVM.ModifyError -= ViewModel.OnModifyError;
-			uploadVM.ModifyError += ViewModel.OnModifyError;
-			uploadVM.ModifySuccess -= ViewModel.OnModifySuccess;
-			uploadVM.ModifySuccess += ViewModel.OnModifySuccess;
-			// The file picked above is handed over here. By this point it is known to exist and to
-			// be non-empty.
-			uploadVM.ImgFile = imgFile;
-			await ModalAction.ShowProgressRingActionAsync(uploadVM.ModifyAction);
-		});
+		// upload runs.
+		Task.Run(() => ShowProfilePictureUploadView(imgFile, null, null));
 	}
 
 	/// <summary>

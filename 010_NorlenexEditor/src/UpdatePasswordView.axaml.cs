@@ -44,7 +44,7 @@ public partial class UpdatePasswordView : Controls.CustomUserControl
     }
     public async Task<ButtonResult> ShowDialog(Window owner)
     {
-        var msgbox = Controls.CustomMessageBox.GetNewInstance(body: this, buttonEnum: ButtonEnum.OkCancel, isModal: true, owner: owner);
+        var msgbox = Controls.CustomMessageBox.GetNewInstance(null, null, ButtonEnum.OkCancel, true, this, owner);
         // Removing before adding means this message box is never subscribed twice to
         // CanBeModified.
         ViewModel.CanBeModified -= msgbox.EnableMessageBoxButtonPanel;

@@ -388,7 +388,7 @@ public partial class WeChatLoginView : CustomUserControl {
 			// throw, so its body is still returned. This blocks, so call it only off the UI
 			// thread.
 			using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(seconds));
-			var response = SimpleHttp.MyWebClient.SharedClient.GetAsync(url, cts.Token).GetAwaiter().GetResult();
+			var response = Norlenex.WebApi.SimpleHttp.MyWebClient.SharedClient.GetAsync(url, cts.Token).GetAwaiter().GetResult();
 			return response.Content.ReadAsStringAsync(cts.Token).GetAwaiter().GetResult();
 		} catch (OperationCanceledException) {
 			return null;

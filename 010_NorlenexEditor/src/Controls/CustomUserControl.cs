@@ -37,6 +37,9 @@ namespace norlenex.Editor.Controls
             set => SetValue(TextAreaMarginProperty, value);
         }
 
+        /// <summary>The window that shows this page (null while it is not shown).</summary>
+        public Window OwnerWindow => TopLevel.GetTopLevel(this) as Window;
+
         /// <summary>Title of the message box that shows this page.</summary>
         public virtual string GetTitle()
         {

@@ -22,6 +22,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Norlenex.Documents.ViewModels;
 
 
 namespace norlenex.Editor.ViewModels {
@@ -492,7 +493,7 @@ namespace norlenex.Editor.ViewModels {
                     // template file and written back into dataInfo, so later lookups skip the file
                     // read. If the file yields null, both stay as they were.
                     if (string.IsNullOrEmpty(dataInfo.PrinterSeries) || dataInfo.ClientType == null) {
-                        Template? template = JsonUtil.Read<Template>(filePath);
+                        Norlenex.Templates.Mobile.Template? template = JsonUtil.Read<Norlenex.Templates.Mobile.Template>(filePath);
                         if (template != null) {
                             dataInfo.PrinterSeries = template.series;
                             dataInfo.ClientType = (ClientType)template.tClientType;
@@ -886,7 +887,7 @@ namespace norlenex.Editor.ViewModels {
                             // the pattern and as the MIME type.
                             string filterStr = $"*.{AppViewModel.Instance.LabelFileExtension}";
                             string title = ResourceUtil.GetString("Home.Option.Toolbar.Upload.CloudFiles.MsgTip")!;
-                            var tplFile = (await _dialogService.OpenFilesAsync(title, isNeedAllTypeItem: false, new Avalonia.Platform.Storage.FilePickerFileType[]
+                            var tplFile = (await _dialogService.OpenFilesAsync(title, false, new Avalonia.Platform.Storage.FilePickerFileType[]
                             {
                                 new Avalonia.Platform.Storage.FilePickerFileType("文件")
                                 {

@@ -575,9 +575,9 @@ namespace norlenex.Editor.ViewModels
         }
 
         /// <summary>Rebuilds the preview image and keeps it as the label's.</summary>
-        public void BuildPreviewImageInPlace()
+        public string BuildPreviewImageInPlace()
         {
-            PreviewImagePath = BuildPreviewImage();
+            return PreviewImagePath = BuildPreviewImage();
         }
 
         #endregion

@@ -5,6 +5,7 @@ using norlenex.Util;
 using Norlenex.WebApi.Model;
 using Norlenex.Templates;
 using System.Threading.Tasks;
+using System;
 
 namespace norlenex.Editor.ViewModels;
 

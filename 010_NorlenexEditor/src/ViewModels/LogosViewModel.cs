@@ -7,6 +7,9 @@ using Norlenex.Templates;
 using Norlenex.Templates.Cloud;
 using System.Threading;
 using System.Threading.Tasks;
+using System;
+using System.Linq;
+using System.Collections.Generic;
 
 namespace norlenex.Editor.ViewModels
 {
@@ -316,7 +319,7 @@ namespace norlenex.Editor.ViewModels
                 {
                     try
                     {
-                        FileInfo info = new FileInfo(filePath);
+                        System.IO.FileInfo info = new System.IO.FileInfo(filePath);
                         Logo logo = new Logo
                         {
                             logo_image = filePath,

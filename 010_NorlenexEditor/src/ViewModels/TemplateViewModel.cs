@@ -23,6 +23,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using System.IO;
+using System.Linq;
+using Norlenex.Documents.ViewModels;
 
 
 namespace norlenex.Editor.ViewModels
@@ -1055,7 +1058,7 @@ namespace norlenex.Editor.ViewModels
                     {
                         var path2 = file.Path.LocalPath;
 
-                        FileInfo fi = new FileInfo(path2);
+                        System.IO.FileInfo fi = new System.IO.FileInfo(path2);
                         // The template id is cleared, and the name is taken from the chosen file
                         // without its extension. Example: "Box.abc" gives "Box".
                         var template = TemplateConvert.ToTemplate(label.Model);

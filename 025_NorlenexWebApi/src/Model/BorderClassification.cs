@@ -50,6 +50,10 @@ namespace Norlenex.WebApi.Model
 
         public List<BorderInfo> frameList { get; set; }
 
+        /// <summary>The size of the classification's icon outline (RootClassificationToGeometry).</summary>
+        public double Width { get; set; }
+        public double Height { get; set; }
+
 
         /// <summary>
         /// Always reports the current time as the last update.

@@ -8,6 +8,8 @@ using Norlenex.WebApi.Model;
 using Norlenex.Templates;
 using System.Threading;
 using System.Threading.Tasks;
+using System;
+using System.Linq;
 
 namespace norlenex.Editor.ViewModels.Borders;
 

@@ -263,7 +263,7 @@ namespace norlenex.Editor.ViewModels.Home
                 if (!CanImageUpload) return;
                 IsImageUploading = true;
 
-                FileInfo imgFile = null;
+                System.IO.FileInfo imgFile = null;
 
                 try
                 {
@@ -278,7 +278,7 @@ namespace norlenex.Editor.ViewModels.Home
                         IsImageUploading = false;
                         return;
                     }
-                    imgFile = new FileInfo(firstFile.Path.LocalPath);
+                    imgFile = new System.IO.FileInfo(firstFile.Path.LocalPath);
                     // Zero-length files are rejected before any decoding is attempted.
                     if (!imgFile.Exists || imgFile.Length == 0L)
                     {

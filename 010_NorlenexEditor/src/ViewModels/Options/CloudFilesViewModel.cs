@@ -963,7 +963,7 @@ namespace norlenex.Editor.ViewModels.Options
             {
                 IsClearing = true;
                 var view = new DeleteLocalFileDialogView(ResourceUtil.GetString("Home.Option.Toolbar.Clear.CloudFiles.MsgTip"), null, true);
-                var result = await view.ShowDialog();
+                var result = await view.ShowDialog(null);
                 if (result == ButtonResult.Ok)
                 {
                     // An unset check box counts as not deleting the local file.
@@ -1080,7 +1080,7 @@ namespace norlenex.Editor.ViewModels.Options
                     return;
                 }
 
-                var labelVm = AppViewModel.Instance.GetLabelViewModelForOpen(filePath, isLabelSource: false);
+                var labelVm = AppViewModel.Instance.GetLabelViewModelForOpen(filePath, false);
                 if (labelVm == null)
                 {
                     return;

@@ -87,7 +87,7 @@ namespace norlenex.Editor.ViewModels.Options
         /// <summary>
         /// 获取当前真实页对应的项
         /// </summary>
-        public static List<T> GetPageItems<T>(IList<T> source, int currentPage)
+        public static List<T> GetPageItems<T>(this IList<T> source, int currentPage)
         {
             return GetPageItems(source, currentPage, PageSize);
         }
@@ -127,7 +127,7 @@ namespace norlenex.Editor.ViewModels.Options
         /// 获取分层缓存切片：围绕当前页扩展 <paramref name="cachePageCount"/> 页
         /// 预览缓存默认 <see cref="PreviewCachePageCount"/> 页，达到 <see cref="DialogCachePageCount"/> 页时按弹出框缓存处理。
         /// </summary>
-        public static List<T> GetCachedPageItems<T>(IList<T> source, int currentPage, int cachePageCount = PreviewCachePageCount)
+        public static List<T> GetCachedPageItems<T>(this IList<T> source, int currentPage, int cachePageCount = PreviewCachePageCount)
         {
             return GetCachedPageItems(source, currentPage, PageSize, cachePageCount);
         }

@@ -458,7 +458,7 @@ namespace norlenex.Editor.ViewModels.Options
                     // the file read.
                     if (string.IsNullOrEmpty(info.PrinterSeries) || info.ClientType == null)
                     {
-                        var t = path.Read<Norlenex.Templates.Mobile.Template>();
+                        var t = JsonUtil.Read<Norlenex.Templates.Mobile.Template>(path);
                         if (t != null)
                         {
                             info.PrinterSeries = t.series;

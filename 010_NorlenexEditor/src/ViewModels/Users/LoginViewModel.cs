@@ -8,6 +8,9 @@ using norlenex.util;
 using norlenex.Util;
 using Norlenex.WebApi;
 using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 
 namespace norlenex.Editor.ViewModels.Users;
 

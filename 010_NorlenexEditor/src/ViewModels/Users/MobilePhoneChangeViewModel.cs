@@ -6,6 +6,8 @@ using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
 using norlenex.Util;
 using System;
+using System.Linq;
+using System.Threading;
 
 namespace norlenex.Editor.ViewModels.Users;
 
