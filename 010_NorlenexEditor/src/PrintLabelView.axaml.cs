@@ -30,6 +30,15 @@ public partial class PrintLabelView : SimpleWindow
 
     public PrintLabelView()
     {
+        // The window's templates and themes (PrintLabelView.2), which its markup names.
+        Resources["PrinterDisplayNameTemplateSelector"] = CreatePrinterTemplateSelector();
+        Resources["LabelTemplateSelector"] = CreateLabelTemplateSelector();
+        Resources["PrinterItemDataTemplate"] = CreateDisplayNameTemplate();
+        Resources[typeof(TextBlock)] = CreateLightDescTextTheme();
+        Resources[typeof(NoClipTextBlock)] = CreateNoClipTextTheme();
+        Resources[typeof(EasyColorComboBox)] = CreateColorComboBoxTheme();
+        Resources[typeof(Norlenex.Document.Views.Controls.EasyColorButton)] = CreateColorButtonTheme();
+        Resources["ColumnHeaderTextBlock"] = CreateHeaderTextTheme();
         InitializeComponent();
         this.Loaded += PrintLabelView_Loaded;
         base.Closed += PrintLabelView_Closed;
@@ -149,7 +158,7 @@ public partial class PrintLabelView : SimpleWindow
         //如果打印之前需要登录的话，就弹出登录对话框
         if (AppViewModel.Instance.RequireLoginWhenPrinting && !AppViewModel.Instance.User.IsLogined)
         {
-            Commands.Login();
+            ViewModels.Navigates.Commands.Login();
         }
     }
 
@@ -484,6 +493,35 @@ public partial class PrintLabelView : SimpleWindow
     {
         DataContext = null;
         LabelGrid.Dispose();
+    }
+
+    private Point? _panStart;
+    private Vector _panStartOffset;
+
+    /// <summary>
+    /// A left press on the preview starts panning it: the preview's scroll viewer follows the
+    /// pointer until the button is released.
+    /// </summary>
+    private void OnPointerPressedTunnel(object? sender, PointerPressedEventArgs e)
+    {
+        if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed && PreviewScrollViewer.IsPointerOver)
+        {
+            _panStart = e.GetPosition(this);
+            _panStartOffset = PreviewScrollViewer.Offset;
+        }
+    }
+
+    private void OnCanvasPointerMoved(object? sender, PointerEventArgs e)
+    {
+        if (_panStart is Point start)
+        {
+            PreviewScrollViewer.Offset = _panStartOffset - (e.GetPosition(this) - start);
+        }
+    }
+
+    private void OnCanvasPointerReleased(object? sender, PointerReleasedEventArgs e)
+    {
+        _panStart = null;
     }
 
     void ShowPrintSpoolerNoRunningView()

@@ -14,6 +14,7 @@ using System.Reflection;
 using System.Linq;
 using Avalonia.Interactivity;
 using Norlenex.Document.Views.Documents;
+using Norlenex.Documents;
 using Log = norlenex.Util.Log;
 
 namespace norlenex.Editor

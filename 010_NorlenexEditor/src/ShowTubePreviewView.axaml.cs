@@ -26,10 +26,10 @@ namespace norlenex.Editor
     public partial class ShowTubePreviewView : SimpleWindow
     {
         /// <summary>
-        /// In-process format, so the drop receives the same ParagraphViewModel instance and IndexOf
-        /// and the equality checks in Drop work on it.
+        /// In-process data object format, so the drop receives the same ParagraphViewModel
+        /// instance and IndexOf and the equality checks in Drop work on it.
         /// </summary>
-        private static readonly DataFormat<ParagraphViewModel> ParagraphDataFormat = DataFormat.CreateInProcessFormat<ParagraphViewModel>("Paragraph");
+        private const string ParagraphDataFormat = "Paragraph";
         
         
         private bool _isItemDraging = false;
@@ -223,10 +223,10 @@ namespace norlenex.Editor
                     // the overlay is still shown and then hidden in finally.
                     if (_lastPointerPressed != null)
                     {
-                        var data = new DataTransfer();
-                        data.Add(DataTransferItem.Create(ParagraphDataFormat, vm));
-                        
-                        await DragDrop.DoDragDropAsync(_lastPointerPressed, data, DragDropEffects.Move);
+                        var data = new DataObject();
+                        data.Set(ParagraphDataFormat, vm);
+
+                        await DragDrop.DoDragDrop(_lastPointerPressed, data, DragDropEffects.Move);
                     }
                 }
                 finally
@@ -283,7 +283,7 @@ namespace norlenex.Editor
             var currentPosition = e.GetPosition(ParagraphsListBoxScrollViewer);
             
             // 检查是否包含我们支持的数据格式
-            if (e.DataTransfer.Contains(DataFormat.Text) || e.DataTransfer.Contains(ParagraphDataFormat))
+            if (e.Data.Contains(DataFormats.Text) || e.Data.Contains(ParagraphDataFormat))
             {
                 e.DragEffects = DragDropEffects.Move;
             }
@@ -342,7 +342,7 @@ namespace norlenex.Editor
                 {
                     return;
                 }
-                var draggedItemVM = e.DataTransfer.TryGetValue(ParagraphDataFormat);
+                var draggedItemVM = e.Data.Get(ParagraphDataFormat) as ParagraphViewModel;
                 var targetItemVM = lbi.DataContext as ParagraphViewModel;
             
                 

@@ -71,7 +71,7 @@ namespace norlenex.Editor
         {
             if (AppViewModel.Instance.RequireLoginWhenPrinting && !AppViewModel.Instance.User.IsLogined)
             {
-                Commands.Login();
+                ViewModels.Navigates.Commands.Login();
                 return;
             }
         }

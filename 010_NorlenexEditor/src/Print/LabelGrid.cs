@@ -54,7 +54,12 @@ public class LabelGrid : DocumentPreviewGrid
 
     private void LabelGrid_DataContextChanged(object? sender, EventArgs e)
     {
-
+        // The print view's label, handed down as the data context, is laid out once per view
+        // model (Initialize sets DocVM before it sets the data context again).
+        if (DataContext is PrintLabelViewModel vm && vm != DocVM)
+        {
+            Initialize(vm);
+        }
     }
     private void PrintLabelViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {

@@ -1,6 +1,7 @@
 using norlenex.Print;
 using norlenex.Print.Series;
 using norlenex.Util;
+using System;
 using System.Collections.Generic;
 
 namespace norlenex.Editor.ViewModels;

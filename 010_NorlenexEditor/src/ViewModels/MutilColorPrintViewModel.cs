@@ -3,7 +3,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Norlenex.Document.Views.ViewModels;
 using norlenex.Print;
 using norlenex.Print.MutilColorPrint;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace norlenex.Editor.ViewModels;
 
@@ -163,7 +165,7 @@ public class MutilColorPrintViewModel : PrintLabelViewModel
 
     /// <summary>
     /// Fixed colours match the codes GetColorInfo maps back to the same type, for example
-    /// BrightGreen as 30,144,255. Other keeps its own ARGB, and unknown types print black.
+    /// Blue as 30,144,255. Custom keeps its own ARGB, and unknown types print black.
     /// </summary>
     protected virtual Color GetPrintColor(ColorInfo colorInfo)
     {
@@ -182,13 +184,13 @@ public class MutilColorPrintViewModel : PrintLabelViewModel
             case ColorType.Green:
                 color = Colors.Green;
                 break;
-            case ColorType.BrightGreen:
+            case ColorType.Blue:
                 color = Color.FromArgb(255, 30, 144, 255);
                 break;
-            case ColorType.YellowWhite:
+            case ColorType.Yellow:
                 color = Colors.Yellow;
                 break;
-            case ColorType.Other:
+            case ColorType.Custom:
                 color = Color.FromArgb(colorInfo.ColorValue.A, colorInfo.ColorValue.R, colorInfo.ColorValue.G, colorInfo.ColorValue.B);
                 break;
             default:
@@ -230,13 +232,13 @@ public class MutilColorPrintViewModel : PrintLabelViewModel
                 colorInfo = new ColorInfo("", ColorType.Green, color);
                 break;
             case "ffffff00":
-                colorInfo = new ColorInfo("", ColorType.YellowWhite, color);
+                colorInfo = new ColorInfo("", ColorType.Yellow, color);
                 break;
             case "ff1e90ff":
-                 colorInfo = new ColorInfo("", ColorType.BrightGreen, color);
+                 colorInfo = new ColorInfo("", ColorType.Blue, color);
                 break;
             default:
-                colorInfo = new ColorInfo("", ColorType.Other, color);
+                colorInfo = new ColorInfo("", ColorType.Custom, color);
                 break;
         }
         return colorInfo;

@@ -15,6 +15,8 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using Norlenex.Templates;
 using System.Threading;
 using System.Windows.Input;
 using Avalonia;
@@ -544,7 +546,7 @@ namespace norlenex.Editor.ViewModels
             printItem.Material = this.SelectedTubeConsumablesSpec;
             if (this.IsDocumentDirectionEnabled)
             {
-                if (this.DocumentDirection == DocumentDirection.Landscape)
+                if (this.DocumentDirection == DocumentDirection.Horizontal)
                 {
                     printItem.Direction = PrintDirection.Rotate90;
                 }
@@ -581,8 +583,8 @@ namespace norlenex.Editor.ViewModels
             if (this.RFID != null)
             {
                 printItem.WriteRFID = true;
-                printItem.RFIDType = RFID.Model.RFIDType;
-                printItem.RFIDPosition = RFID.Model.RFIDPosition;
+                printItem.RFIDType = ((RFIDElement)RFID.Model).RFIDType;
+                printItem.RFIDPosition = ((RFIDElement)RFID.Model).RFIDPosition;
                 printItem.RFIDData = GetRFIDData(((TextElement)this.RFID.Model).Text);
             }
             return printItem;

@@ -6,6 +6,7 @@ using norlenex.Print.Series;
 using Avalonia.Controls;
 using Norlenex.Templates;
 using System;
+using System.Linq;
 
 namespace norlenex.Editor.ViewModels
 {

@@ -6,6 +6,8 @@ using Norlenex.Templates;
 using norlenex.util;
 using norlenex.Util;
 using Norlenex.WebApi;
+using System;
+using System.Threading.Tasks;
 
 namespace norlenex.Editor.ViewModels
 {
@@ -131,6 +133,6 @@ namespace norlenex.Editor.ViewModels
         /// <summary>
         /// Loaded once and shared by every printer without an icon.
         /// </summary>
-        private static Bitmap _defaultPrinterIcon = new Bitmap(Avalonia.Platform.AssetLoader.Open(new Uri($"avares://norlenex.Print/Images/norlenex.png")));
+        private static Bitmap _defaultPrinterIcon = new Bitmap(Avalonia.Platform.AssetLoader.Open(new Uri($"avares://norlenex.Editor/Images/norlenex.png")));
     }
 }

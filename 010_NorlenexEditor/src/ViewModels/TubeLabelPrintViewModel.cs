@@ -207,24 +207,24 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
         {
 
             // The list is rebuilt on every read, so it follows the current printer series. TF980
-            // series printers get PartialCut in place of HalfCut and DotCut.
+            // series printers get no dashed cut (DashLine).
             if (this.IsUsbNetTF980Series)
             {
                 _cutModes = new List<HalfCutMode>()
                             {
-                                HalfCutMode.PartialCut,
-                                HalfCutMode.FullCut,
-                                HalfCutMode.TearOff
+                                HalfCutMode.HalfCut,
+                                HalfCutMode.AllCut,
+                                HalfCutMode.NoCut
                             };
             }
             else
             {
                 _cutModes = new List<HalfCutMode>()
                             {
-                                HalfCutMode.FullCut,
+                                HalfCutMode.AllCut,
                                 HalfCutMode.HalfCut,
-                                HalfCutMode.DotCut,
-                                HalfCutMode.TearOff
+                                HalfCutMode.DashLine,
+                                HalfCutMode.NoCut
                             };
             }
 
@@ -233,7 +233,7 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
         }
     }
 
-    private HalfCutMode _selectedCutMode = HalfCutMode.PartialCut;
+    private HalfCutMode _selectedCutMode = HalfCutMode.HalfCut;
     public HalfCutMode SelectedCutMode
     {
         get { return _selectedCutMode; }
@@ -268,8 +268,8 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
     /// </summary>
     private static List<RepeatMode> _repeatModes = new List<RepeatMode>()
             {
-                RepeatMode.PrintLabelMultipleTimesByParagraph,
-                RepeatMode.PrintSingleLabelMultipleTimes
+                RepeatMode.M123123,
+                RepeatMode.M112233
             };
 
     public List<RepeatMode> RepeatModes
