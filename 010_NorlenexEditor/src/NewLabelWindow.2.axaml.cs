@@ -111,7 +111,7 @@ public partial class NewLabelWindow : SimpleWindow
             _labelViewModel.PageMargin = 5;
 
         if (_labelViewModel.PrinterSeries != null && _labelViewModel.PrinterSeries.IsDocumentDirectionEnabled == false)
-            _labelViewModel.DocumentDirection = DocumentDirection.Left;
+            _labelViewModel.DocumentDirection = Norlenex.Documents.DocumentDirection.Horizontal;
 
         // Only a new label stores its series as the saved default.
         if (IsCreate)

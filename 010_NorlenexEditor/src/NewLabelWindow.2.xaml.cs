@@ -47,7 +47,7 @@ namespace norlenex.Editor
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) }
             });
-            var doubleTapTrigger = new EventTrigger { EventName = "DoubleTapped" };
+            var doubleTapTrigger = new EventTriggerBehavior { EventName = "DoubleTapped" };
             doubleTapTrigger.Actions.Add(openAction);
             Interaction.GetBehaviors(button).Add(doubleTapTrigger);
 

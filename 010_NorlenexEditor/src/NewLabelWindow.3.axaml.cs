@@ -66,16 +66,16 @@ namespace norlenex.Editor
             BindResource(this, IconGeometryProperty, "Geometrys.Icons.Window.NewLable");
 
             var resources = new ResourceDictionary();
-            resources.AddDeferred("SolidColorBrushToColorConverter", CreateSolidColorBrushToColorConverter);
-            resources.AddDeferred("SelectedTableItem.Background", CreateSelectedTableItemBackground);
-            resources.AddDeferred("PrinterSeriesViewModelNameTypeMemberTemplateSelector", CreatePrinterSeriesTemplateSelector);
-            resources.AddDeferred("TextBlock.PrinterModel.Tip", CreatePrinterModelTipTheme);
-            resources.AddDeferred("class.header.textblock", CreateHeaderTextBlockStyle);
-            resources.AddDeferred("PrinterNamesJoinToStringConverter", CreatePrinterNamesJoinToStringConverter);
-            resources.AddDeferred("ReverseBoolToVisibilityConverter", CreateReverseBoolToVisibilityConverter);
-            resources.AddDeferred("TitleBrush", CreateTitleBrush);
-            resources.AddDeferred("NewLabelTabControlCapsuleSolid", CreateNewLabelTabControlTheme);
-            resources.AddDeferred("NewLabel.Options.Pager.Button.Style", CreatePagerButtonTheme);
+            resources.AddDeferred("SolidColorBrushToColorConverter", NewLabelWindowResources.CreateBrushToColorConverter);
+            resources.AddDeferred("SelectedTableItem.Background", NewLabelWindowResources.CreateLightBrush);
+            resources.AddDeferred("PrinterSeriesViewModelNameTypeMemberTemplateSelector", NewLabelWindowResources.CreatePrinterSeriesTemplateSelector);
+            resources.AddDeferred("TextBlock.PrinterModel.Tip", NewLabelWindowResources.CreateDescTextTheme);
+            resources.AddDeferred("class.header.textblock", NewLabelWindowResources.CreateHeaderTextTheme);
+            resources.AddDeferred("PrinterNamesJoinToStringConverter", NewLabelWindowResources.CreatePrinterNamesConverter);
+            resources.AddDeferred("ReverseBoolToVisibilityConverter", NewLabelWindowResources.CreateReverseBoolConverter);
+            resources.AddDeferred("TitleBrush", NewLabelWindowResources.CreateAccentBrush);
+            resources.AddDeferred("NewLabelTabControlCapsuleSolid", NewLabelWindowResources.CreateTabControlTheme);
+            resources.AddDeferred("NewLabel.Options.Pager.Button.Style", NewLabelWindowResources.CreateColorButtonTheme);
             Resources = resources;
 
             var rootGrid = new Grid
@@ -152,8 +152,8 @@ namespace norlenex.Editor
                 Margin = new Thickness(0, 14, 25, 0),
                 ItemsSource = AppViewModel.PrinterSeriesVMList,
                 Theme = this.FindResource("Element.Property.ComboBox") as ControlTheme,
-                ItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>(BuildPrinterSeriesItem),
-                SelectionBoxItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>(BuildPrinterSeriesSelectionBoxItem)
+                ItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => (Control)NewLabelWindowResources.CreateNameGridTemplate(null)),
+                SelectionBoxItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => (Control)NewLabelWindowResources.CreateNameTextTemplate(null))
             };
             nameScope.Register("PrinterSeriesComboBox", PrinterSeriesComboBox);
             Grid.SetRow(PrinterSeriesComboBox, 1);
@@ -442,8 +442,8 @@ namespace norlenex.Editor
                     BasedOn = this.FindResource("Transparent.ListBox.Theme") as ControlTheme,
                     Setters =
                     {
-                        new Setter(ItemsControl.ItemsPanelProperty, new FuncTemplate<Panel?>(BuildClassificationsItemsPanel)),
-                        new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<ListBox>(BuildClassificationsTemplate))
+                        new Setter(ItemsControl.ItemsPanelProperty, new FuncTemplate<Panel?>(() => (Panel)NewLabelWindowResources.CreateHorizontalItemsPanel(null))),
+                        new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<ListBox>((_, _) => (Control)NewLabelWindowResources.CreateItemsControlTemplate(null)))
                     },
                     Children =
                     {
@@ -453,7 +453,7 @@ namespace norlenex.Editor
                         }
                     }
                 },
-                ItemTemplate = new FuncDataTemplate<Classification>(BuildClassificationItem)
+                ItemTemplate = new FuncDataTemplate<Classification>((_, _) => CreateClassificationItem())
             };
             Grid.SetRow(classificationList, 0);
             classificationList.Bind(ItemsControl.ItemsSourceProperty, new ReflectionBinding("AllClassifications"));
@@ -524,7 +524,7 @@ namespace norlenex.Editor
             Grid.SetRow(emptyImage, 0);
             emptyGrid.Children.Add(emptyImage);
 
-            var emptySvg = new Svg(new Uri("avares://Norlenex.Editor/"))
+            var emptySvg = new Avalonia.Svg.Skia.Svg(new Uri("avares://Norlenex.Editor/"))
             {
                 Theme = this.FindResource("Cloud.Options.NoDatasPage.SvgViewbox") as ControlTheme
             };

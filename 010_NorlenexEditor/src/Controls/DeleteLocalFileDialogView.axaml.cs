@@ -87,7 +87,7 @@ public partial class DeleteLocalFileDialogView : CustomUserControl
     /// App.ServiceProvider. GetRequiredService throws if MainWindow is not registered. Read
     /// IsCheckedOption after the returned button result.
     /// </summary>
-    public async Task<ButtonResult> ShowDialog(Window owner)
+    public async Task<ButtonResult> ShowDialog(Window owner = null)
     {
         return await CustomMessageBox.ShowAsync(null, null, ButtonEnum.OkCancel, true, this,
             App.ServiceProvider.GetRequiredService<MainWindow>());

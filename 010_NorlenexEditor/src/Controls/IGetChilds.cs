@@ -10,5 +10,8 @@ namespace norlenex.Editor.Controls
     public interface IGetChilds
     {
         List<Control> GetChilds();
+
+        /// <summary>The control beside the items (the new-label button), whose width stays reserved.</summary>
+        Control AssistElement { get; }
     }
 }

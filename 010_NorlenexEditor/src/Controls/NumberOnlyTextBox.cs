@@ -51,7 +51,7 @@ public class NumberOnlyTextBox : TextBox
         string text = string.Empty;
         if (clipboard is not null)
         {
-            text = await clipboard.TryGetTextAsync() ?? string.Empty;
+            text = await clipboard.GetTextAsync() ?? string.Empty;
         }
         int curStart = CaretIndex;
         string newText = Text?.Insert(curStart, text) ?? text;
@@ -91,7 +91,7 @@ public class NumberOnlyTextBox : TextBox
                 var clipboard = topLevel?.Clipboard;
                 if (clipboard is not null)
                 {
-                    var text = await clipboard.TryGetTextAsync();
+                    var text = await clipboard.GetTextAsync();
                     if (text != null)
                     {
 
@@ -145,7 +145,7 @@ public class NumberOnlyTextBox : TextBox
             var clipboard = topLevel?.Clipboard;
             if (clipboard is not null)
             {
-                var text = await clipboard.TryGetTextAsync();
+                var text = await clipboard.GetTextAsync();
                 if (text != null)
                 {
 

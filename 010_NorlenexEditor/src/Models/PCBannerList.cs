@@ -1,3 +1,4 @@
+using System;
 using norlenex.Util;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;

@@ -1,3 +1,5 @@
+using System.Linq;
+using System;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml.Styling;
 using norlenex.Editor.Models;

@@ -112,7 +112,7 @@ namespace norlenex.Editor.ViewModels
         private RelayCommand _nextPageCommand;
         private RelayCommand _lastPageCommand;
 
-        public CreateLabelViewModel(LabelInfo labelInfo,SimpleTemplateInfo info)
+        public CreateLabelViewModel(LabelInfo labelInfo,SimpleTemplateInfo info = null)
             : base(labelInfo,info)
         {
             //PC320、套管标记及TF980系列使用横向方向

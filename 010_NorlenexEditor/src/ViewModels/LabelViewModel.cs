@@ -40,6 +40,8 @@ namespace norlenex.Editor.ViewModels
         private int _paragraphNumber = 1;
         private RelayCommand _nextParagraphCommand;
         private RelayCommand _previousParagraphCommand;
+        /// <summary>Set while a save runs (a save started meanwhile returns at once).</summary>
+        protected bool _isSaving;
 
         public LabelViewModel(LabelInfo label, DataInfo dataInfo = null, bool isReadOnly = false, LabelViewModel parent = null)
             : base(label, isReadOnly, parent)
@@ -175,6 +177,9 @@ namespace norlenex.Editor.ViewModels
         }
 
         public PrinterSeriesType PrinterSeriesType => GetPrinterSeriesType();
+
+        /// <summary>The way the series' paper runs through the printer.</summary>
+        public norlenex.Print.PaperDirection PaperDirection => PrinterSeries?.PaperDirection ?? default;
 
         public bool IsTubeMarkingSeries => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.TubeMarking;
 
@@ -503,22 +508,44 @@ namespace norlenex.Editor.ViewModels
             }
         }
 
-        /// <summary>The consumable spec of the selected tube printer, if the label follows it.</summary>
-        public NorlenexTubeConsumablesSpec FollewMachineTubeConsumablesSpec =>
-            IsFollewMachineTubeConsumablesSpecEnable ? SelectedTubeConsumablesSpec : null;
+        /// <summary>
+        /// The consumable spec that the selected tube printer reports as loaded (null when the
+        /// printer can't tell or the label's series lists no such spec).
+        /// </summary>
+        public NorlenexTubeConsumablesSpec GetMachineTubeConsumablesSpec()
+        {
+            if (AppViewModel.Instance?.SelectedPrinter is not norlenex.Print.TubeMarking.IGetMaterialInstructEnabledPrinter printer)
+            {
+                return null;
+            }
+            var instruct = printer.GetMaterialInstruct();
+            return instruct == null ? null : TubeConsumablesTypes
+                .SelectMany(t => t.norlenexTubeConsumablesSpecList ?? new System.Collections.Generic.List<NorlenexTubeConsumablesSpec>())
+                .FirstOrDefault(spec => spec.instruct == instruct);
+        }
 
         /// <summary>
-        /// Asks whether the label should take the printer's consumable spec when it differs from the
-        /// label's; true to go on (no difference, or the user agrees).
+        /// While following is on, takes the printer's loaded consumable spec (and its type) as the
+        /// label's.
+        /// </summary>
+        public void FollewMachineTubeConsumablesSpec(bool isShowMessage)
+        {
+            var spec = IsFollewMachineTubeConsumablesSpecEnable ? GetMachineTubeConsumablesSpec() : null;
+            if (spec == null || spec.id == SelectedTubeConsumablesSpec?.id)
+            {
+                return;
+            }
+            SelectedTubeConsumablesType = TubeConsumablesTypes.FirstOrDefault(t => t.id == spec.tubeConsumablesTypeId) ?? SelectedTubeConsumablesType;
+            SelectedTubeConsumablesSpec = spec;
+        }
+
+        /// <summary>
+        /// Before a label is made or changed: the label takes the printer's loaded consumable spec
+        /// when it differs from the label's; true to go on.
         /// </summary>
         public bool ShowFollewMachineTubeConsumablesSpecMessageBox(bool isCreate)
         {
-            var spec = FollewMachineTubeConsumablesSpec;
-            if (spec == null || Model.TubeConsumablesSpecId == spec.id)
-            {
-                return true;
-            }
-            SelectedTubeConsumablesSpec = spec;
+            FollewMachineTubeConsumablesSpec(false);
             return true;
         }
 
@@ -536,9 +563,14 @@ namespace norlenex.Editor.ViewModels
                 {
                     Model.PreviewImage = value;
                     OnPropertyChanged(nameof(PreviewImagePath));
+                    OnPropertyChanged(nameof(PreviewImage));
                 }
             }
         }
+
+        /// <summary>The preview image as a picture (null while there is none).</summary>
+        public Avalonia.Media.Imaging.Bitmap PreviewImage =>
+            System.IO.File.Exists(PreviewImagePath) ? new Avalonia.Media.Imaging.Bitmap(PreviewImagePath) : null;
 
         /// <summary>
         /// Draws the label (read-only, at 8 pixels a millimetre) into a PNG in the preview folder and

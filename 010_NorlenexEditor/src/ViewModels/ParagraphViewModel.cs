@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using Avalonia;
 using Avalonia.Media;
 using norlenex.Print.Series;
@@ -153,7 +156,7 @@ namespace norlenex.Editor.ViewModels
                 // Series that cannot change direction always save as LengthwiseForward.
                 if (this.PrinterSeries != null && !this.PrinterSeries.IsDocumentDirectionEnabled)
                 {
-                    this.DocumentDirection = DocumentDirection.LengthwiseForward;
+                    this.DocumentDirection = Norlenex.Documents.DocumentDirection.Horizontal;
                 }
 
                 this.Model.UpdateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -239,7 +242,7 @@ namespace norlenex.Editor.ViewModels
             }
             // Switching to an external binding is refused while any sibling paragraph holds a
             // serial number.
-            if(newValue == DataBindingType.External || newValue == DataBindingType.ExternalEach)
+            if(newValue == DataBindingType.ExternalData)
             {
                 if(this.Parent.Paragraphs.Any(p => p.First<SerialNumberViewModel>() != null))
                 {
@@ -373,14 +376,14 @@ namespace norlenex.Editor.ViewModels
                 else if(this.DrawingElement is EllipseViewModel)
                 {
                     var ellipse = this.DrawingElement as EllipseViewModel;
-                    if (ellipse.EllipseType == Norlenex.Document.Views.Elements.Paths.EllipseType.Circle)
+                    if (ellipse.EllipseType == Norlenex.Documents.Elements.Paths.EllipseType.Circle)
                         newWidth = newHeight * 1.2;
                     else
                         newWidth = newHeight;
                 }
                 else if (this.DrawingElement is RectangleViewModel)
                 {
-                    if (this.DrawingElement.SizeType == SizeType.Square)
+                    if (this.DrawingElement.SizeType == Norlenex.Documents.Elements.SizeType.Square)
                         newWidth = newHeight;
                     else
                         newWidth = newHeight * 1.2;
@@ -562,7 +565,7 @@ namespace norlenex.Editor.ViewModels
                 double recHeight = this.ContentMargin.Top + visualBottom + RecommendPadding.Bottom;
                 // In these two paper and document combinations the content is rotated, so width
                 // and height are exchanged before clamping.
-                if ((PaperDirection == norlenex.Print.PaperDirection.Landscape && DocumentDirection == DocumentDirection.Landscape)||(PaperDirection == PaperDirection.Portrait && DocumentDirection == DocumentDirection.LengthwiseForward))
+                if ((PaperDirection == norlenex.Print.PaperDirection.Landscape && DocumentDirection == Norlenex.Documents.DocumentDirection.Vertical)||(PaperDirection == norlenex.Print.PaperDirection.Portrait && DocumentDirection == Norlenex.Documents.DocumentDirection.Horizontal))
                 {
                     var tw = recWidth;
                     recWidth = recHeight;
@@ -810,7 +813,7 @@ namespace norlenex.Editor.ViewModels
                 var bottom = this.GetContentMarginBottom() + contentPadding.Bottom * contentRatio / GetVisualScale();
                 // In landscape the sides rotate with the content, so the left side takes the
                 // bottom padding.
-                if (this.IsDocumentDirectionEnabled && this.DocumentDirection == DocumentDirection.Landscape)
+                if (this.IsDocumentDirectionEnabled && this.DocumentDirection == Norlenex.Documents.DocumentDirection.Vertical)
                 {
                     return new Thickness(bottom, left, top, right);
                 }
@@ -851,7 +854,7 @@ namespace norlenex.Editor.ViewModels
                     int maxPintWidth = this.PrinterSeries.MaxLabelWidth;
                     if (this.IsDocumentDirectionEnabled)
                     {
-                        if (this.DocumentDirection == Norlenex.Document.Views.Documents.DocumentDirection.LengthwiseForward)
+                        if (this.DocumentDirection == Norlenex.Documents.DocumentDirection.Horizontal)
                         {
                             if (recHeight > maxPintWidth)
                             {

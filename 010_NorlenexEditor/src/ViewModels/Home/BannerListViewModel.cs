@@ -1,3 +1,5 @@
+using System.Linq;
+using System;
 using System.Collections.Specialized;
 using System.IO;
 using norlenex.Editor.Models;

@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -18,6 +19,12 @@ namespace norlenex.Editor.Views.Options;
 
 public partial class RecentFilesView : UserControl
 {
+    private ListBox itemsContainer;
+    private Grid itemsScrollToTopPanel;
+
+    /// <summary>The view's layout, built in code by PopulateLayout.</summary>
+    private void InitializeComponent() => PopulateLayout(App.ServiceProvider, this);
+
     /// <summary>
     /// Builds the whole view tree in code. Every named element must be registered with nameScope
     /// before the scope is attached and completed at the end.
@@ -83,17 +90,116 @@ public partial class RecentFilesView : UserControl
             return button;
         }
 
+        // One file's tile (the item layout of RecentFilesView.xaml).
+        Control CreateFileInfoItem(IServiceProvider _)
+        {
+            var root = new Grid { Margin = new Thickness(0, 4, 0, 4) };
+            root.Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Root.Grid.Style");
+
+            var button = new EasyColorButton { Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Button.Style") };
+            var open = new Avalonia.Xaml.Interactions.Core.InvokeCommandAction();
+            open.Bind(Avalonia.Xaml.Interactions.Core.InvokeCommandAction.CommandProperty, new ReflectionBinding("OpenCommand"));
+            var doubleTapped = new Avalonia.Xaml.Interactions.Core.EventTriggerBehavior { EventName = "DoubleTapped" };
+            doubleTapped.Actions.Add(open);
+            Avalonia.Xaml.Interactivity.Interaction.GetBehaviors(button).Add(doubleTapped);
+            var menu = new ContextMenu();
+            foreach (var (command, header) in new[] { ("OpenCommand", "Home.Option.ContentMenu.Open.RecentFiles"),
+                ("PrintCommand", "Home.Option.ContentMenu.Print.RecentFiles"), ("DeleteCommand", "Home.Option.ContentMenu.Delete.RecentFiles"),
+                ("LocationCommand", "Home.Option.FileItem.Location") })
+            {
+                var item = new MenuItem();
+                item.Bind(MenuItem.CommandProperty, new ReflectionBinding(command));
+                BindResource(item, HeaderedSelectingItemsControl.HeaderProperty, header);
+                menu.Items.Add(item);
+            }
+            button.ContextMenu = menu;
+            var buttonGrid = new Grid { RowDefinitions = new RowDefinitions("*,Auto") };
+            var imageBorder = new ClippedBorder { Margin = new Thickness(10) };
+            imageBorder.Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.ImageBorder.Style");
+            var image = new Image { Margin = new Thickness(20), Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Image.Style") };
+            image.Bind(Image.SourceProperty, new ReflectionBinding("PreviewImage"));
+            imageBorder.Child = image;
+            buttonGrid.Children.Add(imageBorder);
+            var desc = new StackPanel { Margin = new Thickness(18, 20, 50, 13) };
+            desc.Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Desc.StackPanel.Style");
+            Grid.SetRow(desc, 1);
+            desc.Children.Add(new TextBlock { Name = "placeholderTextBlock", IsVisible = false, Text = "",
+                Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Name.Button.TextBlock.Style") });
+            var size = new TextBlock { Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Size.Button.TextBlock.Style") };
+            size.Bind(TextBlock.TextProperty, new MultiBinding
+            {
+                Mode = BindingMode.OneWay,
+                StringFormat = "{0:F0}mm × {1:f0}mm",
+                Bindings = { new ReflectionBinding("Width"), new ReflectionBinding("Height") },
+            });
+            desc.Children.Add(size);
+            buttonGrid.Children.Add(desc);
+            button.Content = buttonGrid;
+            root.Children.Add(button);
+
+            var more = new Button
+            {
+                Name = "tb",
+                Margin = new Thickness(0, 0, 14, 18),
+                HorizontalAlignment = HorizontalAlignment.Right,
+                VerticalAlignment = VerticalAlignment.Bottom,
+                Tag = "RecentFilesMore",
+                Theme = (ControlTheme?)StaticResource("PointMoreButtonStyle"),
+                ZIndex = 1,
+            };
+            var items = new StackPanel { Orientation = Orientation.Vertical, Spacing = 1 };
+            foreach (var (command, content) in new[] { ("OpenCommand", "Home.Option.ContentMenu.Open.RecentFiles"),
+                ("PrintCommand", "Home.Option.ContentMenu.Print.RecentFiles"), ("DeleteCommand", "Home.Option.ContentMenu.Delete.RecentFiles"),
+                ("LocationCommand", "Home.Option.FileItem.Location") })
+            {
+                var item = new EasyColorButton { Theme = (ControlTheme?)StaticResource("RecentFiles.More.Item.Button.Style") };
+                item.Click += view.MoreMenuItem_Click;
+                item.Bind(Button.CommandProperty, new ReflectionBinding(command));
+                BindResource(item, ContentControl.ContentProperty, content);
+                items.Children.Add(item);
+            }
+            var flyoutBorder = new Border
+            {
+                MinWidth = 112,
+                Padding = new Thickness(4),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(8),
+                BoxShadow = BoxShadows.Parse("0 2 10 0 #33000000"),
+                Child = items,
+            };
+            BindResource(flyoutBorder, Border.BackgroundProperty, "MenuItem.Button.Background");
+            BindResource(flyoutBorder, Border.BorderBrushProperty, "Separator.Foreground.LightLight");
+            var flyout = new Flyout
+            {
+                Placement = PlacementMode.BottomEdgeAlignedRight,
+                ShowMode = FlyoutShowMode.Standard,
+                FlyoutPresenterTheme = (ControlTheme?)StaticResource("RecentFiles.More.FlyoutPresenter"),
+                Content = flyoutBorder,
+            };
+            flyout.Opening += view.MoreFlyout_Opening;
+            more.Flyout = flyout;
+            root.Children.Add(more);
+
+            var rename = new RenameTextBox { Margin = new Thickness(19, 8, 0, 31) };
+            rename.Bind(RenameTextBox.IsEditingProperty, new ReflectionBinding("IsNameEditing") { Mode = BindingMode.TwoWay });
+            rename.Bind(RenameTextBox.RenameCommandProperty, new ReflectionBinding("StartRenameCommand"));
+            rename.Bind(RenameTextBox.TextProperty, new ReflectionBinding("Name") { Mode = BindingMode.TwoWay });
+            rename.Theme = (ControlTheme?)StaticResource("Home.Options.Template.Item.Name.Button.RenameTextBox.Style");
+            root.Children.Add(rename);
+            return root;
+        }
+
         var nameScope = new NameScope();
 
         // AddDeferred is defined on ResourceDictionary, not on the interface, hence the cast.
         var resources = (ResourceDictionary)view.Resources;
         // Deferred entries are built on first lookup. They must be added before the StaticResource
         // calls below, or those lookups would fall through to the application resources.
-        resources.AddDeferred("ReverseBoolToVisibilityConverter", sp => CreateReverseBoolToVisibilityConverter(sp));
-        resources.AddDeferred("SolidColorBrushToColorConverter", sp => CreateSolidColorBrushToColorConverter(sp));
-        resources.AddDeferred("PointMoreButtonStyle", sp => CreatePointMoreButtonStyle(sp));
-        resources.AddDeferred("RecentFiles.More.FlyoutPresenter", sp => CreateMoreFlyoutPresenterStyle(sp));
-        resources.AddDeferred("RecentFiles.More.Item.Button.Style", sp => CreateMoreItemButtonStyle(sp));
+        resources.AddDeferred("ReverseBoolToVisibilityConverter", sp => CreateReverseBoolConverter());
+        resources.AddDeferred("SolidColorBrushToColorConverter", sp => CreateSolidColorBrushToColorConverter());
+        resources.AddDeferred("PointMoreButtonStyle", sp => CreateMoreButtonTheme());
+        resources.AddDeferred("RecentFiles.More.FlyoutPresenter", sp => CreateFlyoutPresenterTheme());
+        resources.AddDeferred("RecentFiles.More.Item.Button.Style", sp => view.CreateMenuButtonTheme());
 
         var rootGrid = new Grid();
         view.Content = rootGrid;
@@ -141,6 +247,7 @@ public partial class RecentFilesView : UserControl
         rootGrid.Children.Add(contentGrid);
 
         var itemsContainer = new ListBox { Name = "itemsContainer" };
+        view.itemsContainer = itemsContainer;
         nameScope.Register("itemsContainer", itemsContainer);
         itemsContainer.Margin = new Thickness(0, 0, 0, 0);
         // The list shows when IsEmptyDisplayResult is false and the empty-state grid shows when it
@@ -182,6 +289,7 @@ public partial class RecentFilesView : UserControl
 
         // Back to top
         var itemsScrollToTopPanel = new Grid { Name = "itemsScrollToTopPanel" };
+        view.itemsScrollToTopPanel = itemsScrollToTopPanel;
         nameScope.Register("itemsScrollToTopPanel", itemsScrollToTopPanel);
         contentGrid.Children.Add(itemsScrollToTopPanel);
 

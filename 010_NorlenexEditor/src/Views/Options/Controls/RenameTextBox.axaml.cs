@@ -67,6 +67,36 @@ public partial class RenameTextBox : UserControl
 		});
 	}
 
+	public RenameTextBox()
+	{
+		InitializeComponent();
+		GotFocus += RenameTextBox_GotFocus;
+		LostFocus += RenameTextBox_LostFocus;
+		DoubleTapped += RenameTextBox_DoubleTapped;
+		editTextBox.AddHandler(KeyDownEvent, EditTextBox_PreviewKeyDown, RoutingStrategies.Tunnel);
+		editTextBox.KeyUp += EditTextBox_KeyUp;
+	}
+
+	/// <summary>
+	/// Entering edit mode keeps the name to go back to and focuses the box; leaving it, unless
+	/// Escape cancelled, runs RenameCommand.
+	/// </summary>
+	private void OnIsEditingChanged()
+	{
+		if (IsEditing)
+		{
+			_originalText = Text;
+			_isCancelEdit = false;
+			Avalonia.Threading.Dispatcher.UIThread.Post(FocusEditTextBox);
+			return;
+		}
+		if (!_isCancelEdit && RenameCommand?.CanExecute(null) == true)
+		{
+			RenameCommand.Execute(null);
+		}
+		_isCancelEdit = false;
+	}
+
 	private void RenameTextBox_GotFocus(object sender, RoutedEventArgs e)
 	{
 		IsEditing = true;
