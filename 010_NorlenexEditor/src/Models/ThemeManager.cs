@@ -22,14 +22,14 @@ public static class ThemeManager
     public static readonly ThemeInfo Light = new()
     {
         Code = "Light",
-        ResourceUri = "avares://Norlenex.Document.Views/Views/Themes/SkinBrushesLight.axaml",
+        ResourceUri = "avares://norlenex.Editor/Views/Themes/SkinBrushesLight.axaml",
         IsDark = false
     };
 
     public static readonly ThemeInfo Dark = new()
     {
         Code = "Dark",
-        ResourceUri = "avares://Norlenex.Document.Views/Views/Themes/SkinBrushesDark.axaml",
+        ResourceUri = "avares://norlenex.Editor/Views/Themes/SkinBrushesDark.axaml",
         IsDark = true
     };
 

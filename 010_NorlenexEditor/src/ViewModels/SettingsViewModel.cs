@@ -392,12 +392,13 @@ namespace norlenex.Editor.ViewModels
         }
 
         /// <summary>
-        /// Loads {code}.xaml from the Languages folder under the application base directory.
+        /// Loads {code}.xaml from the program's Languages folder (compiled in: Avalonia loads
+        /// compiled XAML only). The include's Source is the file; its constructor takes the base URI.
         /// </summary>
         static ResourceDictionary GetResource(Language language)
         {
-            string path = Path.Combine(EnvironmentUtil.GetAppBaseDir(), "Languages", $"{language.Code}.xaml");
-            return (ResourceDictionary)new ResourceInclude(new Uri(path, UriKind.Absolute)).Loaded;
+            var uri = new Uri($"avares://norlenex.Editor/Languages/{language.Code}.xaml");
+            return (ResourceDictionary)new ResourceInclude(uri) { Source = uri }.Loaded;
         }
 
         static ResourceDictionary GetCurrentThemeResource()
