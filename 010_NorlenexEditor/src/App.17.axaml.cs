@@ -33,7 +33,7 @@ namespace norlenex.Editor
             // The null base URI is harmless because Source is an absolute avares URI.
             fluentTheme.Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude((System.Uri)null)
             {
-                Source = new System.Uri("avares://Norlenex.Document/Styles/Styles.axaml"),
+                Source = new System.Uri("avares://norlenex.Editor/Styles/Styles.axaml"),
             });
             // The DynamicResource resolves "DefaultBarCodeDetailDataTemplate", which is added
             // further down, so it may be registered after this. Being a single control instance,
