@@ -6,32 +6,13 @@ using Avalonia.Data.Converters;
 using Avalonia.Markup.Xaml;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
-using norlenex.ApplicationSate;
-using norlenex.Document.TextSpecific;
-using norlenex.View.Controller.ServerContext;
 using Norlenex.Document.Views;
-using Norlenex.Document.Views.WPFSR1.DocumentAdapters;
 using System;
 using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 
 public partial class App : Application {
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            desktop.MainWindow = new MainWindow();
-        }
-
-        base.OnFrameworkInitializationCompleted();
-    }
-
     internal static Control BuildLayoutPanel()
     {
         var layoutPanel = new ContentControl

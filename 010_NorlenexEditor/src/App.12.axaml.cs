@@ -34,21 +34,33 @@ public partial class App : Application
             root.RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative);
 
             var scaleTransform = new ScaleTransform();
-            scaleTransform.Bind(ScaleTransform.ScaleXProperty, new ReflectionBinding("ScaleX"));
-            scaleTransform.Bind(ScaleTransform.ScaleYProperty, new ReflectionBinding("ScaleY"));
+            // A transform has no data context of its own: it reads the root's.
+            scaleTransform.Bind(ScaleTransform.ScaleXProperty, new ReflectionBinding("DataContext.ScaleX") { Source = root });
+            scaleTransform.Bind(ScaleTransform.ScaleYProperty, new ReflectionBinding("DataContext.ScaleY") { Source = root });
             root.RenderTransform = scaleTransform;
 
-            var textBlock = new UnionLayoutTextBlock();
-            textBlock.BeginInit();
+            var textBlock = CreateTextBlock("DisplayDateTime");
             root.Child = textBlock;
 
-            textBlock.Name = "TextBlock";
             // The name scope sits on the root so that "TextBlock" can be found by name from the
             // root.
             var nameScope = new NameScope();
             NameScope.SetNameScope(root, nameScope);
             nameScope.Register("TextBlock", textBlock);
 
+            root.EndInit();
+            return root;
+        }
+
+        /// <summary>
+        /// The text block of a date/time or text element: its text (the value at textPath) in the
+        /// element's font, spacing and alignment, laid out at the element's unscaled size.
+        /// </summary>
+        internal static UnionLayoutTextBlock CreateTextBlock(string textPath)
+        {
+            var textBlock = new UnionLayoutTextBlock();
+            textBlock.BeginInit();
+            textBlock.Name = "TextBlock";
             textBlock.HorizontalAlignment = HorizontalAlignment.Stretch;
             textBlock.Bind(Layoutable.VerticalAlignmentProperty, new ReflectionBinding("VerticalAlignment"));
             textBlock.Bind(TemplatedControl.BackgroundProperty, new ReflectionBinding("DisplayBackground"));
@@ -58,7 +70,7 @@ public partial class App : Application
             textBlock.Bind(TemplatedControl.FontWeightProperty, new ReflectionBinding("FontWeight"));
             textBlock.Bind(TemplatedControl.ForegroundProperty, new ReflectionBinding("DisplayForeground"));
             textBlock.Bind(CustomTextBlock.IsPrintViewProperty, new ReflectionBinding("OwnerDocument.IsPrintView"));
-            textBlock.Bind(CustomTextBlock.TextProperty, new ReflectionBinding("DisplayDateTime"));
+            textBlock.Bind(CustomTextBlock.TextProperty, new ReflectionBinding(textPath));
             textBlock.Bind(CustomTextBlock.TextAlignmentProperty, new ReflectionBinding("TextAlignment"));
             textBlock.Bind(CustomTextBlock.TextDecorationsProperty, new ReflectionBinding("TextDecorations"));
             textBlock.Bind(CustomTextBlock.TextDirectionProperty, new ReflectionBinding("TextDirection"));
@@ -120,11 +132,8 @@ public partial class App : Application
             };
             textBlock.Bind(Visual.IsVisibleProperty, isVisibleBinding);
 
-            // The child ends initialisation before the root, matching the order in which the
-            // BeginInit calls were nested.
             textBlock.EndInit();
-            root.EndInit();
-            return root;
+            return textBlock;
         }
     }
 }

@@ -13,25 +13,14 @@ using Avalonia.Themes.Fluent;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using Norlenex.Document.Views.Controls;
-using norlenex.print.Printing;
-using norlenex.webApi;
 using System;
 using System.IO;
-using norlenex.util.Models;
-using norlenex.languages;
-using norlenex.Editor.Configuration;
-using norlenex.Commons.ViewModels;
 using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor;
 
 public partial class App : Application
 {
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     internal Control BuildDocumentItemLayout(INameScope nameScope)
     {
         // Visibility of each shape depends on both OwnerDocument.IsReadOnly and its own mode flag.

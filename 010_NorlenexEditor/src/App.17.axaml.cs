@@ -6,16 +6,20 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Data.Core;
 using Avalonia.Data.Core.Plugins;
 using System.Linq;
-using norlenex.Editor.ViewModels;
-using norlenex.Editor.Views;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.DependencyInjection;
+using Avalonia.Controls.Templates;
+using Norlenex.Document.Views;
+using Norlenex.Document.Views.Controls;
+using Norlenex.Document.Views.Converters;
+using Norlenex.Document.Views.ViewModels;
+using Norlenex.Document.Views.ViewModels.Codes;
+using Norlenex.Document.Views.ViewModels.Paths;
+using Norlenex.Document.Views.ViewModels.Tables;
+using PathViewModel = Norlenex.Document.Views.ViewModels.Paths.PathViewModel;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Media;
 using Avalonia.Threading;
-using norlenex.util;
 using System.Runtime;
 using ReflectionBinding = Avalonia.Data.Binding;
 
@@ -23,75 +27,107 @@ namespace norlenex.Editor
 {
     public partial class App : Avalonia.Application
     {
-        public override void Initialize()
+        /// <summary>
+        /// Registers the views of the document elements, which the builders of the App files
+        /// make in code, as the application's data templates, and the keyed templates and
+        /// converters those builders look up. The element presenters (DocumentElementView, the
+        /// edit containers, the combination panel) find an element's view here by its view
+        /// model's type; the more specific types come first, as the first match wins.
+        /// Initialize calls it after App.axaml is loaded.
+        /// </summary>
+        public void AddElementTemplates()
         {
-            Avalonia.Themes.Fluent.FluentTheme fluentTheme = new Avalonia.Themes.Fluent.FluentTheme();
-            this.Styles.Add(fluentTheme);
-            this.Styles.Add(new Avalonia.Xaml.Interactivity.XamlIlInteractivityStyles());
-            // The style is nested in the Fluent theme's styles, not added to App.Styles.
-            fluentTheme.Styles.Add(new AvaloniaProgressRing.ProgressRingStyle());
-            // The null base URI is harmless because Source is an absolute avares URI.
-            fluentTheme.Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude((System.Uri)null)
-            {
-                Source = new System.Uri("avares://norlenex.Editor/Styles/Styles.axaml"),
-            });
-            // The DynamicResource resolves "DefaultBarCodeDetailDataTemplate", which is added
-            // further down, so it may be registered after this. Being a single control instance,
-            // it can sit in only one visual parent at a time.
-            this.Resources.Add("BusyIndicator", new Avalonia.Controls.ContentControl()
-            {
-                [!Avalonia.Controls.ContentControl.ContentProperty] = new Avalonia.Data.ReflectionBinding()
-                {
-                },
-                [!Avalonia.Controls.ContentControl.ContentTemplateProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension("DefaultBarCodeDetailDataTemplate")
-                {
-                },
-            });
-            this.Resources.Add("BusyIndicator1", new Avalonia.Controls.ContentControl()
-            {
-                [!Avalonia.Controls.ContentControl.ContentProperty] = new Avalonia.Data.ReflectionBinding()
-                {
-                },
-                [!Avalonia.Controls.ContentControl.ContentTemplateProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension("DefaultBarCodeDetailDataTemplate")
-                {
-                },
-            });
-            // The indexer replaces an existing key, where Add would throw on a duplicate. The
-            // value is read once here.
-            this.Resources["SelectedBorderColor"] = ResourcesService.Instance.SelectedBorderColor;
-            // The converter is looked up each time the template builds, not now. If
-            // "MultiConditionToVisibility" is missing, the `as` cast leaves the converter null.
-            // The template matches only ElementLayoutRoot data, and an empty binding path binds
-            // the data item itself.
-            Avalonia.Controls.Templates.FuncDataTemplate defaultBarCodeDetailTemplate = new Avalonia.Controls.Templates.FuncDataTemplate(typeof(Norlenex.Document.Views.ElementLayoutRoot), (data, nameScope) =>
-                new Avalonia.Controls.ContentControl()
-                {
-                    Name="TemplateHost",
-                    HorizontalAlignment=Avalonia.Layout.HorizontalAlignment.Left,
-                    VerticalAlignment=Avalonia.Layout.VerticalAlignment.Top,
-                    ClipToBounds=false,
-                    [!Avalonia.Controls.ContentControl.ContentProperty] = new Avalonia.Data.ReflectionBinding()
-                    {
-                    },
-                    FocusAdorner=null,
-                    Focusable=false,
-                    [!Avalonia.Visual.IsVisibleProperty]=new Avalonia.Data.MultiBinding()
-                    {
-                        Converter=this.FindResource("MultiConditionToVisibility") as Avalonia.Data.Converters.IMultiValueConverter,
-                        Bindings=
-                        {
-                            new Avalonia.Data.ReflectionBinding("OwnerDocument.IsReadOnly")
-                            {
-                            },
-                            new Avalonia.Data.ReflectionBinding("IsPrint")
-                            {
-                            },
-                        },
-                    },
-                });
-            this.Resources.Add("DefaultBarCodeDetailDataTemplate", defaultBarCodeDetailTemplate);
-            Avalonia.Controls.Templates.FuncDataTemplate barCodeDetailTemplate = new Avalonia.Controls.Templates.FuncDataTemplate(typeof(Norlenex.Document.Views.ElementLayoutRoot), (data, nameScope) => BuildBarCodeDetail(nameScope));
-            this.Resources.Add("BarCodeDetailDataTemplate", barCodeDetailTemplate);
+            Resources["MultiConditionToVisibility"] = new MultiConditionVisibilityConverter();
+            Resources["MultiConditionOtherConverter"] = new MultiConditionVisibilityConverter();
+            Resources["MultiConditionConverter"] = new MultiConditionConverter();
+            Resources["LayoutScaleConverter"] = new LayoutScaleConverter();
+            Resources["LayoutThicknessScaleConverter"] = new LayoutThicknessScaleConverter();
+            Resources["DisplayFontSizeConverter"] = new DisplayFontSizeConverter();
+            Resources["ReverseDoubleConverter"] = new ReverseDoubleConverter();
+            Resources["ScaleValueConverter"] = new ScaleValueConverter { Scale = 0.5 };
+
+            Resources["DefaultBarCodeDetailDataTemplate"] = new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => BuildBarCodeElementLayout());
+            Resources["DefaultImageTemplate"] = new FuncDataTemplate<ImageViewModel>((_, _) => BuildImage());
+            Resources["SvgImageTemplate"] = new FuncDataTemplate<ImageViewModel>((_, _) => BuildSvgImage());
+            Resources["TableEditView"] = new FuncDataTemplate<TableViewModel>((_, _) => BuildTableEditView());
+            Resources["TableView"] = new FuncDataTemplate<TableViewModel>((_, _) => BuildReadOnlyTableView());
+
+            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.Build_27(null)));
+            DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildDocumentItemLayout(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, nameScope) => ElementTemplates.BuildDetailElement(nameScope)));
+            // The text element's view: its text as set, or stretched to the element when IsFill.
+            DataTemplates.Add(new FuncDataTemplate<TextElementViewModel>((_, nameScope) => BuildBarCodeDetail(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, nameScope) => ElementTemplates.BuildBarCodeElement(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<ImageViewModel>((_, nameScope) => ElementTemplates.BuildImageElement(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<TableViewModel>((_, _) => BuildLayoutPanel()));
+            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.Build_10(null)));
+            DataTemplates.Add(new FuncDataTemplate<RectangleViewModel>((_, _) => BuildShapeView()));
+            DataTemplates.Add(new FuncDataTemplate<PathViewModel>((_, _) => BuildPathElementView()));
+            DataTemplates.Add(new FuncDataTemplate<CombinationViewModel>((_, _) => CreateElementsPanel()));
+            // A barcode's bars and text line (BarCodeViewModel.Detail).
+            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.Build_39(null)));
+        }
+
+        /// <summary>
+        /// The picture of an image element (DefaultImageTemplate), stretched to the element.
+        /// </summary>
+        private static Control BuildImage() => new Image
+        {
+            Stretch = Stretch.Fill,
+            [!Image.SourceProperty] = new ReflectionBinding("ImageSource"),
+        };
+
+        /// <summary>
+        /// An SVG image element (SvgImageTemplate): the SVG text of its file, stretched to the
+        /// element.
+        /// </summary>
+        private static Control BuildSvgImage() => new Avalonia.Svg.Skia.Svg(new Uri("avares://norlenex.Editor/"))
+        {
+            Stretch = Stretch.Fill,
+            [!Avalonia.Svg.Skia.Svg.SourceProperty] = new ReflectionBinding("SVGContent"),
+        };
+
+        /// <summary>
+        /// A table's grid (TableEditView), drawn from the table view model's cells, rows and
+        /// columns in its border colour; its cells are edited in place.
+        /// </summary>
+        private static Control BuildTableEditView() => new TableView
+        {
+            [!TableView.CellsProperty] = new ReflectionBinding("Cells"),
+            [!TableView.RowsProperty] = new ReflectionBinding("Rows"),
+            [!TableView.ColumnsProperty] = new ReflectionBinding("Columns"),
+            [!TableView.BorderThicknessProperty] = new ReflectionBinding("BorderThickness"),
+            [!TableView.BorderBrushProperty] = new ReflectionBinding("DisplayForeground"),
+            [!TableView.ShowOuterFrameProperty] = new ReflectionBinding("ShowOuterFrame"),
+            [!TableView.ShowInnerFrameProperty] = new ReflectionBinding("ShowInnerFrame"),
+            [!TableView.StrokeDashArrayProperty] = new ReflectionBinding("StrokeDashArray"),
+        };
+
+        /// <summary>
+        /// The same grid, read-only (TableView), for the print and preview views.
+        /// </summary>
+        private static Control BuildReadOnlyTableView() => new ReadOnlyTableView
+        {
+            [!ReadOnlyTableView.CellsProperty] = new ReflectionBinding("Cells"),
+            [!ReadOnlyTableView.RowsProperty] = new ReflectionBinding("Rows"),
+            [!ReadOnlyTableView.ColumnsProperty] = new ReflectionBinding("Columns"),
+            [!ReadOnlyTableView.BorderThicknessProperty] = new ReflectionBinding("BorderThickness"),
+            [!ReadOnlyTableView.BorderBrushProperty] = new ReflectionBinding("DisplayForeground"),
+            [!ReadOnlyTableView.ShowOuterFrameProperty] = new ReflectionBinding("ShowOuterFrame"),
+            [!ReadOnlyTableView.ShowInnerFrameProperty] = new ReflectionBinding("ShowInnerFrame"),
+            [!ReadOnlyTableView.StrokDashArrayProperty] = new ReflectionBinding("StrokeDashArray"),
+            [!ReadOnlyTableView.CellAngleProperty] = new ReflectionBinding("CellAngle"),
+            [!ReadOnlyTableView.PaddingProperty] = new ReflectionBinding("Padding"),
+        };
+
+        /// <summary>
+        /// A text element's text laid out in its box, as the date/time view lays out its date.
+        /// </summary>
+        private static Control BuildUnfilledContent(INameScope nameScope)
+        {
+            var textBlock = XamlClosure_1.CreateTextBlock("Text");
+            nameScope?.Register("TextBlock", textBlock);
+            return textBlock;
         }
 
         private Avalonia.Controls.Control BuildBarCodeDetail(Avalonia.Controls.INameScope nameScope)
@@ -104,24 +140,19 @@ namespace norlenex.Editor
                 HorizontalAlignment=Avalonia.Layout.HorizontalAlignment.Stretch,
                 VerticalAlignment=Avalonia.Layout.VerticalAlignment.Stretch,
                 RenderTransformOrigin=new Avalonia.RelativePoint(0.5,0.5,Avalonia.RelativeUnit.Absolute),
-                RenderTransform=new ScaleTransform()
-                {
-                    [!ScaleTransform.ScaleXProperty]= new Avalonia.Data.ReflectionBinding("ScaleX")
-                    {
-                    },
-                    [!ScaleTransform.ScaleYProperty]= new Avalonia.Data.ReflectionBinding("ScaleY")
-                    {
-                    }
-
-                },
             };
+            // A transform has no data context of its own: it reads the root's.
+            var scaleTransform = new ScaleTransform();
+            scaleTransform.Bind(ScaleTransform.ScaleXProperty, new ReflectionBinding("DataContext.ScaleX") { Source = layoutRoot });
+            scaleTransform.Bind(ScaleTransform.ScaleYProperty, new ReflectionBinding("DataContext.ScaleY") { Source = layoutRoot });
+            layoutRoot.RenderTransform = scaleTransform;
             Avalonia.Controls.ContentControl templateHost = new Avalonia.Controls.ContentControl()
             {
                 Name="TemplateHost",
                 HorizontalAlignment=Avalonia.Layout.HorizontalAlignment.Stretch,
                 VerticalAlignment=Avalonia.Layout.VerticalAlignment.Stretch,
                 ClipToBounds=false,
-                [!Avalonia.Controls.ContentControl.ContentProperty] = new Avalonia.Data.ReflectionBinding()
+                [!Avalonia.Controls.ContentControl.ContentProperty] = new ReflectionBinding()
                 {
                 },
                 FocusAdorner=null,
@@ -131,10 +162,10 @@ namespace norlenex.Editor
                     Converter=this.FindResource("MultiConditionToVisibility") as Avalonia.Data.Converters.IMultiValueConverter,
                     Bindings=
                     {
-                        new Avalonia.Data.ReflectionBinding("OwnerDocument.IsReadOnly")
+                        new ReflectionBinding("OwnerDocument.IsReadOnly")
                         {
                         },
-                        new Avalonia.Data.ReflectionBinding("IsPrint")
+                        new ReflectionBinding("IsPrint")
                         {
                         },
                     },
@@ -149,7 +180,7 @@ namespace norlenex.Editor
             // current ContentTemplate.
             behaviors.Add(new Avalonia.Xaml.Interactions.Core.DataTriggerBehavior()
             {
-                [!Avalonia.Xaml.Interactions.Core.DataTriggerBehavior.BindingProperty]=new Avalonia.Data.ReflectionBinding("IsFill")
+                [!Avalonia.Xaml.Interactions.Core.DataTriggerBehavior.BindingProperty]=new ReflectionBinding("IsFill")
                 {
                 },
                 ComparisonCondition=Avalonia.Xaml.Interactivity.ComparisonConditionType.Equal,
@@ -163,7 +194,7 @@ namespace norlenex.Editor
                         // switch.
                         PropertyName="ContentTemplate",
                         TargetObject=templateHost,
-                        Value=new Avalonia.Controls.Templates.FuncDataTemplate<object>((data, contentScope) => BuildFilledContent(contentScope)),
+                        Value=new Avalonia.Controls.Templates.FuncDataTemplate<object>((data, contentScope) => BuildTextBlockView(contentScope)),
                     },
                 },
             });
@@ -171,7 +202,7 @@ namespace norlenex.Editor
             // instances never share one.
             behaviors.Add(new Avalonia.Xaml.Interactions.Core.DataTriggerBehavior()
             {
-                [!Avalonia.Xaml.Interactions.Core.DataTriggerBehavior.BindingProperty]=new Avalonia.Data.ReflectionBinding("IsFill")
+                [!Avalonia.Xaml.Interactions.Core.DataTriggerBehavior.BindingProperty]=new ReflectionBinding("IsFill")
                 {
                 },
                 ComparisonCondition=Avalonia.Xaml.Interactivity.ComparisonConditionType.Equal,
@@ -188,26 +219,6 @@ namespace norlenex.Editor
             });
             layoutRoot.Child = templateHost;
             return layoutRoot;
-        }
-
-        public override void OnFrameworkInitializationCompleted()
-        {
-            // Line below is needed to remove Avalonia data validation.
-            // Without this line you will get duplicate validations from both Avalonia and CT
-            BindingPlugins.DataValidators.RemoveAt(0);
-
-            // The host is only built here; this method neither starts it nor resolves the window
-            // or view model.
-            var builder = Host.CreateDefaultBuilder()
-                .ConfigureServices((context,services)=>
-                {
-                    // As singletons, the container hands out one MainWindow and one view model for
-                    // the host's lifetime.
-                    services.AddSingleton<MainWindow>();
-                    services.AddSingleton<MainWindowViewModel>();
-                });
-            _Host=builder.Build();
-            base.OnFrameworkInitializationCompleted();
         }
     }
 }

@@ -5,6 +5,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Shapes;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Xaml.Interactions.Core;
@@ -13,13 +14,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Norlenex.Document.Views.Controls;
-using norlenex.Input;
-using norlenex.Localize;
-using norlenex.Theme;
-using norlenex.Util;
-using norlenex.Util.Print.Extern;
-using norlenex.Utility.Deserialize;
-using norlenex.Utility.Output;
 
 namespace norlenex.Editor;
 

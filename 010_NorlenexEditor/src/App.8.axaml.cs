@@ -41,12 +41,13 @@ public partial class App : Application
         nameScope.Register("MainGrid", mainGrid);
         Grid.SetColumn(mainGrid, 1);
 
+        // A row definition has no data context of its own: it reads the grid's.
         var row0 = new RowDefinition();
-        row0.Bind(RowDefinition.HeightProperty, new ReflectionBinding { Path = "Row0Height" });
+        row0.Bind(RowDefinition.HeightProperty, new ReflectionBinding { Path = "DataContext.Row0Height", Source = mainGrid });
         mainGrid.RowDefinitions.Add(row0);
 
         var row1 = new RowDefinition();
-        row1.Bind(RowDefinition.HeightProperty, new ReflectionBinding { Path = "Row1Height" });
+        row1.Bind(RowDefinition.HeightProperty, new ReflectionBinding { Path = "DataContext.Row1Height", Source = mainGrid });
         mainGrid.RowDefinitions.Add(row1);
 
         var image = new Path
@@ -102,15 +103,5 @@ public partial class App : Application
         textBlock.Bind(TextBlock.FontSizeProperty, fontSizeBinding);
 
         return layoutGrid;
-    }
-
-    private Control BuildBarCodeDetail()
-    {
-        var contentControl = new ContentControl();
-        // A path-less binding passes the data context itself as content, so the template receives
-        // the barcode object.
-        contentControl.Bind(ContentControl.ContentProperty, new ReflectionBinding());
-        contentControl.ContentTemplate = this.FindResource("DefaultBarCodeDetailDataTemplate") as IDataTemplate;
-        return contentControl;
     }
 }

@@ -72,18 +72,6 @@ public partial class App : Application
     }
 
     /// <summary>
-    /// Creates the view that shows a barcode's detail data with the default detail template.
-    /// </summary>
-    internal ContentControl CreateBarCodeDetailContent()
-    {
-        var content = new ContentControl();
-        // A binding with no path passes the DataContext itself as the content.
-        content.Bind(ContentControl.ContentProperty, new ReflectionBinding());
-        content.ContentTemplate = (IDataTemplate?)this.FindResource("DefaultBarCodeDetailDataTemplate");
-        return content;
-    }
-
-    /// <summary>
     /// Binds a value of the element and scales it by the owning document's layout scale.
     /// </summary>
     private MultiBinding CreateScaledBinding(string path)

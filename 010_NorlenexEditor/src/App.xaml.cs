@@ -41,6 +41,8 @@ public partial class App : Application
     public override void Initialize()
     {
         AvaloniaXamlLoader.Load(this);
+        // The document element views the App files build (App.17).
+        AddElementTemplates();
 
         // 确保应用程序使用现代主题
         Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());

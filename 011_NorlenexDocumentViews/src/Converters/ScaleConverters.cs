@@ -24,6 +24,18 @@ namespace Norlenex.Document.Views.Converters
     }
 
     /// <summary>
+    /// A number times Scale (e.g. half a line's height, where the line's stroke runs).
+    /// </summary>
+    public class ScaleValueConverter : IValueConverter
+    {
+        public double Scale { get; set; } = 1;
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is double d ? d * Scale : 0.0;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>
     /// Reverses the sign of a number, both ways.
     /// </summary>
     public class NegativeDoubleConverter : IValueConverter

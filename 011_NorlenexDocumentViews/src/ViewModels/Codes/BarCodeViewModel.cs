@@ -136,7 +136,7 @@ public class BarCodeViewModel : TextElementViewModel
             if(_detail != value)
             {
                 _detail = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Detail));
             }
         }
     }

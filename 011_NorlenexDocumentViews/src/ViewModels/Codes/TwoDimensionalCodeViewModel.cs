@@ -317,7 +317,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 if (_sizeRate != value)
                 {
                     _sizeRate = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(SizeRate));
                     // Uniform sizing reapplies the height from the current width.
                     // _isUpdatingLayout stays true only while that height is applied.
                     if (this.SizeType==SizeType.Uniform)
@@ -376,7 +376,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 if (_geometry != value)
                 {
                     _geometry = value;
-                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(Geometry));
                 }
             }
         }

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
+using Norlenex.BarCodes;
+using Norlenex.Document.Views.Controls;
+using Norlenex.Document.Views.ViewModels;
+using Norlenex.Document.Views.ViewModels.Codes;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+
+namespace norlenex.Tests.Editor
+{
+    /// <summary>
+    /// Elements inserted with the label's draw commands and a click on the canvas, shown by the
+    /// editor's element views.
+    /// </summary>
+    public class InsertElementTests
+    {
+        /// <summary>
+        /// Reads the code drawn in an area of the rendered window.
+        /// </summary>
+        private static string Read((byte[] Gray, int Width, int Height) frame, Avalonia.PixelRect area, BarcodeFormat format)
+        {
+            var pixels = new byte[area.Width * area.Height];
+            for (int y = 0; y < area.Height; y++)
+                for (int x = 0; x < area.Width; x++)
+                    pixels[y * area.Width + x] = frame.Gray[(area.Y + y) * frame.Width + area.X + x];
+            var source = new RGBLuminanceSource(pixels, area.Width, area.Height, RGBLuminanceSource.BitmapFormat.Gray8);
+            var hints = new Dictionary<DecodeHintType, object>
+            {
+                [DecodeHintType.POSSIBLE_FORMATS] = new[] { format },
+                [DecodeHintType.TRY_HARDER] = true,
+            };
+            return new MultiFormatReader().decode(new BinaryBitmap(new HybridBinarizer(source)), hints)?.Text;
+        }
+
+        [AvaloniaFact]
+        public void TextEan13AndQrCode_AreInsertedAndDrawnWithTheirModules()
+        {
+            var label = new EditorWindow();
+            var document = label.Document;
+
+            var text = Assert.IsType<TextElementViewModel>(label.Insert(document.DrawText, 2, 2));
+            var barcode = Assert.IsType<BarCodeViewModel>(label.Insert(document.DrawBarCode, 2, 20));
+            var qr = Assert.IsType<TwoDimensionalCodeViewModel>(label.Insert(document.DrawTwoDimensionalCode, 60, 2));
+            Assert.Equal(new DocumentElementViewModel[] { text, barcode, qr }, document.Elements);
+            Assert.Equal((2.0, 20.0), (System.Math.Round(barcode.Left, 6), System.Math.Round(barcode.Top, 6)));
+
+            // The properties panel's edits: the text, the barcode's system and its digits.
+            text.Text = "Price 4.99";
+            barcode.CodeSystem = BarCodeSystem.EAN_13;
+            barcode.Text = "590123412345";
+            qr.Text = "https://example.org/item/42";
+            Assert.True(barcode.IsValid);
+
+            var frame = label.Capture();
+            Assert.Equal("Price 4.99", label.ViewOf(text).GetVisualDescendants().OfType<CustomTextBlock>().Single().Text);
+            // EAN-13 adds the check digit (7) to the twelve digits given.
+            Assert.Equal("5901234123457", Read(frame, label.Area(barcode, 20), BarcodeFormat.EAN_13));
+            Assert.Equal("https://example.org/item/42", Read(frame, label.Area(qr, 20), BarcodeFormat.QR_CODE));
+        }
+
+        [AvaloniaFact]
+        public void Ean13WithLetters_DrawsNoBars_AndShowsTheInvalidValueTip()
+        {
+            var label = new EditorWindow();
+            var barcode = Assert.IsType<BarCodeViewModel>(label.Insert(label.Document.DrawBarCode, 2, 2));
+            barcode.CodeSystem = BarCodeSystem.EAN_13;
+            // The red tip over the bars (its text is the language resource BarCode.InvalidValueTip).
+            TextBlock Tip() => label.ViewOf(barcode).GetVisualDescendants().OfType<TextBlock>().Single(t => t.Foreground == Avalonia.Media.Brushes.Red);
+
+            barcode.Text = "59012341234A";
+            var frame = label.Capture();
+            Assert.False(barcode.IsValid);
+            Assert.Null(((DefaultBarCodeDetailViewModel)barcode.Detail).Geometry);
+            Assert.True(Tip().IsVisible);
+            Assert.Null(Read(frame, label.Area(barcode, 20), BarcodeFormat.EAN_13));
+
+            barcode.Text = "590123412345";
+            label.Capture();
+            Assert.True(barcode.IsValid);
+            Assert.False(Tip().IsVisible);
+        }
+    }
+}
