@@ -17,9 +17,13 @@ public partial class PrintProgressView : SimpleWindow
 {
     private readonly PrintProgressViewModel _viewModel;
 
-    public PrintProgressView(PrintProgressViewModel viewModel)
+    public PrintProgressView()
     {
         InitializeComponent();
+    }
+
+    public PrintProgressView(PrintProgressViewModel viewModel) : this()
+    {
         _viewModel = viewModel;
         _viewModel.PrintTask.StateChanged += Model_StateChanged;
 

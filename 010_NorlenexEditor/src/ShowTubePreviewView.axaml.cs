@@ -40,9 +40,13 @@ namespace norlenex.Editor
         private TimeSpan _scrollTimeSpan;
         private DateTime? _lastScrollTime;
 
-        public ShowTubePreviewView(TubePreviewViewModel tubePreviewViewModel)
+        public ShowTubePreviewView()
         {
             InitializeComponent();
+        }
+
+        public ShowTubePreviewView(TubePreviewViewModel tubePreviewViewModel) : this()
+        {
             this.DataContext = tubePreviewViewModel;
             paragraphs_ListBox.PointerPressed += paragraphs_ListBox_PreviewMouseLeftButtonDown;
             
