@@ -303,16 +303,16 @@ namespace Norlenex.Document.Views.Edit
                 e.ClickCount
             );
             // This press is consumed here, so it switches into editing instead of starting a drag.
-            if (press == ElementPointerAction.ExitTextEdit)
+            if (press == ElementPointerAction.EnterEditMode)
             {
                 IsEditing = true;
                 OnStartEdit(e.GetPosition(ContentPanel));
                 e.Handled = true;
                 return;
             }
-            // Only BlockDragMove starts a drag; every other result leaves the press to other
+            // Only BeginDragMove starts a drag; every other result leaves the press to other
             // handlers.
-            if (press != ElementPointerAction.BlockDragMove)
+            if (press != ElementPointerAction.BeginDragMove)
                 return;
             if (this.DataContext is Norlenex.Document.Views.ViewModels.Tables.TableViewModel table)
             {

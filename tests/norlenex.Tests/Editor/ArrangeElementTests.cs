@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Document.Views.ViewModels;
+using Norlenex.Documents.Elements.Paths;
+using Xunit;
+
+namespace norlenex.Tests.Editor
+{
+    /// <summary>
+    /// Selecting, moving, aligning and grouping elements on the canvas, and undoing each step.
+    /// </summary>
+    public class ArrangeElementTests
+    {
+        private static (double, double) At(DocumentElementViewModel element) => (Math.Round(element.Left, 3), Math.Round(element.Top, 3));
+
+        [AvaloniaFact]
+        public void RubberBandMoveAlignAndGroup_AreEachUndoneAndRedone()
+        {
+            var label = new EditorWindow();
+            var document = label.Document;
+            document.Add(new TextElement { Text = "Price", Left = 10, Top = 5, Width = 20, Height = 6, FontSize = 12 });
+            document.Add(new RectangleElement { Left = 40, Top = 20, Width = 10, Height = 8, StrokeThickness = 0.5 });
+            document.Add(new EllipseElement { Left = 25, Top = 35, Width = 12, Height = 12, StrokeThickness = 0.5 });
+            var rectangle = document.Elements[1];
+            var models = document.Elements.Select(e => e.Model).ToList();
+
+            // A click on the rectangle selects it alone; dragging it then moves it.
+            label.Click(42, 22);
+            Assert.Equal(new[] { rectangle }, document.SelectedElements);
+            label.Drag(47, 26, 57, 32);
+            Assert.Equal((50.0, 26.0), At(rectangle));
+
+            // A rubber band over empty canvas selects the elements inside it.
+            label.Drag(5, 2, 70, 50);
+            Assert.Equal(3, document.SelectedElements.Count);
+
+            document.EditCommand.Execute("Alignment.Left");
+            Assert.Equal(new[] { 10.0, 10.0, 10.0 }, document.Elements.Select(e => Math.Round(e.Left, 3)));
+
+            document.EditCommand.Execute("Combine");
+            var group = Assert.IsType<CombinationViewModel>(Assert.Single(document.Elements));
+            Assert.Equal((10.0, 5.0), At(group));
+
+            // Undo takes back the group, the alignment and the move in turn; redo does them again.
+            document.Undo();
+            Assert.Equal(models, document.Elements.Select(e => e.Model));
+            Assert.Equal(new[] { (10.0, 5.0), (10.0, 26.0), (10.0, 35.0) }, document.Elements.Select(At));
+            document.Undo();
+            Assert.Equal(new[] { (10.0, 5.0), (50.0, 26.0), (25.0, 35.0) }, document.Elements.Select(At));
+            document.Undo();
+            Assert.Equal((40.0, 20.0), At(document.Elements[1]));
+            document.Redo();
+            document.Redo();
+            document.Redo();
+            Assert.IsType<CombinationViewModel>(Assert.Single(document.Elements));
+        }
+    }
+}
