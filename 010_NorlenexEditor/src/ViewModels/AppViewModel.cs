@@ -1772,8 +1772,31 @@ namespace norlenex.Editor.ViewModels
         /// <summary>
         /// 检查更新
         /// </summary>
-        private void CheckUpdate()
+        private async void CheckUpdate()
         {
+            try
+            {
+                // AppManager downloads the remote version file ({RemoteAppInfoDirectory}AppInfo.json)
+                // and compares it with UpdaterV8/AppInfo.json, off the UI thread.
+                var manager = new Norlenex.Update.AppManager();
+                bool isNeedUpdate = await Task.Run(manager.IsNeedUpdate);
+                if (isNeedUpdate)
+                {
+                    var result = await CustomMessageBox.ShowAsync(ResourceUtil.GetString("Updater.NeedUpdateTip"), ResourceUtil.GetString("MessageBox.Tip"), ButtonEnum.YesNo);
+                    if (result == ButtonResult.Yes)
+                    {
+                        Norlenex.Update.AppManager.StartUpdater();
+                    }
+                }
+                else
+                {
+                    await CustomMessageBox.ShowAsync(ResourceUtil.GetString("Updater.NoNeedUpdateTip"), ResourceUtil.GetString("MessageBox.Tip"));
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Error:{ex}");
+            }
         }
         /// <summary>
         /// 从本地版本信息获取当前版本号
