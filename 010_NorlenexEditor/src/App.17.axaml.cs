@@ -52,6 +52,12 @@ namespace norlenex.Editor
             Resources["TableEditView"] = new FuncDataTemplate<TableViewModel>((_, _) => BuildTableEditView());
             Resources["TableView"] = new FuncDataTemplate<TableViewModel>((_, _) => BuildReadOnlyTableView());
 
+            // The text box that stands over an element while its text is edited on the canvas (a
+            // double click), which the edit container looks up as "EditTemplate.{view model}".
+            var editTemplate = new FuncDataTemplate<DocumentElementViewModel>((_, _) => BuildEditTextBox());
+            foreach (var type in new[] { typeof(TextElementViewModel), typeof(BarCodeViewModel), typeof(TwoDimensionalCodeViewModel), typeof(TextPathElementViewModel) })
+                Resources[$"EditTemplate.{type.Name}"] = editTemplate;
+
             DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.Build_27(null)));
             DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildDocumentItemLayout(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, nameScope) => ElementTemplates.BuildDetailElement(nameScope)));
@@ -66,6 +72,38 @@ namespace norlenex.Editor
             DataTemplates.Add(new FuncDataTemplate<CombinationViewModel>((_, _) => CreateElementsPanel()));
             // A barcode's bars and text line (BarCodeViewModel.Detail).
             DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.Build_39(null)));
+        }
+
+        /// <summary>
+        /// An element's text, editable in place, in the element's font at its displayed size.
+        /// </summary>
+        private Control BuildEditTextBox()
+        {
+            var textBox = new EditTextBox
+            {
+                AcceptsReturn = true,
+                TextWrapping = TextWrapping.Wrap,
+                BorderThickness = new Thickness(0),
+                [!TextBox.TextProperty] = new ReflectionBinding("Text") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged },
+                [!TemplatedControl.FontFamilyProperty] = new ReflectionBinding("FontFamily"),
+                [!TemplatedControl.FontStyleProperty] = new ReflectionBinding("FontStyle"),
+                [!TemplatedControl.FontWeightProperty] = new ReflectionBinding("FontWeight"),
+                [!TemplatedControl.ForegroundProperty] = new ReflectionBinding("DisplayForeground"),
+                [!TemplatedControl.BackgroundProperty] = new ReflectionBinding("DisplayBackground"),
+                [!TextBox.TextAlignmentProperty] = new ReflectionBinding("TextAlignment"),
+                [!TemplatedControl.FontSizeProperty] = new MultiBinding
+                {
+                    Converter = (IMultiValueConverter)Resources["DisplayFontSizeConverter"],
+                    Bindings =
+                    {
+                        new ReflectionBinding("FontSize"),
+                        new ReflectionBinding("OwnerDocument.FontSizeDisplayScale"),
+                        new ReflectionBinding("OwnerDocument.LayoutScale"),
+                    },
+                },
+            };
+            textBox.Bind(StyledElement.ThemeProperty, textBox.GetResourceObservable("CustemEditBoxStyle"));
+            return textBox;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Transformation;
 using Avalonia.Platform;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Controls.Primitives;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
@@ -237,7 +238,7 @@ namespace Norlenex.Document.Views.Edit
                 // its IsEditing flag is not set.
                 if (this.TryFindResource(editTemplateKey, out var resource))
                 {
-                    if (resource is DataTemplate editTemplate)
+                    if (resource is IDataTemplate editTemplate)
                     {
                         var view = this.DataContext as DocumentElementViewModel;
                         view.IsEditing = true;

@@ -20,7 +20,7 @@ namespace norlenex.Tests.Editor
     /// </summary>
     internal sealed class EditorWindow
     {
-        private static bool _templatesAdded;
+        private static norlenex.Editor.App _editorApp;
 
         public DocumentViewModel Document { get; }
         public DocumentEditor Editor { get; }
@@ -28,17 +28,18 @@ namespace norlenex.Tests.Editor
 
         public EditorWindow(double width = 100, double height = 60)
         {
-            if (!_templatesAdded)
+            var app = Application.Current!;
+            if (_editorApp == null)
             {
-                _templatesAdded = true;
-                var editorApp = new norlenex.Editor.App();
-                editorApp.AddElementTemplates();
-                var app = Application.Current!;
-                foreach (var resource in editorApp.Resources)
-                    app.Resources[resource.Key] = resource.Value;
-                foreach (var template in editorApp.DataTemplates)
-                    app.DataTemplates.Add(template);
+                _editorApp = new norlenex.Editor.App();
+                _editorApp.AddElementTemplates();
             }
+            // Added for each label: the test application is not always the same one, and other
+            // tests change its resources.
+            foreach (var template in _editorApp.DataTemplates.Where(t => !app.DataTemplates.Contains(t)))
+                app.DataTemplates.Add(template);
+            foreach (var resource in _editorApp.Resources)
+                app.Resources[resource.Key] = resource.Value;
             // The label view model zooms the label as a whole (DocumentResizeMode.Scale).
             Document = new TestLabel(new Document { Width = width, Height = height }) { ResizeMode = DocumentResizeMode.Scale };
             Editor = new DocumentEditor { DataContext = Document };

@@ -64,6 +64,25 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
+        public void DoubleClickedText_IsEditedInPlace()
+        {
+            var label = new EditorWindow();
+            var text = Assert.IsType<TextElementViewModel>(label.Insert(label.Document.DrawText, 2, 2));
+            label.Click(20, 30);
+            label.Click(4, 4);
+            label.Click(4, 4);
+            Assert.True(text.IsEditing);
+            var box = label.ViewOf(text).GetVisualDescendants().OfType<EditTextBox>().Single();
+            Assert.True(box.IsEffectivelyVisible);
+
+            box.Text = "Net 250 g";
+            Assert.Equal("Net 250 g", text.Text);
+            text.IsEditing = false;
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.Equal("Net 250 g", label.ViewOf(text).GetVisualDescendants().OfType<CustomTextBlock>().Single().Text);
+        }
+
+        [AvaloniaFact]
         public void Ean13WithLetters_DrawsNoBars_AndShowsTheInvalidValueTip()
         {
             var label = new EditorWindow();
