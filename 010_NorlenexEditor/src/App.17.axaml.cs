@@ -131,6 +131,9 @@ namespace norlenex.Editor
         /// </summary>
         private static Control BuildTableEditView() => new TableView
         {
+            // The grid is laid out in label units (millimetres), which rounding to whole units
+            // would shift by up to half a unit, past the element's edge.
+            UseLayoutRounding = false,
             [!TableView.CellsProperty] = new ReflectionBinding("Cells"),
             [!TableView.RowsProperty] = new ReflectionBinding("Rows"),
             [!TableView.ColumnsProperty] = new ReflectionBinding("Columns"),
@@ -146,6 +149,7 @@ namespace norlenex.Editor
         /// </summary>
         private static Control BuildReadOnlyTableView() => new ReadOnlyTableView
         {
+            UseLayoutRounding = false,
             [!ReadOnlyTableView.CellsProperty] = new ReflectionBinding("Cells"),
             [!ReadOnlyTableView.RowsProperty] = new ReflectionBinding("Rows"),
             [!ReadOnlyTableView.ColumnsProperty] = new ReflectionBinding("Columns"),

@@ -57,5 +57,28 @@ namespace norlenex.Tests.Editor
             document.Redo();
             Assert.IsType<CombinationViewModel>(Assert.Single(document.Elements));
         }
+
+        [AvaloniaFact]
+        public void Nudges_SkipLockedElements_AndDistributionEvensTheGaps()
+        {
+            var document = new EditorWindow().Document;
+            document.Add(new RectangleElement { Left = 0, Top = 10, Width = 4, Height = 4 });
+            document.Add(new RectangleElement { Left = 7, Top = 10, Width = 6, Height = 4 });
+            document.Add(new RectangleElement { Left = 40, Top = 10, Width = 4, Height = 4 });
+            var (first, middle, last) = (document.Elements[0], document.Elements[1], document.Elements[2]);
+            foreach (var element in document.Elements)
+                element.IsSelected = true;
+
+            // Between the first's right edge (4) and the last's left edge (40), the middle one
+            // (6 wide) leaves 30, in two gaps of 15.
+            document.EditCommand.Execute("Alignment.HorizontalSplit");
+            Assert.Equal(19.0, Math.Round(middle.Left, 6));
+
+            // Upper-case nudges move a quarter, lower-case ones a tenth; a locked element stays.
+            last.IsLocked = true;
+            document.EditCommand.Execute("X++");
+            document.EditCommand.Execute("y--");
+            Assert.Equal(new[] { (0.25, 9.9), (19.25, 9.9), (40.0, 10.0) }, document.Elements.Select(At));
+        }
     }
 }
