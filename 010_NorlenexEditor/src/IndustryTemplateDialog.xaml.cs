@@ -10,6 +10,7 @@ using Avalonia.Styling;
 using Norlenex.Document.Views.Converters;
 using norlenex.Editor.Controls;
 using ReflectionBinding = Avalonia.Data.Binding;
+using System;
 
 namespace norlenex.Editor;
 
@@ -94,9 +95,9 @@ public partial class IndustryTemplateDialog : SimpleWindow
             // ElementName "Bd" below resolves only through this template name scope, so this
             // registration must stay in place.
             scope.Register("Bd", border);
-            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
-            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
-            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
+            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty), BindingPriority.Template);
+            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty), BindingPriority.Template);
 
             var scrollViewer = new ScrollViewer
             {
@@ -104,16 +105,16 @@ public partial class IndustryTemplateDialog : SimpleWindow
             };
             // Follows only an explicitly set Width on "Bd". Layout size is not tracked, so while
             // Width is unset the ScrollViewer sizes itself.
-            scrollViewer.Bind(Layoutable.WidthProperty, new ReflectionBinding("Width") { ElementName = "Bd" });
-            scrollViewer.Bind(TemplatedControl.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
+            scrollViewer.Bind(Layoutable.WidthProperty, new ReflectionBinding("Width") { ElementName = "Bd", NameScope = new WeakReference<INameScope?>(scope) });
+            scrollViewer.Bind(TemplatedControl.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty), BindingPriority.Template);
             border.Child = scrollViewer;
 
             var itemsPresenter = new ItemsPresenter
             {
                 Margin = new Thickness(0.0, 0.0, 0.0, 17.0),
             };
-            itemsPresenter.Bind(ItemsPresenter.ItemsPanelProperty, new TemplateBinding(ItemsControl.ItemsPanelProperty));
-            itemsPresenter.Bind(Layoutable.UseLayoutRoundingProperty, new TemplateBinding(Layoutable.UseLayoutRoundingProperty));
+            itemsPresenter.Bind(ItemsPresenter.ItemsPanelProperty, new TemplateBinding(ItemsControl.ItemsPanelProperty), BindingPriority.Template);
+            itemsPresenter.Bind(Layoutable.UseLayoutRoundingProperty, new TemplateBinding(Layoutable.UseLayoutRoundingProperty), BindingPriority.Template);
             scrollViewer.Content = itemsPresenter;
 
             return border;

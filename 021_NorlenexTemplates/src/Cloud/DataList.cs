@@ -40,8 +40,9 @@ public abstract partial class DataList<T, O> : IDataList<T, O> where T : ICloudD
         DataType = dataType;
         Owner = owner;
         PageSize = 12;
-        // Infos is created inside UIAction.Run and stays null until that delegate has run.
-        UIAction.Run(() => { Infos = []; });
+        // Created here, on the constructing thread: a list built on a worker (the private template
+        // list after a sign-in) is refreshed there at once; its changes go to the UI thread.
+        Infos = [];
     }
 
     public string DataType { get; protected set; }

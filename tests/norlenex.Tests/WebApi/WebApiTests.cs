@@ -9,31 +9,41 @@ using Xunit;
 namespace norlenex.Tests.WebApi
 {
     /// <summary>
-    /// Starts the stand-in web API server (stubs/WebApiServer) on a free loopback port with its own
-    /// data folder, and points the program's ServerUrl setting at it before WebConfig reads it.
+    /// The stand-in web API server (stubs/WebApiServer) on a free loopback port with its own data
+    /// folder, one for the test run: it starts when the tests load and points the program's
+    /// ServerUrl setting at it, before anything reads WebConfig (which keeps the first address it
+    /// reads, and which the editor's start-up sync reads too).
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
-        private readonly WebApplication _app;
+        private static readonly WebApplication _app;
+        private static readonly string _dataDir;
 
-        public StandInServer()
+        static StandInServer()
         {
-            DataDir = Path.Combine(Path.GetTempPath(), "webapi-tests-" + Guid.NewGuid().ToString("N"));
-            _app = WebApiServer.StandIn.Build(new[] { "--Port=0", "--DataDir=" + DataDir });
+            _dataDir = Path.Combine(Path.GetTempPath(), "webapi-tests-" + Guid.NewGuid().ToString("N"));
+            _app = WebApiServer.StandIn.Build(new[] { "--Port=0", "--DataDir=" + _dataDir });
             _app.StartAsync().GetAwaiter().GetResult();
             Utils.ConfigUtil.SetConfigValue("ServerUrl", WebApiServer.StandIn.ServerUrl(_app));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                _app.StopAsync().GetAwaiter().GetResult();
+                Directory.Delete(_dataDir, true);
+            };
         }
 
-        public string DataDir { get; }
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(StandInServer).TypeHandle);
+
+        public string DataDir => _dataDir;
 
         /// <summary>The verification code last handed out for the number (the server's codes.log).</summary>
         public string LastCode(string mobile) =>
             File.ReadAllLines(Path.Combine(DataDir, "codes.log")).Last(l => l.StartsWith(mobile + " ")).Split(' ')[1];
 
+        /// <summary>The server stops when the test run ends.</summary>
         public void Dispose()
         {
-            _app.StopAsync().GetAwaiter().GetResult();
-            Directory.Delete(DataDir, true);
         }
     }
 
