@@ -37,7 +37,7 @@ namespace Norlenex.Templates
             Response<List<SymbolClassification>> response = new Response<List<SymbolClassification>>();
             // The service numbers pages from one while the base list passes a zero-based index, so
             // page 0 is requested as 1.
-            var serverResponse = SymbolApi.GetSymbolClassificationList(Language, pageSize, pageIndex + 1);
+            var serverResponse = SymbolApi.GetSymbolClassificationList(Language, pageIndex + 1, pageSize);
             response.Code = serverResponse.Code;
             response.Desc = serverResponse.Desc;
             response.Total = serverResponse.Total;
