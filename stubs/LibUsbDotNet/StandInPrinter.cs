@@ -4,6 +4,9 @@
 //                                                  unset: no device is presented.
 //   NORLENEX_STUB_USB_FILE                         file that every byte the device receives is appended to.
 //   NORLENEX_STUB_USB_NAME                         name the device reports to a name query.
+//   NORLENEX_STUB_USB_ERROR                        hex error byte of an ESC printer (e.g. 04: out of
+//                                                  paper); set: the device reports an error to the
+//                                                  state query and this byte to the error query.
 // It answers the status and name queries of the printers' protocols (Replies) and nothing else.
 using System;
 using System.Collections.Generic;
@@ -20,18 +23,20 @@ namespace LibUsbDotNet
         private static StandInPrinter _current;
         private readonly Queue<byte[]> _replies = new Queue<byte[]>();
 
-        private StandInPrinter(int vid, int pid, string file, string name)
+        private StandInPrinter(int vid, int pid, string file, string name, string error)
         {
             VendorId = vid;
             ProductId = pid;
             FilePath = file;
             Name = name;
+            Error = error;
         }
 
         public int VendorId { get; }
         public int ProductId { get; }
         public string FilePath { get; }
         public string Name { get; }
+        public string Error { get; }
 
         /// <summary>The device the settings describe now, or null when no ids are set.</summary>
         public static StandInPrinter Current
@@ -42,6 +47,7 @@ namespace LibUsbDotNet
                 string pid = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_PID");
                 string file = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_FILE");
                 string name = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_NAME");
+                string error = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_ERROR");
                 lock (Sync)
                 {
                     if (string.IsNullOrWhiteSpace(vid) || string.IsNullOrWhiteSpace(pid))
@@ -51,9 +57,9 @@ namespace LibUsbDotNet
                     }
                     int v = Convert.ToInt32(vid, 16), p = Convert.ToInt32(pid, 16);
                     if (_current == null || _current.VendorId != v || _current.ProductId != p
-                        || _current.FilePath != file || _current.Name != name)
+                        || _current.FilePath != file || _current.Name != name || _current.Error != error)
                     {
-                        _current = new StandInPrinter(v, p, file, name);
+                        _current = new StandInPrinter(v, p, file, name, error);
                     }
                     return _current;
                 }
@@ -74,8 +80,17 @@ namespace LibUsbDotNet
                 yield return (new byte[] { 0x1D, 0x49, 0x43 }, name);
                 yield return (new byte[] { 0x1B, 0x40, 0x1D, 0x49, 0x43 }, name);
             }
-            // ESC state query (ESCCommandBytes.GetState, see the README): bit 4 paper out, bit 5 busy.
-            yield return (new byte[] { 0x10, 0x04, 0x01 }, new byte[] { 0x00 });
+            // ESC state query (ESCCommandBytes.GetState, see the README): bit 4 error, bit 5 busy;
+            // the error query (GetError): the error's bit (bit n: PrinterError n).
+            if (string.IsNullOrWhiteSpace(Error))
+            {
+                yield return (new byte[] { 0x10, 0x04, 0x01 }, new byte[] { 0x00 });
+            }
+            else
+            {
+                yield return (new byte[] { 0x10, 0x04, 0x01 }, new byte[] { 0x10 });
+                yield return (new byte[] { 0x10, 0x04, 0x03 }, new byte[] { Convert.ToByte(Error, 16) });
+            }
             // Tube printers' state and error queries (CustomCommandBytes, see the README): bit 4
             // ready, no error bits.
             yield return (new byte[] { 0x1F, 0x3E, 0x03 }, new byte[] { 0x10 });

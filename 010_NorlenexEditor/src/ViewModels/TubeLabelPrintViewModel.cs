@@ -14,6 +14,12 @@ using System.Collections.Generic;
 using norlenex.Print.Printers;
 using norlenex.Print.Printers.Categorys;
 using Avalonia.LogicalTree;
+using Avalonia;
+using Avalonia.Threading;
+using Norlenex.Templates;
+using Norlenex.Document.Views.Elements;
+using System.Linq;
+using ParagraphInfo = norlenex.Print.TubeMarking.ParagraphInfo;
 
 namespace norlenex.Editor.ViewModels;
 
@@ -320,6 +326,57 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
     }
 
     /// <summary>
+    /// One entry per selected page of each paragraph in the range (ParagraphIndex is zero-based).
+    /// M112233 prints each page PrintCount times the paragraph's repeat count in a row; M123123
+    /// goes through the range once per copy and repeat, one label an entry.
+    /// </summary>
+    public virtual List<ParagraphInfo> GetPrintParagraphInfos()
+    {
+        List<ParagraphInfo> printParagraphInfos = new List<ParagraphInfo>();
+        if (RepeatMode == RepeatMode.M112233)
+        {
+            for (int pageIndex = StartParagraph - 1; pageIndex < EndParagraph; pageIndex++)
+            {
+                ParagraphViewModel paragraph = Paragraphs[pageIndex];
+                for (int ji = 0; ji < paragraph.SetectedPagesCount; ji++)
+                {
+                    printParagraphInfos.Add(new ParagraphInfo
+                    {
+                        ParagraphIndex = pageIndex,
+                        PrintedCount = 0,
+                        RepeatCount = PrintCount * paragraph.Model.ParagraphRepeatCount,
+                        SerialIndex = ji
+                    });
+                }
+            }
+        }
+        else
+        {
+            for (int i = 0; i < PrintCount; i++)
+            {
+                for (int pageIndex = StartParagraph - 1; pageIndex < EndParagraph; pageIndex++)
+                {
+                    ParagraphViewModel paragraph = Paragraphs[pageIndex];
+                    for (int j = 0; j < paragraph.Model.ParagraphRepeatCount; j++)
+                    {
+                        for (int ji = 0; ji < paragraph.SetectedPagesCount; ji++)
+                        {
+                            printParagraphInfos.Add(new ParagraphInfo
+                            {
+                                ParagraphIndex = pageIndex,
+                                PrintedCount = 0,
+                                RepeatCount = 1,
+                                SerialIndex = ji
+                            });
+                        }
+                    }
+                }
+            }
+        }
+        return printParagraphInfos;
+    }
+
+    /// <summary>
     /// Takes a snapshot of the current settings. The material comes from the label being edited,
     /// not from the printer.
     /// </summary>
@@ -333,10 +390,62 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
             OffsetY = OffsetY,
             IsMirrorPrint = IsMirrorPrint,
             HalfCutMode = this.SelectedCutMode,
-            HalfCutDepth = this.CutDepth
+            HalfCutDepth = this.CutDepth,
+            Paragraphs = GetPrintParagraphInfos()
         };
 
         return pi;
+    }
+
+    /// <summary>
+    /// Renders one paragraph (the print view's tube print UI) on the UI thread while the print
+    /// thread waits. The text sizes and the label size are written back afterwards, so the edited
+    /// label is left as it was. Null when a step throws (logged).
+    /// </summary>
+    protected virtual IImage GetParagraphImage(ParagraphInfo paragraphInfo)
+    {
+        IImage image = null;
+        Dispatcher.UIThread.Invoke(() =>
+        {
+            try
+            {
+                lock (locks)
+                {
+                    PixelPoint dpi = SystemUtil.GetDpiFromMainWindow();
+                    double dpiScale = 96.0 / dpi.X;
+                    double pixelsPerMM = this.SelectedPrinter.PixelCountPerMM * dpiScale;
+                    LabelInfo model = this.Paragraphs[paragraphInfo.ParagraphIndex].Model;
+                    var savedSizes = model.Elements.OfType<TextElement>().Select(e => (Element: e, e.FontSize, e.Width, e.Height)).ToList();
+                    double width = model.Width;
+                    double height = model.Height;
+                    try
+                    {
+                        ParagraphViewModel paragraphViewModel = new ParagraphViewModel(model, null, this);
+                        paragraphViewModel.IsPrintView = true;
+                        paragraphViewModel.SerialIndex = paragraphInfo.SerialIndex;
+                        Control source = this.GetTubePrintUIHandler(paragraphViewModel, pixelsPerMM);
+                        image = new BigUIImage(source, dpiScale);
+                        this.DisposePrintUI(source);
+                    }
+                    finally
+                    {
+                        foreach (var saved in savedSizes)
+                        {
+                            saved.Element.FontSize = saved.FontSize;
+                            saved.Element.Width = saved.Width;
+                            saved.Element.Height = saved.Height;
+                        }
+                        model.Width = width;
+                        model.Height = height;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Error:{ex}");
+            }
+        });
+        return image;
     }
 
     object locks = new object();
@@ -397,6 +506,7 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
             this._printTask.ProgressChanged += this._printTask_ProgressChanged;
             this._printTask.StateChanged += this._lastPrintTask_StateChanged;
             (this._printTask as TubeMarkingPrintTask).ParagraphChanged += this.TubePrintTask_ParagraphChanged;
+            (this._printTask as TubeMarkingPrintTask).GetParagraphImageHandler = this.GetParagraphImage;
 
             // Jobs whose total print count exceeds 20000 are not sent. The total is only known
             // once the task exists.
