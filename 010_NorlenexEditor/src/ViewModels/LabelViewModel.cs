@@ -441,8 +441,17 @@ namespace norlenex.Editor.ViewModels
         }
 
         /// <summary>The label's RFID element (the text its printer writes to the tag), if any.</summary>
-        public TextElementViewModel RFID =>
-            Elements.OfType<TextElementViewModel>().FirstOrDefault(e => e.Model is RFIDElement);
+        public RFIDViewModel RFID => Elements.OfType<RFIDViewModel>().FirstOrDefault();
+
+        /// <summary>An RFID element is edited and printed through its own view model.</summary>
+        public override DocumentElementViewModel GetViewModel(Norlenex.Document.Views.DocumentElement element, DocumentViewModel parent = null, bool isManualNew = false)
+        {
+            if (element is RFIDElement rfid)
+            {
+                return new RFIDViewModel(rfid, this);
+            }
+            return base.GetViewModel(element, parent, isManualNew);
+        }
 
         /// <summary>The smallest page margin of the label's series (0 without a series).</summary>
         public double MinPageMargin => PrinterSeries?.MinPageMargin ?? 0;

@@ -16,7 +16,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
-using Norlenex.Templates;
 using System.Threading;
 using System.Windows.Input;
 using Avalonia;
@@ -583,8 +582,8 @@ namespace norlenex.Editor.ViewModels
             if (this.RFID != null)
             {
                 printItem.WriteRFID = true;
-                printItem.RFIDType = ((RFIDElement)RFID.Model).RFIDType;
-                printItem.RFIDPosition = ((RFIDElement)RFID.Model).RFIDPosition;
+                printItem.RFIDType = RFID.Model.RFIDType;
+                printItem.RFIDPosition = RFID.Model.RFIDPosition;
                 printItem.RFIDData = GetRFIDData(((TextElement)this.RFID.Model).Text);
             }
             return printItem;

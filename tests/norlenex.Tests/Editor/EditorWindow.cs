@@ -26,7 +26,10 @@ namespace norlenex.Tests.Editor
         public DocumentEditor Editor { get; }
         public Window Window { get; }
 
-        public EditorWindow(double width = 100, double height = 60)
+        /// <summary>
+        /// The editor's element views (App.AddElementTemplates) in the test application.
+        /// </summary>
+        internal static void AddElementTemplates()
         {
             var app = Application.Current!;
             if (_editorApp == null)
@@ -40,6 +43,11 @@ namespace norlenex.Tests.Editor
                 app.DataTemplates.Add(template);
             foreach (var resource in _editorApp.Resources)
                 app.Resources[resource.Key] = resource.Value;
+        }
+
+        public EditorWindow(double width = 100, double height = 60)
+        {
+            AddElementTemplates();
             // The label view model zooms the label as a whole (DocumentResizeMode.Scale).
             Document = new TestLabel(new Document { Width = width, Height = height }) { ResizeMode = DocumentResizeMode.Scale };
             Editor = new DocumentEditor { DataContext = Document };
