@@ -48,6 +48,7 @@ namespace norlenex.Editor
             _viewModel = new ExternalDataViewModel();
             _viewModel.ReadStart += _viewModel_ReadStart;
             _viewModel.ReadCompleted += _viewModel_ReadCompleted;
+            _viewModel.PropertyChanged += _viewModel_PropertyChanged;
             DataContext = _viewModel;
             KeyDown += ExternalDataDialog_KeyDown;
         }

@@ -33,13 +33,13 @@ public partial class PrintLabelView : SimpleWindow
         // The window's templates and themes (PrintLabelView.2), which its markup names.
         Resources["PrinterDisplayNameTemplateSelector"] = CreatePrinterTemplateSelector();
         Resources["LabelTemplateSelector"] = CreateLabelTemplateSelector();
-        Resources["PrinterItemDataTemplate"] = CreateDisplayNameTemplate();
         Resources[typeof(TextBlock)] = CreateLightDescTextTheme();
         Resources[typeof(NoClipTextBlock)] = CreateNoClipTextTheme();
         Resources[typeof(EasyColorComboBox)] = CreateColorComboBoxTheme();
         Resources[typeof(Norlenex.Document.Views.Controls.EasyColorButton)] = CreateColorButtonTheme();
         Resources["ColumnHeaderTextBlock"] = CreateHeaderTextTheme();
         InitializeComponent();
+        PrintersComboBox.ItemTemplate = CreateDisplayNameTemplate();
         this.Loaded += PrintLabelView_Loaded;
         base.Closed += PrintLabelView_Closed;
         // Tunnel routing lets the window see every press, move and release before any child

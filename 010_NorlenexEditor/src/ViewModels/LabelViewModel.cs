@@ -443,6 +443,12 @@ namespace norlenex.Editor.ViewModels
         /// <summary>The label's RFID element (the text its printer writes to the tag), if any.</summary>
         public RFIDViewModel RFID => Elements.OfType<RFIDViewModel>().FirstOrDefault();
 
+        /// <summary>
+        /// The copies the print preview lays out are label view models too: the document's page
+        /// rules read IsTubeMarkingSeries from its concrete type.
+        /// </summary>
+        public override DocumentViewModel Clone() => new LabelViewModel(Model, DataInfo, IsReadOnly, Parent);
+
         /// <summary>An RFID element is edited and printed through its own view model.</summary>
         public override DocumentElementViewModel GetViewModel(Norlenex.Document.Views.DocumentElement element, DocumentViewModel parent = null, bool isManualNew = false)
         {
