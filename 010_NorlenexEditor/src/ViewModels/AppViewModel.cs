@@ -141,12 +141,16 @@ namespace norlenex.Editor.ViewModels
             Printers = new ObservableCollection<IPrinter>();
             TubeMarkingPrinters = new ObservableCollection<IPrinter>();
             NetTubeMarkingPrinters = new ObservableCollection<IPrinter>();
-            // Only Native uses the driver manager. Usb and every other mode, AllInPlatform
-            // included, use PrinterManager.
+            // Native uses the driver manager, Mix both the USB printers and the system's printers
+            // (MixPrintersManager); Usb and every other mode, AllInPlatform included, use
+            // PrinterManager.
             switch (PrintMode)
             {
                 case PrintMode.Native:
                     PrinterManger = new PrinterDriverManager();
+                    break;
+                case PrintMode.Mix:
+                    PrinterManger = new MixPrintersManager();
                     break;
                 case PrintMode.Usb:
                 default:
