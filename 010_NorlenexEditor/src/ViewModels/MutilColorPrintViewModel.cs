@@ -204,10 +204,10 @@ public class MutilColorPrintViewModel : PrintLabelViewModel
     public virtual ColorInfo? GetColorInfo(Color color)
     {
         ColorInfo? colorInfo = null;
-        // Colours are compared as eight lowercase hex digits aarrggbb. Alpha 00, fully
-        // transparent, returns null so it is never printed. Only exact opaque codes get named
-        // types, and everything else is Other.
-        string c = color.ToString().Replace("#", "").ToLower();
+        // Colours are compared as eight lowercase hex digits aarrggbb (Avalonia's ToString gives
+        // a known colour's name instead). Alpha 00, fully transparent, returns null so it is
+        // never printed. Only exact opaque codes get named types, and everything else is Custom.
+        string c = color.ToUInt32().ToString("x8");
         if (c.Length >= 8 && c.StartsWith("00"))
         {
             return null;
