@@ -53,6 +53,18 @@ namespace norlenex.Editor.Views
             // The templates, converters and menu styles the markup names (MainWindow.xaml.cs).
             InitializeResources();
             InitializeComponent();
+            // The resources InitializeResources builds for the markup.
+            titleMenu.Theme = Resources["TitleMenu.Menu.Style"] as Avalonia.Styling.ControlTheme;
+            languageMenuItem.ItemTemplate = Resources["LanguageItemTemplate"] as Avalonia.Controls.Templates.IDataTemplate;
+            MainTabControl.ContentTemplate = Resources["MainWindowViewModelTemplateSelector"] as Avalonia.Controls.Templates.IDataTemplate;
+            // WPF's IsVisibleChanged of the insert tool bar (Avalonia raises property changes).
+            InsertPanel.PropertyChanged += (s, e) =>
+            {
+                if (e.Property == IsVisibleProperty)
+                {
+                    InsertPanel_IsVisibleChanged(s, e);
+                }
+            };
             // Only MyInputBinding entries get this window as their target. Other key bindings are
             // left as they are.
             foreach (MyInputBinding item in this.KeyBindings.OfType<MyInputBinding>())
