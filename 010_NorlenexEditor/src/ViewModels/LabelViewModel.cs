@@ -50,7 +50,9 @@ namespace norlenex.Editor.ViewModels
             Parent = parent;
             _printerSeries = FindPrinterSeries(label.SeriesID);
             Paragraphs = new ObservableCollection<ParagraphViewModel>();
-            if (parent == null && label.Paragraphs != null)
+            // A tube-marking label's paragraphs, for the label and for its print view model (whose
+            // parent is the label); a paragraph's own model holds none.
+            if (label.Paragraphs != null)
             {
                 foreach (var paragraph in label.Paragraphs)
                 {

@@ -54,13 +54,13 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
 
         if(this.SelectedPrinter != null)
         {
-            // Only the concrete Printer type carries density limits. They come from the selected
-            // consumable type's concentration range, and Convert.ToInt16 throws if a value is
-            // outside the Int16 range.
+            // Only the concrete Printer type carries density limits. They come from the consumable
+            // type selected on the label being edited (whose spec the print item takes), and
+            // Convert.ToInt16 throws if a value is outside the Int16 range.
             if(this.SelectedPrinter is norlenex.Print.Printer)
             {
-                (this.SelectedPrinter as norlenex.Print.Printer).MaxDensity = Convert.ToInt16(this.SelectedTubeConsumablesType.maxConcentration);
-                (this.SelectedPrinter as norlenex.Print.Printer).MinDensity = Convert.ToInt16(this.SelectedTubeConsumablesType.minConcentration);
+                (this.SelectedPrinter as norlenex.Print.Printer).MaxDensity = Convert.ToInt16(this.EditingLabel.SelectedTubeConsumablesType.maxConcentration);
+                (this.SelectedPrinter as norlenex.Print.Printer).MinDensity = Convert.ToInt16(this.EditingLabel.SelectedTubeConsumablesType.minConcentration);
             }
           
         }
