@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using Avalonia.Headless.XUnit;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.ViewModels;
+using Norlenex.Templates;
+using Norlenex.WebApi;
+using norlenex.Editor.ViewModels;
+using norlenex.Tests.WebApi;
+using Xunit;
+using static norlenex.Tests.Users.UserAccountTests;
+
+namespace norlenex.Tests.Users
+{
+    /// <summary>
+    /// A signed-in user's cloud templates against the stand-in server.
+    /// </summary>
+    [Collection("Editor app")]
+    public class CloudTemplateTests : IClassFixture<StandInServer>
+    {
+        private readonly StandInServer _server;
+
+        public CloudTemplateTests(StandInServer server)
+        {
+            _server = server;
+        }
+
+        [AvaloniaFact]
+        public void LabelSavedToTheCloud_IsListed_AndOpensAsANewLabelWithItsElements()
+        {
+            var app = App;
+            SignUp(_server, "13900018001", "secret18");
+            var info = new LabelInfo { Name = "Shelf label", Width = 50, Height = 30 };
+            info.Elements.Add(new TextElement { Text = "Price 4.99", Left = 2, Top = 3, Width = 30, Height = 6, FontSize = 12, FontFamily = "Arial" });
+
+            // Save As → the cloud (what the cloud template dialog's OK does).
+            new LabelViewModel(info).Save(LabelSaveType.SaveAs_Cloud);
+            var templates = app.PrivateTemplateList;
+            var saved = templates.Infos.Single(i => i.Name == "Shelf label");
+            WaitUntil(() => !string.IsNullOrEmpty(saved.CloudGuid));
+            var listed = TemplateApi.GetPrivateTemplateList(1, 10).Data.Single(t => t.template_name == "Shelf label");
+            Assert.Equal(saved.CloudGuid, listed.template_id);
+
+            // The home cloud page's entry; its local copy is gone, so opening downloads it.
+            var path = templates.GetLocalDataFilePath(saved);
+            File.Delete(path);
+            var entry = new TemplateViewModel(templates.Owner, saved, path) { LocalGuid = saved.Guid };
+            var before = app.TabItems.OfType<LabelViewModel>().Count();
+            var open = entry.OpenAsync();
+            WaitUntil(() => open.IsCompleted);
+
+            var label = app.TabItems.OfType<LabelViewModel>().Last();
+            Assert.Equal(before + 1, app.TabItems.OfType<LabelViewModel>().Count());
+            var text = Assert.IsType<TextElement>(Assert.Single(label.Model.Elements));
+            Assert.Equal("Price 4.99", text.Text);
+        }
+    }
+}
