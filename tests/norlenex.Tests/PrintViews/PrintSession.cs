@@ -20,6 +20,16 @@ using ZXing.Common;
 namespace norlenex.Tests.PrintViews
 {
     /// <summary>
+    /// The tests that use the USB stand-in (one device, set by the process's environment): one at
+    /// a time, after the others, as a print session also starts its own AppViewModel (the
+    /// program's Instance).
+    /// </summary>
+    [CollectionDefinition("USB stand-in", DisableParallelization = true)]
+    public class UsbStandInCollection
+    {
+    }
+
+    /// <summary>
     /// The stand-in USB printer (its settings for this session), found as the program finds it:
     /// AppViewModel starts the printer manager and selects the printer. The test application gets
     /// the program's theme and resources (as App.axaml merges them) and element views.
