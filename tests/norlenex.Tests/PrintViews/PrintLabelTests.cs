@@ -4,6 +4,7 @@ using Norlenex.BarCodes;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Documents.Elements.Codes;
 using Norlenex.Templates;
+using norlenex.Editor;
 using norlenex.Editor.ViewModels;
 using norlenex.Print;
 using norlenex.Print.MutilColorPrint;
@@ -51,8 +52,8 @@ namespace norlenex.Tests.PrintViews
 
         /// <summary>
         /// A printer that reports out of paper ends the task as a fault whose text (the progress
-        /// view's) is the language's message; pause is the printer's, and cancelling a running
-        /// task stops it before the next copy.
+        /// view's) is the language's message; closing the progress window while printing cancels
+        /// the task, which stops before the next copy.
         /// </summary>
         [AvaloniaFact]
         public void OutOfPaperShowsTheMessage_AndCancelStopsTheTask()
@@ -71,8 +72,12 @@ namespace norlenex.Tests.PrintViews
                 var progress = session.Print(new PrintLabelViewModel(TextAndBarcode()) { PrintCount = 20 },
                     p =>
                     {
+                        // The progress window as MainWindow shows it; closing it (its Cancel
+                        // button) while printing cancels the task.
+                        var view = new PrintProgressView(p) { DataContext = p };
+                        view.Show();
                         PrintSession.Until(() => p.PrintedPageCount > 0, "nothing printed");
-                        p.CancelPrintCommand.Execute(null);
+                        view.Close();
                     });
                 Assert.Equal(PrintTaskState.Canceled, progress.State);
                 Assert.InRange(session.EscPages().Count, 1, 19);
