@@ -4,12 +4,17 @@ using System.IO;
 using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Media;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Templates;
+using norlenex.Editor.ViewModels;
+using norlenex.Editor.ViewModels.Home;
+using norlenex.Editor.Views.Home;
 using norlenex.Print;
+using norlenex.Print.Printers;
+using norlenex.Print.Series;
 using norlenex.Print.TubeMarking;
-using norlenex.Util;
+using norlenex.Tests.PrintViews;
 using Xunit;
-using IImage = norlenex.Util.IImage;
 
 namespace norlenex.Tests.Print
 {
@@ -51,77 +56,61 @@ namespace norlenex.Tests.Print
     public class NetPrintTests
     {
         /// <summary>
-        /// A tube label printed to the stand-in network printer (connected by 127.0.0.1) arrives
-        /// there as the same commands the same model gets over USB (the USB stand-in as a P900),
-        /// the printer's status queries answered over the socket; an address where nothing
-        /// listens gives no printer.
+        /// On the Home page's printer view the USB printer is let go, the network chosen and an
+        /// address given: where nothing listens the view shows the code's failure; the stand-in
+        /// network printer (127.0.0.1) shows connected and becomes the tube labels' printer. A tube
+        /// label printed through its print window then arrives there as the same commands the same
+        /// model (P900) gets over USB, its status queries answered over the socket.
         /// </summary>
         [AvaloniaFact]
-        public void PrintsATubeLabelAsOverUsb()
+        public void ConnectsByAddress_AndPrintsATubeLabelAsOverUsb()
         {
+            using var session = new PrintSession("0483", "5720", "P900");
+            string series = ((int)PrinterSeriesType.TubeMarking).ToString();
+            var info = new LabelInfo { Width = 30, Height = 9, SeriesID = series };
+            var paragraph = new LabelInfo { Width = 30, Height = 9, SeriesID = series };
+            paragraph.Elements.Add(new TextElement { Text = "NET-1", Width = 20, Height = 6, FontSize = 14 });
+            info.Paragraphs.Add(paragraph);
+            var label = new LabelViewModel(info)
+            {
+                SelectedTubeConsumablesType = TubeConsumablesManager.DefLabelType,
+                SelectedTubeConsumablesSpec = TubeConsumablesManager.DefLabelSpec12mm,
+            };
+            Assert.Equal(PrintTaskState.Completed, session.Print(new TubeLabelPrintViewModel(label)).State);
+            string overUsb = Convert.ToHexString(File.ReadAllBytes(session.Record));
+
             using var standIn = new NetPrinterStandIn();
-            string usbFile = Path.GetTempFileName();
-            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", "0483");
-            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", "5720");
-            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_NAME", "P900");
-            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_FILE", usbFile);
-            try
-            {
-                var inserted = new ManualResetEventSlim();
-                IPrinter usbPrinter = null;
-                var manager = new PrinterManager();
-                manager.PrinterInserted += (s, p) => { usbPrinter = p; inserted.Set(); };
-                Assert.True(inserted.Wait(30000), "no USB printer inserted");
-                File.WriteAllBytes(usbFile, new byte[0]); // the name queries of its recognition
-                Print(usbPrinter);
+            var home = new ConnectedPrinterViewModel();
+            var view = new ConnectedPrinterView { DataContext = home };
+            var window = new Window { Content = view };
+            window.Show();
+            home.DisConnectCommand.Execute(null);
+            view.FindControl<RadioButton>("rbNetwork").IsChecked = true;
+            Assert.Equal(CommunicationMode.NetworkCable, home.CommunicationMode);
+            label.Open();
+            var shown = view.FindControl<Label>("TipLabel2");
+            home.IpAddressViewModel.SetAddress("127.0.0.2");
+            home.ManualConnectTCPCommand.Execute(null);
+            PrintSession.Until(() => !home.IsShowLoading && "Connection failed".Equals(shown.Content), "no failure shown for 127.0.0.2");
+            Assert.Equal(PrinterState.Error, home.CurrentPrintInfo.NetPrinterState);
 
-                USBPrinter netPrinter = manager.ConnectNetPrinter("127.0.0.1");
-                Assert.Equal(usbPrinter.GetType(), netPrinter.GetType());
-                Print(netPrinter);
-                // The stand-in records on its own: the last write may still be on its way.
-                SpinWait.SpinUntil(() => new FileInfo(standIn.Record).Length >= new FileInfo(usbFile).Length, 5000);
+            home.IpAddressViewModel.SetAddress("127.0.0.1");
+            home.ManualConnectTCPCommand.Execute(null);
+            PrintSession.Until(() => !home.IsShowLoading && "Connected".Equals(shown.Content), "127.0.0.1 not shown connected");
+            Assert.Equal(PrinterState.OnLine, home.CurrentPrintInfo.NetPrinterState);
+            window.Close();
+            var printer = AppViewModel.Instance.SelectedTubeMarkingPrinter;
+            Assert.Same(printer, home.SelectedPrinter);
+            Assert.IsType<P900>(printer);
+            Assert.NotSame(session.Printer, printer);
 
-                // The TCP client's heartbeat (FF 16 AA) is the one thing a USB device does not get.
-                string sent = Convert.ToHexString(File.ReadAllBytes(standIn.Record)).Replace("FF16AA", "");
-                Assert.Equal(Convert.ToHexString(File.ReadAllBytes(usbFile)), sent);
-                Assert.Contains("1F3E03", sent);
-
-                Assert.Null(manager.ConnectNetPrinter("127.0.0.2"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", null);
-                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", null);
-                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_NAME", null);
-                USBPrinter.RemoveAllDeviceCache();
-                File.Delete(usbFile);
-            }
-        }
-
-        /// <summary>One paragraph: a 10 x 5 mm label with a black frame.</summary>
-        private static void Print(IPrinter printer)
-        {
-            var label = new Border { Width = 80, Height = 40, Background = Brushes.White, BorderBrush = Brushes.Black, BorderThickness = new Avalonia.Thickness(4) };
-            label.Measure(new Avalonia.Size(80, 40));
-            label.Arrange(new Avalonia.Rect(0, 0, 80, 40));
-            IImage page = new BigUIImage(label);
-
-            var item = new PrintItem
-            {
-                Width = 10, Height = 5, Density = 3, Material = TubeConsumablesManager.DefLabelSpec12mm,
-                HalfCutMode = HalfCutMode.None,
-                Paragraphs = new System.Collections.Generic.List<ParagraphInfo> { new ParagraphInfo { RepeatCount = 1 } },
-            };
-            var task = (TubeMarkingPrintTask)printer.CreatePrintTask(item, 1);
-            task.GetParagraphImageHandler = p => page;
-            var done = new ManualResetEventSlim();
-            task.StateChanged += (s, state) =>
-            {
-                if (state == PrintTaskState.Completed || state == PrintTaskState.Fault) done.Set();
-            };
-            printer.Do(task);
-            Assert.True(done.Wait(60000), "the task did not end");
-            Assert.Equal(PrintTaskState.Completed, task.State);
+            var progress = session.Print(new TubeLabelPrintViewModel(label));
+            Assert.Same(printer, progress.PrintTask.SelectedPrinter);
+            Assert.Equal(PrintTaskState.Completed, progress.State);
+            // The stand-in records on its own: the last write may still be on its way.
+            SpinWait.SpinUntil(() => new FileInfo(standIn.Record).Length * 2 >= overUsb.Length, 5000);
+            // The TCP client's heartbeat (FF 16 AA) is the one thing a USB device does not get.
+            Assert.Equal(overUsb, Convert.ToHexString(File.ReadAllBytes(standIn.Record)).Replace("FF16AA", ""));
         }
     }
 }

@@ -229,12 +229,17 @@ public class ConnectedPrinterViewModel : ObservableObject
                  if (PrinterManger != null)
                  {
                      var manager = PrinterManger;
+                     var printer = (manager as PrinterManager ?? (manager as MixPrintersManager)?.UsbPrinterManager)?.ConnectNetPrinter(printInfo.IpAddress);
+                     isConnected = printer != null;
                      // A new UdpPrintInfo carries the shown status, so the entry passed in from
                      // the list is not changed.
                      CurrentPrintInfo = new UdpPrintInfo { PrinterName = printInfo.PrinterName, IpAddress = printInfo.IpAddress }; 
                      IsDisplayConnectMsg = true;
                      if (isConnected)
                      {
+                         // The network printer joins the list and becomes the selection
+                         // (NetTubeMarkingPrinters_CollectionChanged).
+                         Dispatcher.UIThread.Invoke(() => AppViewModel.NetTubeMarkingPrinters.Add(printer));
                          // 连接成功
                          CurrentPrintInfo.NetPrinterState = PrinterState.OnLine;
                          CurrentPrintInfo.PrinterStateName =
@@ -345,10 +350,13 @@ public class ConnectedPrinterViewModel : ObservableObject
                     // A manually entered address has no name, so its history entry is identified
                     // only by IP.
                     string strPrinterName = string.Empty;
+                    var printer = (manager as PrinterManager ?? (manager as MixPrintersManager)?.UsbPrinterManager)?.ConnectNetPrinter(strIp);
+                    isConnected = printer != null;
                     CurrentPrintInfo = new UdpPrintInfo { PrinterName = strPrinterName, IpAddress = strIp };
                     IsDisplayConnectMsg = true;
                     if (isConnected)
                     {
+                        Dispatcher.UIThread.Invoke(() => AppViewModel.NetTubeMarkingPrinters.Add(printer));
                         // 连接成功
                         CurrentPrintInfo.NetPrinterState = PrinterState.OnLine;
                         CurrentPrintInfo.PrinterStateName =

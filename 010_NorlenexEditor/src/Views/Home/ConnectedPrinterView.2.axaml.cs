@@ -34,16 +34,17 @@ namespace norlenex.Editor.Views.Home
             // FindStaticResource calls below that ask for them, such as BoolEnumConverter and the
             // combo box style; otherwise those calls throw KeyNotFoundException.
             var resources = (ResourceDictionary)view.Resources;
-            resources.AddDeferred("textTheme", CreateTextTheme);
-            resources.AddDeferred("MultiParamUnionConverter", CreateMultiParamUnionConverter);
-            resources.AddDeferred("BoolEnumConverter", CreateBoolEnumConverter);
-            resources.AddDeferred("MultiConditionConverter", CreateMultiConditionConverter);
-            resources.AddDeferred("IPrinterDisplayNameTypeMemberTemplateSelector", CreatePrinterTemplateSelector);
-            resources.AddDeferred("Printers.ComboBox.Style", CreatePrintersComboBoxStyle);
-            resources.AddDeferred("NetworkInput.TextBox.Style", CreateNetworkInputTextBoxStyle);
-            resources.AddDeferred("TabControlStyle", CreateTabControlStyle);
-            resources.AddDeferred("TabItemStyle", CreateTabItemStyle);
-            resources.AddDeferred("NoramalListBoxItemStyle", CreateNormalListBoxItemStyle);
+            // The text brushes of each theme variant (ControlTextBrush), which the tab theme reads.
+            resources.MergedDictionaries.Add(CreateThemeResources());
+            resources.AddDeferred("MultiParamUnionConverter", _ => CreateMultiParamUnionConverter());
+            resources.AddDeferred("BoolEnumConverter", _ => CreateBoolEnumConverter());
+            resources.AddDeferred("MultiConditionConverter", _ => CreateMultiConditionConverter());
+            resources.AddDeferred("IPrinterDisplayNameTypeMemberTemplateSelector", _ => CreatePrinterTemplateSelector());
+            resources.AddDeferred("Printers.ComboBox.Style", _ => view.CreateColorComboBoxTheme());
+            resources.AddDeferred("NetworkInput.TextBox.Style", _ => view.CreateTipTextBoxTheme());
+            resources.AddDeferred("TabControlStyle", _ => CreateTabControlTheme());
+            resources.AddDeferred("TabItemStyle", XamlClosure_38.Build_13);
+            resources.AddDeferred("NoramalListBoxItemStyle", XamlClosure_38.Build_15);
 
             var rootGrid = new Grid();
             view.Content = rootGrid;
@@ -110,8 +111,8 @@ namespace norlenex.Editor.Views.Home
             printerComboBox.Theme = (ControlTheme?)FindStaticResource(view, "Printers.ComboBox.Style");
             // The drop-down items and the closed box use separate templates, so the selected
             // printer can look different from the list entries.
-            printerComboBox.ItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => CreatePrinterItem());
-            printerComboBox.SelectionBoxItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => CreatePrinterSelectionBoxItem());
+            printerComboBox.ItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => (Control)XamlClosure_38.Build_17(null));
+            printerComboBox.SelectionBoxItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => (Control)XamlClosure_38.Build_18(null));
 
             var disconnectButton = new EasyColorButton
             {
@@ -191,8 +192,7 @@ namespace norlenex.Editor.Views.Home
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Top,
                 FontSize = 14,
-                GroupName = "ThemeColorMode",
-                IsVisible = false
+                GroupName = "ThemeColorMode"
             };
             modePanel.Children.Add(rbNetwork);
             nameScope.Register("rbNetwork", rbNetwork);
@@ -200,7 +200,7 @@ namespace norlenex.Editor.Views.Home
             rbNetwork.Bind(ToggleButton.IsCheckedProperty, new ReflectionBinding("CommunicationMode")
             {
                 Converter = (IValueConverter?)FindStaticResource(view, "BoolEnumConverter"),
-                ConverterParameter = "TCP"
+                ConverterParameter = "NetworkCable"
             });
             rbNetwork.Theme = (ControlTheme?)FindStaticResource(view, "CustomRadioButtonStyle");
 
@@ -211,13 +211,17 @@ namespace norlenex.Editor.Views.Home
                 Margin = new Thickness(5),
                 Background = new ImmutableSolidColorBrush(0xFFFFFFFF),
                 BorderThickness = new Thickness(0),
-                CornerRadius = new CornerRadius(5),
-                IsVisible = false
+                CornerRadius = new CornerRadius(5)
             };
-            // networkBorder and driverBorder both sit in row 4. networkBorder starts hidden and
-            // gets no visibility binding here, so row 4 shows the driver panel when rbUsb is
-            // checked.
+            // networkBorder and driverBorder both sit in row 4: each follows its radio button
+            // (the driver panel below follows rbUsb).
             contentGrid.Children.Add(networkBorder);
+            networkBorder.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsChecked")
+            {
+                ElementName = "rbNetwork",
+                NameScope = new WeakReference<INameScope>(nameScope),
+                Mode = BindingMode.OneWay
+            });
             Grid.SetRow(networkBorder, 4);
 
             var networkGrid = new Grid
@@ -397,7 +401,7 @@ namespace norlenex.Editor.Views.Home
                 Setters = { new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0xFFFFFFFF)) }
             });
             // The template is typed to object, so it applies to any item in OnlineEndPoints.
-            endPointList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateOnlineEndPointItem());
+            endPointList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_38.Build_19(null));
 
             // This canvas shares row 2 with searchPanel. It starts hidden and no binding here
             // shows it.
@@ -473,7 +477,7 @@ namespace norlenex.Editor.Views.Home
                 Width = new DataGridLength(50)
             };
             BindResource(onlineOperateColumn, DataGridColumn.HeaderProperty, onlineGrid, "ConnectedPrinterView.Operate");
-            onlineOperateColumn.CellTemplate = new FuncDataTemplate<object>((_, _) => CreateOnlineEndPointOperateCell());
+            onlineOperateColumn.CellTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_38.Build_20(null));
             onlineGrid.Columns.Add(onlineOperateColumn);
 
             var historyTab = new TabItem
@@ -516,7 +520,7 @@ namespace norlenex.Editor.Views.Home
             {
                 Width = new DataGridLength(1, DataGridLengthUnitType.Star),
                 Header = "操作",
-                CellTemplate = new FuncDataTemplate<object>((_, _) => CreateHistoryEndPointOperateCell())
+                CellTemplate = new FuncDataTemplate<object>((_, _) => BuildConnectionLinks())
             });
 
             endPointTabs.Items.Add(new TabItem { IsVisible = false });
@@ -566,6 +570,7 @@ namespace norlenex.Editor.Views.Home
             driverBorder.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsChecked")
             {
                 ElementName = "rbUsb",
+                NameScope = new WeakReference<INameScope>(nameScope),
                 Mode = BindingMode.OneWay
             });
 

@@ -121,7 +121,7 @@ public partial class ConnectedPrinterView : UserControl
         theme.Setters.Add(new Setter(TextBox.VerticalContentAlignmentProperty, VerticalAlignment.Top));
         theme.Setters.Add(new Setter(TextBox.HorizontalContentAlignmentProperty, HorizontalAlignment.Left));
         theme.Setters.Add(new Setter(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled));
-        theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<TextBox>(BuildTipTextBoxTemplate)));
+        theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, CreateTipTextBoxTemplate()));
 
         // While the text is empty the :empty pseudo-class shows the ContentControl named TipLabel
         // in the template. Otherwise its visibility comes from the template.

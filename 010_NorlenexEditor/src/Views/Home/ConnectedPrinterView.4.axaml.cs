@@ -5,6 +5,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
@@ -105,7 +106,13 @@ public partial class ConnectedPrinterView : UserControl
                 new Setter(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(Color.Parse("#FFACACAC"))),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(1)),
                 new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("ControlTextBrush")),
-                new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<TabControl>(BuildTabControlTemplate))
+                new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<TabControl>((_, scope) =>
+                {
+                    // Build_12 registers the template's parts in the name scope its services give.
+                    var services = new System.ComponentModel.Design.ServiceContainer();
+                    services.AddService(typeof(INameScope), scope);
+                    return (Control)XamlClosure_38.Build_12(services);
+                }))
             }
         };
     }

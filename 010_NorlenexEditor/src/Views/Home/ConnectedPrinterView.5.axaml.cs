@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
@@ -11,8 +12,11 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
+using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
+using Avalonia.Xaml.Interactivity;
+using Avalonia.Xaml.Interactions.Core;
 using ReflectionBinding = Avalonia.Data.Binding;
 
 namespace norlenex.Editor.Views.Home
@@ -97,7 +101,11 @@ namespace norlenex.Editor.Views.Home
                 // One row with one cell per item gives tabs of equal width that share the full
                 // strip width.
                 var headerPanel = new UniformGrid();
-                templateRoot.Children.Add(headerPanel);
+                // The tab control places its tab items into the panel of this presenter; without
+                // it the tabs have no host.
+                var itemsPresenter = new ItemsPresenter { Name = "PART_ItemsPresenter", ItemsPanel = new FuncTemplate<Panel>(() => headerPanel) };
+                nameScope?.Register("PART_ItemsPresenter", itemsPresenter);
+                templateRoot.Children.Add(itemsPresenter);
                 headerPanel.Name = "HeaderPanel";
                 nameScope?.Register("HeaderPanel", headerPanel);
                 headerPanel.SetValue(Grid.RowProperty, 0, BindingPriority.Template);
@@ -115,9 +123,6 @@ namespace norlenex.Editor.Views.Home
                     new ImmutableSolidColorBrush(16777215U),
                     BindingPriority.Template
                 );
-                // The tab control places its tab items into this panel; without it the tabs have
-                // no host.
-                headerPanel.IsItemsHost = true;
                 headerPanel.SetValue(KeyboardNavigation.TabIndexProperty, 1, BindingPriority.Template);
                 headerPanel.SetValue(UniformGrid.RowsProperty, 1, BindingPriority.Template);
 
@@ -143,14 +148,12 @@ namespace norlenex.Editor.Views.Home
                 line.SetValue(Shape.StrokeThicknessProperty, 0.1, BindingPriority.Template);
                 line.SetValue(Layoutable.UseLayoutRoundingProperty, true, BindingPriority.Template);
                 line.SetValue(Line.StartPointProperty, new Point(0, 0), BindingPriority.Template);
-                // The end point follows the line's own width through the PointConverter resource,
-                // so the divider tracks the strip width on resize. That resource must be reachable
-                // from this view.
+                // The end point follows the line's own width, (width, 0), so the divider tracks the
+                // strip width on resize.
                 var endPointBinding = new ReflectionBinding("Bounds.Width")
                 {
                     RelativeSource = new RelativeSource(RelativeSourceMode.Self),
-                    Converter = (IValueConverter)new StaticResourceExtension("PointConverter")
-                        .ProvideValue(serviceProvider)
+                    Converter = new FuncValueConverter<double, Point>(width => new Point(width, 0))
                 };
                 line.Bind(Line.EndPointProperty, endPointBinding);
 
@@ -259,14 +262,9 @@ namespace norlenex.Editor.Views.Home
                     }
                 );
 
-                var controlTemplate = new ControlTemplate();
-                controlTemplate.TargetType = typeof(TabItem);
                 // The template tree is built by Build_14 each time the template is applied, so
                 // every tab gets its own copy.
-                controlTemplate.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
-                    (nint)(delegate*<IServiceProvider, object>)&Build_14,
-                    serviceProvider
-                );
+                var controlTemplate = new FuncControlTemplate<TabItem>((_, _) => (Control)Build_14(serviceProvider));
                 controlTheme.Setters.Add(
                     new Setter()
                     {
@@ -275,6 +273,42 @@ namespace norlenex.Editor.Views.Home
                     }
                 );
                 return controlTheme;
+            }
+
+            /// <summary>
+            /// One tab's template (the tree ConnectedPrinterView.axaml holds): the header text in a
+            /// border, bold while the pointer is over it, underlined in blue while selected. The
+            /// tabs sit at the top, where that file's conditions hold.
+            /// </summary>
+            public static object Build_14(IServiceProvider serviceProvider)
+            {
+                var templateRoot = new Border { Name = "templateRoot", Background = Brushes.Transparent, UseLayoutRounding = true };
+                var txt = new TextBlock
+                {
+                    Name = "txt",
+                    HorizontalAlignment = HorizontalAlignment.Center,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                };
+                txt.Bind(TextBlock.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
+                txt.Bind(TextBlock.TextProperty, new TemplateBinding(HeaderedContentControl.HeaderProperty));
+                txt.Bind(ToolTip.TipProperty, new TemplateBinding(HeaderedContentControl.HeaderProperty));
+                templateRoot.Child = txt;
+
+                var mouseOver = new DataTriggerBehavior { ComparisonCondition = ComparisonConditionType.Equal, Value = "True" };
+                mouseOver.Bind(DataTriggerBehavior.BindingProperty, new ReflectionBinding("IsPointerOver") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+                mouseOver.Actions.Add(new ChangePropertyAction { PropertyName = "Foreground", TargetObject = txt, Value = Brushes.Black });
+                mouseOver.Actions.Add(new ChangePropertyAction { PropertyName = "FontWeight", TargetObject = txt, Value = FontWeight.Bold });
+                Interaction.GetBehaviors(templateRoot).Add(mouseOver);
+
+                var selected = new DataTriggerBehavior { ComparisonCondition = ComparisonConditionType.Equal, Value = "True" };
+                selected.Bind(DataTriggerBehavior.BindingProperty, new ReflectionBinding("IsSelected") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+                selected.Actions.Add(new ChangePropertyAction { PropertyName = "BorderThickness", TargetObject = templateRoot, Value = new Thickness(0, 0, 0, 1) });
+                selected.Actions.Add(new ChangePropertyAction { PropertyName = "BorderBrush", TargetObject = templateRoot, Value = Brush.Parse("#2144E3") });
+                selected.Actions.Add(new ChangePropertyAction { PropertyName = "Foreground", TargetObject = txt, Value = Brushes.Gray });
+                selected.Actions.Add(new ChangePropertyAction { PropertyName = "ZIndex", TargetObject = templateRoot, Value = 1 });
+                Interaction.GetBehaviors(templateRoot).Add(selected);
+                return templateRoot;
             }
         }
     }
