@@ -21,11 +21,6 @@ namespace norlenex.Editor;
 
 public partial class LabelPropertysView : UserControl
 {
-    public LabelPropertysView()
-    {
-        InitializeComponent();
-    }
-
     private EnumTemplateSelector CreateTargetTemplateSelector()
     {
         var selector = new EnumTemplateSelector();

@@ -83,7 +83,7 @@ public partial class TextPropertyView : UserControl
         dataBindingTabs.Bind(ItemsControl.ItemsSourceProperty, new ReflectionBinding("DataBindingTypes"));
         dataBindingTabs.Bind(SelectingItemsControl.SelectedItemProperty, new ReflectionBinding("DataBindingType"));
         dataBindingTabs.Theme = this.FindResource("TabControl.DataBindings.Style") as ControlTheme;
-        dataBindingTabs.ItemTemplate = CreateDataBindingHeaderTemplate();
+        dataBindingTabs.ItemTemplate = CreateItemTemplate();
         dataBindingTabs.ContentTemplate = CreateDataBindingContentTemplate();
         rootPanel.Children.Add(dataBindingTabs);
 

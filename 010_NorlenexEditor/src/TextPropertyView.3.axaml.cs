@@ -60,9 +60,9 @@ public partial class TextPropertyView : UserControl
         // this name must stay unchanged.
         var contentHost = new ContentPresenter { Name = "PART_SelectedContentHost" }.RegisterInNameScope(scope);
         // The control's Padding becomes the content inset, which this theme sets to 0.
-        contentHost.Bind(Layoutable.MarginProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
-        contentHost.Bind(ContentPresenter.ContentProperty, new TemplateBinding(SelectingItemsControl.SelectedItemProperty));
-        contentHost.Bind(ContentPresenter.ContentTemplateProperty, new TemplateBinding(TabControl.ContentTemplateProperty));
+        contentHost.Bind(Layoutable.MarginProperty, new TemplateBinding(TemplatedControl.PaddingProperty), BindingPriority.Template);
+        contentHost.Bind(ContentPresenter.ContentProperty, new TemplateBinding(SelectingItemsControl.SelectedItemProperty), BindingPriority.Template);
+        contentHost.Bind(ContentPresenter.ContentTemplateProperty, new TemplateBinding(TabControl.ContentTemplateProperty), BindingPriority.Template);
 
         // The top margin of -1 pulls the content panel one pixel up into the header row, so the
         // headers and content meet without a gap. The headers' ZIndex of 1 keeps them drawn over
@@ -78,7 +78,7 @@ public partial class TextPropertyView : UserControl
         Grid.SetColumn(contentPanel, 0);
         contentPanel.Bind(Border.BackgroundProperty, new DynamicResourceExtension("TabControl.Content.Background"));
         contentPanel.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("TabControl.Content.Background"));
-        contentPanel.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
+        contentPanel.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty), BindingPriority.Template);
         KeyboardNavigation.SetTabIndex(contentPanel, 2);
         // Local mode orders tab indexes within this container.
         KeyboardNavigation.SetTabNavigation(contentPanel, KeyboardNavigationMode.Local);

@@ -99,7 +99,7 @@ public partial class TextPropertyView : UserControl
         // the tab's data when the box loses focus.
         raisePropertyChanged.Bind(CallMethodAction.TargetObjectProperty, new ReflectionBinding());
 
-        var lostFocusTrigger = new EventTrigger
+        var lostFocusTrigger = new EventTriggerBehavior
         {
             EventName = "LostFocus",
         };

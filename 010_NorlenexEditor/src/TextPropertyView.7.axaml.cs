@@ -82,7 +82,7 @@ namespace norlenex.Editor
                 Width = 60,
                 Height = 27,
                 Margin = new Thickness(5, 0, 0, 0),
-                Command = Commands.ImportCommand
+                Command = ViewModels.Navigates.Commands.ImportCommand
             };
             Grid.SetColumn(importButton, 1);
             BindResource(importButton, ContentControl.ContentProperty, "ExternalData.Import");

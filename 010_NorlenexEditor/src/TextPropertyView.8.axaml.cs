@@ -1,7 +1,6 @@
-using ReactiveUI;
 using System;
-using System.Reflection.Metadata;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -14,6 +13,32 @@ namespace norlenex.Editor;
 
 public partial class TextPropertyView : UserControl
 {
+    /// <summary>
+    /// The data binding tabs' themes, and the content of each tab, which the tab control's
+    /// content template ("EnumToDataTemplateConverter") finds here under
+    /// "DataTemplate.DataBindingType.{type}": typed input, a counter with its increment, or a
+    /// column of an external data file.
+    /// </summary>
+    private void AddDataBindingResources(ResourceDictionary resources)
+    {
+        resources.Add("TabControl.DataBindings.Style", CreateTabControlTheme());
+        resources.Add("TabItem.DataBindings.Style", CreateTabItemTheme());
+        resources.Add("DataTemplate.DataBindingType.Input", new FuncDataTemplate<object>((_, nameScope) => BuildInputTextContent(nameScope)));
+        resources.Add("DataTemplate.DataBindingType.AutoIncrease", new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_97.Build_13(null)));
+        resources.Add("DataTemplate.DataBindingType.ExternalData", new FuncDataTemplate<object>((_, _) => BuildExternalDataPanel()));
+    }
+
+    /// <summary>
+    /// A data binding tab's header: the name of its type.
+    /// </summary>
+    private Control BuildItemTemplateContent(INameScope nameScope) => EnumContentTemplates.BuildResourceContent(this);
+
+    /// <summary>
+    /// The selected data binding tab's content: the template of its type.
+    /// </summary>
+    private IDataTemplate CreateDataBindingContentTemplate() =>
+        new FuncDataTemplate<object>((_, _) => EnumContentTemplates.BuildTemplatedContent(this));
+
     private static class EnumContentTemplates
     {
         // Shows the bound enum value converted to its resource.

@@ -98,7 +98,7 @@ namespace norlenex.Editor
                 inputTextBox.TextWrapping = TextWrapping.Wrap;
                 inputTextBox.Bind(StyledElement.ThemeProperty, inputTextBox.GetResourceObservable("TextElement.DataBindings.TagAsTipTextBoxStyle"));
 
-                var lostFocusTrigger = new EventTrigger();
+                var lostFocusTrigger = new EventTriggerBehavior();
                 lostFocusTrigger.EventName = "LostFocus";
                 var raisePropertyChangedAction = new CallMethodAction();
                 raisePropertyChangedAction.MethodName = "RaisePropertyChanged";

@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 #if WINDOWS
 using System.Windows.Data;
+#else
+using Avalonia.Data.Converters;
 #endif
 using System.Globalization;
 
 
-#if WINDOWS
 namespace Norlenex.Documents.Converters
 {
     /// <summary>
@@ -146,7 +147,6 @@ namespace Norlenex.Documents.Converters
     }
     
 }
-#endif
 
 namespace Norlenex.Documents
 {

@@ -34,7 +34,7 @@ public class EnumTemplateSelector : AvaloniaObject, IDataTemplate,ITemplate<obje
         var enumTypeName = enumType.Name;
         var enumValueStr = Enum.GetName(enumType, param);
         //首先使用typeof取DataTemplate.{type}.{item}取标题{type}.{item}
-        DataTemplate?theme=null;
+        IDataTemplate? theme=null;
         // For example, Color.Red looks for "DataTemplate.Color.Red" in Target's resource scope, or
         // in the application when Target is null.
         if (UseDataTemplateKey)
@@ -42,12 +42,12 @@ public class EnumTemplateSelector : AvaloniaObject, IDataTemplate,ITemplate<obje
             if (Target == null)
             {
                 Application.Current.TryFindResource($"DataTemplate.{enumTypeName}.{enumValueStr}", out var resource);
-                theme = resource as DataTemplate;
+                theme = resource as IDataTemplate;
             }
             else
             {
                 Target.TryFindResource($"DataTemplate.{enumTypeName}.{enumValueStr}", out var resource);
-                theme = resource as DataTemplate;
+                theme = resource as IDataTemplate;
             }
         }
 

@@ -48,6 +48,9 @@ namespace norlenex.Editor.ViewModels
         {
             DataInfo = dataInfo;
             Parent = parent;
+            // The editor zooms the label as a whole (DocumentViewModel's ActualScale, the edit
+            // handles' size); the previews set their own mode.
+            ResizeMode = Norlenex.Documents.ViewModels.DocumentResizeMode.Scale;
             _printerSeries = FindPrinterSeries(label.SeriesID);
             Paragraphs = new ObservableCollection<ParagraphViewModel>();
             // A tube-marking label's paragraphs, for the label and for its print view model (whose
@@ -665,8 +668,9 @@ namespace norlenex.Editor.ViewModels
 
         public event EventHandler<CustomPropertyChangedEventArgs> SelectedParagraphChanged;
 
-        /// <summary>The paragraph being edited, as AppViewModel names it (SelectedParagraph).</summary>
-        public LabelViewModel EditingParagraph => SelectedParagraph;
+        /// <summary>The document being edited, as AppViewModel names it: the selected paragraph
+        /// of a tube-marking label, else the label itself.</summary>
+        public LabelViewModel EditingParagraph => (LabelViewModel)SelectedParagraph ?? this;
 
         public int ParagraphsCount => Paragraphs.Count;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Data.Converters;
 
 namespace Norlenex.Document.Views.Converters
@@ -18,6 +19,34 @@ namespace Norlenex.Document.Views.Converters
         {
             double baseValue = parameter != null && double.TryParse(parameter.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var p) ? p : BaseValue;
             return value is double scale && scale > 0 ? baseValue / scale : baseValue;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// A font size as the size selector shows it: the name a size of the "C" list has in the
+    /// language resources ("DataTemplate.FontSizes.C12"), else the number.
+    /// </summary>
+    public class FontSizeDisplayTextConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value is not double size)
+            {
+                return value?.ToString();
+            }
+            if (Norlenex.Documents.Converters.FontSizeConverter.FontSizeValues.Contains(size))
+            {
+                var font = Norlenex.Documents.Converters.FontSizeConverter.GetFontSize(size).ToString();
+                if (font.StartsWith("C", StringComparison.Ordinal)
+                    && Application.Current != null
+                    && Application.Current.TryFindResource("DataTemplate.FontSizes." + font, out var name) && name is string text)
+                {
+                    return text;
+                }
+            }
+            return size.ToString(CultureInfo.CurrentCulture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();

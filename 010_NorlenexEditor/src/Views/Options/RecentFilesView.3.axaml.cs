@@ -78,12 +78,12 @@ namespace norlenex.Editor.Views.Options {
             };
             // The border is registered so a lookup by name finds it.
             scope.Register("PART_Border", border);
-            border.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty));
-            border.Bind(Layoutable.HeightProperty, new TemplateBinding(Layoutable.HeightProperty));
-            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
-            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
-            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
-            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+            border.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty), BindingPriority.Template);
+            border.Bind(Layoutable.HeightProperty, new TemplateBinding(Layoutable.HeightProperty), BindingPriority.Template);
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
+            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty), BindingPriority.Template);
+            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty), BindingPriority.Template);
+            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty), BindingPriority.Template);
 
             Path icon = new Path();
             border.Child = icon;
@@ -97,7 +97,7 @@ namespace norlenex.Editor.Views.Options {
             // then the button shows no icon.
             icon.SetValue(Path.DataProperty, button.FindResource("Geometrys.Icons.Home.Option.More") as Geometry, BindingPriority.Template);
             // Fill follows Foreground, so the state styles also recolour the icon.
-            icon.Bind(Shape.FillProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
+            icon.Bind(Shape.FillProperty, new TemplateBinding(TemplatedControl.ForegroundProperty), BindingPriority.Template);
             icon.SetValue(Shape.StretchProperty, Stretch.Uniform, BindingPriority.Template);
             // The icon is drawn by fill only.
             icon.SetValue(Shape.StrokeThicknessProperty, 0d, BindingPriority.Template);
