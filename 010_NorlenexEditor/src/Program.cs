@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Dialogs;
 using Avalonia.Logging;
+using Avalonia.ReactiveUI;
 using norlenex.Editor.Services;
 using norlenex.Util;
 using System;
@@ -109,6 +110,7 @@ sealed class Program
             .UseManagedSystemDialogs()
             .AfterSetup(_ => RegisterCenteredManagedFileDialogOptions())
             .WithInterFont()
+            .UseReactiveUI()
             .LogToTrace();
 
     private static void RegisterCenteredManagedFileDialogOptions()

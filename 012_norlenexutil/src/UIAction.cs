@@ -11,7 +11,8 @@ namespace norlenex.Util
     public static class UIAction
     {
         /// <summary>
-        /// Runs the action on the UI thread: at once when called there, otherwise queued.
+        /// Runs the action on the UI thread and returns when it has run (callers read what it
+        /// set right after, e.g. ObservableCollectionHelper.Do's result).
         /// </summary>
         public static void Run(Action action)
         {
@@ -21,7 +22,7 @@ namespace norlenex.Util
             }
             else
             {
-                Dispatcher.UIThread.Post(action);
+                Dispatcher.UIThread.Invoke(action);
             }
         }
 

@@ -6,6 +6,7 @@ using Norlenex.Documents.ViewModels;
 using Norlenex.Templates;
 using Norlenex.WebApi;
 using norlenex.Editor.ViewModels;
+using norlenex.Editor.ViewModels.Options;
 using norlenex.Tests.WebApi;
 using Xunit;
 using static norlenex.Tests.Users.UserAccountTests;
@@ -53,6 +54,28 @@ namespace norlenex.Tests.Users
             Assert.Equal(before + 1, app.TabItems.OfType<LabelViewModel>().Count());
             var text = Assert.IsType<TextElement>(Assert.Single(label.Model.Elements));
             Assert.Equal("Price 4.99", text.Text);
+        }
+
+        [AvaloniaFact]
+        public void SharedPage_ListsThePublicTemplates_AndOneOpensAsANewLabel()
+        {
+            var app = App;
+            // (The shared page's model looks strings up from a worker, which needs the test
+            // application's styles made on the UI thread, as the program's are.)
+            using var resources = new EditorResources();
+            WaitUntil(() => app.PublicTemplateList.Infos.Any(i => i.Name == "Shipping label"));
+
+            // The Home page's shared templates: the classifications that hold templates, then
+            // the templates of the first ("all") entry.
+            var shared = new SharedFilesViewModel();
+            WaitUntil(() => shared.DisplaySelectedItems.Any(t => t.Name == "Shipping label"));
+            Assert.Contains(shared.RootClassifications, c => c.classification_name == "General");
+
+            var before = app.TabItems.OfType<LabelViewModel>().ToList();
+            var open = shared.DisplaySelectedItems.First(t => t.Name == "Shipping label").OpenAsync();
+            WaitUntil(() => open.IsCompleted);
+            var label = Assert.Single(app.TabItems.OfType<LabelViewModel>().Except(before));
+            Assert.Equal("Shipping label", label.Title?.ToString());
         }
     }
 }

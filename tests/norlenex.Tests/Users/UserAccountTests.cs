@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -9,6 +10,7 @@ using norlenex.Editor.ViewModels;
 using norlenex.Editor.ViewModels.Users;
 using norlenex.Tests.WebApi;
 using norlenex.Util;
+using Norlenex.WebApi;
 using Xunit;
 
 namespace norlenex.Tests.Users
@@ -131,6 +133,23 @@ namespace norlenex.Tests.Users
             user.TryAutoLogin();
             WaitUntil(() => user.IsLogined);
             Assert.Equal("13900017002", user.Name);
+            LogOut(user);
+        }
+
+        [AvaloniaFact]
+        public void Industry_IsChosenFromTheServersList_AndSaved()
+        {
+            var user = App.User;
+            SignUp(_server, "13900017003", "secret17");
+            WaitUntil(() => IndustryManager.GetIndustrys(App.Settings.Language)?.Count > 1);
+
+            // What the account window's industry dialog does: its list, the choice, OK.
+            var change = new IndustryChangeViewModel();
+            var account = new PersonalAccountViewModel();
+            change.ModifySuccess += account.OnModifySuccess;
+            change.SelectedItem = change.Items.Last();
+            change.StarIndustryChange();
+            WaitUntil(() => user.IndustryId == change.SelectedItem.id);
             LogOut(user);
         }
     }
