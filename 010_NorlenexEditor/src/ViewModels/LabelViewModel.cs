@@ -674,6 +674,63 @@ namespace norlenex.Editor.ViewModels
 
         public int ParagraphsCount => Paragraphs.Count;
 
+        /// <summary>The selected paragraph's zero-based place (the status bar shows it from one).</summary>
+        public int SelectedParagraphIndex => Paragraphs.IndexOf(SelectedParagraph);
+
+        /// <summary>Adds an empty paragraph of the label's size after the selected one and selects it.</summary>
+        public RelayCommand CreateNewParagraphCommand => new RelayCommand(() => InsertParagraph(new LabelInfo { Width = Model.Width, Height = Model.Height, SeriesID = Model.SeriesID }));
+
+        /// <summary>Adds a copy of the selected paragraph (its elements copied) after it and selects it.</summary>
+        public RelayCommand CopyParagraphCommand => new RelayCommand(() =>
+        {
+            var source = SelectedParagraph?.Model;
+            if (source == null)
+            {
+                return;
+            }
+            var copy = new LabelInfo { Width = source.Width, Height = source.Height, SeriesID = source.SeriesID };
+            foreach (var element in source.Elements)
+            {
+                copy.Elements.Add((Norlenex.Document.Views.DocumentElement)XmlUtil.Copy(element));
+            }
+            InsertParagraph(copy);
+        });
+
+        /// <summary>Removes a paragraph (the last one stays) and selects the one now in its place.</summary>
+        public RelayCommand<ParagraphViewModel> DeleteParagraphCommand => new RelayCommand<ParagraphViewModel>(paragraph =>
+        {
+            int index = Paragraphs.IndexOf(paragraph);
+            if (index < 0 || Paragraphs.Count <= 1)
+            {
+                return;
+            }
+            Paragraphs.RemoveAt(index);
+            Model.Paragraphs?.Remove(paragraph.Model);
+            SelectParagraph(Math.Min(index, Paragraphs.Count - 1));
+        });
+
+        private void InsertParagraph(LabelInfo paragraph)
+        {
+            int index = SelectedParagraphIndex + 1;
+            Model.Paragraphs ??= new System.Collections.Generic.List<LabelInfo>();
+            Model.Paragraphs.Insert(Math.Min(index, Model.Paragraphs.Count), paragraph);
+            Paragraphs.Insert(index, new ParagraphViewModel(paragraph, DataInfo as SimpleTemplateInfo, this));
+            SelectParagraph(index);
+        }
+
+        private void SelectParagraph(int index)
+        {
+            _paragraphNumber = index + 1;
+            SelectedParagraph = Paragraphs[index];
+            OnPropertyChanged(nameof(ParagraphNumber));
+            OnPropertyChanged(nameof(ParagraphsCount));
+            OnPropertyChanged(nameof(SelectedParagraphIndex));
+            OnPropertyChanged(nameof(EditingParagraph));
+            NextParagraphCommand.NotifyCanExecuteChanged();
+            PreviousParagraphCommand.NotifyCanExecuteChanged();
+            IsChanged = true;
+        }
+
         /// <summary>One-based number of the paragraph being edited or shown.</summary>
         public int ParagraphNumber
         {
@@ -687,6 +744,8 @@ namespace norlenex.Editor.ViewModels
                 _paragraphNumber = value;
                 SelectedParagraph = Paragraphs.ElementAtOrDefault(value - 1);
                 OnPropertyChanged(nameof(ParagraphNumber));
+                OnPropertyChanged(nameof(SelectedParagraphIndex));
+                OnPropertyChanged(nameof(EditingParagraph));
                 NextParagraphCommand.NotifyCanExecuteChanged();
                 PreviousParagraphCommand.NotifyCanExecuteChanged();
             }

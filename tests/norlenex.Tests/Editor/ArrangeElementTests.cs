@@ -80,5 +80,35 @@ namespace norlenex.Tests.Editor
             document.EditCommand.Execute("y--");
             Assert.Equal(new[] { (0.25, 9.9), (19.25, 9.9), (40.0, 10.0) }, document.Elements.Select(At));
         }
+
+        [AvaloniaFact]
+        public void Paragraphs_AreAddedCopiedSwitchedAndDeleted_ThroughTheStatusBarCommands()
+        {
+            var info = new Norlenex.Templates.LabelInfo { Width = 40, Height = 12 };
+            info.Paragraphs = new System.Collections.Generic.List<Norlenex.Templates.LabelInfo> { new() { Width = 40, Height = 12 } };
+            var label = new norlenex.Editor.ViewModels.LabelViewModel(info);
+            label.EditingParagraph.Add(new TextElement { Text = "A1", Width = 10, Height = 5 });
+
+            label.CreateNewParagraphCommand.Execute(null);
+            Assert.Equal((2, 1), (label.ParagraphsCount, label.SelectedParagraphIndex));
+            Assert.Same(label.Paragraphs[1], label.EditingParagraph);
+            Assert.Empty(label.EditingParagraph.Elements);
+
+            // A copy of the first paragraph holds its own copy of the text.
+            label.PreviousParagraphCommand.Execute(null);
+            label.CopyParagraphCommand.Execute(null);
+            Assert.Equal((3, 1), (label.ParagraphsCount, label.SelectedParagraphIndex));
+            var copied = Assert.IsType<TextElement>(Assert.Single(label.EditingParagraph.Model.Elements));
+            Assert.Equal("A1", copied.Text);
+            Assert.NotSame(label.Paragraphs[0].Model.Elements[0], copied);
+            Assert.Equal(3, info.Paragraphs.Count);
+
+            label.DeleteParagraphCommand.Execute(label.SelectedParagraph);
+            Assert.Equal((2, 1, 2), (label.ParagraphsCount, label.SelectedParagraphIndex, label.ParagraphNumber));
+            Assert.Empty(label.EditingParagraph.Elements);
+            label.DeleteParagraphCommand.Execute(label.SelectedParagraph);
+            label.DeleteParagraphCommand.Execute(label.SelectedParagraph);
+            Assert.Single(label.Paragraphs);
+        }
     }
 }

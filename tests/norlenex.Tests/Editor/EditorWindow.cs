@@ -45,6 +45,23 @@ namespace norlenex.Tests.Editor
                 app.Resources[resource.Key] = resource.Value;
         }
 
+        /// <summary>
+        /// What App.axaml gives the editor's views: the Fluent theme and the language, skin, icon
+        /// and control resources (once per test application).
+        /// </summary>
+        internal static void AddEditorResources()
+        {
+            var app = Application.Current!;
+            if (!app.Styles.OfType<Avalonia.Themes.Fluent.FluentTheme>().Any())
+                app.Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());
+            foreach (var name in new[] { "Languages/zh-CN.xaml", "Views/Themes/SkinBrushesLight.axaml", "Views/Themes/Geometrys.axaml", "Views/Themes/Controls.axaml" })
+            {
+                var uri = new System.Uri("avares://norlenex.Editor/" + name);
+                if (!app.Resources.MergedDictionaries.OfType<Avalonia.Markup.Xaml.Styling.ResourceInclude>().Any(r => r.Source == uri))
+                    app.Resources.MergedDictionaries.Add(new Avalonia.Markup.Xaml.Styling.ResourceInclude(uri) { Source = uri });
+            }
+        }
+
         public EditorWindow(double width = 100, double height = 60)
         {
             AddElementTemplates();

@@ -1,0 +1,54 @@
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using norlenex.Editor;
+using norlenex.Editor.Controls;
+using norlenex.Editor.ViewModels;
+using norlenex.Editor.Views.PropertyViews;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Templates;
+using Xunit;
+
+namespace norlenex.Tests.Editor
+{
+    /// <summary>
+    /// The properties panel beside the canvas: the selected element's view, and its edits.
+    /// </summary>
+    public class PropertyPanelTests
+    {
+        [AvaloniaFact]
+        public void Panel_ShowsTheSelectedElementsOwnView_AndEditsIt()
+        {
+            EditorWindow.AddEditorResources();
+            EditorWindow.AddElementTemplates();
+            var label = new LabelViewModel(new LabelInfo { Width = 60, Height = 40 });
+            label.Add(new TextElement { Text = "Price", Left = 2, Top = 2, Width = 30, Height = 6, FontSize = 14 });
+            label.Add(new CornerMaskElement { Left = 40, Top = 4, Width = 10, Height = 10 });
+            var panel = new PropertysEditor { DataContext = label };
+            var window = new Window { Content = panel, Width = 400, Height = 900 };
+            window.Show();
+            Control Shown()
+            {
+                Dispatcher.UIThread.RunJobs();
+                window.CaptureRenderedFrame();
+                return panel.GetVisualDescendants().OfType<CustomContentControl>().Single().Presenter!.Child!;
+            }
+
+            Assert.IsType<LabelPropertysViewSelector>(Shown());
+            // A corner mask is a rectangle, and gets its own view, not the rectangle's.
+            label.Elements[1].IsSelected = true;
+            Assert.IsType<CornerMaskPropertysView>(Shown());
+
+            label.Elements[1].IsSelected = false;
+            label.Elements[0].IsSelected = true;
+            var view = Assert.IsType<TextElementPropertysView>(Shown());
+            var x = view.GetVisualDescendants().OfType<NullableDecimalBox>().First(b => b.Value == 2 && b.GetVisualDescendants().OfType<TextBox>().Single().Text == "2");
+            x.Value = 12.5;
+            Assert.Equal(12.5, label.Elements[0].Left);
+        }
+    }
+}
