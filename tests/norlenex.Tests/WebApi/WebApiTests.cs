@@ -47,6 +47,8 @@ namespace norlenex.Tests.WebApi
         }
     }
 
+    // The API client's session is shared by the process: not beside the editor's account tests.
+    [Collection("Editor app")]
     public class WebApiTests : IClassFixture<StandInServer>
     {
         private readonly StandInServer _server;
