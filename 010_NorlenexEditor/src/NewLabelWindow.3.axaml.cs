@@ -45,7 +45,8 @@ namespace norlenex.Editor
 
         /// <summary>
         /// Builds the whole tree in code. Named elements are registered in the name scope so that
-        /// ElementName bindings such as "_this" and "contentGrid" resolve.
+        /// lookups by name resolve; bindings to the window and contentGrid name them as their source (a
+        /// control not yet in the window has no name scope for ElementName).
         /// </summary>
         private void InitializeComponent()
         {
@@ -66,16 +67,20 @@ namespace norlenex.Editor
             BindResource(this, IconGeometryProperty, "Geometrys.Icons.Window.NewLable");
 
             var resources = new ResourceDictionary();
-            resources.AddDeferred("SolidColorBrushToColorConverter", NewLabelWindowResources.CreateBrushToColorConverter);
-            resources.AddDeferred("SelectedTableItem.Background", NewLabelWindowResources.CreateLightBrush);
-            resources.AddDeferred("PrinterSeriesViewModelNameTypeMemberTemplateSelector", NewLabelWindowResources.CreatePrinterSeriesTemplateSelector);
-            resources.AddDeferred("TextBlock.PrinterModel.Tip", NewLabelWindowResources.CreateDescTextTheme);
-            resources.AddDeferred("class.header.textblock", NewLabelWindowResources.CreateHeaderTextTheme);
-            resources.AddDeferred("PrinterNamesJoinToStringConverter", NewLabelWindowResources.CreatePrinterNamesConverter);
-            resources.AddDeferred("ReverseBoolToVisibilityConverter", NewLabelWindowResources.CreateReverseBoolConverter);
-            resources.AddDeferred("TitleBrush", NewLabelWindowResources.CreateAccentBrush);
-            resources.AddDeferred("NewLabelTabControlCapsuleSolid", NewLabelWindowResources.CreateTabControlTheme);
-            resources.AddDeferred("NewLabel.Options.Pager.Button.Style", NewLabelWindowResources.CreateColorButtonTheme);
+            // The factories read other resources through a XAML service provider, which a
+            // dictionary built in code does not hand them: they get a root one (the application's
+            // resources).
+            var xamlServices = Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null);
+            resources.AddDeferred("SolidColorBrushToColorConverter", _ => NewLabelWindowResources.CreateBrushToColorConverter(xamlServices));
+            resources.AddDeferred("SelectedTableItem.Background", _ => NewLabelWindowResources.CreateLightBrush(xamlServices));
+            resources.AddDeferred("PrinterSeriesViewModelNameTypeMemberTemplateSelector", _ => NewLabelWindowResources.CreatePrinterSeriesTemplateSelector(xamlServices));
+            resources.AddDeferred("TextBlock.PrinterModel.Tip", _ => NewLabelWindowResources.CreateDescTextTheme(xamlServices));
+            resources.AddDeferred("class.header.textblock", _ => NewLabelWindowResources.CreateHeaderTextTheme(xamlServices));
+            resources.AddDeferred("PrinterNamesJoinToStringConverter", _ => NewLabelWindowResources.CreatePrinterNamesConverter(xamlServices));
+            resources.AddDeferred("ReverseBoolToVisibilityConverter", _ => NewLabelWindowResources.CreateReverseBoolConverter(xamlServices));
+            resources.AddDeferred("TitleBrush", _ => NewLabelWindowResources.CreateAccentBrush(xamlServices));
+            resources.AddDeferred("NewLabelTabControlCapsuleSolid", _ => NewLabelWindowResources.CreateTabControlTheme(xamlServices));
+            resources.AddDeferred("NewLabel.Options.Pager.Button.Style", _ => NewLabelWindowResources.CreateColorButtonTheme(xamlServices));
             Resources = resources;
 
             var rootGrid = new Grid
@@ -152,14 +157,14 @@ namespace norlenex.Editor
                 Margin = new Thickness(0, 14, 25, 0),
                 ItemsSource = AppViewModel.PrinterSeriesVMList,
                 Theme = this.FindResource("Element.Property.ComboBox") as ControlTheme,
-                ItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => (Control)NewLabelWindowResources.CreateNameGridTemplate(null)),
-                SelectionBoxItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => (Control)NewLabelWindowResources.CreateNameTextTemplate(null))
+                ItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => (Control)NewLabelWindowResources.CreateNameGridTemplate(xamlServices)),
+                SelectionBoxItemTemplate = new FuncDataTemplate<PrinterSeriesViewModel>((_, _) => (Control)NewLabelWindowResources.CreateNameTextTemplate(xamlServices))
             };
             nameScope.Register("PrinterSeriesComboBox", PrinterSeriesComboBox);
             Grid.SetRow(PrinterSeriesComboBox, 1);
             PrinterSeriesComboBox.Bind(InputElement.IsEnabledProperty, new ReflectionBinding("IsCreate")
             {
-                ElementName = "_this",
+                Source = this,
                 Mode = BindingMode.OneWay
             });
             PrinterSeriesComboBox.Bind(SelectingItemsControl.SelectedItemProperty, new ReflectionBinding("PrinterSeriesVM"));
@@ -271,7 +276,7 @@ namespace norlenex.Editor
             });
             createText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsCreate")
             {
-                ElementName = "_this",
+                Source = this,
                 Mode = BindingMode.OneWay
             });
             BindResource(createText, TextBlock.TextProperty, "CreateLabelView.OK");
@@ -284,7 +289,7 @@ namespace norlenex.Editor
             });
             modifyText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsCreate")
             {
-                ElementName = "_this",
+                Source = this,
                 Mode = BindingMode.OneWay,
                 Converter = this.FindResource("ReverseBoolToVisibilityConverter") as IValueConverter
             });
@@ -380,12 +385,12 @@ namespace norlenex.Editor
             Grid.SetRow(settingScroll, 0);
             settingScroll.Bind(Layoutable.WidthProperty, new ReflectionBinding("Width")
             {
-                ElementName = "contentGrid",
+                Source = contentGrid,
                 Mode = BindingMode.OneWay
             });
             settingScroll.Bind(Layoutable.HeightProperty, new ReflectionBinding("Height")
             {
-                ElementName = "contentGrid",
+                Source = contentGrid,
                 Mode = BindingMode.OneWay
             });
             contentGrid.Children.Add(settingScroll);
@@ -442,8 +447,8 @@ namespace norlenex.Editor
                     BasedOn = this.FindResource("Transparent.ListBox.Theme") as ControlTheme,
                     Setters =
                     {
-                        new Setter(ItemsControl.ItemsPanelProperty, new FuncTemplate<Panel?>(() => (Panel)NewLabelWindowResources.CreateHorizontalItemsPanel(null))),
-                        new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<ListBox>((_, _) => (Control)NewLabelWindowResources.CreateItemsControlTemplate(null)))
+                        new Setter(ItemsControl.ItemsPanelProperty, new FuncTemplate<Panel?>(() => (Panel)NewLabelWindowResources.CreateHorizontalItemsPanel(xamlServices))),
+                        new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<ListBox>((_, _) => (Control)NewLabelWindowResources.CreateItemsControlTemplate(xamlServices)))
                     },
                     Children =
                     {

@@ -52,6 +52,7 @@ namespace norlenex.Editor.ViewModels
             // handles' size); the previews set their own mode.
             ResizeMode = Norlenex.Documents.ViewModels.DocumentResizeMode.Scale;
             _printerSeries = FindPrinterSeries(label.SeriesID);
+            label.SeriesID ??= _printerSeries?.ID;
             Paragraphs = new ObservableCollection<ParagraphViewModel>();
             // A tube-marking label's paragraphs, for the label and for its print view model (whose
             // parent is the label); a paragraph's own model holds none.
@@ -255,13 +256,19 @@ namespace norlenex.Editor.ViewModels
         {
         }
 
+        /// <summary>
+        /// The series of a label; a label made without one (a new label) takes the editor's
+        /// current series, else the first it offers.
+        /// </summary>
         private static PrinterSeries FindPrinterSeries(string seriesId)
         {
+            var list = AppViewModel.PrinterSeriesList;
             if (string.IsNullOrEmpty(seriesId))
             {
-                return null;
+                var current = AppViewModel.Instance?.CurrentPrinterSeries;
+                return list.FirstOrDefault(s => s.ID == current) ?? list.FirstOrDefault();
             }
-            return AppViewModel.PrinterSeriesList.FirstOrDefault(s => s.ID == seriesId);
+            return list.FirstOrDefault(s => s.ID == seriesId);
         }
 
         #endregion

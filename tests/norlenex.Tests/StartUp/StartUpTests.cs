@@ -6,15 +6,13 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
-using Avalonia.Markup.Xaml.Styling;
-using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using norlenex.Editor.ViewModels.Home;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Editor.Views;
 using norlenex.Editor.Views.Home;
-using norlenex.Tests.Editor;
+using norlenex.Tests.Users;
 using Xunit;
 
 namespace norlenex.Tests.StartUp
@@ -30,17 +28,7 @@ namespace norlenex.Tests.StartUp
         [AvaloniaFact]
         public void App_OpensMainWindowWithTheHomeTab()
         {
-            // The test application gets what App.axaml gives the editor: the Fluent theme, the
-            // language, skin, icon and control resources, and the element views.
-            var current = Application.Current!;
-            current.Styles.Add(new FluentTheme());
-            foreach (var name in new[] { "Languages/zh-CN.xaml", "Views/Themes/SkinBrushesLight.axaml", "Views/Themes/Geometrys.axaml", "Views/Themes/Controls.axaml" })
-            {
-                var uri = new Uri("avares://norlenex.Editor/" + name);
-                current.Resources.MergedDictionaries.Add(new ResourceInclude(uri) { Source = uri });
-            }
-            EditorWindow.AddElementTemplates();
-
+            using var resources = new EditorResources();
             var lifetime = new ClassicDesktopStyleApplicationLifetime { Args = Array.Empty<string>() };
             var app = new norlenex.Editor.App { ApplicationLifetime = lifetime };
             try
