@@ -68,6 +68,7 @@ namespace norlenex.Editor
             DataTemplates.Add(new FuncDataTemplate<TableViewModel>((_, _) => BuildLayoutPanel()));
             DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.Build_10(null)));
             DataTemplates.Add(new FuncDataTemplate<RectangleViewModel>((_, _) => BuildShapeView()));
+            DataTemplates.Add(new FuncDataTemplate<Norlenex.Document.Views.ViewModels.Paths.LineWithCapsViewModel>((_, _) => BuildPathElementView(clipToSelf: false)));
             DataTemplates.Add(new FuncDataTemplate<PathViewModel>((_, _) => BuildPathElementView()));
             DataTemplates.Add(new FuncDataTemplate<CombinationViewModel>((_, _) => CreateElementsPanel()));
             // A barcode's bars and text line (BarCodeViewModel.Detail).

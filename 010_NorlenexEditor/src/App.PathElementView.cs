@@ -15,7 +15,9 @@ namespace norlenex.Editor;
 public partial class App : Application
 {
     // Builds the view of a path element: the drawn shape plus its dashed carving outline.
-    internal Control BuildPathElementView()
+    // clipToSelf keeps the stroke inside the shape's outline; a line with caps is not clipped, as
+    // its shaft is an open figure with no area (clipped, only the heads showed).
+    internal Control BuildPathElementView(bool clipToSelf = true)
     {
         // Each view gets its own name scope, so "Path" and "CarvingPath" can be registered again
         // for every element built here without clashing.
@@ -35,7 +37,7 @@ public partial class App : Application
             Name = "Path",
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center,
-            IsClipToSelf = true,
+            IsClipToSelf = clipToSelf,
         };
         nameScope.Register("Path", path);
         path.Bind(Layoutable.WidthProperty, new ReflectionBinding("Width"));

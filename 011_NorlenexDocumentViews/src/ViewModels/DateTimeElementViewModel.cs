@@ -94,6 +94,8 @@ namespace Norlenex.Document.Views.ViewModels
                 {
                     Model.DateTimeType = value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(DateTimeType));
                     OnPropertyChanged(nameof(IsCustomDateTime));
                     if (value == DateTimeType.Now)
                     {
@@ -160,6 +162,8 @@ namespace Norlenex.Document.Views.ViewModels
 
                     Model.DateFormat = value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(DateFormat));
 
                     if (newDate != null)
                     {
@@ -200,6 +204,8 @@ namespace Norlenex.Document.Views.ViewModels
 
                     Model.TimeFormat = value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(TimeFormat));
 
                     if (newTime != null)
                     {
@@ -226,6 +232,8 @@ namespace Norlenex.Document.Views.ViewModels
                 {
                     Model.Date = value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(Date));
                     OnPropertyChanged(nameof(DisplayDateTime));
                 }
             }
@@ -240,6 +248,8 @@ namespace Norlenex.Document.Views.ViewModels
                 {
                     Model.Time = value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(Time));
                     OnPropertyChanged(nameof(DisplayDateTime));
                 }
             }

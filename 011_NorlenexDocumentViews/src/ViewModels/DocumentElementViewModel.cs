@@ -1572,13 +1572,23 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
     {
         //设置对应的属性值即可,数据绑定暂时不支持
         var type = GetType();
-        foreach (var item in values)
+        // Setters that record a change themselves (OnPropertyChanged()) record nothing while a
+        // snapshot is applied: an undo recorded as a new change was undone next, for ever.
+        _isApplyingValues = true;
+        try
         {
-            // Each key must name a public property with a setter on the runtime type, otherwise
-            // GetProperty yields null and this throws. Values go through the normal setters, so
-            // their notifications and side effects run as for a user edit. HasElementMirror is
-            // read from the model but written back through the property.
-            type.GetProperty(item.Key).SetValue(this, item.Value);
+            foreach (var item in values)
+            {
+                // Each key must name a public property with a setter on the runtime type,
+                // otherwise GetProperty yields null and this throws. Values go through the normal
+                // setters, so their notifications and side effects run as for a user edit.
+                // HasElementMirror is read from the model but written back through the property.
+                type.GetProperty(item.Key).SetValue(this, item.Value);
+            }
+        }
+        finally
+        {
+            _isApplyingValues = false;
         }
 
         // This re-baselines so that applying an undo or redo snapshot is not itself recorded as a
@@ -1596,12 +1606,18 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
 
     protected Dictionary<string, object> _oldValues;
 
+    private bool _isApplyingValues;
+
     /// <summary>
     /// 属性变更,生成一个操作
     /// </summary>
     public IOperation OnPropertyChanged()
     {
         //生成一个属性根本操作
+        if (_isApplyingValues)
+        {
+            return null;
+        }
         var newValues = GetCurrentValues();
         // This compares the current snapshot with the baseline. If they differ, it records one
         // UpdatePropertysOperation holding both and advances the baseline, so the next call only

@@ -134,10 +134,12 @@ namespace norlenex.Tests.Editor
         public PixelRect Area(DocumentElementViewModel element, int margin)
         {
             var view = ViewOf(element);
-            var topLeft = view.TranslatePoint(new Point(0, 0), Window)!.Value;
-            var bottomRight = view.TranslatePoint(new Point(view.Bounds.Width, view.Bounds.Height), Window)!.Value;
-            return new PixelRect((int)topLeft.X - margin, (int)topLeft.Y - margin,
-                (int)(bottomRight.X - topLeft.X) + 2 * margin, (int)(bottomRight.Y - topLeft.Y) + 2 * margin);
+            // The corners in the window (a turned element's in any order).
+            var corners = new[] { new Point(0, 0), new Point(view.Bounds.Width, view.Bounds.Height) }
+                .Select(p => view.TranslatePoint(p, Window)!.Value).ToArray();
+            int left = (int)corners.Min(p => p.X), top = (int)corners.Min(p => p.Y);
+            return new PixelRect(left - margin, top - margin,
+                (int)corners.Max(p => p.X) - left + 2 * margin, (int)corners.Max(p => p.Y) - top + 2 * margin);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
+using Codes.TwoDimensionalCodes;
 using Norlenex.BarCodes;
 using Norlenex.Document.Views.Controls;
 using Norlenex.Document.Views.ViewModels;
@@ -102,6 +103,24 @@ namespace norlenex.Tests.Editor
             label.Capture();
             Assert.True(barcode.IsValid);
             Assert.False(Tip().IsVisible);
+        }
+    
+        [AvaloniaFact]
+        public void CodeSystemChange_IsUndoneInOneStep_ThenTheInsert()
+        {
+            var label = new EditorWindow();
+            var document = label.Document;
+            var code = Assert.IsType<TwoDimensionalCodeViewModel>(label.Insert(document.DrawTwoDimensionalCode, 2, 2));
+            code.CodeSystem = TwoDimensionalCodeSystem.DATA_MATRIX;
+
+            // Undoing the change sets the code system back without recording that as a change.
+            document.Undo();
+            Assert.Equal(TwoDimensionalCodeSystem.QR_CODE, code.CodeSystem);
+            document.Undo();
+            Assert.Empty(document.Elements);
+            document.Redo();
+            document.Redo();
+            Assert.Equal(TwoDimensionalCodeSystem.DATA_MATRIX, Assert.IsType<TwoDimensionalCodeViewModel>(Assert.Single(document.Elements)).CodeSystem);
         }
     }
 }

@@ -52,6 +52,8 @@ public class BarCodeViewModel : TextElementViewModel
             {
                 Model.TextPosition = value;                
                 OnPropertyChanged();
+                // The call above records the change for undo; this one shows it.
+                OnPropertyChanged(nameof(TextPosition));
                 // Only default-style details are told to redo their layout when the text position
                 // changes.
                 if(Detail as DefaultBarCodeDetailViewModel is DefaultBarCodeDetailViewModel defaultDetail)
@@ -107,6 +109,8 @@ public class BarCodeViewModel : TextElementViewModel
             {
                 Model.System = value;
                 OnPropertyChanged();
+                // The call above records the change for undo; this one shows it.
+                OnPropertyChanged(nameof(CodeSystem));
                 // The model is updated first so that GetDetail builds the detail for the new
                 // system. If the current text breaks the new rules, the default text replaces it
                 // through the Text setter, which raises all the text notifications.
@@ -309,6 +313,8 @@ public class BarCodeViewModel : TextElementViewModel
             {
                 Text = value;
                 OnPropertyChanged();
+                // The call above records the change for undo; this one shows it.
+                OnPropertyChanged(nameof(InputText));
             }
         }
     }

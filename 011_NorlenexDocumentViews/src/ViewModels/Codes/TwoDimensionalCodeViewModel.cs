@@ -138,6 +138,8 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                         Height = value1;
                     }
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(CodeSystem));
                     UpdateImage();
                     // SizeType has no setter and follows CodeSystem, so its change is raised by
                     // hand.
@@ -218,6 +220,8 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 {
                     Model.Code.Level = (int)value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(CorrectionLevel));
                     UpdateImage();
                 }
             }
@@ -244,6 +248,8 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 {
                     Model.Code.Level = (int)value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(PDF417ECLevel));
                     UpdateImage();
                 }
             }
@@ -274,6 +280,8 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 {
                     Model.Code.Encoding = value;
                     OnPropertyChanged();
+                    // The call above records the change for undo; this one shows it.
+                    OnPropertyChanged(nameof(Encoding));
                     UpdateImage();
                 }
             }
@@ -302,6 +310,8 @@ namespace Norlenex.Document.Views.ViewModels.Codes
                 // The notification and redraw run even when the text is unchanged, so reassigning
                 // the same value still refreshes the image.
                 OnPropertyChanged();
+                // The call above records the change for undo; this one shows it.
+                OnPropertyChanged(nameof(Text));
                 UpdateImage();
                 OnPropertyChanged(nameof(InputText));
             }

@@ -30,9 +30,13 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
             // Removing before adding keeps a second Start from attaching the handlers twice.
             Editor.PointerReleased -= Editor_MouseLeftButtonUp;
             Editor.PointerReleased += Editor_MouseLeftButtonUp;
-            Editor.PointerPressed -= Editor_MouseLeftButtonDown;
-            Editor.PointerPressed += Editor_MouseLeftButtonDown;
+            // On the canvas in tunnel routing: the press draws the line even over another
+            // element, which would otherwise take it (a selected element starts a drag).
+            Editor.LayoutCanvas?.RemoveHandler(InputElement.PointerPressedEvent, _pressedHandler);
+            Editor.LayoutCanvas?.AddHandler(InputElement.PointerPressedEvent, _pressedHandler, Avalonia.Interactivity.RoutingStrategies.Tunnel);
         }
+        private System.EventHandler<PointerPressedEventArgs> _pressedHandler => _pressed ??= Editor_MouseLeftButtonDown;
+        private System.EventHandler<PointerPressedEventArgs> _pressed;
         private void Editor_MouseLeftButtonUp(object sender, PointerReleasedEventArgs e) {
             // Capture is released before Exit so the editor does not keep pointer input after the
             // action has ended.
@@ -64,6 +68,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
             _documentVM.Add(element);
             element.OwnerDocument.CancelSelect();
             element.OwnerDocument.SelectedElements.Add(element);
+            e.Handled = true;
         }
 
         private void Editor_MouseMove(object sender, PointerEventArgs e) {
@@ -88,7 +93,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
             // These handlers are unhooked before base.Exit, which sets IsExited and raises Exited.
             Editor.PointerMoved -= Editor_MouseMove;
             Editor.PointerReleased -= Editor_MouseLeftButtonUp;
-            Editor.PointerPressed -= Editor_MouseLeftButtonDown;
+            Editor.LayoutCanvas?.RemoveHandler(InputElement.PointerPressedEvent, _pressedHandler);
             if (Editor.LayoutCanvas != null) Editor.LayoutCanvas.Cursor = null;
             base.Exit();
         }

@@ -93,8 +93,14 @@ namespace Norlenex.Document.Views.ViewModels.Commands
 
             ApplyDrawingCursor();
 
-            this.Editor.LayoutCanvas.PointerPressed -= _canvasPressedHandler;
-            this.Editor.LayoutCanvas.PointerPressed += _canvasPressedHandler;
+            // Tunnel routing as for the release: the press places the element even over another
+            // one, which would otherwise take it (a selected element starts a drag).
+            this.Editor.LayoutCanvas.RemoveHandler(InputElement.PointerPressedEvent, _canvasPressedHandler);
+            this.Editor.LayoutCanvas.AddHandler(
+                InputElement.PointerPressedEvent,
+                _canvasPressedHandler,
+                RoutingStrategies.Tunnel,
+                handledEventsToo: false);
             // Tunnel routing lets the canvas see a release before its children can handle it.
             this.Editor.LayoutCanvas.RemoveHandler(InputElement.PointerReleasedEvent, _canvasReleasedHandler);
             this.Editor.LayoutCanvas.AddHandler(
@@ -260,7 +266,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
             {
                 this.Editor.LayoutCanvas.Cursor = null;
             }
-            this.Editor.LayoutCanvas.PointerPressed -= _canvasPressedHandler;
+            this.Editor.LayoutCanvas.RemoveHandler(InputElement.PointerPressedEvent, _canvasPressedHandler);
             this.Editor.LayoutCanvas.RemoveHandler(InputElement.PointerReleasedEvent, _canvasReleasedHandler);
             base.Exit();
         }
@@ -283,6 +289,8 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                 // The press point is stored in items-panel coordinates and becomes the element's
                 // position when no rect is dragged.
                 _mouseDownPoint = e.GetPosition(this.Editor.ItemsPanel);
+                // The press is this action's: the element under it neither selects nor drags.
+                e.Handled = true;
                 // Elements that cannot be drawn are completed on the press itself.
                 if (!_elementVM.IsDrawEnabled)
                 {
@@ -321,7 +329,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
         {
             e.Pointer.Capture(null);
             this.Editor.LayoutCanvas.PointerMoved -= DocumentElementsEditPanel_MouseMove;
-            this.Editor.LayoutCanvas.PointerPressed -= _canvasPressedHandler;
+            this.Editor.LayoutCanvas.RemoveHandler(InputElement.PointerPressedEvent, _canvasPressedHandler);
             this.Editor.LayoutCanvas.RemoveHandler(InputElement.PointerReleasedEvent, _canvasReleasedHandler);
 
             // The fallback is a zero-size rect at the press point.

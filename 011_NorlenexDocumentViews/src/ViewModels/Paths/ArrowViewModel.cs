@@ -186,19 +186,32 @@ namespace Norlenex.Document.Views.ViewModels.Paths
             var geo = this.PathGeometry;
             // The stored outline always points left. A right arrow is that outline turned 180°
             // about the box center.
-            if (ArrowDirection == ArrowDirection.Right)
+            if (ArrowDirection == ArrowDirection.Right && geo != null)
             {
-                // Cloned so the transform never lands on the stored left-pointing geometry.
-                geo = (Avalonia.Media.PathGeometry)geo.Clone();
-                geo.Transform = new Avalonia.Media.RotateTransform()
+                // Built anew from the turned points, so the stored left-pointing geometry is kept.
+                // (The outline helper of norlenexutil kept neither the turn nor the fill, and the
+                // view clips the shape to its outline, so a right arrow drew nothing.)
+                var turned = new Avalonia.Media.PathGeometry();
+                foreach (var figure in geo.Figures)
                 {
-                    CenterX = Width / 2,
-                    CenterY = Height / 2,
-                    Angle = 180,
-                };
-                geo = geo.GetOutlinedPathGeometry();
+                    var turnedFigure = new Avalonia.Media.PathFigure
+                    {
+                        StartPoint = Turn(figure.StartPoint),
+                        IsClosed = figure.IsClosed,
+                        IsFilled = figure.IsFilled,
+                    };
+                    foreach (var segment in figure.Segments)
+                    {
+                        turnedFigure.Segments.Add(new Avalonia.Media.LineSegment { Point = Turn(((Avalonia.Media.LineSegment)segment).Point) });
+                    }
+                    turned.Figures.Add(turnedFigure);
+                }
+                geo = turned;
             }
             return geo;
         }
+
+        // A point turned 180° about the box center.
+        private Avalonia.Point Turn(Avalonia.Point point) => new Avalonia.Point(Width - point.X, Height - point.Y);
     }
 }
