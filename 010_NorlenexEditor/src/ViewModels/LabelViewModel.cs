@@ -844,6 +844,8 @@ namespace norlenex.Editor.ViewModels
                 case LabelSaveType.SaveAs_Cloud:
                 case LabelSaveType.Upload:
                 case LabelSaveType.AsUploadLabelFile:
+                // A private cloud template renamed on the cloud page (it has its list's info).
+                case LabelSaveType.RenameFile when DataInfo is SimpleTemplateInfo:
                     var templates = AppViewModel.Instance.PrivateTemplateList;
                     if (labelSaveType != LabelSaveType.SaveAs_Cloud && DataInfo is SimpleTemplateInfo info)
                     {

@@ -5473,6 +5473,9 @@ namespace Norlenex.Document.Views.ViewModels
         /// <param name="contentBorder"></param>
         public void SetContentBorder(Norlenex.Document.Views.Documents.ContentBorder contentBorder)
         {
+            // The document keeps the border (null takes it off); its view model draws it.
+            Model.ContentBorder = contentBorder;
+            ContentBorder = contentBorder == null ? null : new ContentBorderViewModel(contentBorder, this);
         }
 
         /// <summary>

@@ -57,6 +57,31 @@ namespace norlenex.Tests.Users
         }
 
         [AvaloniaFact]
+        public void CloudTemplate_IsRenamed_AndDeleted()
+        {
+            var app = App;
+            SignUp(_server, "13900018002", "secret18");
+            new LabelViewModel(new LabelInfo { Name = "Crate label", Width = 50, Height = 30 }).Save(LabelSaveType.SaveAs_Cloud);
+            var templates = app.PrivateTemplateList;
+            var saved = templates.Infos.Single(i => i.Name == "Crate label");
+            var path = templates.GetLocalDataFilePath(saved);
+            // Uploaded, and its local copy written again with the cloud id.
+            WaitUntil(() => !string.IsNullOrEmpty(saved.CloudGuid) && norlenex.Util.JsonUtil.Read<Norlenex.Templates.Mobile.Template>(path)?.id == saved.CloudGuid);
+            bool Listed(string name) => TemplateApi.GetPrivateTemplateList(1, 10).Data.Any(t => t.template_name == name);
+
+            // The cloud page's entry: its name edited in place, then its menu's delete.
+            var entry = new TemplateViewModel(templates.Owner, saved, path) { LocalGuid = saved.Guid };
+            entry.Rename();
+            entry.Name = "Crate label B";
+            entry.StartRename();
+            WaitUntil(() => Listed("Crate label B"));
+            Assert.False(Listed("Crate label"));
+
+            entry.Delete(false, templates);
+            WaitUntil(() => !Listed("Crate label B"));
+        }
+
+        [AvaloniaFact]
         public void SharedPage_ListsThePublicTemplates_AndOneOpensAsANewLabel()
         {
             var app = App;
