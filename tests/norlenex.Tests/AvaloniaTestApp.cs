@@ -2,6 +2,9 @@ using Avalonia;
 using Avalonia.Headless;
 
 [assembly: AvaloniaTestApplication(typeof(norlenex.Tests.AvaloniaTestApp))]
+// One test at a time: the headless tests share one UI thread, and a test that runs the UI's jobs
+// while it waits would run another test's body inside its own (the editor's state is the process's).
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace norlenex.Tests
 {
