@@ -46,12 +46,11 @@ namespace norlenex.Tests.Users
             var path = templates.GetLocalDataFilePath(saved);
             File.Delete(path);
             var entry = new TemplateViewModel(templates.Owner, saved, path) { LocalGuid = saved.Guid };
-            var before = app.TabItems.OfType<LabelViewModel>().Count();
+            var before = app.TabItems.OfType<LabelViewModel>().ToList();
             var open = entry.OpenAsync();
             WaitUntil(() => open.IsCompleted);
 
-            var label = app.TabItems.OfType<LabelViewModel>().Last();
-            Assert.Equal(before + 1, app.TabItems.OfType<LabelViewModel>().Count());
+            var label = Assert.Single(app.TabItems.OfType<LabelViewModel>().Except(before));
             var text = Assert.IsType<TextElement>(Assert.Single(label.Model.Elements));
             Assert.Equal("Price 4.99", text.Text);
         }

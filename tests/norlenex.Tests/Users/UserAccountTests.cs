@@ -75,7 +75,8 @@ namespace norlenex.Tests.Users
         private static void LogOut(UserViewModel user)
         {
             user.Logout();
-            WaitUntil(() => !user.IsLogined);
+            // The server's sign-out runs on a task of its own: a sign-in before it ends is undone.
+            WaitUntil(() => !user.IsLogined && !ApiBase.IsLogined);
         }
 
         [AvaloniaFact]
