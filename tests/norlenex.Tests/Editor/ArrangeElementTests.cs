@@ -86,6 +86,7 @@ namespace norlenex.Tests.Editor
         {
             var info = new Norlenex.Templates.LabelInfo { Width = 40, Height = 12 };
             info.Paragraphs = new System.Collections.Generic.List<Norlenex.Templates.LabelInfo> { new() { Width = 40, Height = 12 } };
+            _ = norlenex.Tests.Users.UserAccountTests.App; // a label reads the editor's series list
             var label = new norlenex.Editor.ViewModels.LabelViewModel(info);
             label.EditingParagraph.Add(new TextElement { Text = "A1", Width = 10, Height = 5 });
 

@@ -25,6 +25,7 @@ namespace norlenex.Tests.Editor
         {
             EditorWindow.AddEditorResources();
             EditorWindow.AddElementTemplates();
+            _ = norlenex.Tests.Users.UserAccountTests.App; // a label reads the editor's series list
             var label = new LabelViewModel(new LabelInfo { Width = 60, Height = 40 });
             label.Add(new TextElement { Text = "Price", Left = 2, Top = 2, Width = 30, Height = 6, FontSize = 14 });
             label.Add(new CornerMaskElement { Left = 40, Top = 4, Width = 10, Height = 10 });
