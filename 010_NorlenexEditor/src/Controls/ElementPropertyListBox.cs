@@ -1,15 +1,20 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Layout;
+using Avalonia.Styling;
 
 namespace norlenex.Editor.Controls
 {
     /// <summary>
     /// The choice of a property value as a row of items (e.g. the text directions): each item
     /// ItemWidth wide with ItemMargin, every second one with EvenItemMargin, the selected one
-    /// ItemSelectedWidth by ItemSelectedHeight.
+    /// ItemSelectedWidth by ItemSelectedHeight. Each item's content stands in an EasyColorRadioButton,
+    /// checked while the item is selected: the views' item templates take their icon's colour from
+    /// that button's Foreground.
     /// </summary>
     public class ElementPropertyListBox : ListBox
     {
@@ -36,6 +41,24 @@ namespace norlenex.Editor.Controls
 
         protected override Type StyleKeyOverride => typeof(ListBox);
 
+        /// <summary>
+        /// The item's button shows its content alone (the list item draws the selection).
+        /// </summary>
+        private static readonly ControlTheme ItemButtonTheme = new(typeof(EasyColorRadioButton))
+        {
+            Setters =
+            {
+                new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<EasyColorRadioButton>((button, _) => new ContentPresenter
+                {
+                    Name = "PART_ContentPresenter",
+                    HorizontalAlignment = HorizontalAlignment.Center,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    [!ContentPresenter.ContentProperty] = button[!ContentControl.ContentProperty],
+                    [!ContentPresenter.ContentTemplateProperty] = button[!ContentControl.ContentTemplateProperty],
+                })),
+            },
+        };
+
         public double ItemWidth { get => GetValue(ItemWidthProperty); set => SetValue(ItemWidthProperty, value); }
 
         public double ItemSelectedWidth { get => GetValue(ItemSelectedWidthProperty); set => SetValue(ItemSelectedWidthProperty, value); }
@@ -49,6 +72,19 @@ namespace norlenex.Editor.Controls
         protected override void PrepareContainerForItemOverride(Control container, object? item, int index)
         {
             base.PrepareContainerForItemOverride(container, item, index);
+            if (container is ListBoxItem listItem)
+            {
+                var button = new EasyColorRadioButton
+                {
+                    Theme = ItemButtonTheme,
+                    IsHitTestVisible = false,
+                    Content = item,
+                    ContentTemplate = ItemTemplate,
+                };
+                button[!ToggleButton.IsCheckedProperty] = listItem[!ListBoxItem.IsSelectedProperty];
+                listItem.Content = button;
+                listItem.ContentTemplate = null;
+            }
             container.Margin = index % 2 == 1 ? EvenItemMargin : ItemMargin;
             SizeItem(container, item);
         }

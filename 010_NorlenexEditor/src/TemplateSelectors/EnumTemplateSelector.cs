@@ -56,12 +56,23 @@ public class EnumTemplateSelector : AvaloniaObject, IDataTemplate,ITemplate<obje
             // The fallback shows resource "Color.Red" as a dynamic resource, so the text follows
             // later changes to that resource.
             var resourceKey = $"{enumTypeName}.{enumValueStr}";
-            return new FuncDataTemplate<object>((value, namescope) =>
+            var text = new FuncDataTemplate<object>((value, namescope) =>
             {
                 var _anchor = new TextBlock();
                 _anchor[!TextBlock.TextProperty] = new DynamicResourceExtension(resourceKey);
                 return _anchor;
             }).Build(param);
+            if (!UseDataTemplateKey)
+                return text;
+            // The template may stand in the resources of the list that shows the item (WPF's
+            // selector looked it up from the item's container): looked up again from there.
+            var host = new ContentControl { Content = text };
+            host.AttachedToLogicalTree += (_, _) =>
+            {
+                if (host.TryFindResource($"DataTemplate.{enumTypeName}.{enumValueStr}", out var found) && found is IDataTemplate template)
+                    host.Content = template.Build(param);
+            };
+            return host;
         }
         return theme.Build(param);
     }

@@ -155,7 +155,9 @@ public partial class TableCreateView : Popup
         // Grid indexes are zero-based, and adding 1 turns them into row and column counts.
         row = Convert.ToInt32(border.GetValue(Grid.RowProperty)) + 1;
         column = Convert.ToInt32(border.GetValue(Grid.ColumnProperty)) + 1;
-        // The popup is closed before the table is drawn.
+        // The popup is closed before the table is drawn. The press lets the pointer go first: the
+        // closed popup's cell kept it (its release never came), and took the next click on the label.
+        e.Pointer.Capture(null);
         IsOpen = false;
         DrawTable(row, column);
     }

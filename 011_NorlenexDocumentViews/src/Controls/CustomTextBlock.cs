@@ -264,6 +264,12 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
         }
     }
 
+    /// <summary>
+    /// Horizontal is how a text element stores this direction (TextElementViewModel), Normal how
+    /// this block names it.
+    /// </summary>
+    private bool IsHorizontal => TextDirection == TextDirection.Normal || TextDirection == TextDirection.Horizontal;
+
     private double GetPenThickness(double value)
     {
         return value;
@@ -636,7 +642,7 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
                     }
                     // A row underline is drawn below for the whole row, so the per-digit mark is
                     // only needed when there is no underline.
-                    if (TextDirection == TextDirection.Normal && !hasUnderLine)
+                    if (IsHorizontal && !hasUnderLine)
                     {
                         if (show690Line && Is690Char(item.Text))
                         {
@@ -647,7 +653,7 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
                         }
                     }
                 }
-                if (TextDirection == TextDirection.Normal)
+                if (IsHorizontal)
                 {
                     // The extents use Min and Max rather than list order, so reversed
                     // right-aligned rows give the same span.

@@ -103,6 +103,40 @@ namespace norlenex.Tests.Editor
             label.Capture();
             Assert.True(barcode.IsValid);
             Assert.False(Tip().IsVisible);
+
+            // Typed into the properties panel (InputText), letters are refused; digits are taken.
+            barcode.InputText = "59012341234A";
+            Assert.Equal("590123412345", barcode.Text);
+            barcode.InputText = "4006381333931";
+            Assert.Equal("4006381333931", barcode.Text);
+        }
+
+        [AvaloniaFact]
+        public void UnderlinedText_IsDrawnWithItsLine()
+        {
+            var label = new EditorWindow();
+            var text = Assert.IsType<TextElementViewModel>(label.Insert(label.Document.DrawText, 2, 2));
+            // The longest dark run of a pixel row in the text's area: a line spans the text.
+            int LongestRun()
+            {
+                var frame = label.Capture();
+                var area = label.Area(text, 4);
+                int longest = 0;
+                for (int y = area.Y; y < area.Bottom; y++)
+                {
+                    int run = 0;
+                    for (int x = area.X; x < area.Right; x++)
+                    {
+                        run = frame.Gray[y * frame.Width + x] < 128 ? run + 1 : 0;
+                        longest = System.Math.Max(longest, run);
+                    }
+                }
+                return longest;
+            }
+
+            int plain = LongestRun();
+            text.IsUnderLine = true;
+            Assert.True(LongestRun() > 3 * plain, $"{plain} pixels without the line");
         }
     
         [AvaloniaFact]

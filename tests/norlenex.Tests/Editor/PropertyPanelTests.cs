@@ -9,6 +9,7 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using norlenex.Editor.Views.PropertyViews;
 using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.Elements.Codes;
 using Norlenex.Documents.Elements.Paths;
 using Norlenex.Templates;
 using Xunit;
@@ -29,6 +30,7 @@ namespace norlenex.Tests.Editor
             var label = new LabelViewModel(new LabelInfo { Width = 60, Height = 40 });
             label.Add(new TextElement { Text = "Price", Left = 2, Top = 2, Width = 30, Height = 6, FontSize = 14 });
             label.Add(new CornerMaskElement { Left = 40, Top = 4, Width = 10, Height = 10 });
+            label.Add(new BarCodeElement { Text = "12345678", Left = 2, Top = 20, Width = 25, Height = 12 });
             var panel = new PropertysEditor { DataContext = label };
             var window = new Window { Content = panel, Width = 400, Height = 900 };
             window.Show();
@@ -50,6 +52,18 @@ namespace norlenex.Tests.Editor
             var x = view.GetVisualDescendants().OfType<NullableDecimalBox>().First(b => b.Value == 2 && b.GetVisualDescendants().OfType<TextBox>().Single().Text == "2");
             x.Value = 12.5;
             Assert.Equal(12.5, label.Elements[0].Left);
+
+            // A barcode's view names its code system and draws the text position icons (each item
+            // of its lists stands in an EasyColorRadioButton, whose colour the icons take).
+            label.Elements[0].IsSelected = false;
+            label.Elements[2].IsSelected = true;
+            var barcode = Assert.IsType<BarCodeElementPropertysView>(Shown());
+            var system = barcode.GetVisualDescendants().OfType<EasyColorComboBox>().First();
+            Assert.Contains(system.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Code 128");
+            var icons = barcode.GetVisualDescendants().OfType<ElementPropertyListBox>().First()
+                .GetVisualDescendants().OfType<Avalonia.Controls.Shapes.Path>().ToList();
+            Assert.Equal(3, icons.Count);
+            Assert.All(icons, icon => Assert.NotNull(icon.Fill));
         }
     }
 }

@@ -311,8 +311,13 @@ public class BarCodeViewModel : TextElementViewModel
         {
             if (Model.Text != value)
             {
-                Text = value;
-                OnPropertyChanged();
+                // Text the code system can't hold (IsValidText) is dropped; the notification
+                // shows the stored text again.
+                if (IsValidText(value))
+                {
+                    Text = value;
+                    OnPropertyChanged();
+                }
                 // The call above records the change for undo; this one shows it.
                 OnPropertyChanged(nameof(InputText));
             }
