@@ -208,14 +208,15 @@ namespace norlenex.Editor.ViewModels
         }
 
         /// <summary>
-        /// These are the states in which the continue button may show. Printing is included.
+        /// These are the states in which the continue button may show. A task that is printing
+        /// is not continued: ContinueTask queues a task that is not paused again, which printed
+        /// it a second time beside the running one.
         /// </summary>
         private static List<PrintTaskState> _taskPausedStates = new List<PrintTaskState>()
         {
             PrintTaskState.Paused,
             PrintTaskState.NoPaper,
-            PrintTaskState.NoRibbon,
-            PrintTaskState.Printing
+            PrintTaskState.NoRibbon
         };
 
         /// <summary>

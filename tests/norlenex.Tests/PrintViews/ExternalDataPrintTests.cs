@@ -1,8 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using Norlenex.BarCodes;
 using Norlenex.Document.Views.DataBindings;
 using Norlenex.Document.Views.ViewModels.Codes;
@@ -12,6 +15,9 @@ using Norlenex.ViewModels;
 using norlenex.Editor;
 using norlenex.Editor.ViewModels;
 using norlenex.Print;
+using norlenex.Util;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Xunit;
 using ZXing;
@@ -21,22 +27,33 @@ namespace norlenex.Tests.PrintViews
     [Collection("USB stand-in")]
     public class ExternalDataPrintTests
     {
+        private static string Save(IWorkbook workbook, string extension, params string[] rows)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
+            var sheet = workbook.CreateSheet("Codes");
+            for (int i = 0; i < rows.Length; i++)
+            {
+                var row = sheet.CreateRow(i);
+                var cells = rows[i].Split(',');
+                for (int j = 0; j < cells.Length; j++) row.CreateCell(j).SetCellValue(cells[j]);
+            }
+            using (var stream = File.Create(file)) workbook.Write(stream, false);
+            return file;
+        }
+
         /// <summary>
-        /// A workbook of three rows imported in the label's external data dialog (its sheet read
-        /// through ExcelUtil) gives a label bound to its column one page per row, each showing its
-        /// row's value; printing the pages sends three labels, whose codes read the three values.
-        /// "Current page" prints only the page shown.
+        /// A workbook of three rows (.xlsx or .xls) imported in the label's external data dialog
+        /// (its sheet read through ExcelUtil, listed with its rows) gives a label bound to its
+        /// column one page per row, each showing its row's value; printing the pages sends three
+        /// labels, whose codes read the three values. "Current page" prints only the page shown.
         /// </summary>
-        [AvaloniaFact]
-        public void ImportedRows_AreOneLabelEach_InPreviewAndPrint()
+        [AvaloniaTheory]
+        [InlineData(".xlsx")]
+        [InlineData(".xls")]
+        public void ImportedRows_AreOneLabelEach_InPreviewAndPrint(string extension)
         {
             using var session = new PrintSession("0483", "5720", "PT-66DC");
-            string file = Path.Combine(Path.GetDirectoryName(session.Record), Path.GetRandomFileName() + ".xlsx");
-            var workbook = new XSSFWorkbook();
-            var sheet = workbook.CreateSheet("Codes");
-            string[] rows = { "Code", "A-1", "B-2", "C-3" };
-            for (int i = 0; i < rows.Length; i++) sheet.CreateRow(i).CreateCell(0).SetCellValue(rows[i]);
-            using (var stream = File.Create(file)) workbook.Write(stream, false);
+            string file = Save(extension == ".xls" ? new HSSFWorkbook() : new XSSFWorkbook(), extension, "Code", "A-1", "B-2", "C-3");
 
             var info = new LabelInfo { Width = 40, Height = 30 };
             info.Elements.Add(new BarCodeElement { System = BarCodeSystem.Code_128, Left = 5, Top = 5, Width = 32, Height = 18, DataBinding = new ExternalDataBinding { ColumnName = "Code" } });
@@ -48,7 +65,11 @@ namespace norlenex.Tests.PrintViews
             var data = (ExternalDataViewModel)dialog.DataContext;
             data.FilePath = file;
             data.SelectedSheet = data.Sheets.First();
-            Assert.Equal(new[] { "Code" }, dialog.FindControl<DataGrid>("ImportData").Columns.Select(c => c.Header));
+            var grid = dialog.FindControl<DataGrid>("ImportData");
+            Assert.Equal(new[] { "Code" }, grid.Columns.Select(c => c.Header));
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(3, grid.GetVisualDescendants().OfType<DataGridRow>().Count());
+            Assert.True(dialog.FindControl<ComboBox>("SheetsComboBox").Bounds.Height > 0);
             dialog.FindControl<Button>("OkButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             File.Delete(file);
 
@@ -69,6 +90,38 @@ namespace norlenex.Tests.PrintViews
             print.PrintCurrentPage = true;
             var item = print.GetPrintItem();
             Assert.Equal((2, 2), (item.StartPageNumber, item.EndPageNumber));
+        }
+    
+
+        /// <summary>
+        /// A file that is not a spreadsheet lists no sheet and imports nothing (ExcelUtil logs
+        /// the fault; the code shows no message for it); a sheet whose columns repeat a name does
+        /// not import, and its fault is the language's message.
+        /// </summary>
+        [AvaloniaFact]
+        public void NotASpreadsheet_ImportsNothing_ARepeatedColumnsFaultIsTheLanguagesMessage()
+        {
+            using var session = new PrintSession("0483", "5720", "PT-66DC");
+            var label = new LabelViewModel(new LabelInfo { Width = 40, Height = 30 });
+            var dialog = new ExternalDataDialog(new Window(), label);
+            dialog.Show();
+            var data = (ExternalDataViewModel)dialog.DataContext;
+            string text = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx");
+            File.WriteAllText(text, "plain text");
+            data.FilePath = text;
+            File.Delete(text);
+            Assert.Empty(data.Sheets);
+            dialog.FindControl<Button>("OkButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Null(label.ExternalData);
+
+            // The dialog shows the import's fault in a message box (the program's main window
+            // owns it; the tests have none).
+            string repeated = Save(new XSSFWorkbook(), ".xlsx", "Code,Code", "A-1,B-2");
+            var fault = Assert.ThrowsAny<Exception>(() => ExcelUtil.Import(repeated, 0, 100, 5000));
+            File.Delete(repeated);
+            Assert.Equal(ResourceUtil.GetString("ExcelError.SameNameColumn"), fault.Message);
+            Assert.NotEmpty(fault.Message);
+            dialog.Close();
         }
     }
 }

@@ -1,5 +1,7 @@
 using System.Linq;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Norlenex.BarCodes;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Documents.Elements.Codes;
@@ -52,8 +54,8 @@ namespace norlenex.Tests.PrintViews
 
         /// <summary>
         /// A printer that reports out of paper ends the task as a fault whose text (the progress
-        /// view's) is the language's message; closing the progress window while printing cancels
-        /// the task, which stops before the next copy.
+        /// view's) is the language's message; while printing the progress window offers no
+        /// continue, and closing it cancels the task, which stops before the next copy.
         /// </summary>
         [AvaloniaFact]
         public void OutOfPaperShowsTheMessage_AndCancelStopsTheTask()
@@ -77,6 +79,9 @@ namespace norlenex.Tests.PrintViews
                         var view = new PrintProgressView(p) { DataContext = p };
                         view.Show();
                         PrintSession.Until(() => p.PrintedPageCount > 0, "nothing printed");
+                        // A printing task is not continued (it would print a second time).
+                        var resume = view.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, ResourceUtil.GetString("PrintTask.Continue")));
+                        Assert.False(resume.IsVisible);
                         view.Close();
                     });
                 Assert.Equal(PrintTaskState.Canceled, progress.State);

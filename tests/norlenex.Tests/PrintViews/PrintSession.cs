@@ -54,6 +54,7 @@ namespace norlenex.Tests.PrintViews
             // Each test runs in a new test application.
             var app = Application.Current!;
             app.Styles.Add(new FluentTheme());
+            app.Styles.Add(new StyleInclude(new Uri("avares://norlenex.Editor/")) { Source = new Uri("avares://Avalonia.Controls.DataGrid/Themes/Fluent.xaml") });
             foreach (var uri in AppDictionaries)
                 app.Resources.MergedDictionaries.Add(new ResourceInclude(new Uri(uri)) { Source = new Uri(uri) });
             EditorWindow.AddElementTemplates();
