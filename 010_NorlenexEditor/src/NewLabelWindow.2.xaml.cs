@@ -40,10 +40,10 @@ namespace norlenex.Editor
             button.Theme = FindTheme("NewLabel.Template.Item.Button.Style");
 
             var openAction = new InvokeCommandAction();
-            openAction.Bind(InvokeCommandAction.CommandProperty, new ReflectionBinding { Path = "OpenWithParaCommand" });
+            BindThrough(button, openAction, InvokeCommandAction.CommandProperty, new ReflectionBinding { Path = "OpenWithParaCommand" });
             // With no Path, this passes the hosting Window itself as the command parameter. The
             // command is still resolved from the tile's DataContext.
-            openAction.Bind(InvokeCommandAction.CommandParameterProperty, new ReflectionBinding
+            BindThrough(button, openAction, InvokeCommandAction.CommandParameterProperty, new ReflectionBinding
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) }
             });

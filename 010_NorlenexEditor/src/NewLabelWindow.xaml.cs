@@ -74,20 +74,30 @@ public partial class NewLabelWindow : SimpleWindow
         return root;
     }
 
+    /// <summary>
+    /// Binds a property of a behavior or action (no visual, so it has no data context or
+    /// ancestors of its own) through the control it belongs to, the anchor XAML would give it.
+    /// </summary>
+    private static void BindThrough (Control anchor, AvaloniaObject target, AvaloniaProperty property, ReflectionBinding binding)
+    {
+        BindingOperations.Apply (target, property, binding.Initiate (target, property, anchor)!, anchor);
+    }
+
     private static DataTriggerBehavior CreateSelectionTrigger (string selected, TextBlock header, Control selectedFlag, string foregroundKey, string fontWeight)
     {
         // The same string is the trigger's match value and the value given to the flag's
         // IsVisible. The "True" trigger shows the underline and the "False" trigger hides it.
         var trigger = new DataTriggerBehavior { Value = selected };
-        // The binding walks up to the hosting ListBoxItem. Outside one it never resolves, neither
-        // trigger fires, and the item keeps its initial look: flag hidden, header in its theme's
-        // colours.
-        trigger.Bind (DataTriggerBehavior.BindingProperty, new ReflectionBinding
+        // The binding walks up from the header (the anchor: the behavior is no visual) to the
+        // hosting ListBoxItem. Outside one it never resolves, neither trigger fires, and the item
+        // keeps its initial look: flag hidden, header in its theme's colours.
+        var isSelected = new ReflectionBinding
         {
             Path = "IsSelected",
             Mode = BindingMode.OneWay,
             RelativeSource = new RelativeSource (RelativeSourceMode.FindAncestor) { AncestorType = typeof (ListBoxItem) }
-        });
+        };
+        BindThrough (header, trigger, DataTriggerBehavior.BindingProperty, isSelected);
 
         trigger.Actions.Add (new ChangePropertyAction
         {

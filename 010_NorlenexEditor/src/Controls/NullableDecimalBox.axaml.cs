@@ -240,6 +240,12 @@ namespace norlenex.Editor.Controls
             ValueProperty.Changed.AddClassHandler<NullableDecimalBox>((x, e) => x.OnValuePropertyChanged(e));
             MaxDigitsCountProperty.Changed.AddClassHandler<NullableDecimalBox>((x, _) => x.SyncTextFromValue());
         }
+
+        public NullableDecimalBox()
+        {
+            // The inner text box's LostFocus bubbles here: out-of-range or empty text is replaced.
+            LostFocus += NullableDecimalBox_LostFocus;
+        }
         /// <summary>
         /// 文本改变事件
         /// </summary>

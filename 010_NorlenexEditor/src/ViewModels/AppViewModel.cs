@@ -984,6 +984,7 @@ namespace norlenex.Editor.ViewModels
                         });
 
                     OnAddPrinter(printer);
+                    AddPrinterSeries(printer);
 
                     // A newly inserted printer becomes the selection unless the current selection
                     // is a USBPrinter, which is kept.
@@ -997,6 +998,35 @@ namespace norlenex.Editor.ViewModels
                     Log.Error($"Error:{ex}");
                 }
             });
+        }
+
+        /// <summary>
+        /// The series lists are built once, at their first use; USB printers are reported in the
+        /// background, often after that. A printer found later adds its series as the build takes
+        /// a listed printer's (modes other than Usb, whose list is a fixed set of series), so the
+        /// new-label window offers it.
+        /// </summary>
+        private void AddPrinterSeries(IPrinter printer)
+        {
+            lock (_printerSeriesListLock)
+            {
+                if (_printerSeriesList == null || PrintMode == PrintMode.Usb || !printer.SeriesType.HasValue
+                    || (!ShowOtherPrintersWhenCreatingLabel && !printer.IsNorlenexPrinter))
+                {
+                    return;
+                }
+                PrinterSeries series = PrinterManger.GetPrinterSeries(printer.SeriesType.Value, printer.Name);
+                if (series == null || _printerSeriesList.Contains(series))
+                {
+                    return;
+                }
+                series.IsNorlenexPrinter = printer.IsNorlenexPrinter;
+                _printerSeriesList.Add(series);
+                if (_printerSeriesVMList != null && !_printerSeriesVMList.Exists(p => p.Name == series.Name))
+                {
+                    _printerSeriesVMList.Add(new PrinterSeriesViewModel(series));
+                }
+            }
         }
 
         /// <summary>
@@ -1017,7 +1047,8 @@ namespace norlenex.Editor.ViewModels
             get
             {
                 // Built once per process from the PrintMode at first access and kept in a static
-                // field. Later printer plug/unplug or mode changes do not rebuild it. The lock
+                // field. Later printer plug/unplug or mode changes do not rebuild it (a printer
+                // found later adds its series, AddPrinterSeries). The lock
                 // only guards the first build.
                 if (_printerSeriesList == null)
                 {

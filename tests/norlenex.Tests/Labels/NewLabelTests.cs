@@ -1,9 +1,11 @@
 using System.Linq;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using norlenex.Editor;
+using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using norlenex.Tests.Users;
 using Xunit;
@@ -60,6 +62,43 @@ namespace norlenex.Tests.Labels
             finally
             {
                 // The tabs go again, so other tests find the editor as it was.
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+            }
+        }
+
+        /// <summary>
+        /// A width the series refuses (0, under its minimum) or an empty width is not taken: on
+        /// leaving the box it shows the series' default again, and the label is made at that width.
+        /// </summary>
+        [AvaloniaFact]
+        public void NewLabelWindow_RefusesAZeroOrEmptyWidth()
+        {
+            using var resources = new EditorResources();
+            var app = UserAccountTests.App;
+            try
+            {
+                var window = new NewLabelWindow();
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var width = ((Control)label.CurrentView).FindControl<NullableDecimalBox>("WidthTextBox")!;
+                var defaultWidth = label.PrinterSeries.DefaultWidth;
+                Assert.True(label.PrinterSeries.MinLabelWidth > 0);
+
+                foreach (var typed in new[] { "0", "" })
+                {
+                    width.Text = typed;
+                    width.RaiseEvent(new RoutedEventArgs(InputElement.LostFocusEvent));
+                    Assert.Equal(defaultWidth.ToString(), width.Text);
+                    Assert.Equal(defaultWidth, label.CreateWidth);
+                }
+                label.CreateHeight = 30;
+                Ok(window);
+                Assert.Equal((defaultWidth, 30d), (label.Model.Width, label.Model.Height));
+            }
+            finally
+            {
                 foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
                     AppViewModel.Remove(tab);
             }
