@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Templates;
 using norlenex.Editor.ViewModels;
@@ -98,9 +100,12 @@ namespace norlenex.Tests.Print
             home.ManualConnectTCPCommand.Execute(null);
             PrintSession.Until(() => !home.IsShowLoading && "Connected".Equals(shown.Content), "127.0.0.1 not shown connected");
             Assert.Equal(PrinterState.OnLine, home.CurrentPrintInfo.NetPrinterState);
-            window.Close();
             var printer = AppViewModel.Instance.SelectedTubeMarkingPrinter;
             Assert.Same(printer, home.SelectedPrinter);
+            // The view's printer box shows it.
+            var box = view.GetVisualDescendants().OfType<ComboBox>().First();
+            PrintSession.Until(() => box.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == printer.DisplayName), "the printer box does not show the printer");
+            window.Close();
             Assert.IsType<P900>(printer);
             Assert.NotSame(session.Printer, printer);
 

@@ -209,10 +209,11 @@ namespace norlenex.Editor.Views.Home
             {
                 Height = 300,
                 Margin = new Thickness(5),
-                Background = new ImmutableSolidColorBrush(0xFFFFFFFF),
                 BorderThickness = new Thickness(0),
                 CornerRadius = new CornerRadius(5)
             };
+            // The skin's panel colour, as the driver panel's: its text follows the theme.
+            BindResource(networkBorder, Border.BackgroundProperty, networkBorder, "ConnectedPrinterView.Border.Background");
             // networkBorder and driverBorder both sit in row 4: each follows its radio button
             // (the driver panel below follows rbUsb).
             contentGrid.Children.Add(networkBorder);

@@ -35,8 +35,11 @@ public partial class ConnectedPrinterView : UserControl
     private object? FindStaticResource(object key)
     {
         // Falls back to application resources when this control cannot resolve the key. Returns
-        // null when neither has it.
-        return this.FindResource(key) ?? Application.Current?.FindResource(key);
+        // null when neither has it (Avalonia's FindResource gives UnsetValue, not null, for a
+        // missing key, so it never fell back and the printer box's theme had no base).
+        if (this.TryFindResource(key, out var value))
+            return value;
+        return Application.Current != null && Application.Current.TryFindResource(key, out value) ? value : null;
     }
 
     private static ResourceDictionary CreateThemeResources()
