@@ -1,4 +1,7 @@
+using System;
 using Avalonia;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace norlenex.Editor.Models
 {
@@ -23,8 +26,27 @@ namespace norlenex.Editor.Models
         public string CommunicateMode { get; set; }
 
         /// <summary>
-        /// Nullable, so an absent saved rectangle stays distinct from an empty Rect.
+        /// Nullable, so an absent saved rectangle stays distinct from an empty Rect. Rect's
+        /// properties are read-only: it is read back from its saved X, Y, Width and Height.
         /// </summary>
+        [JsonConverter(typeof(RectReader))]
         public Rect? WindowRect { get; set; }
+
+        class RectReader : JsonConverter
+        {
+            public override bool CanWrite => false;
+
+            public override bool CanConvert(Type objectType) => objectType == typeof(Rect?);
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null)
+                    return null;
+                var o = JObject.Load(reader);
+                return new Rect((double)o["X"], (double)o["Y"], (double)o["Width"], (double)o["Height"]);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
+        }
     }
 }

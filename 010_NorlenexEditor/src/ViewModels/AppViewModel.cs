@@ -1839,7 +1839,18 @@ namespace norlenex.Editor.ViewModels
         /// <returns>返回本地版本信息中的版本号字符串</returns>
         private string GetCurrentVersionFromLocalVersionInfo()
         {
-            return string.Empty;
+            try
+            {
+                // UpdaterV8/AppInfo.json, the version the update check compares; its name reads
+                // "Norlenex V 3.1.5" and the number follows the 11-character prefix, as the web
+                // API's version checks read it.
+                return Norlenex.Update.AppManager.GetLocalAppInfo()?.VersionName?.Substring(11) ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Error:{ex}");
+                return string.Empty;
+            }
         }
 
         /// <summary>

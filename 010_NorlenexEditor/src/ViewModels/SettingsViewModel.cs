@@ -24,7 +24,7 @@ namespace norlenex.Editor.ViewModels
     /// </summary>
     public class SettingsViewModel : ObservableObject
     {
-        ResourceInclude? _currentLanguageDiectionary;
+        IResourceProvider? _currentLanguageDiectionary;
 
         ResourceDictionary? _currentThemeDiectionary;
 
@@ -132,6 +132,7 @@ namespace norlenex.Editor.ViewModels
                 {
                     settings.Language = LanguageManager.Russia.Code;
                 }
+                Model = settings;
                 Save();
             }
             return settings;
@@ -343,7 +344,7 @@ namespace norlenex.Editor.ViewModels
 
         /// <summary>
         /// Swaps the language dictionary: the one held in _currentLanguageDiectionary is removed
-        /// and the new one is inserted at position 0.
+        /// and the new one is inserted at position 0 and held there for the next swap.
         /// </summary>
         void UpdateLanguage(Language language)
         {
@@ -358,13 +359,15 @@ namespace norlenex.Editor.ViewModels
                 resource["DefaultFontFamily"] = GetChineseSysDefaultFontFamily();
             }
             App.Current.Resources.MergedDictionaries.Insert(0, resource);
+            _currentLanguageDiectionary = resource;
         }
 
         /// <summary>
-        /// Returns the first merged include whose Source contains "Languages". It returns null when
+        /// Returns the first merged language dictionary (an include whose Source contains
+        /// "Languages", or the compiled language file). It returns null when
         /// there is no application resource dictionary or when an exception occurs.
         /// </summary>
-        static ResourceInclude? GetCurrentLanguageResource()
+        static IResourceProvider? GetCurrentLanguageResource()
         {
 			try
 			{
@@ -379,8 +382,11 @@ namespace norlenex.Editor.ViewModels
                 }
 
                 // 检查所有合并的字典
-                var includes = appResources.MergedDictionaries.OfType<ResourceInclude>()
-                                                               .FirstOrDefault(rd => rd.Source?.ToString().Contains("Languages") == true);
+                // App.axaml's include of the language file is compiled into the file's dictionary
+                // itself, with no Source: that one holds the language files' DefaultFontFamily.
+                var includes = appResources.MergedDictionaries.FirstOrDefault(rd => rd is ResourceInclude include
+                    ? include.Source?.ToString().Contains("Languages") == true
+                    : rd is ResourceDictionary dictionary && dictionary.ContainsKey("DefaultFontFamily"));
                 return includes;
             }
 			catch (Exception ex) 

@@ -123,8 +123,20 @@ namespace norlenex.Editor.Views
         private void MainWindow_Loaded(object? sender, RoutedEventArgs e)
         {
             ToastService.Initialize(null);
-            // The window is always maximized once loaded.
-            this.WindowState = WindowState.Maximized;
+            // The bounds saved at the last close (MainWindow_Closing) are restored; none saved
+            // (the window was maximized) opens it maximized.
+            var rect = AppViewModel.Instance.Settings.WindowRect;
+            if (rect != null)
+            {
+                this.WindowState = WindowState.Normal;
+                this.Position = new PixelPoint((int)rect.Value.X, (int)rect.Value.Y);
+                this.Width = rect.Value.Width;
+                this.Height = rect.Value.Height;
+            }
+            else
+            {
+                this.WindowState = WindowState.Maximized;
+            }
 
             // Queued at Loaded priority so the theme guide opens after the current load handling,
             // not inside it.

@@ -60,7 +60,7 @@ namespace norlenex.Editor.ViewModels.Options
         {
             get
             {
-                return new LocalFilesManagerViewModel(null);
+                return LocalFilesManagerViewModel.Instance;
             }
         }
         /// <summary>
