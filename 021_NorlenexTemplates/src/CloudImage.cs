@@ -17,9 +17,9 @@ namespace Norlenex.Templates
         {
             Uri = uri;
             OwnerID = ownerID;
-            // Anything without a leading "/" is taken as a local path, so RelativeUrl stays null
-            // until an upload succeeds.
-            if (uri.StartsWith("/"))
+            // Anything without a leading "/", or a local file that has one (a rooted path on
+            // Linux), is taken as a local path, so RelativeUrl stays null until an upload succeeds.
+            if (uri.StartsWith("/") && !File.Exists(uri))
             {
                 RelativeUrl = uri;
                 LocalPath = GetLocalPath();

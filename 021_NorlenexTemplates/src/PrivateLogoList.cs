@@ -48,7 +48,12 @@ namespace Norlenex.Templates
                 var image = new CloudImage(item.logo_image, Owner);
                 image.Sync();
                 item.logo_image = image.RelativeUrl;
-                return LogoApi.AddLogo(item).IsSuccess;
+                var response = LogoApi.AddLogo(item);
+                // The new cloud id is kept on the item (as a template's is), so deleting it
+                // right after reaches the cloud too.
+                if (response.IsSuccess)
+                    item.logo_id = response.Data?.logo_id;
+                return response.IsSuccess;
             }
             return false;
         }

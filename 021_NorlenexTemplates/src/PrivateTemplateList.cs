@@ -506,8 +506,9 @@ namespace Norlenex.Templates
             //上传预览图片
             if (!string.IsNullOrWhiteSpace(item.tPreviewImage))
             {
-                // A path starting with "/" is taken as already uploaded and is sent as is.
-                if (!item.tPreviewImage.StartsWith("/"))
+                // A path starting with "/" that is no local file is taken as already uploaded and
+                // is sent as is.
+                if (!item.tPreviewImage.StartsWith("/") || File.Exists(item.tPreviewImage))
                 {
                     var img = new CloudImage(item.tPreviewImage, this.Owner);
                     if (img.Upload(3))
@@ -525,7 +526,7 @@ namespace Norlenex.Templates
             //上传背景图片
             if (!string.IsNullOrWhiteSpace(item.tBackgroundImage))
             {
-                if (!item.tBackgroundImage.StartsWith("/"))
+                if (!item.tBackgroundImage.StartsWith("/") || File.Exists(item.tBackgroundImage))
                 {
                     var img = new CloudImage(item.tBackgroundImage, this.Owner);
                     if (img.Upload(3))

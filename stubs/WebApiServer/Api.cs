@@ -49,7 +49,7 @@ public class Api
             {
                 ["address"] = c.User.address, ["headImgUrl"] = c.User.head_img_url, ["phone"] = c.User.mobile,
                 ["company_name"] = c.User.company_name, ["nickname"] = c.User.nick_name, ["industry"] = c.User.industry,
-                ["userId"] = c.User.user_id, ["username"] = c.User.mobile,
+                ["wx_open_id"] = c.User.wx_open_id, ["userId"] = c.User.user_id, ["username"] = c.User.mobile,
             }),
             ["mobile.new"] = NewMobile,
             ["feedback.upload"] = Feedback,
@@ -331,9 +331,10 @@ public class Api
     // ---- sign-in stand-in (wxpc/...) ----
 
     /// <summary>
-    /// Plain stand-in for the third-party sign-in: the login URL is a page of this server; a state
-    /// is bound to an account with its password (buildUserByState) or a verification code
-    /// (buildUserByStateAndCode); getUserInfo signs the bound account in, else answers 30.
+    /// Plain stand-in for the third-party sign-in: the login URL is a page of this server that
+    /// goes on at once to the sign-in callback (login); a state is bound to an account with its
+    /// password (buildUserByState) or a verification code (buildUserByStateAndCode), which marks
+    /// the account bound (wx_open_id); getUserInfo signs the bound account in, else answers 30.
     /// </summary>
     public async Task<IResult> WeChat(HttpContext context, string name)
     {
@@ -342,8 +343,12 @@ public class Api
             ? JsonNode.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync()) as JsonObject
             : null;
         string P(string key) => body?[key] is JsonValue v ? v.ToString() : query.TryGetValue(key, out var q) ? q.ToString() : null;
+        // The sign-in page stands for the QR code scanned and confirmed at once: it sends the
+        // browser on to the sign-in callback (login) with a code and the state.
         if (name == "page")
-            return Results.Content($"<html><body><p>Stand-in sign-in page for state {System.Net.WebUtility.HtmlEncode(P("state"))}.</p></body></html>", "text/html");
+            return Results.Redirect($"/wxpc/login?code={Guid.NewGuid():N}&state={Uri.EscapeDataString(P("state") ?? "")}");
+        if (name == "login")
+            return Results.Content($"<html><body><p>Stand-in sign-in confirmed for state {System.Net.WebUtility.HtmlEncode(P("state"))}.</p></body></html>", "text/html");
         Reply reply;
         lock (_store.Lock)
         {
@@ -371,6 +376,8 @@ public class Api
         if (string.IsNullOrEmpty(state))
             return new Reply(WxRefused, "state missing");
         _store.States[state] = user.user_id;
+        user.wx_open_id ??= Guid.NewGuid().ToString("N");
+        _store.Save();
         return Ok();
     }
 }

@@ -21,6 +21,8 @@ public class User
     public string address { get; set; }
     public string company_name { get; set; }
     public string industry { get; set; }
+    /// <summary>The sign-in stand-in's id of the account bound through wxpc (none: not bound).</summary>
+    public string wx_open_id { get; set; }
 }
 
 public class Store

@@ -41,6 +41,8 @@ namespace norlenex.Tests.Users
             WaitUntil(() => !string.IsNullOrEmpty(saved.CloudGuid));
             var listed = TemplateApi.GetPrivateTemplateList(1, 10).Data.Single(t => t.template_name == "Shelf label");
             Assert.Equal(saved.CloudGuid, listed.template_id);
+            // Its preview went up with it (the server's copy, not the path on this machine).
+            Assert.True(File.Exists(Path.Combine(_server.DataDir, "files", listed.preview_image.TrimStart('/'))), listed.preview_image);
 
             // The home cloud page's entry; its local copy is gone, so opening downloads it.
             var path = templates.GetLocalDataFilePath(saved);

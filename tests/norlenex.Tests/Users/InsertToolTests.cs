@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -11,6 +13,7 @@ using Norlenex.Document.Views.Image;
 using Norlenex.Document.Views.ViewModels.Commands;
 using norlenex.Print.Series;
 using Norlenex.Templates;
+using Norlenex.WebApi;
 using norlenex.Editor.Tools;
 using norlenex.Editor.ViewModels;
 using norlenex.Tests.WebApi;
@@ -26,6 +29,13 @@ namespace norlenex.Tests.Users
     [Collection("Editor app")]
     public class InsertToolTests : IClassFixture<StandInServer>
     {
+        private readonly StandInServer _server;
+
+        public InsertToolTests(StandInServer server)
+        {
+            _server = server;
+        }
+
         /// <summary>A label open for editing (with one paragraph for a tube-marking series), and the
         /// pop-up opened beside a button of a window.</summary>
         private static (LabelViewModel Label, Window Window) Open(Popup popup, string series = null)
@@ -94,6 +104,30 @@ namespace norlenex.Tests.Users
             var image = Assert.IsType<ImageElement>(Assert.IsType<AddElementCommand>(label.CurrentCommand).Args);
             Assert.EndsWith(".png", image.Source);
             window.Close();
+        }
+
+        [AvaloniaFact]
+        public void MyLogo_OpenedFromAFile_IsUploadedAsMine_AndDeleted()
+        {
+            SignUp(_server, "13900018101", "secret18");
+            var logos = App.GetLogosViewModel();
+            var file = Path.Combine(Path.GetTempPath(), $"mylogo{Guid.NewGuid():N}.png");
+            using (var picture = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(8, 8))
+                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(picture, file);
+            var name = Path.GetFileNameWithoutExtension(file);
+            Norlenex.WebApi.Model.Logo Listed() => LogoApi.GetPrivateLogoList(1, 20).Data?.SingleOrDefault(l => l.logo_name == name);
+
+            // The logo pop-up's "open picture" (LogosView.OpenButton_Click) adds the file to my logos.
+            logos.Add(file);
+            WaitUntil(() => Listed() != null);
+            // The server holds the picture itself, not the path on this machine.
+            Assert.True(File.Exists(Path.Combine(_server.DataDir, "files", Listed().logo_image.TrimStart('/'))), Listed().logo_image);
+
+            // "My" logos list it; its remove button deletes it from the cloud.
+            LogoViewModel mine = null;
+            WaitUntil(() => (mine = logos.SelectedLogos.FirstOrDefault(l => l.Info.logo_name == name)) != null);
+            logos.Delete(mine);
+            WaitUntil(() => Listed() == null);
         }
 
         [AvaloniaFact]
