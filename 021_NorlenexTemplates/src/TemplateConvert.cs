@@ -979,8 +979,8 @@ namespace Norlenex.Templates
                 else if (element is EllipseElement)
                 {
                     EllipseElement ellipseElement = element as EllipseElement;
-                    // Ellipses override the path type: 3 means a full circle and 2 means a quarter
-                    // ellipse.
+                    // Ellipses override the path type: 3 (PathType.Circle) means a circle and 2
+                    // (PathType.Ellipse) an ellipse.
                     templateElement.lineType = (ellipseElement.EllipseType == EllipseType.Circle ? 3 : 2);
                 }
                 else if (element is RegularPolygonElement)
@@ -2167,6 +2167,9 @@ namespace Norlenex.Templates
                     break;
 
                 case Documents.Elements.Paths.PathType.Ellipse:
+                    pathElement = new Documents.Elements.Paths.EllipseElement() { EllipseType = EllipseType.Ellipse };
+                    break;
+                case Documents.Elements.Paths.PathType.Circle:
                     pathElement = new Documents.Elements.Paths.EllipseElement() { EllipseType = EllipseType.Circle };
                     break;
                 case Documents.Elements.Paths.PathType.RegularPolygon:

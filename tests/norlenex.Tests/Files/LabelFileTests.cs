@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using Avalonia.Headless.XUnit;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Codes.TwoDimensionalCodes;
+using Newtonsoft.Json.Linq;
+using Norlenex.BarCodes;
+using Norlenex.Document.Views;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Document.Views.Elements.Codes;
+using Norlenex.Document.Views.Elements.Tables;
+using Norlenex.Document.Views.Image;
+using Norlenex.Documents.Elements.Codes;
+using Norlenex.Documents.Elements.Image;
+using Norlenex.Documents.Elements.Paths;
+using Norlenex.Documents.ViewModels;
+using Norlenex.Templates;
+using norlenex.Editor.ViewModels;
+using norlenex.Editor.ViewModels.Files;
+using Xunit;
+using static norlenex.Tests.Users.UserAccountTests;
+
+namespace norlenex.Tests.Files
+{
+    /// <summary>
+    /// A label saved to its .pl file and opened again, as the editor's Save and Open do.
+    /// </summary>
+    [Collection("Editor app")]
+    public class LabelFileTests
+    {
+        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAAAAABX3VL4AAAADElEQVR4nGNg+A+EAAYAAf+T0eSJAAAAAElFTkSuQmCC";
+
+        private static LabelInfo Label(string imagePath)
+        {
+            var label = new LabelInfo
+            {
+                Name = "Shelf", Width = 60, Height = 40, PrintDirection = norlenex.Print.PrintDirection.Rotate180,
+                PrintDensity = 12, PrintSpeed = 3, PaperGapTye = norlenex.Print.PaperGapType.Black,
+                MirrorType = Norlenex.Documents.MirrorType.LeftRight, PageMargin = 1.5, MarginLeft = 1, MarginTop = 2,
+                MarginRight = 3, MarginBottom = 4, IsAutoCut = false, TailLength = 5, OffsetX = 0.5, OffsetY = -0.5,
+            };
+            label.Elements.Add(new TextElement
+            {
+                Text = "Price 4.99", Left = 2, Top = 3, Width = 30, Height = 6, FontSize = 14, FontFamily = "DejaVu Sans",
+                IsBold = true, IsItalics = true, IsUnderline = true, IsStrikethrough = true, TextAlignment = TextAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center, CharacterSpacing = 0.5, LineSpacing = 1.5, IsFill = true,
+                RotateAngle = 90, ZIndex = 1, IsLocked = true, Foreground = "ffff0000", Background = "ff00ff00",
+                IsHorizontalMirror = true, HasElementMirror = true,
+            });
+            label.Elements.Add(new BarCodeElement
+            {
+                Text = "6901234567892", System = BarCodeSystem.EAN_13, TextPosition = TextPosition.Top,
+                Left = 2, Top = 12, Width = 30, Height = 10, FontSize = 8, FontFamily = "DejaVu Sans", ZIndex = 2,
+            });
+            label.Elements.Add(new TwoDimensionalCodeElement
+            {
+                Code = new TwoDimensionalCode { Text = "https://example.com/a", System = TwoDimensionalCodeSystem.QR_CODE, Level = 2 },
+                Left = 40, Top = 2, Width = 15, Height = 15, ZIndex = 3, IsPrint = false,
+            });
+            label.Elements.Add(new ImageElement
+            {
+                Source = imagePath, Base64String = Png, ImageType = ImageType.BlackWhite, Threshold = 100,
+                LockAspectRatio = true, Left = 40, Top = 20, Width = 8, Height = 8, ZIndex = 4,
+            });
+            label.Elements.Add(new EllipseElement
+            {
+                EllipseType = EllipseType.Ellipse, Left = 50, Top = 20, Width = 8, Height = 6, StrokeThickness = 0.4, IsFill = true, ZIndex = 5,
+            });
+            var table = new TableElement { Left = 2, Top = 24, Width = 30, Height = 14, BorderThickness = 0.3, ZIndex = 6 };
+            table.Rows.AddRange(new[] { new TableRow { Height = 6 }, new TableRow { Height = 8 } });
+            table.Columns.AddRange(new[] { new TableColumn { Width = 12 }, new TableColumn { Width = 18 } });
+            table.Cells.Add(new TableCell { Row = 0, Column = 0, ColumnSpan = 2, Text = "Item", FontSize = 9, IsBold = true, TextAlignment = TextAlignment.Center });
+            table.Cells.Add(new TableCell { Row = 1, Column = 0, Text = "Apples", FontSize = 8 });
+            table.Cells.Add(new TableCell { Row = 1, Column = 1, Text = "2 kg", FontSize = 8, IsItalics = true });
+            label.Elements.Add(table);
+            return label;
+        }
+
+        /// <summary>Each property the element's JSON holds, by its path (a table's cells' too), but
+        /// the Guid: a session's id of the element, which the file does not keep.</summary>
+        private static void AssertSame(JObject want, object actual)
+        {
+            var got = JObject.FromObject(actual);
+            var diffs = want.Descendants().OfType<JValue>().Where(v => !v.Path.EndsWith("Guid"))
+                .Where(value => !JToken.DeepEquals(value, got.SelectToken(value.Path)) && !($"{value}" == "" && $"{got.SelectToken(value.Path)}" == ""))
+                .Select(value => $"{actual.GetType().Name}.{value.Path}: {value} ≠ {got.SelectToken(value.Path)}").ToList();
+            Assert.True(diffs.Count == 0, string.Join("\n", diffs));
+        }
+
+        [AvaloniaFact]
+        public void Label_IsSavedToItsFile_AndOpensWithEveryElementAndProperty()
+        {
+            var app = App;
+            var dir = Path.Combine(Path.GetTempPath(), $"norlenex-{Guid.NewGuid():N}");
+            Directory.CreateDirectory(dir);
+            var image = Path.Combine(dir, "logo.png");
+            File.WriteAllBytes(image, Convert.FromBase64String(Png));
+            var path = Path.Combine(dir, "Shelf.pl");
+            try
+            {
+                var label = new LabelViewModel(Label(image)) { FilePath = path, IsChanged = true };
+                // The elements as the editor holds them (a table's view model lays out its cells).
+                var expected = label.Model.Elements.Select(e => (e.GetType(), JObject.FromObject(e))).ToList();
+                var save = label.SaveAsync(LabelSaveType.Local);
+                WaitUntil(() => save.IsCompleted);
+                Assert.True(save.Result);
+                Assert.False(label.IsChanged);
+                Assert.Equal(path, FileManagerViewModel.Instance.LatestFiles.First().FilePath);
+                var settings = JObject.FromObject(label.Model);
+                settings.Remove("Elements");
+
+                var before = app.TabItems.OfType<LabelViewModel>().ToList();
+                var open = app.OpenLabelAsync(path);
+                WaitUntil(() => open.IsCompleted);
+                var opened = Assert.Single(app.TabItems.OfType<LabelViewModel>().Except(before));
+                Assert.Equal(("Shelf", path, false), (opened.Title?.ToString(), opened.FilePath, opened.IsChanged));
+                AssertSame(settings, opened.Model);
+                Assert.Equal(expected.Select(e => e.Item1), opened.Model.Elements.Select(e => e.GetType()));
+                for (int i = 0; i < expected.Count; i++)
+                {
+                    AssertSame(expected[i].Item2, opened.Model.Elements[i]);
+                }
+            }
+            finally
+            {
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [AvaloniaFact]
+        public void FileThatIsNoLabel_OpensNoTab()
+        {
+            var app = App;
+            var path = Path.Combine(Path.GetTempPath(), $"norlenex-{Guid.NewGuid():N}.pl");
+            File.WriteAllText(path, "Shelf label, 60 x 40");
+            try
+            {
+                var before = app.TabItems.Count;
+                var open = app.OpenLabelAsync(path);
+                WaitUntil(() => open.IsCompleted);
+                Assert.Equal(before, app.TabItems.Count);
+                Assert.False(app.IsOpeningLabel);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
