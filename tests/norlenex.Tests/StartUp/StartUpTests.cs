@@ -53,9 +53,14 @@ namespace norlenex.Tests.StartUp
             {
                 // Closing the main window ends the process (MainWindow_Closed): the windows are
                 // hidden, the main window stops taking the program's actions, and the start-up's
-                // service container is let go (other tests start their own).
+                // service container is let go (other tests start their own). The hidden window
+                // lets go of its views too: they still lay out, and the Home page's lists follow
+                // the editor's file lists, which later tests change without the editor's resources.
                 foreach (var window in lifetime.Windows.ToList())
+                {
                     window.Hide();
+                    window.Content = null;
+                }
                 typeof(ActionManager).GetField(nameof(ActionManager.DoActionRequest), BindingFlags.Instance | BindingFlags.NonPublic)!
                     .SetValue(ActionManager.Instance, null);
                 typeof(norlenex.Editor.App).GetProperty(nameof(norlenex.Editor.App.ServiceProvider))!.SetValue(null, null);
