@@ -54,9 +54,10 @@ namespace norlenex.Tests.StartUp
                 // Closing the main window ends the process (MainWindow_Closed): the windows are
                 // hidden, the main window stops taking the program's actions, and the start-up's
                 // service container is let go (other tests start their own). The hidden window
-                // lets go of its views too: they still lay out, and the Home page's lists follow
-                // the editor's file lists, which later tests change without the editor's resources.
-                foreach (var window in lifetime.Windows.ToList())
+                // lets go of its views too: the Home page's lists follow the editor's file lists,
+                // which later tests change without the editor's resources. (The lifetime is not the
+                // test application's, so its Windows list does not hold the main window.)
+                foreach (var window in lifetime.Windows.Append(lifetime.MainWindow).OfType<Window>().Distinct().ToList())
                 {
                     window.Hide();
                     window.Content = null;
