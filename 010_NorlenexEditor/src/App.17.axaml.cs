@@ -175,14 +175,13 @@ namespace norlenex.Editor
 
         private Avalonia.Controls.Control BuildBarCodeDetail(Avalonia.Controls.INameScope nameScope)
         {
-            // Scaling pivots on the point (0.5, 0.5) in absolute pixels, which is the top-left
-            // corner and not the centre. With ScaleX and ScaleY at 2, the content grows right and
-            // down from that corner.
+            // The mirror (ScaleX/ScaleY of -1) turns the content about its centre (WPF's relative
+            // origin 0.5,0.5; about the top-left corner it left the element's box).
             Norlenex.Document.Views.ElementLayoutRoot layoutRoot = new Norlenex.Document.Views.ElementLayoutRoot()
             {
                 HorizontalAlignment=Avalonia.Layout.HorizontalAlignment.Stretch,
                 VerticalAlignment=Avalonia.Layout.VerticalAlignment.Stretch,
-                RenderTransformOrigin=new Avalonia.RelativePoint(0.5,0.5,Avalonia.RelativeUnit.Absolute),
+                RenderTransformOrigin=new Avalonia.RelativePoint(0.5,0.5,Avalonia.RelativeUnit.Relative),
             };
             // A transform has no data context of its own: it reads the root's.
             var scaleTransform = new ScaleTransform();

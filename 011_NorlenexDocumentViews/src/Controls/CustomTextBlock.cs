@@ -278,7 +278,7 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
     {
         try
         {
-            if (TextDirection == TextDirection.Normal
+            if (IsHorizontal
                     || TextDirection == TextDirection.Rotate90)
             {
                 if (!string.IsNullOrEmpty(Text))

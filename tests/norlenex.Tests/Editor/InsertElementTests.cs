@@ -112,31 +112,47 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
-        public void UnderlinedText_IsDrawnWithItsLine()
+        public void ToolBarTextStyles_AreDrawnInTheElement()
         {
             var label = new EditorWindow();
             var text = Assert.IsType<TextElementViewModel>(label.Insert(label.Document.DrawText, 2, 2));
-            // The longest dark run of a pixel row in the text's area: a line spans the text.
-            int LongestRun()
+            // The dark pixels in the text's area, and the longest dark run of a pixel row there (a
+            // line spans the text).
+            (int Dark, int Run) Measure()
             {
                 var frame = label.Capture();
-                var area = label.Area(text, 4);
-                int longest = 0;
+                var area = label.Area(text, 0);
+                int dark = 0, longest = 0;
                 for (int y = area.Y; y < area.Bottom; y++)
                 {
                     int run = 0;
                     for (int x = area.X; x < area.Right; x++)
                     {
-                        run = frame.Gray[y * frame.Width + x] < 128 ? run + 1 : 0;
+                        bool isDark = frame.Gray[y * frame.Width + x] < 128;
+                        dark += isDark ? 1 : 0;
+                        run = isDark ? run + 1 : 0;
                         longest = System.Math.Max(longest, run);
                     }
                 }
-                return longest;
+                return (dark, longest);
             }
 
-            int plain = LongestRun();
-            text.IsUnderLine = true;
-            Assert.True(LongestRun() > 3 * plain, $"{plain} pixels without the line");
+            var plain = Measure();
+            // The horizontal tool bar's buttons (AppViewModel.EditCommand) on the selected text.
+            text.IsSelected = true;
+            label.Document.Edit("IsUnderLine");
+            var underlined = Measure();
+            Assert.True(underlined.Run > 3 * plain.Run, $"{plain.Run} pixels without the line");
+            // Mirrored about its centre, the text stays in its box.
+            text.IsSelected = true;
+            label.Document.Edit("IsHorizontalMirror");
+            Assert.True(text.IsHorizontalMirror);
+            Assert.InRange(Measure().Dark, underlined.Dark * 9 / 10, underlined.Dark * 11 / 10);
+            // Inverse: light text on a dark box.
+            text.IsSelected = true;
+            label.Document.Edit("IsAntiWhite");
+            var area = label.Area(text, 0);
+            Assert.True(Measure().Dark > area.Width * area.Height / 2);
         }
     
         [AvaloniaFact]
