@@ -491,6 +491,8 @@ namespace norlenex.Editor.ViewModels
 
         public override bool IsCarvingEnabled => PrinterSeries?.IsCarvingEnabled ?? false;
 
+        public override bool IsAnyAngleRotateEnabled => PrinterSeries?.IsAnyAngleRotateEnabled ?? false;
+
         /// <summary>The settings panel the new-label window shows for the label's series.</summary>
         public object CurrentView
         {

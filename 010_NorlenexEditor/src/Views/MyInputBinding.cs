@@ -82,6 +82,7 @@ public class MyInputBinding : KeyBinding
         if (_currentTarget != null)
         {
             _currentTarget.KeyDown -= Target_KeyDown;
+            _currentTarget.RemoveHandler(InputElement.KeyDownEvent, Target_TabKeyDown);
         }
 
         _currentTarget = newTarget;
@@ -90,6 +91,19 @@ public class MyInputBinding : KeyBinding
         if (newTarget != null)
         {
             newTarget.KeyDown += Target_KeyDown;
+            newTarget.AddHandler(InputElement.KeyDownEvent, Target_TabKeyDown, RoutingStrategies.Tunnel);
+        }
+    }
+
+    /// <summary>
+    /// Tab: the window's focus navigation takes it before any bubbling handler, so a Tab gesture is
+    /// matched on the way down.
+    /// </summary>
+    private void Target_TabKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Tab)
+        {
+            Target_KeyDown(sender, e);
         }
     }
 
@@ -125,6 +139,7 @@ public class MyInputBinding : KeyBinding
         if (_currentTarget != null)
         {
             _currentTarget.KeyDown -= Target_KeyDown;
+            _currentTarget.RemoveHandler(InputElement.KeyDownEvent, Target_TabKeyDown);
             _currentTarget = null;
         }
     }

@@ -95,6 +95,8 @@ public partial class DocumentElementEditContainer : DocumentElementEditContainer
         _originalHeight = vm?.Height ?? this.Height;
         _originalLeft = vm?.Left ?? Canvas.GetLeft(this);
         _originalTop = vm?.Top ?? Canvas.GetTop(this);
+        // The whole drag becomes one undo step (recorded on release).
+        vm?.OnResizeStart();
         var parent = this.Parent as Visual;
         // Measured in the parent so the reference does not shift as this control moves. The move
         // handler must use the same space.
@@ -231,6 +233,8 @@ public partial class DocumentElementEditContainer : DocumentElementEditContainer
 
     private void OnResizeHandleReleased(object? sender, PointerReleasedEventArgs e)
     {
+        if (_isResizing)
+            (DataContext as DocumentElementViewModel)?.OnResizeCompleted();
         _isResizing = false;
         e.Pointer.Capture(null);
         string[] handles = { "ResizeHandleTopLeft", "ResizeHandleTop", "ResizeHandleTopRight",

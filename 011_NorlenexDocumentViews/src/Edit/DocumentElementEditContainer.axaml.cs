@@ -96,6 +96,9 @@ namespace Norlenex.Document.Views.Edit
                 InputElement.PointerReleasedEvent,
                 OnRotatePointerReleased,
                 RoutingStrategies.Tunnel);
+            // The thumb's drag: the angle's undo baseline, the snap and the undo step.
+            ThumbRotate.DragStarted += OnRotateStarted;
+            ThumbRotate.DragCompleted += RotateThumb_DragCompleted;
             SubscribeResizeHandles();
             AttachMoveInput();
             Loaded += DocumentElementEditContainer_Loaded;

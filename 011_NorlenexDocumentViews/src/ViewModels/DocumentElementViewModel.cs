@@ -1614,7 +1614,9 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
     public IOperation OnPropertyChanged()
     {
         //生成一个属性根本操作
-        if (_isApplyingValues)
+        // While the rotate thumb turns the element, views that edit the angle record nothing: the
+        // turn is one step, recorded when it ends.
+        if (_isApplyingValues || IsRotating)
         {
             return null;
         }

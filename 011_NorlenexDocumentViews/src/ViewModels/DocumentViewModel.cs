@@ -202,6 +202,11 @@ namespace Norlenex.Document.Views.ViewModels
         /// </summary>
         public void AddOperationRecord(IOperation operation)
         {
+            // A step that changed nothing (e.g. a nudge of locked elements only) is no undo step.
+            if (operation is UpdatePropertysOperationList { Count: 0 })
+            {
+                return;
+            }
             _operations.Insert(0, operation);
             if (_operations.Count > MaxOperationRecordCount)
             {

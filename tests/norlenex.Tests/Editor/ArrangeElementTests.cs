@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Norlenex.Document.Views.Elements;
@@ -79,6 +82,50 @@ namespace norlenex.Tests.Editor
             document.EditCommand.Execute("X++");
             document.EditCommand.Execute("y--");
             Assert.Equal(new[] { (0.25, 9.9), (19.25, 9.9), (40.0, 10.0) }, document.Elements.Select(At));
+
+            // A nudge that moves nothing (all locked) is no undo step: undo takes back the last move.
+            first.IsLocked = middle.IsLocked = true;
+            document.EditCommand.Execute("X++");
+            document.Undo();
+            Assert.Equal(new[] { (0.25, 10.0), (19.25, 10.0), (40.0, 10.0) }, document.Elements.Select(At));
+        }
+
+        [AvaloniaFact]
+        public void HandleResizeAndThumbTurn_AreEachOneUndoStep()
+        {
+            var label = new EditorWindow();
+            var document = label.Document;
+            document.Add(new RectangleElement { Left = 10, Top = 10, Width = 20, Height = 10, StrokeThickness = 0.5 });
+            var rectangle = document.Elements[0];
+            label.Click(20, 15);
+            var view = label.ViewOf(rectangle);
+            var names = NameScope.GetNameScope(view)!;
+
+            // The bottom right handle dragged 10 right and 5 down (label units), in two moves.
+            DragCentre((Control)names.Find("ResizeHandleBottomRight")!, label.ToWindow(10, 5) - label.ToWindow(0, 0));
+            Assert.Equal((30.0, 15.0), (Math.Round(rectangle.Width, 1), Math.Round(rectangle.Height, 1)));
+            document.Undo();
+            Assert.Equal((20.0, 10.0), (rectangle.Width, rectangle.Height));
+            document.Redo();
+            Assert.Equal(30.0, Math.Round(rectangle.Width, 1));
+
+            // The rotate thumb taken round the centre: the turn, whatever its steps, is undone at once.
+            var thumb = (Control)names.Find("ThumbRotate")!;
+            DragCentre(thumb, new Point(-60, 60));
+            Assert.NotEqual(0.0, rectangle.RotateAngle);
+            document.Undo();
+            Assert.Equal(0.0, rectangle.RotateAngle);
+            Assert.Equal(30.0, Math.Round(rectangle.Width, 1));
+
+            void DragCentre(Control control, Point by)
+            {
+                var from = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), label.Window)!.Value;
+                label.Window.MouseDown(from, MouseButton.Left);
+                label.Window.MouseMove(from + by / 2, RawInputModifiers.LeftMouseButton);
+                label.Window.MouseMove(from + by, RawInputModifiers.LeftMouseButton);
+                label.Window.MouseUp(from + by, MouseButton.Left);
+                Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            }
         }
 
         [AvaloniaFact]
