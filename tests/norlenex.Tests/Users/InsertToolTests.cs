@@ -109,8 +109,9 @@ namespace norlenex.Tests.Users
         [AvaloniaFact]
         public void MyLogo_OpenedFromAFile_IsUploadedAsMine_AndDeleted()
         {
+            var app = App;
             SignUp(_server, "13900018101", "secret18");
-            var logos = App.GetLogosViewModel();
+            var logos = app.GetLogosViewModel();
             var file = Path.Combine(Path.GetTempPath(), $"mylogo{Guid.NewGuid():N}.png");
             using (var picture = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(8, 8))
                 SixLabors.ImageSharp.ImageExtensions.SaveAsPng(picture, file);
