@@ -49,7 +49,8 @@ namespace norlenex.Tests.Labels
                 Assert.Contains(label, app.TabItems);
                 Assert.Equal((50d, 30d), (label.Model.Width, label.Model.Height));
                 Assert.Empty(label.Model.Elements);
-                Assert.Equal(label.PrinterSeries.ID, label.Model.SeriesID);
+                // The series' ID, "-1" (printers of the system) taken as "1" as the window does.
+                Assert.Equal(label.SeriesID, label.Model.SeriesID);
 
                 var modify = new NewLabelWindow(false, label);
                 modify.Show();
