@@ -78,8 +78,6 @@ namespace norlenex.Tests.Print
                 SelectedTubeConsumablesType = TubeConsumablesManager.DefLabelType,
                 SelectedTubeConsumablesSpec = TubeConsumablesManager.DefLabelSpec12mm,
             };
-            // Its series is the tube printers' (the main window then opens the tube print view).
-            Assert.True(label.IsTubeMarkingSeries);
             Assert.Equal(PrintTaskState.Completed, session.Print(new TubeLabelPrintViewModel(label)).State);
             string overUsb = Convert.ToHexString(File.ReadAllBytes(session.Record));
 

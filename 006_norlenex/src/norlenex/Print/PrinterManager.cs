@@ -448,7 +448,7 @@ namespace norlenex.Print
     public abstract class PrinterManagerBase : IPrinterManager
     {
         /// <summary>
-        /// Static, so every new manager overwrites the first two entries for all instances.
+        /// Static, so every new manager overwrites these two entries for all instances.
         /// </summary>
         protected static Dictionary<PrinterSeriesType, PrinterSeries> _printerSeriesCahced = new Dictionary<PrinterSeriesType, PrinterSeries>();
 
@@ -458,10 +458,6 @@ namespace norlenex.Print
         {
             _printerSeriesCahced[PrinterSeriesType.PT66Series] = new PT66Series();
             _printerSeriesCahced[PrinterSeriesType.WidePrinterSeries] = new WidePrinterSeries();
-            // The tube printers' series (TubeMarkingPrinter's SeriesType), kept once: a tube label
-            // finds it in the editor's series list and prints through the tube print view (nothing
-            // created it, so every tube printer's series was unknown).
-            _printerSeriesCahced.TryAdd(PrinterSeriesType.TubeMarkingSeries, new TubeMarkingSeries());
         }
 
         public event PrinterInsertedEventHandler? PrinterInserted;
