@@ -893,6 +893,8 @@ namespace norlenex.Editor.ViewModels
                         return false;
                     }
                     FilePath = path;
+                    // The label takes the chosen file's name, as Save As and opening the file give it.
+                    Title = System.IO.Path.GetFileNameWithoutExtension(path);
                 }
                 Save(labelSaveType);
                 return true;
