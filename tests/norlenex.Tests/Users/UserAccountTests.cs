@@ -74,9 +74,11 @@ namespace norlenex.Tests.Users
 
         private static void LogOut(UserViewModel user)
         {
+            // The sign-in's own requests are answered first, and the server's sign-out (a task of its
+            // own) ends before the next sign-in: either one answered later would undo that sign-in.
+            WaitUntil(() => StandInServer.Quiet);
             user.Logout();
-            // The server's sign-out runs on a task of its own: a sign-in before it ends is undone.
-            WaitUntil(() => !user.IsLogined && !ApiBase.IsLogined);
+            WaitUntil(() => !user.IsLogined && !ApiBase.IsLogined && StandInServer.Quiet);
         }
 
         [AvaloniaFact]

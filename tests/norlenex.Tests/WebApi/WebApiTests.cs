@@ -23,6 +23,16 @@ namespace norlenex.Tests.WebApi
         {
             _dataDir = Path.Combine(Path.GetTempPath(), "webapi-tests-" + Guid.NewGuid().ToString("N"));
             _app = WebApiServer.StandIn.Build(new[] { "--Port=0", "--DataDir=" + _dataDir });
+            _app.Use(async (context, next) =>
+            {
+                System.Threading.Interlocked.Increment(ref _inFlight);
+                try { await next(); }
+                finally
+                {
+                    System.Threading.Interlocked.Exchange(ref _lastAnswered, DateTime.UtcNow.Ticks);
+                    System.Threading.Interlocked.Decrement(ref _inFlight);
+                }
+            });
             _app.StartAsync().GetAwaiter().GetResult();
             Utils.ConfigUtil.SetConfigValue("ServerUrl", WebApiServer.StandIn.ServerUrl(_app));
             AppDomain.CurrentDomain.ProcessExit += (s, e) =>
@@ -36,6 +46,15 @@ namespace norlenex.Tests.WebApi
         internal static void Start() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(StandInServer).TypeHandle);
 
         public string DataDir => _dataDir;
+
+        private static int _inFlight;
+        private static long _lastAnswered;
+
+        /// <summary>No request in hand and none for half a second: the requests a sign-in starts
+        /// in the background have been answered (one sent without a session after a sign-out would
+        /// answer "need login", which signs the client's next session out).</summary>
+        public static bool Quiet => System.Threading.Volatile.Read(ref _inFlight) == 0
+            && DateTime.UtcNow.Ticks - System.Threading.Interlocked.Read(ref _lastAnswered) > TimeSpan.FromMilliseconds(500).Ticks;
 
         /// <summary>The verification code last handed out for the number (the server's codes.log).</summary>
         public string LastCode(string mobile) =>
