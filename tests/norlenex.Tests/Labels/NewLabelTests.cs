@@ -1,5 +1,6 @@
 using System.Linq;
 using Avalonia.Controls;
+using Avalonia.VisualTree;
 using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -7,7 +8,11 @@ using Avalonia.Threading;
 using norlenex.Editor;
 using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
+using norlenex.Editor.Views.PropertyViews;
+using norlenex.Print.Series;
+using norlenex.Tests.PrintViews;
 using norlenex.Tests.Users;
+using Norlenex.Document.Views.Controls;
 using Xunit;
 
 namespace norlenex.Tests.Labels
@@ -15,7 +20,7 @@ namespace norlenex.Tests.Labels
     [Collection("Editor app")]
     public class NewLabelTests
     {
-        private static void Ok(Window window)
+        internal static void Ok(Window window)
         {
             window.FindControl<Button>("OKButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             Dispatcher.UIThread.RunJobs();
@@ -102,6 +107,50 @@ namespace norlenex.Tests.Labels
             {
                 foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
                     AppViewModel.Remove(tab);
+            }
+        }
+    }
+
+    [Collection("USB stand-in")]
+    public class NewTubeLabelTests
+    {
+        /// <summary>
+        /// A plugged tube-marking printer (the stand-in P900) puts its series in the new-label
+        /// window's list; a label made with it is a tube-marking label of one paragraph, whose
+        /// properties panel shows "Modify label".
+        /// </summary>
+        [AvaloniaFact]
+        public void TubePrintersSeries_IsOffered_AndItsLabelShowsModifyLabel()
+        {
+            _ = UserAccountTests.App;
+            using var session = new PrintSession("0483", "5720", "P900");
+            using var resources = new EditorResources();
+            var app = AppViewModel.Instance;
+            string series = app.Settings.PrinterSeries;
+            try
+            {
+                var window = new NewLabelWindow();
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                label.PrinterSeriesVM = Assert.Single(AppViewModel.PrinterSeriesVMList, vm => vm.Model.PrinterSeriesType == PrinterSeriesType.TubeMarkingSeries);
+                NewLabelTests.Ok(window);
+
+                Assert.Same(label, app.EditingLabel);
+                Assert.True(label.IsTubeMarkingSeries);
+                Assert.Single(label.Paragraphs);
+                var panel = new Window { Content = new PropertysEditor() };
+                panel.Show();
+                Dispatcher.UIThread.RunJobs();
+                Assert.True(panel.GetVisualDescendants().OfType<EasyColorButton>().First().IsVisible);
+                panel.Close();
+            }
+            finally
+            {
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+                // The series chosen is saved for the next new label: the one saved before comes back.
+                app.Settings.PrinterSeries = series;
             }
         }
     }

@@ -46,6 +46,11 @@ namespace norlenex.Tests.PrintViews
 
         public PrintSession(string vid, string pid, string name, string error = null)
         {
+            // The editor's series list is built once, at its first use: built before the stand-in
+            // is plugged, it starts with the editor's own series and the stand-in's joins at its end
+            // (as a printer plugged in later), so other tests' new labels keep the first series.
+            _ = norlenex.Tests.Users.UserAccountTests.App;
+            _ = AppViewModel.PrinterSeriesList;
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", vid);
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", pid);
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_NAME", name);
@@ -167,6 +172,10 @@ namespace norlenex.Tests.PrintViews
                 Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_" + variable, null);
             USBPrinter.RemoveAllDeviceCache();
             PrinterManager.RemoveUsbDevice(DevicePath);
+            // The program's view model stays this session's: its printer goes, and so does the
+            // series its labels made current, or later tests' new labels would take that series.
+            AppViewModel.Instance.SelectedPrinter = null;
+            AppViewModel.Instance.CurrentPrinterSeries = null;
             File.Delete(Record);
         }
     }

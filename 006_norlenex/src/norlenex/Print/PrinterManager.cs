@@ -448,7 +448,7 @@ namespace norlenex.Print
     public abstract class PrinterManagerBase : IPrinterManager
     {
         /// <summary>
-        /// Static, so every new manager overwrites these two entries for all instances.
+        /// Static, so every new manager overwrites the first two entries for all instances.
         /// </summary>
         protected static Dictionary<PrinterSeriesType, PrinterSeries> _printerSeriesCahced = new Dictionary<PrinterSeriesType, PrinterSeries>();
 
@@ -458,6 +458,14 @@ namespace norlenex.Print
         {
             _printerSeriesCahced[PrinterSeriesType.PT66Series] = new PT66Series();
             _printerSeriesCahced[PrinterSeriesType.WidePrinterSeries] = new WidePrinterSeries();
+            // The other series, each under its own type and kept once (the tube printers' one is
+            // TubeMarkingPrinter's SeriesType): a label finds its series in the editor's series list
+            // (nothing created them, so every printer of these series was unknown).
+            foreach (PrinterSeries series in new PrinterSeries[] { new PT50Series(), new PT80Series(), new PT68Series(), new PT210Series(), new PT801Series(), new CarvingSeries(), new Q20Series(),
+                new PT29EUSeries(), new PT3100Series(), new TubeMarkingSeries(), new PT36EUSeries(), new T20Series(), new TF980SSeries(), new BarcodeSeries() })
+            {
+                _printerSeriesCahced.TryAdd(series.PrinterSeriesType, series);
+            }
         }
 
         public event PrinterInsertedEventHandler? PrinterInserted;
