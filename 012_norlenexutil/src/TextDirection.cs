@@ -17,12 +17,13 @@ namespace norlenex.Util
         ///竖排文字
         Vertical,
         // Directions the current editor draws (011 CustomTextBlock, TextElementViewModel),
-        // numbered after the three stored ones.
+        // numbered after the three stored ones; the stored ones under the names those files give
+        // them.
         Normal,
-        HorizontalRotate,
-        Rotate90,
-        Bottom2Top,
-        IntervalHorizontal,
+        HorizontalRotate = HorizontalRotateNeg90,
+        Rotate90 = HorizontalRotateNeg90,
+        Bottom2Top = Vertical,
+        IntervalHorizontal = Normal + 1,
         Horizontal180,
         HorizontalLeftToRight,
         HorizontalRightToLeft,

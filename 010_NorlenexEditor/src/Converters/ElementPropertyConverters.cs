@@ -17,8 +17,8 @@ namespace norlenex.Editor.Converters
         {
             return value switch
             {
-                TextDirection.Vertical or TextDirection.Rotate90 or TextDirection.HorizontalRotate => 90.0,
-                TextDirection.HorizontalRotateNeg90 or TextDirection.Bottom2Top => -90.0,
+                TextDirection.Vertical => 90.0,
+                TextDirection.HorizontalRotateNeg90 => -90.0,
                 _ => 0.0,
             };
         }

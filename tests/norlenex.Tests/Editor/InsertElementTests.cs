@@ -137,7 +137,13 @@ namespace norlenex.Tests.Editor
                 return (dark, longest);
             }
 
+            text.Text = "||||";
             var plain = Measure();
+            // The properties panel's middle text direction turns each glyph a quarter turn: the
+            // upright strokes lie down.
+            text.TextDirection = text.TextDirections[1];
+            Assert.True(Measure().Run > 3 * plain.Run, $"{plain.Run} pixels upright");
+            text.TextDirection = norlenex.Util.TextDirection.Horizontal;
             // The horizontal tool bar's buttons (AppViewModel.EditCommand) on the selected text.
             text.IsSelected = true;
             label.Document.Edit("IsUnderLine");

@@ -52,6 +52,13 @@ namespace norlenex.Tests.Editor
             var x = view.GetVisualDescendants().OfType<NullableDecimalBox>().First(b => b.Value == 2 && b.GetVisualDescendants().OfType<TextBox>().Single().Text == "2");
             x.Value = 12.5;
             Assert.Equal(12.5, label.Elements[0].Left);
+            // Each text direction draws its icon (the middle one's template is keyed by the name
+            // its stored value has), and the middle one is stored as the label files number it.
+            var directions = view.GetVisualDescendants().OfType<ElementPropertyListBox>().Single(l => l.ItemsSource is System.Collections.Generic.List<norlenex.Util.TextDirection>);
+            var directionIcons = directions.GetVisualDescendants().OfType<Avalonia.Controls.Shapes.Path>().ToList();
+            Assert.Equal(directions.ItemCount, directionIcons.Count);
+            directions.SelectedIndex = 1;
+            Assert.Equal(norlenex.Util.TextDirection.HorizontalRotateNeg90, Assert.IsType<Norlenex.Document.Views.ViewModels.TextElementViewModel>(label.Elements[0]).TextDirection);
 
             // A barcode's view names its code system and draws the text position icons (each item
             // of its lists stands in an EasyColorRadioButton, whose colour the icons take).
