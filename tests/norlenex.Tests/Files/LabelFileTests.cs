@@ -1,6 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Microsoft.Extensions.DependencyInjection;
 using Avalonia.Headless.XUnit;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -17,7 +25,11 @@ using Norlenex.Documents.Elements.Image;
 using Norlenex.Documents.Elements.Paths;
 using Norlenex.Documents.ViewModels;
 using Norlenex.Templates;
+using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
+using norlenex.Editor.ViewModels.Navigates;
+using norlenex.Editor.Views;
+using norlenex.Tests.Users;
 using norlenex.Editor.ViewModels.Files;
 using Xunit;
 using static norlenex.Tests.Users.UserAccountTests;
@@ -149,6 +161,56 @@ namespace norlenex.Tests.Files
             {
                 File.Delete(path);
             }
+        }
+
+        /// <summary>
+        /// The close button of a changed label's tab in the main window's tab strip (LabelsTab)
+        /// asks to save (CustomMessageBox, owned by the main window); No closes the tab.
+        /// </summary>
+        [AvaloniaFact]
+        public void ChangedLabel_CloseButtonOfItsTab_AsksToSave()
+        {
+            using var resources = new EditorResources();
+            var app = App;
+            var window = norlenex.Editor.App.ServiceProvider.GetRequiredService<MainWindow>();
+            try
+            {
+                window.DataContext = app;
+                var label = new LabelViewModel(new LabelInfo { Name = "Shelf", Width = 60, Height = 40 }) { IsChanged = true };
+                app.TabItems.Add(label);
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var header = window.GetVisualDescendants().OfType<SimTabItemHeader>().Single(h => h.DataContext == label);
+                Assert.Contains(header.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "*" && t.IsEffectivelyVisible);
+                Click(window, header.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "PART_CloseButton"));
+                var box = Assert.Single(window.OwnedWindows.OfType<CustomMessageBox>());
+                Assert.Contains(box.GetVisualDescendants().OfType<TextBlock>(), t => t.Text?.StartsWith("Shelf") == true);
+                Click(box, box.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "NoButton" && b.IsEffectivelyVisible));
+                WaitUntil(() => !app.TabItems.Contains(label));
+                Assert.Null(label.FilePath);
+            }
+            finally
+            {
+                // As the start-up test leaves the main window (StartUpTests): hidden, without its
+                // views and actions, and the container let go.
+                foreach (var owned in window.OwnedWindows.ToList())
+                    owned.Close();
+                window.Hide();
+                window.Content = null;
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+                typeof(ActionManager).GetField(nameof(ActionManager.DoActionRequest), BindingFlags.Instance | BindingFlags.NonPublic)!
+                    .SetValue(ActionManager.Instance, null);
+                typeof(norlenex.Editor.App).GetProperty(nameof(norlenex.Editor.App.ServiceProvider))!.SetValue(null, null);
+            }
+        }
+
+        private static void Click(Window window, Control control)
+        {
+            var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+            window.MouseDown(point, MouseButton.Left);
+            window.MouseUp(point, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
         }
     }
 }
