@@ -616,10 +616,16 @@ namespace norlenex.Editor.ViewModels
                 LayoutScale = scale;
                 IsReadOnly = true;
                 var size = new Avalonia.Size(Math.Max(1, Width * scale), Math.Max(1, Height * scale));
+                // Drawn in a window shown out of sight, as the print image is (BigUIImage): outside
+                // a window the viewer has no theme and drew nothing, and in a window never shown a
+                // text's view (whose template a trigger sets) presented itself without end.
+                var host = new Avalonia.Controls.Window { Content = viewer, Opacity = 0, ShowInTaskbar = false, Position = new Avalonia.PixelPoint(-100000, -100000) };
+                host.Show();
                 viewer.Measure(size);
                 viewer.Arrange(new Avalonia.Rect(size));
                 var bitmap = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize((int)size.Width, (int)size.Height));
                 bitmap.Render(viewer);
+                host.Close();
                 LayoutScale = oldScale;
                 IsReadOnly = oldReadOnly;
                 var directory = System.IO.Path.Combine(EnvironmentUtil.GetAppDataDir(), "Previews");

@@ -31,6 +31,8 @@ using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Editor.Views;
 using norlenex.Tests.Users;
 using norlenex.Editor.ViewModels.Files;
+using norlenex.Tests.Editor;
+using norlenex.Tests.PrintViews;
 using Xunit;
 using static norlenex.Tests.Users.UserAccountTests;
 
@@ -105,6 +107,9 @@ namespace norlenex.Tests.Files
         public void Label_IsSavedToItsFile_AndOpensWithEveryElementAndProperty()
         {
             var app = App;
+            // The element views and themes, as the program's App gives them.
+            EditorWindow.AddEditorResources();
+            EditorWindow.AddElementTemplates();
             var dir = Path.Combine(Path.GetTempPath(), $"norlenex-{Guid.NewGuid():N}");
             Directory.CreateDirectory(dir);
             var image = Path.Combine(dir, "logo.png");
@@ -120,6 +125,18 @@ namespace norlenex.Tests.Files
                 Assert.True(save.Result);
                 Assert.False(label.IsChanged);
                 Assert.Equal(path, FileManagerViewModel.Instance.LatestFiles.First().FilePath);
+                // Its card in the Home page's recent files draws it: the barcode reads back from the card's preview.
+                var card = FileManagerViewModel.Instance.LatestFileInfos.First(f => f.FullPath == path);
+                card.EnsureInitialized();
+                WaitUntil(() => File.Exists(card.PreviewImagePath));
+                using (var preview = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(card.PreviewImagePath))
+                {
+                    var dots = new int[preview.Height, preview.Width];
+                    for (int y = 0; y < preview.Height; y++)
+                        for (int x = 0; x < preview.Width; x++)
+                            dots[y, x] = preview[x, y].A > 128 && preview[x, y].R < 128 ? 1 : 0;
+                    Assert.Equal("6901234567892", PrintSession.Read(dots, ZXing.BarcodeFormat.EAN_13));
+                }
                 var settings = JObject.FromObject(label.Model);
                 settings.Remove("Elements");
 
