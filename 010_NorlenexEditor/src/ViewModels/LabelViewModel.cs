@@ -862,6 +862,9 @@ namespace norlenex.Editor.ViewModels
                     else
                     {
                         template.id = string.Empty;
+                        // A new cloud template's preview is drawn from this label (one opened from a
+                        // template still named that template's preview).
+                        template.tPreviewImage = string.Empty;
                         DataInfo = templates.AddSingle(template);
                     }
                     break;

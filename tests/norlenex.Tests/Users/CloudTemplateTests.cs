@@ -31,7 +31,8 @@ namespace norlenex.Tests.Users
         {
             var app = App;
             SignUp(_server, "13900018001", "secret18");
-            var info = new LabelInfo { Name = "Shelf label", Width = 50, Height = 30 };
+            // Opened from a public template: it still names that template's preview.
+            var info = new LabelInfo { Name = "Shelf label", Width = 50, Height = 30, PreviewImage = "/seed/templates/shipping.png" };
             info.Elements.Add(new TextElement { Text = "Price 4.99", Left = 2, Top = 3, Width = 30, Height = 6, FontSize = 12, FontFamily = "Arial" });
 
             // Save As → the cloud (what the cloud template dialog's OK does).
