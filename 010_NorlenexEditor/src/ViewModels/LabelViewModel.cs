@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using norlenex.Editor.Services;
 using norlenex.Editor.ViewModels.Files;
 using norlenex.Print.Series;
+using norlenex.Print.TubeMarking;
 using norlenex.Util;
 using Norlenex.Document.Views.Documents;
 using Norlenex.Templates;
@@ -53,6 +54,7 @@ namespace norlenex.Editor.ViewModels
             ResizeMode = Norlenex.Documents.ViewModels.DocumentResizeMode.Scale;
             _printerSeries = FindPrinterSeries(label.SeriesID);
             label.SeriesID ??= _printerSeries?.ID;
+            ReloadPrinters();
             Paragraphs = new ObservableCollection<ParagraphViewModel>();
             // A tube-marking label's paragraphs, for the label and for its print view model (whose
             // parent is the label); a paragraph's own model holds none.
@@ -210,6 +212,11 @@ namespace norlenex.Editor.ViewModels
                 if (_selectedPrinterInfo != value)
                 {
                     _selectedPrinterInfo = value;
+                    // The model's consumable types; the one holding the label's spec is selected.
+                    TubeConsumablesTypes.Clear();
+                    value?.TubeConsumablesTypes?.ForEach(TubeConsumablesTypes.Add);
+                    SelectedTubeConsumablesType = TubeConsumablesTypes.FirstOrDefault(t => t.norlenexTubeConsumablesSpecList?.Any(s => s.id == Model.TubeConsumablesSpecId) == true)
+                        ?? TubeConsumablesTypes.FirstOrDefault();
                     OnPropertyChanged(nameof(SelectedPrinterInfo));
                 }
             }
@@ -223,10 +230,17 @@ namespace norlenex.Editor.ViewModels
                 if (_selectedTubeConsumablesType != value)
                 {
                     _selectedTubeConsumablesType = value;
+                    OnPropertyChanged(nameof(TubeConsumablesSpecs));
+                    // The label's spec when the type lists it, else the type's default, else its first.
+                    SelectedTubeConsumablesSpec = TubeConsumablesSpecs?.FirstOrDefault(s => s.id == Model.TubeConsumablesSpecId)
+                        ?? TubeConsumablesSpecs?.FirstOrDefault(s => s.isDefault == 1) ?? TubeConsumablesSpecs?.FirstOrDefault();
                     OnPropertyChanged(nameof(SelectedTubeConsumablesType));
                 }
             }
         }
+
+        /// <summary>The specs of the selected consumable type.</summary>
+        public System.Collections.Generic.List<NorlenexTubeConsumablesSpec> TubeConsumablesSpecs => SelectedTubeConsumablesType?.norlenexTubeConsumablesSpecList;
 
         public virtual NorlenexTubeConsumablesSpec SelectedTubeConsumablesSpec
         {
@@ -242,10 +256,20 @@ namespace norlenex.Editor.ViewModels
             }
         }
 
-        /// <summary>Refills PrintersInfo with the printers of the label's series.</summary>
+        /// <summary>
+        /// Refills PrintersInfo with the printers of the label's series: the web API's machines of
+        /// the series, else the defaults of the series' own models; the connected tube printer's
+        /// model is selected, else the first.
+        /// </summary>
         protected virtual void ReloadPrinters()
         {
             PrintersInfo.Clear();
+            var printers = PrinterSeries == null ? null : AppViewModel.Instance?.GetSeriesPrinters(PrinterSeries.ID)
+                ?? PrinterSeries.GetPrinters()?.Select(name => DefTubePrinterInfoFactory.MakeInfo(Enum.TryParse(name, out TubePrinterSeries model) ? model : TubePrinterSeries.UnKnown))
+                    .Where(info => info != null).ToList();
+            printers?.ForEach(PrintersInfo.Add);
+            string connected = AppViewModel.Instance?.SelectedTubeMarkingPrinter?.Name;
+            SelectedPrinterInfo = PrintersInfo.FirstOrDefault(p => p.mModel == connected) ?? PrintersInfo.FirstOrDefault();
         }
 
         /// <summary>The angle the selected printer turns its output by (none in the editor).</summary>

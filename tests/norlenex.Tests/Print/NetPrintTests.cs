@@ -73,11 +73,10 @@ namespace norlenex.Tests.Print
             var paragraph = new LabelInfo { Width = 30, Height = 9, SeriesID = series };
             paragraph.Elements.Add(new TextElement { Text = "NET-1", Width = 20, Height = 6, FontSize = 14 });
             info.Paragraphs.Add(paragraph);
-            var label = new LabelViewModel(info)
-            {
-                SelectedTubeConsumablesType = TubeConsumablesManager.DefLabelType,
-                SelectedTubeConsumablesSpec = TubeConsumablesManager.DefLabelSpec12mm,
-            };
+            var label = new LabelViewModel(info);
+            Assert.True(label.IsTubeMarkingSeries);
+            // The label takes its series' model's consumable type and spec, as its window offers them.
+            Assert.Contains(label.SelectedTubeConsumablesSpec, label.SelectedTubeConsumablesType.norlenexTubeConsumablesSpecList);
             Assert.Equal(PrintTaskState.Completed, session.Print(new TubeLabelPrintViewModel(label)).State);
             string overUsb = Convert.ToHexString(File.ReadAllBytes(session.Record));
 
