@@ -141,6 +141,9 @@ namespace norlenex.Editor.ViewModels
             Printers = new ObservableCollection<IPrinter>();
             TubeMarkingPrinters = new ObservableCollection<IPrinter>();
             NetTubeMarkingPrinters = new ObservableCollection<IPrinter>();
+            // A network printer connected by address offers its series as a plugged one does and
+            // becomes the tube labels' printer, whichever series is current.
+            NetTubeMarkingPrinters.CollectionChanged += (s, e) => e.NewItems?.Cast<IPrinter>().ToList().ForEach(p => { AddPrinterSeries(p); SelectedTubeMarkingPrinter = p; });
             // Native uses the driver manager, Mix both the USB printers and the system's printers
             // (MixPrintersManager); Usb and every other mode, AllInPlatform included, use
             // PrinterManager.

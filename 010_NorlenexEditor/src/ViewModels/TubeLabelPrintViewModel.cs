@@ -326,6 +326,12 @@ public class TubeLabelPrintViewModel : PrintLabelViewModel
     }
 
     /// <summary>
+    /// The printers the window offers: the plugged ones and the network ones connected by address
+    /// (the tube printer it selects may be either).
+    /// </summary>
+    public List<IPrinter> TubePrinters => Printers.Concat(AppViewModel.NetTubeMarkingPrinters).ToList();
+
+    /// <summary>
     /// One entry per selected page of each paragraph in the range (ParagraphIndex is zero-based).
     /// M112233 prints each page PrintCount times the paragraph's repeat count in a row; M123123
     /// goes through the range once per copy and repeat, one label an entry.

@@ -88,7 +88,6 @@ namespace norlenex.Tests.Print
             home.DisConnectCommand.Execute(null);
             view.FindControl<RadioButton>("rbNetwork").IsChecked = true;
             Assert.Equal(CommunicationMode.NetworkCable, home.CommunicationMode);
-            label.Open();
             var shown = view.FindControl<Label>("TipLabel2");
             home.IpAddressViewModel.SetAddress("127.0.0.2");
             home.ManualConnectTCPCommand.Execute(null);
@@ -99,6 +98,8 @@ namespace norlenex.Tests.Print
             home.ManualConnectTCPCommand.Execute(null);
             PrintSession.Until(() => !home.IsShowLoading && "Connected".Equals(shown.Content), "127.0.0.1 not shown connected");
             Assert.Equal(PrinterState.OnLine, home.CurrentPrintInfo.NetPrinterState);
+            // Connected before any tube label is open, it is the tube labels' printer all the same.
+            label.Open();
             var printer = AppViewModel.Instance.SelectedTubeMarkingPrinter;
             Assert.Same(printer, home.SelectedPrinter);
             // The view's printer box shows it.
