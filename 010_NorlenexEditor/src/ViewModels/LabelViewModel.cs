@@ -694,7 +694,18 @@ namespace norlenex.Editor.ViewModels
                 {
                     var old = _editingParagraph;
                     _editingParagraph = value;
+                    // A paragraph picked in the tube preview moves the status bar's number too.
+                    int index = Paragraphs.IndexOf(value);
+                    if (index >= 0)
+                    {
+                        _paragraphNumber = index + 1;
+                    }
                     OnPropertyChanged(nameof(SelectedParagraph));
+                    OnPropertyChanged(nameof(ParagraphNumber));
+                    OnPropertyChanged(nameof(SelectedParagraphIndex));
+                    OnPropertyChanged(nameof(EditingParagraph));
+                    NextParagraphCommand.NotifyCanExecuteChanged();
+                    PreviousParagraphCommand.NotifyCanExecuteChanged();
                     SelectedParagraphChanged?.Invoke(this, new CustomPropertyChangedEventArgs
                     {
                         PropertyName = nameof(SelectedParagraph),

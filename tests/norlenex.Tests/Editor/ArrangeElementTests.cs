@@ -5,6 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.VisualTree;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Documents.Elements.Paths;
@@ -129,7 +130,7 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
-        public void Paragraphs_AreAddedCopiedSwitchedAndDeleted_ThroughTheStatusBarCommands()
+        public void Paragraphs_AreAddedCopiedSwitchedAndDeleted_ThroughTheStatusBarAndTubePreview()
         {
             var info = new Norlenex.Templates.LabelInfo { Width = 40, Height = 12 };
             info.Paragraphs = new System.Collections.Generic.List<Norlenex.Templates.LabelInfo> { new() { Width = 40, Height = 12 } };
@@ -150,6 +151,22 @@ namespace norlenex.Tests.Editor
             Assert.Equal("A1", copied.Text);
             Assert.NotSame(label.Paragraphs[0].Model.Elements[0], copied);
             Assert.Equal(3, info.Paragraphs.Count);
+
+            // A paragraph double-clicked in the tube preview is the one edited, and its number follows.
+            using var resources = new norlenex.Tests.Users.EditorResources();
+            var preview = new norlenex.Editor.ShowTubePreviewView(new norlenex.Editor.ViewModels.TubePreviewViewModel(label));
+            preview.Show();
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            var first = preview.GetVisualDescendants().OfType<Grid>().First(grid => grid.Name == "itemGrid");
+            var at = first.TranslatePoint(new Point(10, 10), preview)!.Value;
+            preview.MouseDown(at, MouseButton.Left);
+            preview.MouseUp(at, MouseButton.Left);
+            preview.MouseDown(at, MouseButton.Left);
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.False(preview.IsVisible);
+            Assert.Equal((0, 1), (label.SelectedParagraphIndex, label.ParagraphNumber));
+            label.NextParagraphCommand.Execute(null);
+            Assert.Same(label.Paragraphs[1], label.EditingParagraph);
 
             label.DeleteParagraphCommand.Execute(label.SelectedParagraph);
             Assert.Equal((2, 1, 2), (label.ParagraphsCount, label.SelectedParagraphIndex, label.ParagraphNumber));

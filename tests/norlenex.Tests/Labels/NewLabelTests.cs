@@ -117,7 +117,8 @@ namespace norlenex.Tests.Labels
         /// <summary>
         /// A plugged tube-marking printer (the stand-in P900) puts its series in the new-label
         /// window's list; a label made with it is a tube-marking label of one paragraph, whose
-        /// properties panel shows "Modify label".
+        /// properties panel shows "Modify label"
+        /// and whose status bar shows the paragraph buttons.
         /// </summary>
         [AvaloniaFact]
         public void TubePrintersSeries_IsOffered_AndItsLabelShowsModifyLabel()
@@ -144,6 +145,12 @@ namespace norlenex.Tests.Labels
                 Dispatcher.UIThread.RunJobs();
                 Assert.True(panel.GetVisualDescendants().OfType<EasyColorButton>().First().IsVisible);
                 panel.Close();
+                // The status bar offers its paragraph (page) buttons for it.
+                var bar = new Window { Content = new StatusBarPanel() };
+                bar.Show();
+                Dispatcher.UIThread.RunJobs();
+                Assert.True(bar.GetVisualDescendants().OfType<StackPanel>().Single(p => p.Name == "LeftPanel").IsVisible);
+                bar.Close();
             }
             finally
             {
