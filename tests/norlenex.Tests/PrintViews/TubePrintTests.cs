@@ -46,6 +46,7 @@ namespace norlenex.Tests.PrintViews
             Assert.Equal(PrintTaskState.Completed, progress.State);
             var paragraphs = progress.PrintTask.PrintItem.Paragraphs;
             Assert.Equal(new[] { (0, 2), (1, 2) }, paragraphs.Select(p => (p.ParagraphIndex, p.RepeatCount)));
+            Assert.Equal(4, progress.PrintTask.GetTotalPrintCount());
             Assert.Equal(2, print.ParagraphNumber);
             Assert.Contains("1F3E03", System.Convert.ToHexString(File.ReadAllBytes(session.Record)));
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace norlenex.Print.TubeMarking
@@ -24,9 +25,12 @@ namespace norlenex.Print.TubeMarking
             }
         }
 
+        /// <summary>
+        /// The labels of all paragraphs: each paragraph's RepeatCount summed, as 013's copy counts them.
+        /// </summary>
         public override int GetTotalPrintCount()
         {
-            return 0;
+            return PrintItem!.Paragraphs.Sum(p => p.RepeatCount);
         }
     }
 }
