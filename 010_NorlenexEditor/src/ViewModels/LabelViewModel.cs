@@ -637,8 +637,9 @@ namespace norlenex.Editor.ViewModels
                 var viewer = new Norlenex.Document.Views.DocumentViewer { DataContext = this };
                 var oldScale = LayoutScale;
                 var oldReadOnly = IsReadOnly;
-                LayoutScale = scale;
+                // Read-only first, so that drawing at another scale doesn't mark the label changed.
                 IsReadOnly = true;
+                LayoutScale = scale;
                 var size = new Avalonia.Size(Math.Max(1, Width * scale), Math.Max(1, Height * scale));
                 // Drawn in a window shown out of sight, as the print image is (BigUIImage): outside
                 // a window the viewer has no theme and drew nothing, and in a window never shown a
@@ -859,7 +860,10 @@ namespace norlenex.Editor.ViewModels
                 case nameof(SelectedParagraph):
                 case nameof(CurrentView):
                 case nameof(PreviewImagePath):
+                case nameof(PreviewImage):
                 case nameof(ParagraphNumber):
+                case nameof(SelectedParagraphIndex):
+                case nameof(EditingParagraph):
                 case "CanPaste":
                 case "CanUndo":
                 case "CanRedo":

@@ -154,6 +154,7 @@ namespace norlenex.Tests.Editor
 
             // A paragraph double-clicked in the tube preview is the one edited, and its number follows.
             using var resources = new norlenex.Tests.Users.EditorResources();
+            foreach (var paragraph in label.Paragraphs.Prepend(label)) paragraph.IsChanged = false; // as saved
             var preview = new norlenex.Editor.ShowTubePreviewView(new norlenex.Editor.ViewModels.TubePreviewViewModel(label));
             preview.Show();
             Avalonia.Threading.Dispatcher.UIThread.RunJobs();
@@ -165,6 +166,7 @@ namespace norlenex.Tests.Editor
             Avalonia.Threading.Dispatcher.UIThread.RunJobs();
             Assert.False(preview.IsVisible);
             Assert.Equal((0, 1), (label.SelectedParagraphIndex, label.ParagraphNumber));
+            Assert.False(label.IsChanged); // switching is no change of the label
             label.NextParagraphCommand.Execute(null);
             Assert.Same(label.Paragraphs[1], label.EditingParagraph);
 
