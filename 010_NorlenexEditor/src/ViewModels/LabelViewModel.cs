@@ -856,6 +856,8 @@ namespace norlenex.Editor.ViewModels
                 case nameof(Title):
                 case nameof(FilePath):
                 case nameof(LayoutScale):
+                case nameof(Scale):
+                case nameof(ActualScale):
                 case nameof(IsReadOnly):
                 case nameof(SelectedParagraph):
                 case nameof(CurrentView):
