@@ -65,7 +65,7 @@ public class LabelPreviewGrid : Grid
         }
         // Cell and spacing sizes are already bound in the definitions, so only the overall size
         // needs recomputing.
-        if (e.PropertyName == "Width" || e.PropertyName == "Height"
+        if (e.PropertyName == "Width" || e.PropertyName == "Height" || e.PropertyName == "DocumentShape"
                                       || e.PropertyName == "ColumnSpace" || e.PropertyName == "RowSpace")
         {
             UIAction.Run(UpdateSize);
@@ -79,6 +79,10 @@ public class LabelPreviewGrid : Grid
         // 2*5 = 160.
         Width = LabelViewModel.ColumnCount * LabelViewModel.Width + (LabelViewModel.ColumnCount - 1) * LabelViewModel.ColumnSpace;
         Height = LabelViewModel.RowCount * LabelViewModel.Height + (LabelViewModel.RowCount - 1) * LabelViewModel.RowSpace;
+        foreach (var child in Children)
+        {
+            child.Clip = CreatePreviewClip(LabelViewModel.Width, LabelViewModel.Height);
+        }
     }
 
     private void StartInitialize()
@@ -150,12 +154,12 @@ public class LabelPreviewGrid : Grid
                 //绑定单个Lable外型
                 Image img = new();
                 img.Stretch = Stretch.Fill;
-                // Clipping the border to ShapeGeometry gives each cell the label's outline over
-                // the filled image.
-                Binding imgClipBinding = new Binding("ShapeGeometry") { Source = LabelViewModel };
+                // Clipping the border to the label's shape at the cell's size gives each cell the
+                // label's outline over the filled image (ShapeGeometry is the size on the canvas,
+                // turned for a vertical label).
                 Binding imgSourceBinding = new Binding("BackgroundImage") { Source = LabelViewModel };
 
-                imgBox.Bind(Border.ClipProperty, imgClipBinding);
+                imgBox.Clip = CreatePreviewClip(LabelViewModel.Width, LabelViewModel.Height);
                 img.Bind(Image.SourceProperty, imgSourceBinding);
 
                 imgBox.Child = img;
@@ -164,6 +168,31 @@ public class LabelPreviewGrid : Grid
 
                 Children.Add(imgBox);
             }
+        }
+    }
+
+    private Geometry? CreatePreviewClip(double width, double height)
+    {
+        // A null clip leaves the cell unclipped when there is no view model or the size is not
+        // positive.
+        if (LabelViewModel == null || width <= 0 || height <= 0)
+        {
+            return null;
+        }
+
+        switch (LabelViewModel.DocumentShape)
+        {
+            case Norlenex.Documents.DocumentShape.RoundRect:
+                return new RectangleGeometry(new Avalonia.Rect(0, 0, width, height), 2, 2);
+            case Norlenex.Documents.DocumentShape.Ellipse:
+                return new EllipseGeometry(new Avalonia.Rect(0, 0, width, height));
+            case Norlenex.Documents.DocumentShape.Circle:
+                // The circle uses the shorter side and is centred, e.g. a 60 x 40 cell gets a
+                // 40 diameter at x = 10, y = 0.
+                double diameter = Math.Min(width, height);
+                return new EllipseGeometry(new Avalonia.Rect((width - diameter) / 2, (height - diameter) / 2, diameter, diameter));
+            default:
+                return new RectangleGeometry(new Avalonia.Rect(0, 0, width, height));
         }
     }
 

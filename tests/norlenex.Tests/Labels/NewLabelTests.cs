@@ -47,6 +47,10 @@ namespace norlenex.Tests.Labels
                 Assert.NotNull(label.PrinterSeries);
                 label.CreateWidth = 50;
                 label.CreateHeight = 30;
+                Dispatcher.UIThread.RunJobs();
+                // The preview shows the whole label (its clip was the canvas's turned size, 30 x 50).
+                var cell = window.GetVisualDescendants().OfType<LabelPreviewGrid>().Single().Children.Single();
+                Assert.Equal(new Avalonia.Rect(0, 0, 50, 30), cell.Clip!.Bounds);
                 Ok(window);
 
                 Assert.False(window.IsVisible);
