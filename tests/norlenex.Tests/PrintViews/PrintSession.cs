@@ -30,8 +30,9 @@ namespace norlenex.Tests.PrintViews
     }
 
     /// <summary>
-    /// The stand-in USB printer (its settings for this session), found as the program finds it:
-    /// AppViewModel starts the printer manager and selects the printer. The test application gets
+    /// The stand-in USB printer (its settings for this session; with no VID there is none, and a
+    /// system printer of the name is looked for), found as the program finds it: AppViewModel
+    /// starts the printer manager and selects the printer. The test application gets
     /// the program's theme and resources (as App.axaml merges them) and element views.
     /// </summary>
     internal sealed class PrintSession : IDisposable

@@ -9,6 +9,8 @@ using Avalonia.Controls;
 using norlenex.Util;
 using norlenex.Print.TubeMarking;
 using RFID;
+using System.Runtime.InteropServices;
+using SixLabors.ImageSharp.PixelFormats;
 
 namespace norlenex.Print
 {
@@ -762,9 +764,52 @@ namespace norlenex.Print
 
         /// <summary>
         /// 继续执行打印任务
+        /// On Linux each page goes to the CUPS queue of this name as a PNG at the printer's
+        /// resolution, its copies in one lp job; lp's refusal throws. Other systems print nothing.
         /// </summary>
         protected virtual PrinterError DoPrint(PrintTask printTask, int startPageNumber, int endPageNumber, int count)
         {
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            {
+                return PrinterError.NoError;
+            }
+            int printedCount = 0;
+            for (int page = startPageNumber; page <= endPageNumber && printTask.State != PrintTaskState.Canceled; page++)
+            {
+                string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"norlenex-{Guid.NewGuid()}.png");
+                using (var image = printTask.GetBitmap(page) ?? throw new InvalidOperationException($"No image of page {page}"))
+                using (var png = new SixLabors.ImageSharp.Image<Rgba32>(image.Width, image.Height))
+                {
+                    for (int y = 0; y < image.Height; y++)
+                        for (int x = 0; x < image.Width; x++)
+                        {
+                            var color = image.GetColor(x, y);
+                            png[x, y] = new Rgba32(color.R, color.G, color.B, color.A);
+                        }
+                    SixLabors.ImageSharp.ImageExtensions.SaveAsPng(png, file);
+                }
+                try
+                {
+                    var startInfo = new System.Diagnostics.ProcessStartInfo("lp") { RedirectStandardError = true, UseShellExecute = false };
+                    foreach (var argument in new[] { "-d", Name, "-n", Math.Max(count, 1).ToString(), "-o", $"ppi={Math.Round(PixelCountPerMM * 25.4)}", file })
+                    {
+                        startInfo.ArgumentList.Add(argument);
+                    }
+                    using var process = System.Diagnostics.Process.Start(startInfo);
+                    string error = process.StandardError.ReadToEnd();
+                    process.WaitForExit();
+                    if (process.ExitCode != 0)
+                    {
+                        throw new InvalidOperationException(error.Trim());
+                    }
+                }
+                finally
+                {
+                    System.IO.File.Delete(file);
+                }
+                printedCount += Math.Max(count, 1);
+                printTask.UpdateProgress(printedCount);
+            }
             return PrinterError.NoError;
         }
 
@@ -828,7 +873,8 @@ namespace norlenex.Print
 
         /// <summary>
         /// Each task gets a new thread. It is background so it does not keep the process alive, and
-        /// STA so it can build Avalonia controls. _printTaskThread keeps only the latest thread.
+        /// STA where the system has apartments (Windows; elsewhere setting one threw) so it can
+        /// build Avalonia controls. _printTaskThread keeps only the latest thread.
         /// </summary>
         protected virtual void ExecutePrintTask(PrintTask printTask)
         {
@@ -881,7 +927,7 @@ namespace norlenex.Print
                 this.OnPrintTaskCompleted(printTask);
                 OnPrintTaskEnd(printTask);
             });
-            _printTaskThread.SetApartmentState(ApartmentState.STA);
+            _printTaskThread.TrySetApartmentState(ApartmentState.STA);
             _printTaskThread.IsBackground = true;
             _printTaskThread.Start();
         }

@@ -74,9 +74,10 @@ namespace norlenex.Print
 
                         foreach (var line in lines)
                         {
-                            // Only lines that start with "device for " are used. The captured text
-                            // is trimmed before it is added.
-                            var match = Regex.Match(line, @"^device for (.+):");
+                            // Only lines that start with "device for " are used. The name ends at
+                            // the first colon (the device URI after it has its own); it is trimmed
+                            // before it is added.
+                            var match = Regex.Match(line, @"^device for (.+?):");
                             if (match.Success)
                             {
                                 names.Add(match.Groups[1].Value.Trim());
