@@ -793,12 +793,8 @@ namespace norlenex.Editor.ViewModels
                     return;
                 }
                 _paragraphNumber = value;
+                // SelectedParagraph raises the number, the index and the commands' state.
                 SelectedParagraph = Paragraphs.ElementAtOrDefault(value - 1);
-                OnPropertyChanged(nameof(ParagraphNumber));
-                OnPropertyChanged(nameof(SelectedParagraphIndex));
-                OnPropertyChanged(nameof(EditingParagraph));
-                NextParagraphCommand.NotifyCanExecuteChanged();
-                PreviousParagraphCommand.NotifyCanExecuteChanged();
             }
         }
 
