@@ -176,6 +176,7 @@ namespace norlenex.Editor.ViewModels
             OnPropertyChanged(nameof(PrinterSeriesType));
             OnPropertyChanged(nameof(IsTubeMarkingSeries));
             OnPropertyChanged(nameof(IsUsbNetTF980Series));
+            OnPropertyChanged(nameof(IsPT210Series));
             ReloadPrinters();
         }
 
@@ -192,6 +193,15 @@ namespace norlenex.Editor.ViewModels
         public bool IsTubeMarkingSeries => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.TubeMarking;
 
         public bool IsUsbNetTF980Series => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.USBNET_TF980Series;
+
+        /// <summary>A PT-210 series label takes its height from PT210EHeightList (the new-label window's list), not a typed one.</summary>
+        public bool IsPT210Series => PrinterSeries != null && PrinterSeriesType == PrinterSeriesType.PT210Series;
+
+        /// <summary>
+        /// The heights of a PT-210 series label: its tapes, 9 mm (the series' print width and default
+        /// height) and 12 mm (its largest; the PT-210E prints a label over 9 mm on 12 mm).
+        /// </summary>
+        public System.Collections.Generic.List<double> PT210EHeightList { get; } = new System.Collections.Generic.List<double> { 9, 12 };
 
         /// <summary>The printers of the series that the label offers (tube-marking labels).</summary>
         public virtual ObservableCollection<PrinterInfo> PrintersInfo
@@ -376,9 +386,11 @@ namespace norlenex.Editor.ViewModels
             }
         }
 
-        /// <summary>The print directions the label may be printed in.</summary>
+        /// <summary>The print directions the label may be printed in: the four turns, whatever the
+        /// printer, as the print window offers them (PrintLabelViewModel).</summary>
         public ObservableCollection<norlenex.Print.PrintDirection> SelectablePrintDirections { get; } =
-            new ObservableCollection<norlenex.Print.PrintDirection>();
+            new ObservableCollection<norlenex.Print.PrintDirection> { norlenex.Print.PrintDirection.Normal, norlenex.Print.PrintDirection.Rotate90,
+                norlenex.Print.PrintDirection.Rotate180, norlenex.Print.PrintDirection.Rotate270 };
 
         public norlenex.Print.PaperGapType PaperGapType
         {

@@ -394,6 +394,9 @@ public partial class DocumentEditor : UserControl
 
     private void DocumentViewModel_SizeChanged(object sender, EventArgs e)
     {
+        // The label fits the view at its new size at once (as when its tab is chosen), once layout
+        // has measured it.
+        Avalonia.Threading.Dispatcher.UIThread.Post(ScaleToBestSize, Avalonia.Threading.DispatcherPriority.Loaded);
     }
 
     private void OnDataContextChanged()

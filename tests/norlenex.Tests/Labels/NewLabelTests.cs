@@ -113,6 +113,55 @@ namespace norlenex.Tests.Labels
                     AppViewModel.Remove(tab);
             }
         }
+
+        /// <summary>
+        /// The new-label window's label height is typed in its box for the series it starts with
+        /// (the list beside it hidden); for a PT-210 series label (offered as a plugged printer's
+        /// series is) it is picked from the series' heights (the box hidden), and the label is made
+        /// at the height picked.
+        /// </summary>
+        [AvaloniaFact]
+        public void NewLabelWindow_HeightIsTyped_OrPickedFromThePT210SeriesHeights()
+        {
+            using var resources = new EditorResources();
+            var app = UserAccountTests.App;
+            var pt210 = new PrinterSeriesViewModel(app.PrinterManger.GetPrinterSeries(PrinterSeriesType.PT210Series, string.Empty));
+            AppViewModel.PrinterSeriesVMList.Add(pt210);
+            var (series, current) = (app.Settings.PrinterSeries, app.CurrentPrinterSeries);
+            try
+            {
+                var window = new NewLabelWindow();
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                (NullableDecimalBox box, EasyColorComboBox list) HeightControls()
+                {
+                    var box = ((Control)label.CurrentView).FindControl<NullableDecimalBox>("HeightTextBox")!;
+                    return (box, ((Panel)box.Parent!).Children.OfType<EasyColorComboBox>().Single());
+                }
+                var (box, list) = HeightControls();
+                Assert.True(box.IsVisible);
+                Assert.False(list.IsVisible);
+
+                label.PrinterSeriesVM = pt210;
+                Dispatcher.UIThread.RunJobs();
+                (box, list) = HeightControls();
+                Assert.False(box.IsVisible);
+                Assert.True(list.IsVisible);
+                Assert.Equal(new[] { 9d, 12d }, list.Items.Cast<double>());
+                list.SelectedItem = 12d;
+                Ok(window);
+                Assert.Same(label, app.SelectedItem);
+                Assert.Equal(12d, label.Model.Height);
+            }
+            finally
+            {
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+                AppViewModel.PrinterSeriesVMList.Remove(pt210);
+                (app.Settings.PrinterSeries, app.CurrentPrinterSeries) = (series, current);
+            }
+        }
     }
 
     [Collection("USB stand-in")]
