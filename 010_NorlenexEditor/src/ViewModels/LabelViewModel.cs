@@ -878,6 +878,12 @@ namespace norlenex.Editor.ViewModels
                 case "CanUndo":
                 case "CanRedo":
                 case "SelectedElements":
+                case "SelectedObj":
+                case "HasElementSelected":
+                case "IsElementSelected":
+                case "CurrentCommand":
+                case "DrawingElement":
+                case "IsDrawing":
                 case "ContentBounds":
                     return;
             }

@@ -146,6 +146,8 @@ namespace norlenex.Tests.Files
                 var opened = Assert.Single(app.TabItems.OfType<LabelViewModel>().Except(before));
                 Assert.Equal(("Shelf", path, false), (opened.Title?.ToString(), opened.FilePath, opened.IsChanged));
                 opened.Scale *= 2; // zooming, as the editor fits the label to its view, is no change
+                opened.Elements.First().IsSelected = true; // nor is selecting an element (a click, Tab)
+                opened.DrawRectangle(); // or choosing a tool
                 Assert.False(opened.IsChanged);
                 AssertSame(settings, opened.Model);
                 Assert.Equal(expected.Select(e => e.Item1), opened.Model.Elements.Select(e => e.GetType()));
