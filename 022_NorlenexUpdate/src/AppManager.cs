@@ -238,7 +238,7 @@ namespace Norlenex.Update
                 //启动更新程序
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.FileName = Path.Combine(EnvironmentUtil.GetAppBaseDir(), UpdaterDirectoryName, "Updater.exe");
-                info.Domain = Path.GetDirectoryName(info.FileName);
+                info.WorkingDirectory = Path.GetDirectoryName(info.FileName);
 
                 //Vista以上的系统，需要权限
                 if (version.Major >= 6)
@@ -247,8 +247,6 @@ namespace Norlenex.Update
                     // throws, Shutdown is skipped and the application keeps running.
                     info.Verb = "runas";
                 }
-
-                info.WorkingDirectory = info.Domain;
 
                 info.Arguments = "ForceUpdate";
 
