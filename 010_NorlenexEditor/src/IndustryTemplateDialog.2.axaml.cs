@@ -39,7 +39,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         var nameScope = new NameScope();
 
         BindResource(this, TitleProperty, "Home.Option.IndustryFiles");
-        Width = 1432;
+        Width = 1280;
         Height = 742;
         MinWidth = 534;
         MinHeight = 300;

@@ -87,7 +87,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
         foreach (var selected in new[] { true, false })
         {
             var trigger = new DataTriggerBehavior { Value = selected };
-            trigger.Bind(DataTriggerBehavior.BindingProperty, CreateIsSelectedBinding());
+            BindingOperations.Apply(trigger, DataTriggerBehavior.BindingProperty, CreateIsSelectedBinding().Initiate(trigger, DataTriggerBehavior.BindingProperty, grid)!);
             trigger.Actions.Add(new ChangePropertyAction
             {
                 TargetObject = selectedFlag,

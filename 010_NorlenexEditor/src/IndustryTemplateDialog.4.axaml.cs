@@ -51,10 +51,10 @@ namespace norlenex.Editor
             openAction.Bind(InvokeCommandAction.CommandProperty, new ReflectionBinding("OpenWithParaCommand"));
             // The parameter is the nearest ancestor Window, which is the window hosting the tile,
             // not the template item.
-            openAction.Bind(InvokeCommandAction.CommandParameterProperty, new ReflectionBinding
+            BindingOperations.Apply(openAction, InvokeCommandAction.CommandParameterProperty, new ReflectionBinding
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) }
-            });
+            }.Initiate(openAction, InvokeCommandAction.CommandParameterProperty, itemButton)!);
             var doubleTappedTrigger = new EventTriggerBehavior { EventName = "DoubleTapped" };
             doubleTappedTrigger.Actions.Add(openAction);
             Interaction.GetBehaviors(itemButton).Add(doubleTappedTrigger);

@@ -59,6 +59,8 @@ public partial class IndustryTemplateDialog : SimpleWindow
 
     private void ItemsContainer_Loaded(object? sender, RoutedEventArgs e)
     {
+        // The list is hidden until the first results arrive, and a hidden list has no template yet.
+        itemsContainer.ApplyTemplate();
         if (ItemsScrollViewer != null)
         {
             // Loaded can fire more than once, so each handler is removed before being added to

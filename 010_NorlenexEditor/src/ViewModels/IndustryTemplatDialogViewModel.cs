@@ -23,8 +23,8 @@ namespace norlenex.Editor.ViewModels
 {
     public class IndustryTemplatDialogViewModel : ObservableObject
     {
-        private PublicTemplateList _publicTemplateList;
-        private TemplateClassificationList _templateClassification;
+        private IndustryTemplateList _publicTemplateList;
+        private IndustryTemplateClassificationList _templateClassification;
         private Dictionary<int, List<SimpleTemplateInfo>> _infosCache = new Dictionary<int, List<SimpleTemplateInfo>>();
         private List<SimpleTemplateInfo> _classInfos = new List<SimpleTemplateInfo>();
         private List<SimpleTemplateInfo> _displaySource = new List<SimpleTemplateInfo>();
@@ -460,7 +460,7 @@ namespace norlenex.Editor.ViewModels
                     IsInitializing = true;
                     // The indexer throws when the current language has no entry. The catch below
                     // logs it, and finally still clears IsInitializing.
-                    _templateClassification = AppViewModel.Instance.TemplateClassificationsDicionary[AppViewModel.Instance.Settings.Language.ID];
+                    _templateClassification = AppViewModel.Instance.IndustryTemplateClassificationsDicionary[AppViewModel.Instance.Settings.Language.ID];
                     // Removing before adding keeps exactly one handler across repeated reloads.
                     DisplaySelectedItems.CollectionChanged -= DisplaySelectedItems_CollectionChanged;
                     DisplaySelectedItems.CollectionChanged += DisplaySelectedItems_CollectionChanged;
@@ -468,7 +468,7 @@ namespace norlenex.Editor.ViewModels
                     _infosCache.Clear();
                     ClearVmCache();
 
-                    _publicTemplateList = AppViewModel.Instance.PublicTemplateList;
+                    _publicTemplateList = AppViewModel.Instance.IndustryTemplateList;
 
                     // Infos with no printer series or client type get both from the template file
                     // on disk. The shared info objects are changed in place, and the file is read

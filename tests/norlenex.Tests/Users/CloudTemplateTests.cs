@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Documents.ViewModels;
 using Norlenex.Templates;
@@ -103,6 +105,24 @@ namespace norlenex.Tests.Users
             WaitUntil(() => open.IsCompleted);
             var label = Assert.Single(app.TabItems.OfType<LabelViewModel>().Except(before));
             Assert.Equal("Shipping label", label.Title?.ToString());
+        }
+
+        [AvaloniaFact]
+        public void IndustryTemplateDialog_ListsTheIndustryClassifications_AndTheirTemplates()
+        {
+            var app = App;
+            using var resources = new EditorResources();
+            WaitUntil(() => app.IndustryTemplateList.Infos.Any(i => i.Name == "Cable label"));
+
+            // 模板 → 打开行业模板: the stand-in's industry classifications (Industry → Electrical)
+            // over the templates of the first ("all") entry, the back-to-top button hidden at the top.
+            var dialog = new norlenex.Editor.IndustryTemplateDialog();
+            dialog.Show();
+            string[] Texts() => dialog.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToArray();
+            WaitUntil(() => Texts().Contains("Electrical") && Texts().Contains("Cable label"));
+            Assert.Contains("Industry", Texts());
+            Assert.False(dialog.GetVisualDescendants().OfType<Grid>().Single(g => g.Name == "itemsScrollToTopPanel").IsVisible);
+            dialog.Close();
         }
     }
 }
