@@ -18,6 +18,11 @@ public partial class IpAddressControl : UserControl
   /// OnPartTextChanged and sanitize or advance a second time.
   /// </summary>
   private bool _suppressTextChanged;
+  /// <summary>
+  /// Set when three digits moved the focus on by themselves, so the "." typed next (the usual way
+  /// to end a number) does not move it a second time; the next key or text clears it.
+  /// </summary>
+  private bool _autoAdvanced;
 
   public IpAddressControl()
   {
@@ -79,10 +84,15 @@ public partial class IpAddressControl : UserControl
     }
 
     // Dot + dot-related across-field navigation (IP-specific).
+    bool autoAdvanced = _autoAdvanced;
+    _autoAdvanced = false;
     if (e.Key is Key.OemPeriod or Key.Decimal)
     {
       e.Handled = true;
-      FocusPart(index + 1);
+      if (!autoAdvanced)
+      {
+        FocusPart(index + 1);
+      }
       return;
     }
 
@@ -160,10 +170,12 @@ public partial class IpAddressControl : UserControl
     }
 
     // Dots are IP-specific separators.
+    bool autoAdvanced = _autoAdvanced;
+    _autoAdvanced = false;
     if (e.Text.Any(c => !char.IsDigit(c)))
     {
       e.Handled = true;
-      if (e.Text.Contains('.'))
+      if (e.Text.Contains('.') && !autoAdvanced)
       {
         FocusPart(index + 1);
       }
@@ -206,6 +218,7 @@ public partial class IpAddressControl : UserControl
     if (sanitized.Length >= 3 && index < _parts.Length - 1)
     {
       FocusPart(index + 1);
+      _autoAdvanced = true;
     }
   }
 

@@ -5,6 +5,9 @@ using System.Linq;
 using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Templates;
@@ -60,9 +63,10 @@ namespace norlenex.Tests.Print
         /// <summary>
         /// On the Home page's printer view the USB printer is let go, the network chosen and an
         /// address given: where nothing listens the view shows the code's failure; the stand-in
-        /// network printer (127.0.0.1) shows connected and becomes the tube labels' printer. A tube
-        /// label printed through its print window then arrives there as the same commands the same
-        /// model (P900) gets over USB, its status queries answered over the socket.
+        /// network printer (127.0.0.1, typed into the address fields) shows connected, named as a
+        /// network printer, and becomes the tube labels' printer. A tube label printed through its
+        /// print window then arrives there as the same commands the same model (P900) gets over
+        /// USB, its status queries answered over the socket.
         /// </summary>
         [AvaloniaFact]
         public void ConnectsByAddress_AndPrintsATubeLabelAsOverUsb()
@@ -94,7 +98,20 @@ namespace norlenex.Tests.Print
             PrintSession.Until(() => !home.IsShowLoading && "Connection failed".Equals(shown.Content), "no failure shown for 127.0.0.2");
             Assert.Equal(PrinterState.Error, home.CurrentPrintInfo.NetPrinterState);
 
-            home.IpAddressViewModel.SetAddress("127.0.0.1");
+            // The address typed into the emptied fields as a user types it: a key down, then its
+            // text unless the key down was handled (the dot after 127, which moved on by itself,
+            // stays in the second field).
+            home.IpAddressViewModel.SetAddress("");
+            view.GetVisualDescendants().OfType<TextBox>().First(b => b.Name == "Part1Box").Focus();
+            foreach (char c in "127.0.0.1")
+            {
+                Dispatcher.UIThread.RunJobs();
+                var focused = (Interactive)window.FocusManager.GetFocusedElement();
+                var down = new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = c == '.' ? Key.OemPeriod : Key.D0 + (c - '0') };
+                focused.RaiseEvent(down);
+                if (!down.Handled) focused.RaiseEvent(new TextInputEventArgs { RoutedEvent = InputElement.TextInputEvent, Text = c.ToString() });
+            }
+            Assert.Equal("127.0.0.1", home.IpAddressViewModel.AddressText);
             home.ManualConnectTCPCommand.Execute(null);
             PrintSession.Until(() => !home.IsShowLoading && "Connected".Equals(shown.Content), "127.0.0.1 not shown connected");
             Assert.Equal(PrinterState.OnLine, home.CurrentPrintInfo.NetPrinterState);
@@ -107,6 +124,7 @@ namespace norlenex.Tests.Print
             PrintSession.Until(() => box.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == printer.DisplayName), "the printer box does not show the printer");
             window.Close();
             Assert.IsType<P900>(printer);
+            Assert.Equal("P900(Net)", printer.DisplayName);
             Assert.NotSame(session.Printer, printer);
 
             var progress = session.Print(new TubeLabelPrintViewModel(label));

@@ -2,6 +2,7 @@ using Norlenex.WebApi.Model;
 using norlenex.Information;
 using norlenex.Util;
 using norlenex.USB;
+using Norlenex.SocketCommunication;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,6 +53,12 @@ namespace norlenex.Print
                 _usbDevice = value;
             }
         }
+
+        /// <summary>
+        /// A printer connected by address (PrinterManager.ConnectNetPrinter: its device a network
+        /// client) prints over the network.
+        /// </summary>
+        public override PrintMode PrintMode => _usbDevice is INetworkPrintDevice ? PrintMode.NetWork : base.PrintMode;
 
         protected virtual void OnDataReceive(byte[] data)
         {
