@@ -9,5 +9,8 @@ public partial class TubeLabelPrintView : SimpleWindow {
   /// </summary>
   public TubeLabelPrintView () : base () {
     InitializeComponent();
+    // The repeat mode's M112233 picture and the 690-line toggle's text (.3, .5).
+    RepeatModeM112233Button.Content = BuildRepeatModeM112233Content();
+    Line690CheckBox.Content = Line690Template.Build();
   }
 }

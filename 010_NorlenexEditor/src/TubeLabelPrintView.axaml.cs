@@ -20,7 +20,7 @@ namespace norlenex.Editor
     public partial class TubeLabelPrintView : SimpleWindow
     {
         private Size? _lastLeftGridSize;
-        private double _scale;
+        private double _scale = 1;
         private const double MaxScale = 3;
         private const double MinScale = 0.3;
         TubeLabelPrintViewModel _viewModel;

@@ -1148,7 +1148,9 @@ namespace Norlenex.Document.Views.ViewModels
                 element.Width = maxWidth;
             }
 
-            if (maxHeight > 0 && element.Height > maxHeight)
+            // A text whose height follows its glyphs (CanUpdateHeight false) keeps it: cut to an area
+            // lower than its line (a tube label's), its glyphs overflowed a box 1 mm high.
+            if (maxHeight > 0 && element.Height > maxHeight && element.CanUpdateHeight)
             {
                 element.Height = maxHeight;
             }
