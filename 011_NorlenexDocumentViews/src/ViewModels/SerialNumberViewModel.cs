@@ -128,6 +128,17 @@ public class SerialNumberViewModel : TextElementViewModel
         AutoWidth();
         AutoHeight();
     }
+
+    /// <summary>
+    /// A serial number is never width-based: it takes the width of its text on one line.
+    /// </summary>
+    protected override void AutoWidth()
+    {
+        if (CanUpdateWidth)
+            Width = GetTextActualWidth(Text);
+        else
+            base.AutoWidth();
+    }
     /// <summary>
     /// Numbers must be integers from 0 to 999. Letters must be a single ASCII letter in either
     /// case, or empty.

@@ -112,6 +112,22 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
+        public void SerialNumber_TakesTheWidthOfItsTextOnOneLine()
+        {
+            var label = new EditorWindow(50, 30);
+            var serial = Assert.IsType<SerialNumberViewModel>(label.Insert(() => label.Document.DrawElement("SerialNumber"), 5, 5));
+            (double width, double height) placed = (serial.Width, serial.Height);
+
+            // The properties panel's prefix: "SN-1" stays on one line, as wide as its four characters.
+            serial.Prefix = "SN-";
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            Assert.Equal("SN-1", serial.Text);
+            Assert.Equal(placed.height, serial.Height);
+            Assert.True(serial.Width > 3 * placed.width, $"{serial.Width} mm wide");
+            Assert.True(label.ViewOf(serial).Bounds.Height < 2 * placed.height);
+        }
+
+        [AvaloniaFact]
         public void ToolBarTextStyles_AreDrawnInTheElement()
         {
             var label = new EditorWindow();

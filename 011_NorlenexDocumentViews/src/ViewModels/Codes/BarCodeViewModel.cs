@@ -298,14 +298,14 @@ public class BarCodeViewModel : TextElementViewModel
     }
 
     /// <summary>
-    /// Reads the same stored text as Text. The setter goes through Text, so both sets of
-    /// notifications are raised.
+    /// Reads the same stored text as Text (a dropped text only while the box is set back). The
+    /// setter goes through Text, so both sets of notifications are raised.
     /// </summary>
     public override string InputText
     {
         get
         {
-            return base.Text;
+            return _droppedText ?? base.Text;
         }
         set
         {
@@ -318,11 +318,25 @@ public class BarCodeViewModel : TextElementViewModel
                     Text = value;
                     OnPropertyChanged();
                 }
+                else
+                {
+                    // Once the box has taken the input: a binding passes on only a value that
+                    // differs from the one it last read, so it reads the dropped text first.
+                    Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+                    {
+                        _droppedText = value;
+                        OnPropertyChanged(nameof(InputText));
+                        _droppedText = null;
+                        OnPropertyChanged(nameof(InputText));
+                    });
+                }
                 // The call above records the change for undo; this one shows it.
                 OnPropertyChanged(nameof(InputText));
             }
         }
     }
+
+    private string _droppedText;
 
     /// <summary>
     /// Depends on Detail being non-null, which the constructor guarantees.

@@ -125,15 +125,15 @@ namespace Norlenex.Document.Views.ViewModels.Paths
 
         /// <summary>
         /// Builds the outline in local coordinates from (0,0) to (Width, Height). With a positive
-        /// drawn radius the shape depends on CornerType; with 0 every style becomes a plain closed
-        /// rectangle.
+        /// drawn radius the shape depends on CornerType; with 0, and for Normal (square corners),
+        /// it is a plain closed rectangle.
         /// </summary>
         protected override Geometry GetGeometry()
         {
             double cornerRadius = DisplayCornerRadius; //取得实际展示的圆角值
             PathGeometry geometry = new PathGeometry();
 
-            if (cornerRadius > 0)
+            if (cornerRadius > 0 && CornerType != CornerType.Normal)
             {
                 // Square corners with a positive radius: the four sides are separate open figures
                 // that stop CornerRadius short of each corner, so the corners stay empty.
