@@ -110,7 +110,10 @@ public partial class NewLabelWindow : SimpleWindow
             _labelViewModel.PrinterSeries.PrinterSeriesType == PrinterSeriesType.P50)
             _labelViewModel.PageMargin = 5;
 
-        if (_labelViewModel.PrinterSeries != null && _labelViewModel.PrinterSeries.IsDocumentDirectionEnabled == false)
+        // A new label of a series whose paper runs horizontally (the PT3100's tape, printed along
+        // the image's width) lies as the window shows it, not upright.
+        if (_labelViewModel.PrinterSeries != null && (_labelViewModel.PrinterSeries.IsDocumentDirectionEnabled == false
+            || IsCreate && _labelViewModel.PrinterSeries.PaperDirection == PaperDirection.Horizontal))
             _labelViewModel.DocumentDirection = Norlenex.Documents.DocumentDirection.Horizontal;
 
         // Only a new label stores its series as the saved default.

@@ -7,7 +7,14 @@
 //   NORLENEX_STUB_USB_ERROR                        hex error byte of an ESC printer (e.g. 04: out of
 //                                                  paper); set: the device reports an error to the
 //                                                  state query and this byte to the error query.
-// It answers the status and name queries of the printers' protocols (Replies) and nothing else.
+//   NORLENEX_STUB_USB_TYPE                         a GarviMex printer's type (decimal, e.g. 19: PTM_300HC),
+//                                                  its answer to the type query; unset: no answer.
+//   NORLENEX_STUB_USB_RIBBON                       a GarviMex printer's ribbon colour code (hex, e.g. 0B:
+//                                                  black), its answer to the ribbon query; unset: no answer.
+//   NORLENEX_STUB_USB_PAPER                        a PT3100's tape width in mm (6, 9, 12, 18, 24; another
+//                                                  value or unset: no tape), its answer to the paper-size query.
+// It answers the status and name queries of the printers' protocols (Replies), a PT3100's command
+// frames (Pt3100Replies), and nothing else.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +29,7 @@ namespace LibUsbDotNet
         private static readonly object Sync = new object();
         private static StandInPrinter _current;
         private readonly Queue<byte[]> _replies = new Queue<byte[]>();
+        private readonly List<byte> _frame = new List<byte>();
 
         private StandInPrinter(int vid, int pid, string file, string name, string error)
         {
@@ -95,6 +103,69 @@ namespace LibUsbDotNet
             // ready, no error bits.
             yield return (new byte[] { 0x1F, 0x3E, 0x03 }, new byte[] { 0x10 });
             yield return (new byte[] { 0x1F, 0x3E, 0x04 }, new byte[] { 0x00 });
+            // GarviMex printers (GarviMexPrinter): the type query echoes its first three bytes and
+            // the type; the ribbon query 81 and the colour code; the state query (10 04 04) two
+            // bytes with the sensor bits 7 set (idle, lid closed, paper in).
+            string type = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_TYPE");
+            string ribbon = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_RIBBON");
+            if (!string.IsNullOrWhiteSpace(type))
+            {
+                yield return (new byte[] { 0x12, 0x53, 0x41, 0x1B, 0x40 }, new byte[] { 0x12, 0x53, 0x41, Convert.ToByte(type) });
+            }
+            if (!string.IsNullOrWhiteSpace(ribbon))
+            {
+                yield return (new byte[] { 0x1D, 0x49, 0x36, 0x22 }, new byte[] { 0x81, Convert.ToByte(ribbon, 16) });
+            }
+            yield return (new byte[] { 0x10, 0x04, 0x04 }, new byte[] { 0x80, 0x80 });
+        }
+
+        /// <summary>
+        /// A PT3100 (0483/5054) answers each command frame it receives (53, then sequence,
+        /// command, status, parameters and checksum with 53/5E/50 escaped as 5E 03/0E/00, then
+        /// 50) with a frame of the same sequence and command, status normal: the paper-size query
+        /// (51) with the tape's code, the state query (52) with 0 0 (idle); image rows (22) are
+        /// not answered.
+        /// </summary>
+        private IEnumerable<byte[]> Pt3100Replies(byte[] data)
+        {
+            if (VendorId != 0x0483 || ProductId != 0x5054)
+            {
+                yield break;
+            }
+            foreach (byte b in data)
+            {
+                if (b == 0x53)
+                {
+                    _frame.Clear();
+                }
+                _frame.Add(b);
+                if (b != 0x50 || _frame[0] != 0x53)
+                {
+                    continue;
+                }
+                var body = new List<byte>();
+                for (int i = 1; i < _frame.Count - 1; i++)
+                {
+                    body.Add(_frame[i] != 0x5E ? _frame[i] : _frame[++i] == 0x03 ? (byte)0x53 : _frame[i] == 0x0E ? (byte)0x5E : (byte)0x50);
+                }
+                _frame.Clear();
+                if (body.Count < 4 || body[1] == 0x22)
+                {
+                    continue;
+                }
+                string paper = Environment.GetEnvironmentVariable("NORLENEX_STUB_USB_PAPER");
+                int tape = Array.IndexOf(new[] { "6", "9", "12", "18", "24" }, paper);
+                var reply = new List<byte> { body[0], body[1], 0x00 };
+                reply.AddRange(body[1] == 0x51 ? new[] { (byte)(tape < 0 ? 5 : tape) } : body[1] == 0x52 ? new byte[] { 0, 0 } : new byte[0]);
+                reply.Add((byte)reply.Sum(v => v));
+                var frame = new List<byte> { 0x53 };
+                foreach (byte v in reply)
+                {
+                    frame.AddRange(v == 0x53 ? new byte[] { 0x5E, 0x03 } : v == 0x5E ? new byte[] { 0x5E, 0x0E } : v == 0x50 ? new byte[] { 0x5E, 0x00 } : new[] { v });
+                }
+                frame.Add(0x50);
+                yield return frame.ToArray();
+            }
         }
 
         /// <summary>Appends what the device receives to the file and queues the answer to a query.</summary>
@@ -112,9 +183,9 @@ namespace LibUsbDotNet
                     }
                 }
                 var answer = Replies().FirstOrDefault(r => r.Query.SequenceEqual(data));
-                if (answer.Reply != null)
+                foreach (var reply in Pt3100Replies(data).Prepend(answer.Reply).Where(r => r != null))
                 {
-                    _replies.Enqueue(answer.Reply);
+                    _replies.Enqueue(reply);
                     Monitor.PulseAll(Sync);
                 }
             }

@@ -176,6 +176,13 @@ namespace norlenex.Editor.ViewModels
         }
 
         /// <summary>
+        /// An empty auto-sized label has its series' default size, the size the window shows (the
+        /// document's own default, 50 mm, made a PT3100 label 50 mm wide where the window said 100).
+        /// </summary>
+        public override double DefaultAutoWidth => PrinterSeries?.DefaultWidth ?? base.DefaultAutoWidth;
+        public override double DefaultAutoHeight => PrinterSeries?.DefaultHeight ?? base.DefaultAutoHeight;
+
+        /// <summary>
         /// 当打印机类型改变时的操作，由于其中有位图类型
         /// 但还没有加载之前，系列类型不明确，则会出错，故对各打印系列明确
         /// </summary>

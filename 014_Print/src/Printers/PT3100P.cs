@@ -28,7 +28,8 @@ namespace norlenex.Print.Printers
         }
         protected override IUsbDevice CreateUsbDevice()
         {
-            return new AsyncUsbDevice(VPath);
+            // The device the other printers use (USBManager gives no VPath on Linux).
+            return GetUsbDevice(VId, PId);
         }
         protected override void InitializeDefaultProperty()
         {
@@ -348,20 +349,15 @@ namespace norlenex.Print.Printers
         protected PT3100DataPackage SendCommand(PT3100DataPackage command)
         {
             var data = command.GetCommandData();
-            // Write waits up to 10 s, the reply up to 2 s; null when the write fails or the reply
-            // does not decode.
-            if (UsbDevice.Write(data, 10000))
-            {
-                var responseData = UsbDevice.Read(2000);
-                var package = PT3100DataPackage.GetResponse(responseData);
-                return package;
-            }
-            return null;
+            // Written and read in one WriteAndRead (the write waits up to 10 s, the reply up to
+            // 2 s): a separate Read drops a reply that the read ClearReadChannel leaves running
+            // has taken. Null when no reply decodes.
+            return PT3100DataPackage.GetResponse(UsbDevice.WriteAndRead(data, 2000));
         }
 
         /// <summary>
-        /// All packets are joined into one buffer, so the write and the single reply read each get
-        /// the full timeout.
+        /// All packets are joined into one buffer and written as one command (up to 10 s); the
+        /// single reply read gets the full timeout.
         /// </summary>
         protected PT3100DataPackage SendCommands(List<PT3100DataPackage> commands, int timeOut = 60000)
         {
@@ -370,13 +366,7 @@ namespace norlenex.Print.Printers
             {
                 totalData.AddRange(command.GetCommandData());
             }
-            if (UsbDevice.Write(totalData.ToArray(), timeOut))
-            {
-                var responseData = UsbDevice.Read(timeOut);
-                var package = PT3100DataPackage.GetResponse(responseData);
-                return package;
-            }
-            return null;
+            return PT3100DataPackage.GetResponse(UsbDevice.WriteAndRead(totalData.ToArray(), timeOut));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace norlenex.Tests.PrintViews
             "avares://norlenex.Editor/Views/Themes/Controls.axaml",
         };
 
-        public PrintSession(string vid, string pid, string name, string error = null)
+        public PrintSession(string vid, string pid, string name, string error = null, string type = null, string ribbon = null, string paper = null)
         {
             // The editor's series list is built once, at its first use: built before the stand-in
             // is plugged, it starts with the editor's own series and the stand-in's joins at its end
@@ -56,6 +56,9 @@ namespace norlenex.Tests.PrintViews
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", pid);
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_NAME", name);
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_ERROR", error);
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_TYPE", type);
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_RIBBON", ribbon);
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PAPER", paper);
             Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_FILE", Record);
             // Each test runs in a new test application.
             var app = Application.Current!;
@@ -169,7 +172,7 @@ namespace norlenex.Tests.PrintViews
 
         public void Dispose()
         {
-            foreach (var variable in new[] { "VID", "PID", "NAME", "ERROR", "FILE" })
+            foreach (var variable in new[] { "VID", "PID", "NAME", "ERROR", "TYPE", "RIBBON", "PAPER", "FILE" })
                 Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_" + variable, null);
             USBPrinter.RemoveAllDeviceCache();
             PrinterManager.RemoveUsbDevice(DevicePath);

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Norlenex.BarCodes;
+using Norlenex.Document.Views.Elements;
+using Norlenex.Documents.Elements.Codes;
+using norlenex.Editor;
+using norlenex.Editor.ViewModels;
+using norlenex.Print;
+using norlenex.Print.Printers;
+using norlenex.Print.Printers.MS;
+using norlenex.Print.Series;
+using Norlenex.Documents;
+using norlenex.Tests.Labels;
+using norlenex.Tests.Users;
+using Xunit;
+using ZXing;
+
+namespace norlenex.Tests.PrintViews
+{
+    [Collection("USB stand-in")]
+    public class PrinterFamilyTests
+    {
+        /// <summary>
+        /// The frames a PT3100 received (53 … 50, 5E-escaped), unescaped: sequence, command,
+        /// status, parameters (the checksum dropped).
+        /// </summary>
+        private static List<byte[]> Pt3100Frames(byte[] data)
+        {
+            var frames = new List<byte[]>();
+            for (int i = 0; i < data.Length; i++)
+            {
+                if (data[i] != 0x53) continue;
+                var body = new List<byte>();
+                for (i++; data[i] != 0x50; i++)
+                    body.Add(data[i] != 0x5E ? data[i] : data[++i] switch { 0x03 => (byte)0x53, 0x0E => (byte)0x5E, _ => (byte)0x50 });
+                frames.Add(body.Take(body.Count - 1).ToArray());
+            }
+            return frames;
+        }
+
+        /// <summary>
+        /// A plugged PT3100P (0483/5054, its tape 12 mm) is selected; the new-label window makes
+        /// its series' label as it shows it, 100 x 12 mm lying along the tape (it was made 50 mm
+        /// and upright). Given a text and a Code 128, the label prints through its print window
+        /// (it did nothing: the printer opened a device path Linux has not): the paper-size query
+        /// is answered 12 mm, the printer is cleared, set (margin, density, cut, mirror) and sent
+        /// the image's runs of inked columns, in which the barcode reads back, then the print
+        /// command with the image's width.
+        /// </summary>
+        [AvaloniaFact]
+        public void PT3100P_NewLabel_PrintsToTheStandIn()
+        {
+            _ = UserAccountTests.App;
+            using var session = new PrintSession("0483", "5054", "PT-3100P", paper: "12");
+            using var resources = new EditorResources();
+            var app = AppViewModel.Instance;
+            string series = app.Settings.PrinterSeries;
+            try
+            {
+                var printer = Assert.IsType<PT3100P>(session.Printer);
+                var window = new NewLabelWindow();
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                label.PrinterSeriesVM = Assert.Single(AppViewModel.PrinterSeriesVMList, vm => vm.Model.PrinterSeriesType == PrinterSeriesType.PT3100Series);
+                Dispatcher.UIThread.RunJobs();
+                NewLabelTests.Ok(window);
+                Assert.Equal((100d, 12d, DocumentDirection.Horizontal), (label.Width, label.Height, label.DocumentDirection));
+
+                label.Add(new TextElement { Text = "PT-1", Left = 0, Top = 0, Width = 20, Height = 2, FontSize = 5 });
+                label.Add(new BarCodeElement { Text = "PT3100", System = BarCodeSystem.Code_128, Left = 0, Top = 2, Width = 40, Height = 6, FontSize = 5 });
+                var progress = session.Print(new PrintLabelViewModel(label));
+
+                Assert.Equal(PrintTaskState.Completed, progress.State);
+                var frames = Pt3100Frames(File.ReadAllBytes(session.Record));
+                // Paper size, state, clear, settings, (image rows), print, state.
+                Assert.Equal(new byte[] { 0x51, 0x52, 0x21, 0x61, 0x2F, 0x52 }, frames.Select(f => f[1]).Where(c => c != 0x22));
+                Assert.Equal(new byte[] { (byte)label.PageMargin, 0, 1, 0 }, frames.Single(f => f[1] == 0x61).Skip(3));
+                var start = frames.Single(f => f[1] == 0x2F);
+                int width = start[5] + 256 * start[6];
+                Assert.Equal(new byte[] { 0, 1 }, start.Skip(3).Take(2));
+                var rows = frames.Where(f => f[1] == 0x22).ToList();
+                var dots = new int[rows.Max(f => f[5] + 256 * f[6]) + 8, width];
+                foreach (var f in rows)
+                {
+                    // Start column, band row and column count, then a byte a column (bit r: row r).
+                    int x0 = f[3] + 256 * f[4], y0 = f[5] + 256 * f[6], count = f[7] + 256 * f[8];
+                    Assert.Equal(9 + count, f.Length);
+                    for (int i = 0; i < count; i++)
+                        for (int r = 0; r < 8; r++)
+                            dots[y0 + r, x0 + i] = (f[9 + i] >> r) & 1;
+                }
+                Assert.Equal(System.Math.Round(label.Width * printer.PixelCountPerMM), width);
+                Assert.Equal("PT3100", PrintSession.Read(dots, BarcodeFormat.CODE_128));
+            }
+            finally
+            {
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+                app.Settings.PrinterSeries = series;
+            }
+        }
+
+        /// <summary>
+        /// A GarviMex device (0519/2013) that answers its type query with 19 (the stand-in's type
+        /// setting; it never answered, so the device was always a T6000AC) is a PTM_300HC, the
+        /// carving and multi-colour printer. A label of its series made in the new-label window
+        /// offers the multi-colour print (the top menu's button); printed through the multi-colour
+        /// print window (its one colour, black, the ribbon the printer reports), the printer gets
+        /// its initialisation, print type, settings, the raster (1D 76 30: bytes a row, rows) in
+        /// which the barcode reads back, and the finish command. (It waits 40 s for a reply after
+        /// the colour's pass.)
+        /// </summary>
+        [AvaloniaFact]
+        public void CarvingPrinter_IsRecognised_AndPrintsInColours()
+        {
+            _ = UserAccountTests.App;
+            using var session = new PrintSession("0519", "2013", "PTM_300HC", type: "19", ribbon: "0B");
+            using var resources = new EditorResources();
+            var app = AppViewModel.Instance;
+            string series = app.Settings.PrinterSeries;
+            try
+            {
+                Assert.IsType<PTM_300HC>(session.Printer);
+                var window = new NewLabelWindow();
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                label.PrinterSeriesVM = Assert.Single(AppViewModel.PrinterSeriesVMList, vm => vm.Model.PrinterSeriesType == PrinterSeriesType.CarvingSeries);
+                Dispatcher.UIThread.RunJobs();
+                NewLabelTests.Ok(window);
+                Assert.Same(label, app.EditingLabel);
+                Assert.True(app.IsMutilColorPrintEnabled);
+
+                label.Add(new TextElement { Text = "CARVE-1", Left = 5, Top = 5, Width = 40, Height = 8, FontSize = 16 });
+                label.Add(new BarCodeElement { Text = "PTM300", System = BarCodeSystem.Code_128, Left = 5, Top = 15, Width = 50, Height = 45 });
+                var progress = session.Print(new MutilColorPrintViewModel(label));
+
+                Assert.Equal(PrintTaskState.Completed, progress.State);
+                var data = File.ReadAllBytes(session.Record);
+                string hex = System.Convert.ToHexString(data);
+                // State, initialise, print type (print, cut), ribbon, state, cut before the last
+                // colour, then the settings (speed 1A 33 ...).
+                Assert.StartsWith("1004041B401A23191D4936221004041A23191A33", hex);
+                int at = hex.IndexOf("1D763000") / 2;
+                int bytes = data[at + 4] + 256 * data[at + 5], rows = data[at + 6] + 256 * data[at + 7];
+                var dots = new int[rows, bytes * 8];
+                for (int y = 0; y < rows; y++)
+                    for (int x = 0; x < bytes * 8; x++)
+                        dots[y, x] = (data[at + 8 + y * bytes + x / 8] >> (7 - x % 8)) & 1;
+                Assert.Equal("PTM300", PrintSession.Read(dots, BarcodeFormat.CODE_128));
+                Assert.EndsWith("1D564200", hex.Substring(0, hex.LastIndexOf("100404")));
+            }
+            finally
+            {
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+                app.Settings.PrinterSeries = series;
+            }
+        }
+    }
+}
