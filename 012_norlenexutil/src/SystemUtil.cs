@@ -194,7 +194,11 @@ namespace norlenex.Util
 
     public static class TextEditBoxLayout
     {
-        public const double DefaultContentInset = 0.5;
+        /// <summary>
+        /// In the element's units (millimetres on the canvas): any inset would draw the element
+        /// smaller than its box and its print.
+        /// </summary>
+        public const double DefaultContentInset = 0;
 
         /// <summary>
         /// Tables and combinations always sit flush. Otherwise only text elements that are not

@@ -202,7 +202,10 @@ public partial class DocumentEditor : UserControl
         EditViewBox.Bind(CustomViewBox.ScaleProperty, CreateBinding("Scale", BindingMode.TwoWay));
         LayoutCanvas.Children.Add(EditViewBox);
 
-        EditGrid = Register(nameScope, "EditGrid", new Grid { Background = Brushes.Transparent });
+        // The label is laid out here in its units (millimetres) and scaled by the view box:
+        // rounding to whole units, inherited by the elements, would draw each at the nearest
+        // whole millimetre.
+        EditGrid = Register(nameScope, "EditGrid", new Grid { Background = Brushes.Transparent, UseLayoutRounding = false });
         BindEditSize(EditGrid);
         EditViewBox.Child = EditGrid;
 

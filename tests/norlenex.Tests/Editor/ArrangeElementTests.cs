@@ -63,6 +63,34 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
+        public void ElementsAtFractionalMillimetres_AreDrawnWhereThePanelPutsThem_AloneAndGrouped()
+        {
+            EditorWindow.AddEditorResources();
+            var label = new EditorWindow(50, 30);
+            var document = label.Document;
+            document.Add(new RectangleElement { Left = 17.7, Top = 3.54, Width = 15, Height = 10, StrokeThickness = 0.3 });
+            document.Add(new RectangleElement { Left = 30.3, Top = 13.6, Width = 5.6, Height = 4.4, StrokeThickness = 0.3 });
+            var (first, second) = (document.Elements[0], document.Elements[1]);
+            Assert.Equal((17.7, 3.54, 15.0, 10.0), Drawn(first, first));
+
+            // Grouped, the second keeps its place inside the group.
+            first.IsSelected = second.IsSelected = true;
+            document.EditCommand.Execute("Combine");
+            Assert.Equal((30.3, 13.6, 5.6, 4.4), Drawn(Assert.Single(document.Elements), second));
+
+            // The drawn shape's box on the canvas, in label units.
+            (double, double, double, double) Drawn(DocumentElementViewModel placed, DocumentElementViewModel element)
+            {
+                // A group holds views of its own for its elements' models.
+                Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+                var shape = label.ViewOf(placed).GetVisualDescendants().OfType<Control>().First(c => c.Name == "Path" && (c.DataContext as DocumentElementViewModel)?.Model == element.Model);
+                var from = shape.TranslatePoint(new Point(0, 0), label.Editor.ItemsPanel)!.Value;
+                var to = shape.TranslatePoint(new Point(shape.Bounds.Width, shape.Bounds.Height), label.Editor.ItemsPanel)!.Value;
+                return (Math.Round(from.X, 3), Math.Round(from.Y, 3), Math.Round(to.X - from.X, 3), Math.Round(to.Y - from.Y, 3));
+            }
+        }
+
+        [AvaloniaFact]
         public void Nudges_SkipLockedElements_AndDistributionEvensTheGaps()
         {
             var document = new EditorWindow().Document;
