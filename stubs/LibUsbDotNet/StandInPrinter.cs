@@ -13,8 +13,8 @@
 //                                                  black), its answer to the ribbon query; unset: no answer.
 //   NORLENEX_STUB_USB_PAPER                        a PT3100's tape width in mm (6, 9, 12, 18, 24; another
 //                                                  value or unset: no tape), its answer to the paper-size query.
-// It answers the status and name queries of the printers' protocols (Replies), a PT3100's command
-// frames (Pt3100Replies), and nothing else.
+// It answers the status and name queries of the printers' protocols and a GarviMex print's finish
+// command (Replies), a PT3100's command frames (Pt3100Replies), and nothing else.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -117,6 +117,9 @@ namespace LibUsbDotNet
                 yield return (new byte[] { 0x1D, 0x49, 0x36, 0x22 }, new byte[] { 0x81, Convert.ToByte(ribbon, 16) });
             }
             yield return (new byte[] { 0x10, 0x04, 0x04 }, new byte[] { 0x80, 0x80 });
+            // The finish command (1D 56 42 00) that ends a GarviMex print, whose reply the carving
+            // printer waits for: the state's two bytes with bits 3-4 at 2 (print finished).
+            yield return (new byte[] { 0x1D, 0x56, 0x42, 0x00 }, new byte[] { 0x90, 0x80 });
         }
 
         /// <summary>

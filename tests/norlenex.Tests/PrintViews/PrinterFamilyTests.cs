@@ -111,8 +111,8 @@ namespace norlenex.Tests.PrintViews
         /// offers the multi-colour print (the top menu's button); printed through the multi-colour
         /// print window (its one colour, black, the ribbon the printer reports), the printer gets
         /// its initialisation, print type, settings, the raster (1D 76 30: bytes a row, rows) in
-        /// which the barcode reads back, and the finish command. (It waits 40 s for a reply after
-        /// the colour's pass.)
+        /// which the barcode reads back, and the finish command, whose reply the pass reads (it
+        /// lost it to a read left running and waited out its 40 s).
         /// </summary>
         [AvaloniaFact]
         public void CarvingPrinter_IsRecognised_AndPrintsInColours()
@@ -137,9 +137,11 @@ namespace norlenex.Tests.PrintViews
 
                 label.Add(new TextElement { Text = "CARVE-1", Left = 5, Top = 5, Width = 40, Height = 8, FontSize = 16 });
                 label.Add(new BarCodeElement { Text = "PTM300", System = BarCodeSystem.Code_128, Left = 5, Top = 15, Width = 50, Height = 45 });
+                var watch = System.Diagnostics.Stopwatch.StartNew();
                 var progress = session.Print(new MutilColorPrintViewModel(label));
 
                 Assert.Equal(PrintTaskState.Completed, progress.State);
+                Assert.True(watch.Elapsed.TotalSeconds < 40, $"the pass waited out its reply: {watch.Elapsed}");
                 var data = File.ReadAllBytes(session.Record);
                 string hex = System.Convert.ToHexString(data);
                 // State, initialise, print type (print, cut), ribbon, state, cut before the last

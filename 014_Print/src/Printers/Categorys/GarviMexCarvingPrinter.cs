@@ -247,11 +247,13 @@ namespace norlenex.Print.Printers.Categorys
                     }
 
                     var sendData = GetPrintCmdBytes(newPrintItem.Image, newPrintItem.Density, newPrintItem.Speed, printItem.PagerGapType, colorNeedPrint.Value);
-                    PrinterError err = Send(sendData);
+                    // The finish command goes last in one WriteAndRead, which waits up to 40 s for
+                    // the printer's reply to the pass (a separate Read dropped a reply that a read
+                    // left running by an unanswered command had taken).
+                    PrinterError err = Send(sendData.GetRange(0, sendData.Count - 1));
                     if (err == PrinterError.NoError)
                     {
-                        // Waits up to 40 s for the printer's reply after each colour pass.
-                        UsbDevice.Read(40000);
+                        UsbDevice.WriteAndRead(sendData[sendData.Count - 1], 40000);
                     }
                     CurrentPrintTask.OnColorPrinted((Color)colorNeedPrint);
                     printedCount++;
