@@ -416,6 +416,10 @@ public partial class PrintLabelView : SimpleWindow
             var printHeightSpace = Math.Min(printHeight, maxHeight);
             WidthTipGrid.Width = printWidthSpace;
             HeightTipGrid.Height = printHeightSpace;
+            // The guides' texts are the sizes they measure: the label as the preview shows it
+            // (turned for a vertical label and for a print direction of 90 or 270).
+            WidthTipText.Text = $"{Math.Round(renderWidth, 2)} mm";
+            HeightTipText.Text = $"{Math.Round(renderHeight, 2)} mm";
 
 
             //如果打印实际长度和右边距加起来大于最大宽度那么 padding右边距为0、

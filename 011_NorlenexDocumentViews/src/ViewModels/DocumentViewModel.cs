@@ -4201,6 +4201,12 @@ namespace Norlenex.Document.Views.ViewModels
                 }
                 var newWidth = this.ContentMargin.Left + maxRight + this.ContentMargin.Right;
                 var newHeight = this.ContentMargin.Top + maxBottom + this.ContentMargin.Bottom;
+                // A vertical document lies turned on the canvas (its RenderWidth is its Height), so
+                // its width follows the elements' extent down the canvas and its height across.
+                if (DocumentDirection == DocumentDirection.Vertical)
+                {
+                    (newWidth, newHeight) = (newHeight, newWidth);
+                }
 
                 if (IsAutoWidth)
                 {

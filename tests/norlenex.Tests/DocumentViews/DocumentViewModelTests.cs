@@ -5,6 +5,7 @@ using Norlenex.Document.Views.Elements;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Codes;
 using Norlenex.Document.Views.ViewModels.Paths;
+using Norlenex.Documents;
 using Norlenex.Documents.Elements.Codes;
 using Norlenex.Documents.Elements.Paths;
 using Xunit;
@@ -60,6 +61,21 @@ namespace norlenex.Tests.DocumentViews
             document.Undo();
             Assert.Equal(2, document.Model.Elements.Count);
             Assert.DoesNotContain(shape, document.Elements);
+        }
+
+        /// <summary>
+        /// A vertical label (the carving series') lies turned on the canvas, its height across and
+        /// its width down, so its auto height follows the elements' right edges (it followed their
+        /// bottom edges: a text placed on the label narrowed it under the text).
+        /// </summary>
+        [AvaloniaFact]
+        public void VerticalLabel_AutoHeight_FollowsTheElementsAcrossTheCanvas()
+        {
+            var document = new TestLabel(new Document { Width = 220, Height = 100, IsAutoHeight = true, DocumentDirection = DocumentDirection.Vertical });
+            document.Add(new TextElement { Text = "CARVE-1", Left = 5, Top = 5, Width = 40, Height = 8, FontSize = 16 });
+            document.Add(new BarCodeElement { Text = "123456789012", Left = 5, Top = 15, Width = 80, Height = 20 });
+
+            Assert.Equal((220.0, 85.0), (document.Width, document.Height));
         }
     }
 }

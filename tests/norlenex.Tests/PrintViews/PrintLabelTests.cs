@@ -90,6 +90,23 @@ namespace norlenex.Tests.PrintViews
         }
 
         /// <summary>
+        /// The print preview's guides say the sizes they measure: a vertical label lies turned, so
+        /// a 60 x 40 one is 40 mm across and 60 mm down (the texts said its width across).
+        /// </summary>
+        [AvaloniaFact]
+        public void PrintPreview_GuidesOfAVerticalLabel_SayItsTurnedSize()
+        {
+            using var session = new PrintSession("0483", "5720", "PT-66DC");
+            var info = new LabelInfo { Width = 60, Height = 40, DocumentDirection = Norlenex.Documents.DocumentDirection.Vertical };
+            var view = new PrintLabelView(new PrintLabelViewModel(new LabelViewModel(info)));
+            view.Show();
+            PrintSession.Until(() => view.FindControl<Grid>("LabelPrivewGrid").IsVisible, "no preview");
+            string Guide(string grid) => view.FindControl<Grid>(grid).GetVisualDescendants().OfType<TextBlock>().Single().Text;
+            Assert.Equal(("40 mm", "60 mm"), (Guide("WidthTipGrid"), Guide("HeightTipGrid")));
+            view.Close();
+        }
+
+        /// <summary>
         /// A multi-colour print takes one pass per colour the printed elements use (transparent
         /// ones aside), in element order, each named by its colour type (1E90FF is Blue, any
         /// other colour Custom); the print item carries them.
