@@ -54,7 +54,8 @@ namespace norlenex.Tests.PrintViews
 
         /// <summary>
         /// A printer that reports out of paper ends the task as a fault whose text (the progress
-        /// view's) is the language's message; while printing the progress window offers no
+        /// view's) is the language's message; while printing the progress window says so (its
+        /// description line was empty: the printers set Printing, it read Running), offers no
         /// continue, and closing it cancels the task, which stops before the next copy.
         /// </summary>
         [AvaloniaFact]
@@ -79,6 +80,7 @@ namespace norlenex.Tests.PrintViews
                         var view = new PrintProgressView(p) { DataContext = p };
                         view.Show();
                         PrintSession.Until(() => p.PrintedPageCount > 0, "nothing printed");
+                        Assert.Equal(ResourceUtil.GetString("PrintTaskState.Printing"), view.GetVisualDescendants().OfType<TextBlock>().Single(t => t.Name == "NormalTip").Text);
                         // A printing task is not continued (it would print a second time).
                         var resume = view.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, ResourceUtil.GetString("PrintTask.Continue")));
                         Assert.False(resume.IsVisible);

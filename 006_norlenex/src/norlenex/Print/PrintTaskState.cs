@@ -22,14 +22,15 @@ namespace norlenex.Print
         DataProcessing,
         PrinterBusy,
         /// <summary>
-        /// Names the editor (010) uses: Finnished, Cancelled and Paused name the states above.
+        /// Names the editor (010) uses: Finnished, Cancelled, Paused and Running name the states
+        /// above.
         /// </summary>
         Finnished = Completed,
         Cancelled = Canceled,
         Paused = Pausing,
+        Running = Printing,
         Created = PrinterBusy + 1,
         Starting,
-        Running,
         Writing,
         WaitingPageOver,
         NoPaper,
