@@ -67,6 +67,11 @@ public partial class App : Application
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
+            // The host's console lifetime takes SIGTERM and Ctrl+C from the runtime and only asks
+            // the application to stop: the main window is closed then, as by its close button.
+            ServiceProvider.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() =>
+                Avalonia.Threading.Dispatcher.UIThread.Post(() => desktop.MainWindow?.Close()));
+
             // 收集启动参数中的文件路径并保存，等 UIThread 就绪后再处理打开逻辑
             CollectPendingOpenFiles(desktop.Args);
 
