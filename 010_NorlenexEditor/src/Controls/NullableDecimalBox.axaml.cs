@@ -358,9 +358,10 @@ namespace norlenex.Editor.Controls
         /// <param name="value"></param>
         private void SyncTextFromValue(double? value = null)
         {
-            // A null argument falls back to the current Value. At the null branch above, Value is
-            // already null, so the text becomes empty.
-            value = value ?? Value;
+            // A null argument falls back to the current Value. With no value, a box that allows none
+            // shows its DefaultValue, the value it takes on leaving (the new-label window's width and
+            // height boxes were empty while the label was made at the series default); else it is empty.
+            value = value ?? Value ?? (AllowNullValue ? null : DefaultValue);
 
             string newText = value.HasValue
                 ? FormatValue(value.Value)

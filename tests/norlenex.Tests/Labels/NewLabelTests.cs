@@ -115,6 +115,33 @@ namespace norlenex.Tests.Labels
         }
 
         /// <summary>
+        /// Before anything is typed, the new-label window's width and height boxes show the size the
+        /// label is made at (its series' default, which the preview shows).
+        /// </summary>
+        [AvaloniaFact]
+        public void NewLabelWindow_SizeBoxesShowTheSizeTheLabelIsMadeAt()
+        {
+            using var resources = new EditorResources();
+            var app = UserAccountTests.App;
+            try
+            {
+                var window = new NewLabelWindow();
+                window.Show();
+                Dispatcher.UIThread.RunJobs();
+                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var view = (Control)label.CurrentView;
+                var shown = (view.FindControl<NullableDecimalBox>("WidthTextBox")!.Text, view.FindControl<NullableDecimalBox>("HeightTextBox")!.Text);
+                Ok(window);
+                Assert.Equal(($"{label.Model.Width}", $"{label.Model.Height}"), shown);
+            }
+            finally
+            {
+                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                    AppViewModel.Remove(tab);
+            }
+        }
+
+        /// <summary>
         /// The new-label window's label height is typed in its box for the series it starts with
         /// (the list beside it hidden); for a PT-210 series label (offered as a plugged printer's
         /// series is) it is picked from the series' heights (the box hidden), and the label is made
