@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using Codes.TwoDimensionalCodes;
@@ -81,6 +84,35 @@ namespace norlenex.Tests.Editor
             text.IsEditing = false;
             Avalonia.Threading.Dispatcher.UIThread.RunJobs();
             Assert.Equal("Net 250 g", label.ViewOf(text).GetVisualDescendants().OfType<CustomTextBlock>().Single().Text);
+        }
+
+        [AvaloniaFact]
+        public void DoubleClickedText_ShowsItsTextInTheEditBox_AndKeepsWhatIsTyped()
+        {
+            // The edit box's theme (CustemEditBoxStyle) is one of the editor's control themes.
+            EditorWindow.AddEditorResources();
+            var label = new EditorWindow(50, 30);
+            var text = Assert.IsType<TextElementViewModel>(label.Insert(label.Document.DrawText, 2, 2));
+            text.Text = "Hello";
+            label.Click(20, 25);
+            label.Click(4, 4);
+            label.Click(4, 4);
+
+            // The box shows the element's text where the element is (the TextBox theme's
+            // padding and minimum size, in millimetres there, put it outside).
+            var view = label.ViewOf(text);
+            var box = view.GetVisualDescendants().OfType<EditTextBox>().Single();
+            var presenter = box.GetVisualDescendants().OfType<TextPresenter>().Single();
+            var shown = new Rect(presenter.TranslatePoint(default, view)!.Value, presenter.Bounds.Size);
+            Assert.Equal("Hello", presenter.Text);
+            Assert.True(new Rect(view.Bounds.Size).Inflate(0.01).Contains(shown), $"the edit box's text at {shown}");
+
+            PrintViews.PrintSession.Until(() => box.IsFocused, "the edit box took no focus", 5);
+            label.Window.KeyTextInput("AB");
+            label.Click(40, 25);
+            Assert.False(text.IsEditing);
+            Assert.Equal("HelloAB", text.Text);
+            Assert.Equal("HelloAB", label.ViewOf(text).GetVisualDescendants().OfType<CustomTextBlock>().Single().Text);
         }
 
         [AvaloniaFact]
