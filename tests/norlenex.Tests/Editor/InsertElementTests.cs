@@ -108,6 +108,9 @@ namespace norlenex.Tests.Editor
             Assert.True(new Rect(view.Bounds.Size).Inflate(0.01).Contains(shown), $"the edit box's text at {shown}");
 
             PrintViews.PrintSession.Until(() => box.IsFocused, "the edit box took no focus", 5);
+            // CustomTextBox hides the presenter's caret and blinks its own (PART_CustomCaret).
+            var caret = box.GetVisualDescendants().OfType<Border>().Single(b => b.Name == "PART_CustomCaret");
+            PrintViews.PrintSession.Until(() => caret.IsVisible && caret.Background != null, "the edit box shows no caret", 5);
             label.Window.KeyTextInput("AB");
             label.Click(40, 25);
             Assert.False(text.IsEditing);
