@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -6,6 +7,7 @@ using Avalonia.VisualTree;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Documents.Elements.Paths;
+using norlenex.Tests.Editor;
 using Xunit;
 
 namespace norlenex.Tests.DocumentViews
@@ -38,6 +40,30 @@ namespace norlenex.Tests.DocumentViews
             Assert.Equal(3, editor.ItemsPanel.Children.OfType<DocumentElementEditContainer>().Count());
             document.Undo();
             Assert.Equal(2, editor.ItemsPanel.Children.OfType<DocumentElementEditContainer>().Count());
+        }
+
+        [AvaloniaFact]
+        public void Label_IsDrawnAtItsSize_OnTheCanvasAroundIt()
+        {
+            EditorWindow.AddEditorResources();
+            var label = new EditorWindow(50, 30);
+            // The window's first rendered frame can still lack the label (headless rendering).
+            label.Capture();
+            var (gray, width, _) = label.Capture();
+
+            // The label's white, measured through its middle across and down, in label units.
+            var perUnit = label.ToWindow(1, 1) - label.ToWindow(0, 0);
+            var middle = label.ToWindow(25, 15);
+            int x = (int)middle.X, y = (int)middle.Y;
+            int Run(int dx, int dy)
+            {
+                int n = 0;
+                while (gray[(y + dy * n) * width + x + dx * n] == 255)
+                    n++;
+                return n;
+            }
+            var drawn = ((Run(1, 0) + Run(-1, 0) - 1) / perUnit.X, (Run(0, 1) + Run(0, -1) - 1) / perUnit.Y);
+            Assert.Equal((50.0, 30.0), (Math.Round(drawn.Item1), Math.Round(drawn.Item2)));
         }
     }
 }
