@@ -5,6 +5,7 @@ using Avalonia.Headless;
 // One test at a time: the headless tests share one UI thread, and a test that runs the UI's jobs
 // while it waits would run another test's body inside its own (the editor's state is the process's).
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Xunit.TestCollectionOrderer("norlenex.Tests.PrintViews.UsbStandInLast", "norlenex.Tests")]
 
 namespace norlenex.Tests
 {

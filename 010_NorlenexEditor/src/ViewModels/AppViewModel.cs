@@ -2609,10 +2609,12 @@ namespace norlenex.Editor.ViewModels
             get
             {
                 // A language change replaces the list and starts a background refresh. The first
-                // creation is not refreshed here; SyncDataAsync does that.
+                // creation is not refreshed here; SyncDataAsync does that, on its thread, while
+                // the template pages' loaders ask for the list on theirs: the first list made is
+                // the one kept, so the list refreshed is the list shown.
                 if (_publicTemplateList == null)
                 {
-                    _publicTemplateList = new PublicTemplateList(Settings.Language.ID);
+                    System.Threading.Interlocked.CompareExchange(ref _publicTemplateList, new PublicTemplateList(Settings.Language.ID), null);
                 }
                 else if (_publicTemplateList.Language != Settings.Language.ID)
                 {

@@ -14,6 +14,8 @@ using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Print;
 using norlenex.Tests.Editor;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 using ZXing;
 using ZXing.Common;
 
@@ -27,6 +29,18 @@ namespace norlenex.Tests.PrintViews
     [CollectionDefinition("USB stand-in", DisableParallelization = true)]
     public class UsbStandInCollection
     {
+    }
+
+    /// <summary>
+    /// xunit's order of the test collections (a new one each run), the USB stand-in's last: with
+    /// the tests not run in parallel, DisableParallelization alone does not put it after the
+    /// others, and a session's AppViewModel, left the program's Instance, is not the one the
+    /// "Editor app" tests' App reads (UserAccountTests.App).
+    /// </summary>
+    public class UsbStandInLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+            new DefaultTestCollectionOrderer().OrderTestCollections(testCollections).OrderBy(c => c.DisplayName == "USB stand-in");
     }
 
     /// <summary>
