@@ -29,6 +29,7 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using norlenex.Editor.ViewModels.Navigates;
 using norlenex.Editor.Views;
+using norlenex.Tests.Labels;
 using norlenex.Tests.Users;
 using norlenex.Editor.ViewModels.Files;
 using norlenex.Tests.Editor;
@@ -158,8 +159,7 @@ namespace norlenex.Tests.Files
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                NewLabelTests.RemoveLabelTabs(app);
                 Directory.Delete(dir, true);
             }
         }
@@ -218,8 +218,7 @@ namespace norlenex.Tests.Files
                     owned.Close();
                 window.Hide();
                 window.Content = null;
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                NewLabelTests.RemoveLabelTabs(app);
                 typeof(ActionManager).GetField(nameof(ActionManager.DoActionRequest), BindingFlags.Instance | BindingFlags.NonPublic)!
                     .SetValue(ActionManager.Instance, null);
                 typeof(norlenex.Editor.App).GetProperty(nameof(norlenex.Editor.App.ServiceProvider))!.SetValue(null, null);

@@ -26,6 +26,21 @@ namespace norlenex.Tests.Labels
             Dispatcher.UIThread.RunJobs();
         }
 
+        internal static (NewLabelWindow window, CreateLabelViewModel label) ShowNewLabelWindow()
+        {
+            var window = new NewLabelWindow();
+            window.Show();
+            Dispatcher.UIThread.RunJobs();
+            return (window, Assert.IsType<CreateLabelViewModel>(window.DataContext));
+        }
+
+        /// <summary>The tabs a test opened go again, so other tests find the editor as it was.</summary>
+        internal static void RemoveLabelTabs(AppViewModel app)
+        {
+            foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
+                AppViewModel.Remove(tab);
+        }
+
         /// <summary>
         /// The new-label window (CreateLabelViewModel) opens its label as a tab through
         /// AppViewModel.AddLabel, at the size typed; modifying it in the same window changes only it.
@@ -40,10 +55,7 @@ namespace norlenex.Tests.Labels
 
             try
             {
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = ShowNewLabelWindow();
                 Assert.NotNull(label.PrinterSeries);
                 label.CreateWidth = 50;
                 label.CreateHeight = 30;
@@ -71,9 +83,7 @@ namespace norlenex.Tests.Labels
             }
             finally
             {
-                // The tabs go again, so other tests find the editor as it was.
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                RemoveLabelTabs(app);
             }
         }
 
@@ -88,10 +98,7 @@ namespace norlenex.Tests.Labels
             var app = UserAccountTests.App;
             try
             {
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = ShowNewLabelWindow();
                 var width = ((Control)label.CurrentView).FindControl<NullableDecimalBox>("WidthTextBox")!;
                 var defaultWidth = label.PrinterSeries.DefaultWidth;
                 Assert.True(label.PrinterSeries.MinLabelWidth > 0);
@@ -109,8 +116,7 @@ namespace norlenex.Tests.Labels
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                RemoveLabelTabs(app);
             }
         }
 
@@ -125,10 +131,7 @@ namespace norlenex.Tests.Labels
             var app = UserAccountTests.App;
             try
             {
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = ShowNewLabelWindow();
                 var view = (Control)label.CurrentView;
                 var shown = (view.FindControl<NullableDecimalBox>("WidthTextBox")!.Text, view.FindControl<NullableDecimalBox>("HeightTextBox")!.Text);
                 Ok(window);
@@ -136,8 +139,7 @@ namespace norlenex.Tests.Labels
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                RemoveLabelTabs(app);
             }
         }
 
@@ -157,10 +159,7 @@ namespace norlenex.Tests.Labels
             var (series, current) = (app.Settings.PrinterSeries, app.CurrentPrinterSeries);
             try
             {
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = ShowNewLabelWindow();
                 (NullableDecimalBox box, EasyColorComboBox list) HeightControls()
                 {
                     var box = ((Control)label.CurrentView).FindControl<NullableDecimalBox>("HeightTextBox")!;
@@ -183,8 +182,7 @@ namespace norlenex.Tests.Labels
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                RemoveLabelTabs(app);
                 AppViewModel.PrinterSeriesVMList.Remove(pt210);
                 (app.Settings.PrinterSeries, app.CurrentPrinterSeries) = (series, current);
             }
@@ -210,10 +208,7 @@ namespace norlenex.Tests.Labels
             string series = app.Settings.PrinterSeries;
             try
             {
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = NewLabelTests.ShowNewLabelWindow();
                 label.PrinterSeriesVM = Assert.Single(AppViewModel.PrinterSeriesVMList, vm => vm.Model.PrinterSeriesType == PrinterSeriesType.TubeMarkingSeries);
                 NewLabelTests.Ok(window);
 
@@ -234,8 +229,7 @@ namespace norlenex.Tests.Labels
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                NewLabelTests.RemoveLabelTabs(app);
                 // The series chosen is saved for the next new label: the one saved before comes back.
                 app.Settings.PrinterSeries = series;
             }

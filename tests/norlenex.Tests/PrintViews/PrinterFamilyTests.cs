@@ -61,10 +61,7 @@ namespace norlenex.Tests.PrintViews
             try
             {
                 var printer = Assert.IsType<PT3100P>(session.Printer);
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = NewLabelTests.ShowNewLabelWindow();
                 label.PrinterSeriesVM = Assert.Single(AppViewModel.PrinterSeriesVMList, vm => vm.Model.PrinterSeriesType == PrinterSeriesType.PT3100Series);
                 Dispatcher.UIThread.RunJobs();
                 NewLabelTests.Ok(window);
@@ -98,8 +95,7 @@ namespace norlenex.Tests.PrintViews
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                NewLabelTests.RemoveLabelTabs(app);
                 app.Settings.PrinterSeries = series;
             }
         }
@@ -125,10 +121,7 @@ namespace norlenex.Tests.PrintViews
             try
             {
                 Assert.IsType<PTM_300HC>(session.Printer);
-                var window = new NewLabelWindow();
-                window.Show();
-                Dispatcher.UIThread.RunJobs();
-                var label = Assert.IsType<CreateLabelViewModel>(window.DataContext);
+                var (window, label) = NewLabelTests.ShowNewLabelWindow();
                 label.PrinterSeriesVM = Assert.Single(AppViewModel.PrinterSeriesVMList, vm => vm.Model.PrinterSeriesType == PrinterSeriesType.CarvingSeries);
                 Dispatcher.UIThread.RunJobs();
                 NewLabelTests.Ok(window);
@@ -158,8 +151,7 @@ namespace norlenex.Tests.PrintViews
             }
             finally
             {
-                foreach (var tab in app.TabItems.OfType<LabelViewModel>().ToList())
-                    AppViewModel.Remove(tab);
+                NewLabelTests.RemoveLabelTabs(app);
                 app.Settings.PrinterSeries = series;
             }
         }
