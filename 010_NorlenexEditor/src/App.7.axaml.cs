@@ -40,6 +40,7 @@ public partial class App : Application
         // This trigger and the one above both write carvingPath.IsVisible. Whichever fires last
         // decides, and the multi-binding below also sets it.
         AddPropertyTrigger(viewbox, "OwnerDocument.IsHideCarvingPath", "IsVisible", carvingPath, "False");
+        Interaction.GetBehaviors(viewbox).Add(CreateHideCarvingStrokeTrigger(path));
 
         // Unclipped, so stroke drawn past the grid's bounds stays visible.
         var grid = new Grid { ClipToBounds = false };

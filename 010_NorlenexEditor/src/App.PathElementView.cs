@@ -5,6 +5,7 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
+using Avalonia.Media;
 using Avalonia.Xaml.Interactions.Core;
 using Avalonia.Xaml.Interactivity;
 using Norlenex.Document.Views.Controls;
@@ -84,8 +85,25 @@ public partial class App : Application
         // Both this trigger and the one above write carvingPath.IsVisible. Whichever fires last
         // decides whether the outline shows.
         behaviors.Add(CreateDataTrigger("OwnerDocument.IsHideCarvingPath", "True", carvingPath, "IsVisible", "False"));
+        behaviors.Add(CreateHideCarvingStrokeTrigger(path));
 
         return viewbox;
+    }
+
+    /// <summary>
+    /// A carving path is only carved: where the document hides carving paths (the printed image
+    /// and the print preview), the shape's own outline is not inked either; a fill still is.
+    /// </summary>
+    internal DataTriggerBehavior CreateHideCarvingStrokeTrigger(Shape path)
+    {
+        var trigger = new DataTriggerBehavior { Value = "True" };
+        trigger.Bind(DataTriggerBehavior.BindingProperty, new MultiBinding
+        {
+            Converter = this.FindResource("MultiConditionConverter") as IMultiValueConverter,
+            Bindings = { new ReflectionBinding("IsCarvingPath"), new ReflectionBinding("OwnerDocument.IsHideCarvingPath") },
+        });
+        trigger.Actions.Add(new ChangePropertyAction { PropertyName = "Stroke", TargetObject = path, Value = Brushes.Transparent });
+        return trigger;
     }
 
     /// <summary>

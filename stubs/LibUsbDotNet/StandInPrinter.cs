@@ -14,7 +14,8 @@
 //   NORLENEX_STUB_USB_PAPER                        a PT3100's tape width in mm (6, 9, 12, 18, 24; another
 //                                                  value or unset: no tape), its answer to the paper-size query.
 // It answers the status and name queries of the printers' protocols and a GarviMex print's finish
-// command (Replies), a PT3100's command frames (Pt3100Replies), and nothing else.
+// command (Replies), a PT3100's command frames (Pt3100Replies), a carving printer's carving data
+// with its carving-finished reply (CarvingReplies), and nothing else.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +31,7 @@ namespace LibUsbDotNet
         private static StandInPrinter _current;
         private readonly Queue<byte[]> _replies = new Queue<byte[]>();
         private readonly List<byte> _frame = new List<byte>();
+        private int _carvingLeft;
 
         private StandInPrinter(int vid, int pid, string file, string name, string error)
         {
@@ -171,6 +173,31 @@ namespace LibUsbDotNet
             }
         }
 
+        /// <summary>
+        /// A carving printer switched to carving mode (00 00 1A 3C 4D 5E 6F and the carving data's
+        /// length, 4 bytes, low byte first) answers 1D 67 53 00 (carving finished) once it has
+        /// received that many bytes of carving data.
+        /// </summary>
+        private IEnumerable<byte[]> CarvingReplies(byte[] data)
+        {
+            byte[] switchCmd = { 0x00, 0x00, 0x1A, 0x3C, 0x4D, 0x5E, 0x6F };
+            int at = Enumerable.Range(0, Math.Max(0, data.Length - switchCmd.Length - 3)).FirstOrDefault(i => data.Skip(i).Take(switchCmd.Length).SequenceEqual(switchCmd), -1);
+            if (at >= 0)
+            {
+                _carvingLeft = BitConverter.ToInt32(data, at + switchCmd.Length);
+                data = data.Skip(at + switchCmd.Length + 4).ToArray();
+            }
+            else if (_carvingLeft <= 0)
+            {
+                yield break;
+            }
+            _carvingLeft -= data.Length;
+            if (_carvingLeft <= 0)
+            {
+                yield return new byte[] { 0x1D, 0x67, 0x53, 0x00 };
+            }
+        }
+
         /// <summary>Appends what the device receives to the file and queues the answer to a query.</summary>
         public void Receive(byte[] buffer, int offset, int count)
         {
@@ -186,7 +213,7 @@ namespace LibUsbDotNet
                     }
                 }
                 var answer = Replies().FirstOrDefault(r => r.Query.SequenceEqual(data));
-                foreach (var reply in Pt3100Replies(data).Prepend(answer.Reply).Where(r => r != null))
+                foreach (var reply in Pt3100Replies(data).Concat(CarvingReplies(data)).Prepend(answer.Reply).Where(r => r != null))
                 {
                     _replies.Enqueue(reply);
                     Monitor.PulseAll(Sync);

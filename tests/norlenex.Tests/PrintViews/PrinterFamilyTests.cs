@@ -6,6 +6,7 @@ using Avalonia.Threading;
 using Norlenex.BarCodes;
 using Norlenex.Document.Views.Elements;
 using Norlenex.Documents.Elements.Codes;
+using Norlenex.Documents.Elements.Paths;
 using norlenex.Editor;
 using norlenex.Editor.ViewModels;
 using norlenex.Print;
@@ -108,11 +109,27 @@ namespace norlenex.Tests.PrintViews
         /// print window (its one colour, black, the ribbon the printer reports), the printer gets
         /// its initialisation, print type, settings, the raster (1D 76 30: bytes a row, rows) in
         /// which the barcode reads back, and the finish command, whose reply the pass reads (it
-        /// lost it to a read left running and waited out its 40 s).
+        /// lost it to a read left running and waited out its 40 s). A carving rectangle added beside
+        /// them and the label printed through the print window: the raster holds the barcode and not
+        /// the rectangle's outline (it was inked), then the switch to carving mode with the length
+        /// of the path text that follows; the stand-in's carving-finished reply is read at once
+        /// (the print waited out reads of 20 s and 6 x 60 s).
         /// </summary>
         [AvaloniaFact]
         public void CarvingPrinter_IsRecognised_AndPrintsInColours()
         {
+            // The raster (1D 76 30: bytes a row, rows, then the rows' dots).
+            static int[,] Raster(byte[] data)
+            {
+                int at = System.Convert.ToHexString(data).IndexOf("1D763000") / 2;
+                int bytes = data[at + 4] + 256 * data[at + 5], rows = data[at + 6] + 256 * data[at + 7];
+                var dots = new int[rows, bytes * 8];
+                for (int y = 0; y < rows; y++)
+                    for (int x = 0; x < bytes * 8; x++)
+                        dots[y, x] = (data[at + 8 + y * bytes + x / 8] >> (7 - x % 8)) & 1;
+                return dots;
+            }
+
             _ = UserAccountTests.App;
             using var session = new PrintSession("0519", "2013", "PTM_300HC", type: "19", ribbon: "0B");
             using var resources = new EditorResources();
@@ -140,14 +157,23 @@ namespace norlenex.Tests.PrintViews
                 // State, initialise, print type (print, cut), ribbon, state, cut before the last
                 // colour, then the settings (speed 1A 33 ...).
                 Assert.StartsWith("1004041B401A23191D4936221004041A23191A33", hex);
-                int at = hex.IndexOf("1D763000") / 2;
-                int bytes = data[at + 4] + 256 * data[at + 5], rows = data[at + 6] + 256 * data[at + 7];
-                var dots = new int[rows, bytes * 8];
-                for (int y = 0; y < rows; y++)
-                    for (int x = 0; x < bytes * 8; x++)
-                        dots[y, x] = (data[at + 8 + y * bytes + x / 8] >> (7 - x % 8)) & 1;
-                Assert.Equal("PTM300", PrintSession.Read(dots, BarcodeFormat.CODE_128));
+                Assert.Equal("PTM300", PrintSession.Read(Raster(data), BarcodeFormat.CODE_128));
                 Assert.EndsWith("1D564200", hex.Substring(0, hex.LastIndexOf("100404")));
+
+                label.Add(new RectangleElement { IsCarvingPath = true, IsCarve = true, StrokeThickness = label.GetElementBorderThickness(), Left = 60, Top = 15, Width = 30, Height = 40 });
+                File.WriteAllBytes(session.Record, new byte[0]);
+                watch.Restart();
+                Assert.Equal(PrintTaskState.Completed, session.Print(new PrintLabelViewModel(label)).State);
+                Assert.True(watch.Elapsed.TotalSeconds < 15, $"the print waited out a reply: {watch.Elapsed}");
+                data = File.ReadAllBytes(session.Record);
+                var dots = Raster(data);
+                Assert.Equal("PTM300", PrintSession.Read(dots, BarcodeFormat.CODE_128));
+                // Nothing is inked right of the barcode (it ends at 55 mm), where the rectangle lies.
+                int right = (int)(58 * session.Printer.PixelCountPerMM);
+                Assert.Equal(0, Enumerable.Range(right, dots.GetLength(1) - right).Sum(x => Enumerable.Range(0, dots.GetLength(0)).Count(y => dots[y, x] == 1)));
+                int switchAt = System.Convert.ToHexString(data).IndexOf("00001A3C4D5E6F") / 2;
+                string path = System.Text.Encoding.ASCII.GetString(data, switchAt + 11, System.BitConverter.ToInt32(data, switchAt + 7));
+                Assert.Matches(@"^IN;.*;U\d+,\d+;(D\d+,\d+;){4}U0,0;@;@;\0\0$", path);
             }
             finally
             {

@@ -369,10 +369,12 @@ namespace norlenex.Print.Printers.Categorys
                 }
                 else
                 {
+                    // The finish command goes last in one WriteAndRead, as in MutilColorPrint (a
+                    // separate Read dropped a reply that a read left running had taken).
                     List<byte[]> cmds = GetPrintCmdBytes(printItem);
-                    var err = Send(cmds);
+                    var err = Send(cmds.GetRange(0, cmds.Count - 1));
                     if (err != PrinterError.NoError) return err;
-                    byte[] rcmd = UsbDevice.Read(20000);
+                    byte[] rcmd = UsbDevice.WriteAndRead(cmds[cmds.Count - 1], 20000);
                 }
             }
             else
@@ -661,7 +663,9 @@ namespace norlenex.Print.Printers.Categorys
             // The switch command and its length go out first, and a pause follows before the path
             // data is sent.
             Thread.Sleep(500);
-            Send(carvingCmdData);
+            // The path data and the first read of the finish reply go in one WriteAndRead, so a
+            // read left running cannot take the reply before it is read.
+            byte[] finishCmd = UsbDevice.WriteAndRead(carvingCmdData, 60000);
 
             #endregion
 
@@ -669,7 +673,6 @@ namespace norlenex.Print.Printers.Categorys
 
             // Waits through up to six reads of 60 s each for the finish reply. If it never
             // matches, the method returns without reporting anything.
-            byte[] finishCmd = UsbDevice.Read(60000);
             int readCount = 5;
             int i = 0;
             while (i < readCount && (finishCmd == null || !IsEquals(finishCmd, CarveFinishedCmd)))
