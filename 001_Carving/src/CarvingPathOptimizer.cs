@@ -188,15 +188,15 @@ namespace Carving
 			public double DistanceX { get; set; }
 
 			/// <summary>
-			/// Rotates the point list so the chosen lowest point comes first, keeping the original
-			/// order around the ring.
+			/// Rotates the point list of a closed path so the chosen lowest point comes first, keeping
+			/// the original order around the ring; an open path keeps its order.
 			/// </summary>
 			public List<CarvingPoint> GetOptimizedPath()
 			{
 				CarvingPoint firstMinDistancePoint = MinDistancePart.First();
 
 				// Compared by reference, since the chosen point is taken from this same list.
-				if (firstMinDistancePoint == OriginalPath.First())
+				if (!IsClosed || firstMinDistancePoint == OriginalPath.First())
 					return OriginalPath;
 
 				List<CarvingPoint> newPath = new List<CarvingPoint>();
