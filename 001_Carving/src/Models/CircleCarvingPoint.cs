@@ -24,7 +24,7 @@ namespace norlenex.Print.Carving.Models
 
 		public override CarvingPoint Copy()
 		{
-			return new CircleCarvingPoint() { CenterX = this.CenterX, CenterY = this.CenterY, X = this.X, Y = this.Y };
+			return new CircleCarvingPoint() { CenterX = this.CenterX, CenterY = this.CenterY, X = this.X, Y = this.Y, IsClockDirection = this.IsClockDirection };
 		}
 
 		public override CarvingPoint Rotate(double angle, Point center)
@@ -32,9 +32,9 @@ namespace norlenex.Print.Carving.Models
 			CircleCarvingPoint p = base.Rotate(angle, center) as CircleCarvingPoint;
 
 			Point point = new Point(CenterX, CenterY);
-			// The centre turns about the origin, not the given centre the point itself turns
+			// The centre turns about the same given centre the point itself turns
 			// about.
-			point = PointUtil.Rotate(point, new Point(0, 0), angle);
+			point = PointUtil.Rotate(point, center, angle);
 
 			p.CenterX = point.X;
 			p.CenterY = point.Y;
