@@ -89,7 +89,7 @@ namespace Codes.TwoDimensionalCodes
                 // Zero margin keeps the outline tight to the symbol with no quiet zone.
                 dict.Add(ZXing.EncodeHintType.MARGIN, 0);
 
-                var bitMatrix = writer.encode(code.Text, code.System, width, height, dict);
+                var bitMatrix = writer.encode(code.Text, (ZXing.BarcodeFormat)code.System, width, height, dict);
 
                 {
 
