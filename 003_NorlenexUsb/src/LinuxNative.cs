@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace norlenex.USB
@@ -93,6 +94,7 @@ namespace norlenex.USB
             if (result < 0)
             {
                 int errno = Marshal.GetLastWin32Error();
+                throw new IOException($"{operation} failed, errno={errno}");
             }
         }
 
@@ -226,8 +228,8 @@ namespace norlenex.USB
         #region ioctl 命令枚举
 
         /// <summary>
-        /// These are the Linux request codes. The large ones carry the _IOC encoding: 0x802C540A
-        /// means read direction (top bit), size 0x2C = 44 bytes, type 0x54 and number 0x0A.
+        /// These are the Linux request codes. The large ones carry the _IOC encoding: 0x802C542A
+        /// means read direction (top bit), size 0x2C = 44 bytes, type 0x54 and number 0x2A.
         /// </summary>
         public enum IoctlCommand : uint
         {
@@ -236,14 +238,14 @@ namespace norlenex.USB
             TCSETS = 0x5402,           // 设置终端参数
             TCSETSW = 0x5403,          // 等待输出完成后设置
             TCSETSF = 0x5404,          // 丢弃输入并设置
-            TCGETS2 = 0x802C540A,      // 获取终端参数2
+            TCGETS2 = 0x802C542A,      // 获取终端参数2
             /// <summary>
             /// The top bits 0x40 mark write direction. The size field must still be 44 to match
             /// Termios2.
             /// </summary>
-            TCSETS2 = 0x402C540B,      // 设置终端参数2
-            TCSETSW2 = 0x402C540C,     // 等待输出完成后设置2
-            TCSETSF2 = 0x402C540D,     // 丢弃输入并设置2
+            TCSETS2 = 0x402C542B,      // 设置终端参数2
+            TCSETSW2 = 0x402C542C,     // 等待输出完成后设置2
+            TCSETSF2 = 0x402C542D,     // 丢弃输入并设置2
             TCSBRK = 0x5405,           // 发送break
             TCXONC = 0x5406,           // 流控制
             TCFLSH = 0x5407,           // 刷新输入输出队列
