@@ -135,19 +135,29 @@ public class LinuxUsbDevice
         }
 
         /// <summary>
-        /// Tries TCSETS2 first, and on success leaves the CBAUD bits in termios untouched. Only if
-        /// either ioctl fails is a standard Bxxx code written into c_cflag.
+        /// Linux speed code meaning the speed is taken from c_ispeed and c_ospeed.
+        /// </summary>
+        private const uint BOTHER = 0x1000;
+
+        /// <summary>
+        /// Tries TCSETS2 first, and on success sets the CBAUD bits in termios to BOTHER so that the
+        /// later tcsetattr keeps the custom speed. Only if either ioctl fails is a standard Bxxx
+        /// code written into c_cflag.
         /// </summary>
         private void SetBaudRate(int fd, ref Termios termios, int baudRate)
         {
             // 优先使用 Termios2 设置自定义波特率
             if (LinuxNative.GetTermios2(fd, out Termios2 termios2))
             {
+                termios2.c_cflag &= ~(uint)LinuxNative.ControlFlags.CBAUD;
+                termios2.c_cflag |= BOTHER;
                 termios2.c_ispeed = (uint)baudRate;
                 termios2.c_ospeed = (uint)baudRate;
                 
                 if (LinuxNative.SetTermios2(fd, ref termios2))
                 {
+                    termios.c_cflag &= ~(uint)LinuxNative.ControlFlags.CBAUD;
+                    termios.c_cflag |= BOTHER;
                     return; // 成功设置自定义波特率
                 }
             }
