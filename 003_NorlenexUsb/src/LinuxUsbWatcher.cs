@@ -306,15 +306,15 @@ namespace norlenex.USB
                 // 解析路径：/dev/bus/usb/001/001
                 var parts = devicePath.Split('/');
                 // Example: "/dev/bus/usb/001/002" splits into six parts. Bus is "001", device is
-                // "002", and the sysfs directory checked is /sys/bus/usb/devices/001-002.
+                // "002", and the sysfs directory checked is the one whose busnum and devnum hold 1 and 2.
                 if (parts.Length < 4) return null;
 
                 string busNum = parts[parts.Length - 2];
                 string devNum = parts[parts.Length - 1];
 
                 // 从sysfs读取设备信息
-                string sysPath = $"/sys/bus/usb/devices/{busNum}-{devNum}";
-                if (!Directory.Exists(sysPath))
+                string? sysPath = FindSysPath(int.Parse(busNum), int.Parse(devNum));
+                if (sysPath == null || !Directory.Exists(sysPath))
                 {
                     return null;
                 }
@@ -349,6 +349,20 @@ namespace norlenex.USB
             {
                 return null;
             }
+        }
+
+        private string? FindSysPath(int busNum, int devNum)
+        {
+            const string root = "/sys/bus/usb/devices";
+            if (!Directory.Exists(root))
+                return null;
+            foreach (var dir in Directory.GetDirectories(root))
+            {
+                if (int.TryParse(ReadStringFromFile(Path.Combine(dir, "busnum")), out int b) && b == busNum &&
+                    int.TryParse(ReadStringFromFile(Path.Combine(dir, "devnum")), out int d) && d == devNum)
+                    return dir;
+            }
+            return null;
         }
 
         private string ReadStringFromFile(string path)
@@ -502,8 +516,8 @@ namespace norlenex.USB
                             // 设备拔出时
                             // 首先尝试使用 sysPath 作为键查找
                             string? devNodePtr = Marshal.PtrToStringAnsi(udev_device_get_devnode(device));
-                            // Add and scan key entries by device node and change keys them by
-                            // sysPath, so both keys are tried.
+                            // Add, scan and change key entries by device node, and sysPath is
+                            // tried as well.
                             if (_connectedDevices.TryRemove(sysPathPtr, out var removedDevice) ||
                                 (!string.IsNullOrEmpty(devNodePtr) && _connectedDevices.TryRemove(devNodePtr, out removedDevice)))
                             {
@@ -513,9 +527,12 @@ namespace norlenex.USB
                             {
                                 // 备选方案：尝试匹配设备特征
                                 var removedDeviceInfo = GetMinimalDeviceInfo(device, sysPathPtr);
-                                if (removedDeviceInfo != null)
+                                var match = removedDeviceInfo == null || removedDeviceInfo.DeviceNumber == 0 ? default : _connectedDevices.FirstOrDefault(kv =>
+                                    kv.Value.BusNumber == removedDeviceInfo.BusNumber &&
+                                    kv.Value.DeviceNumber == removedDeviceInfo.DeviceNumber);
+                                if (match.Key != null && _connectedDevices.TryRemove(match.Key, out var matchedDevice))
                                 {
-                                    DeviceRemoved?.Invoke(this, new UsbDeviceEventArgs(removedDeviceInfo));
+                                    DeviceRemoved?.Invoke(this, new UsbDeviceEventArgs(matchedDevice));
                                 }
                             }
 
@@ -527,9 +544,8 @@ namespace norlenex.USB
                             var changedDeviceInfo = GetDeviceInfo(device, sysPathPtr);
                             if (changedDeviceInfo != null)
                             {
-                                // This entry is keyed by sysPath, unlike add and scan, which key
-                                // by device node.
-                                _connectedDevices.AddOrUpdate(sysPathPtr, changedDeviceInfo, (key, oldValue) => changedDeviceInfo);
+                                // This entry is keyed by device node, like add and scan.
+                                _connectedDevices.AddOrUpdate(changedDeviceInfo.DevicePath, changedDeviceInfo, (key, oldValue) => changedDeviceInfo);
                                 DeviceChanged?.Invoke(this, new UsbDeviceEventArgs(changedDeviceInfo));
                             }
 
@@ -682,9 +698,9 @@ namespace norlenex.USB
 
                 if (!int.TryParse(pathParts[0], out int busNum))
                     busNum = 0;
-                // Example: sysname "1-1.4" gives bus 1. "1.4" is not an int, so the device number
-                // is 0.
-                if (!int.TryParse(pathParts[1], out int devNum))
+                // Example: sysname "1-1.4" gives bus 1. The device number comes from the DEVNUM
+                // property and is 0 when it is missing.
+                if (!int.TryParse(Marshal.PtrToStringAnsi(udev_device_get_property_value(device, "DEVNUM")), out int devNum))
                     devNum = 0;
 
                 // DevicePath is the device node and serves as the list key. It is empty when udev
