@@ -46,6 +46,7 @@ namespace norlenex.USB
         public CancellationTokenSource cts = new CancellationTokenSource();
         private CancellationTokenSource cts_Read = new CancellationTokenSource();
         private readonly object _sync = new object();
+        private readonly object _writeGate = new object();
         private int chunkSize = 5000;
         private Thread _readThread;
         public SyncUsbDevice(string vid, string pid)
@@ -164,7 +165,7 @@ namespace norlenex.USB
                 var procStart = new ProcessStartInfo
                 {
                     FileName = "bash",
-                    Arguments = $"-c \"find /sys/bus/usb/devices -name idVendor -exec grep -l '{vid:X4}' {{}} \\; 2>/dev/null\"",
+                    Arguments = $"-c \"find /sys/bus/usb/devices -name idVendor -exec grep -l '{vid:x4}' {{}} \\; 2>/dev/null\"",
                     RedirectStandardOutput = true,
                     UseShellExecute = false
                 };
@@ -200,7 +201,7 @@ namespace norlenex.USB
                             // ends the search.
                             if (Directory.Exists(driverPath))
                             {
-                                string driverName = new DirectoryInfo(driverPath).Name;
+                                string driverName = System.IO.Path.GetFileName(new DirectoryInfo(driverPath).LinkTarget);
                                 Console.WriteLine($"当前驱动: {driverName}");
 
                                 // 执行解绑
@@ -355,8 +356,7 @@ namespace norlenex.USB
 
         /// <summary>
         /// arg is parsed from its text. If that fails, readTimeOut stays 0 and only one read
-        /// attempt is made. Each attempt blocks up to 5000 ms, so a timeout of 100 can still block
-        /// for 5000 ms.
+        /// attempt is made. Each attempt blocks up to 5000 ms or the time left, whichever is less.
         /// </summary>
         private void RunRead(object arg, CancellationToken token)
         {
@@ -370,6 +370,7 @@ namespace norlenex.USB
                 bool shouldRetry = false;
                 int waited = 0;
                 int retryInterval = 50;
+                var readClock = Stopwatch.StartNew();
                 do
                 {
 
@@ -384,15 +385,15 @@ namespace norlenex.USB
                     {
                         return;
                     }
-                    _reader.Read(readBytes, 5000, out transferred);
+                    _reader.Read(readBytes, Math.Max(1, Math.Min(5000, readTimeOut - waited)), out transferred);
                     // A read that returns no bytes is retried after 50 ms until readTimeOut,
                     // cancellation or close.
                     shouldRetry = transferred <= 0;
 
                     if (shouldRetry)
                     {
-                        waited += retryInterval;
                         Thread.Sleep(retryInterval);
+                        waited = (int)readClock.ElapsedMilliseconds;
                     }
                 } while (shouldRetry && waited < readTimeOut && !token.IsCancellationRequested && _isOpend);
 
@@ -414,8 +415,11 @@ namespace norlenex.USB
         }
         private void BeginWrite(byte[] data, int writeTimeOut)
         {
-            _isWriteCompleted = false;
-            _writeThread = new Thread(() => WriteSync(data, writeTimeOut));
+            lock (_writeGate)
+            {
+                _isWriteCompleted = false;
+                _writeThread = new Thread(() => WriteSync(data, writeTimeOut));
+            }
             _writeThread.Name = "Write Thread";
             _writeThread.IsBackground = true;
             _writeThread.Start();
@@ -470,7 +474,11 @@ namespace norlenex.USB
 
                 if (offset >= data.Length)
                 {
-                    _isWriteCompleted = true;
+                    lock (_writeGate)
+                    {
+                        if (_writeThread == Thread.CurrentThread)
+                            _isWriteCompleted = true;
+                    }
                     _lastWriteNote = null;
                 }
                 else
