@@ -461,12 +461,14 @@ public class UsbDeviceEnumerator : IDisposable
             string devContent = ReadStringFromFile(devPath).Trim();
             if (!string.IsNullOrEmpty(devContent))
             {
-                // The dev file holds two colon-separated numbers; the node path is built from them
-                // and returned only if it exists.
+                // The dev file holds two colon-separated numbers; the node path is built from the
+                // busnum and devnum files and returned only if it exists.
                 string[] parts = devContent.Split(':');
-                if (parts.Length == 2)
+                if (parts.Length == 2 &&
+                    int.TryParse(ReadStringFromFile(Path.Combine(devicePath, "busnum")), out int bus) &&
+                    int.TryParse(ReadStringFromFile(Path.Combine(devicePath, "devnum")), out int dev))
                 {
-                    string deviceNode = $"/dev/bus/usb/{parts[0]}/{parts[1]}";
+                    string deviceNode = $"/dev/bus/usb/{bus:D3}/{dev:D3}";
                     if (access(deviceNode, 0) == 0)
                         return deviceNode;
                 }
@@ -742,9 +744,9 @@ public class UsbDeviceEnumerator : IDisposable
     {
         // Try direct path first
         string directPath = $"/sys/bus/usb/devices/{busNumber}-{deviceNumber}";
-        // A candidate counts only if it holds an idVendor file; the first match wins, in the order
-        // listed.
-        if (access(Path.Combine(directPath, "idVendor"), 0) == 0)
+        // A candidate counts only if it holds an idVendor file and its busnum and devnum match;
+        // the first match wins, in the order listed.
+        if (access(Path.Combine(directPath, "idVendor"), 0) == 0 && MatchesBusAndDevice(directPath, busNumber, deviceNumber))
             return directPath;
 
         // Try alternative locations
@@ -755,11 +757,23 @@ public class UsbDeviceEnumerator : IDisposable
 
         foreach (string path in possiblePaths)
         {
-            if (access(Path.Combine(path, "idVendor"), 0) == 0)
+            if (access(Path.Combine(path, "idVendor"), 0) == 0 && MatchesBusAndDevice(path, busNumber, deviceNumber))
+                return path;
+        }
+
+        foreach (string path in Directory.GetFileSystemEntries("/sys/bus/usb/devices"))
+        {
+            if (access(Path.Combine(path, "idVendor"), 0) == 0 && MatchesBusAndDevice(path, busNumber, deviceNumber))
                 return path;
         }
 
         return string.Empty;
+    }
+
+    private bool MatchesBusAndDevice(string path, int busNumber, int deviceNumber)
+    {
+        return int.TryParse(ReadStringFromFile(Path.Combine(path, "busnum")), out int bus) && bus == busNumber &&
+               int.TryParse(ReadStringFromFile(Path.Combine(path, "devnum")), out int dev) && dev == deviceNumber;
     }
 
     /// <summary>
