@@ -115,7 +115,7 @@ namespace Norlenex.Documents.Converters
             string value = fontSize.ToString().Substring(1).Replace("_", ".");
 
             double result = 12;
-            double.TryParse(value, out result);
+            double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             return result;
         }
 
