@@ -257,6 +257,10 @@ namespace Carving
                     //删除重复的点
                     copy.Remove(copy.First());
                 }
+                else
+                {
+                    return OriginalPath;
+                }
                 {
                     bool isFind = false;
                     //前一部分路径
