@@ -5,6 +5,11 @@ namespace Geometrys.Views
 {
     public class RoundTriangleView:Shape
     {
+        static RoundTriangleView()
+        {
+            AffectsGeometry<RoundTriangleView>(PointAProperty, PointBProperty, PointCProperty, CornerRadiusProperty);
+        }
+
         public RoundTriangleView()
         {
         }
