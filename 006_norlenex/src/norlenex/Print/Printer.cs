@@ -1059,6 +1059,7 @@ public abstract class Printer : IPrinter
                 {
                     printTask.PrinterError = this.GetLastError();
                     printTask.State = PrintTaskState.Fault;
+                    OnPrintTaskCompleted(printTask);
                     return;
                 }
                 var currentPageNumber = 1;//打印开始页码
@@ -1139,6 +1140,7 @@ public abstract class Printer : IPrinter
                         {
                             printTask.PrinterError = GetLastError();
                             printTask.State = PrintTaskState.Fault;
+                            OnPrintTaskCompleted(printTask);
                             return;
                         }
 
