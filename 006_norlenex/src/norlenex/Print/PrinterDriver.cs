@@ -878,7 +878,10 @@ namespace norlenex.Print
         /// </summary>
         protected virtual void ExecutePrintTask(PrintTask printTask)
         {
-            PrintTaskList.Remove(printTask);
+            lock (_objectForLockTaskList)
+            {
+                PrintTaskList.Remove(printTask);
+            }
             printTask.State = PrintTaskState.Printing;
             this.State = PrinterState.Printing;
             _printTaskThread = new Thread(() =>
@@ -887,13 +890,14 @@ namespace norlenex.Print
                 {
                     OnPrintTaskBegin(printTask);
                     var isReady = this.WaitForPrinterReady();
-                    // Returning here skips OnPrintTaskCompleted and OnPrintTaskEnd below.
-                    // CurrentPrintTask stays on this faulted task until the next AddPrintTask
-                    // replaces it.
+                    // A printer that is not ready faults the task, which is then completed and
+                    // ended before returning, so the next waiting task can start.
                     if (!isReady)
                     {
                         printTask.PrinterError = this.GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        this.OnPrintTaskCompleted(printTask);
+                        OnPrintTaskEnd(printTask);
                         return;
                     }
                     // Without a complete page range the task is a single page, 1 to 1.
@@ -909,10 +913,17 @@ namespace norlenex.Print
                     //如果存在分页，
                     int totalCount = Math.Max(printTask.PrintCount, 1) * (endPageNumber - startPageNumber + 1);
                     TotalPageCount = totalCount;
-                    this.DoPrint(printTask, startPageNumber, endPageNumber, printTask.PrintCount);
-                    // The value DoPrint returns is not examined. The task is marked Completed
-                    // unless DoPrint throws.
-                    printTask.State = PrintTaskState.Completed;
+                    var printError = this.DoPrint(printTask, startPageNumber, endPageNumber, printTask.PrintCount);
+                    // The task is marked Completed unless DoPrint throws or returns an error.
+                    if (printError != PrinterError.NoError)
+                    {
+                        printTask.PrinterError = printError;
+                        printTask.State = PrintTaskState.Fault;
+                    }
+                    else
+                    {
+                        printTask.State = PrintTaskState.Completed;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -976,6 +987,7 @@ namespace norlenex.Print
             }
             if (task != null)
             {
+                this.CurrentPrintTask = task;
                 this.ExecutePrintTask(task);
             }
         }
