@@ -379,7 +379,7 @@ namespace norlenex.Print.Printers.Categorys
                     if (IsOk(data))
                     {
                         data=null;
-                        break;
+                        continue;
                     }
                 }
 
@@ -975,6 +975,7 @@ namespace norlenex.Print.Printers.Categorys
                     {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
 
@@ -1015,6 +1016,7 @@ namespace norlenex.Print.Printers.Categorys
                                 {
                                     printTask.PrinterError = GetLastError();
                                     printTask.State = PrintTaskState.Fault;
+                                    OnPrintTaskCompleted(printTask);
                                     return;
                                 }
 
