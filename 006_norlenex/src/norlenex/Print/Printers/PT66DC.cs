@@ -113,7 +113,7 @@ namespace norlenex.Print.Printers
                 return -1;
             }
 
-            if (int.TryParse(firstVersionStr, out var firstVer))
+            if (int.TryParse(secondVersionStr, out var firstVer))
             {
                 if (firstVer > 1)
                 {
