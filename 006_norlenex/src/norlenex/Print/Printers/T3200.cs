@@ -249,6 +249,7 @@ namespace norlenex.Print.Printers {
                     if (!WaitForPrinterReady()) {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
                     int start = 1;
