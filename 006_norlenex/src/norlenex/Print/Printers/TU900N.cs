@@ -143,9 +143,9 @@ namespace norlenex.Print.Printers
                             int curCount = this.curCount;
                             if (printTask.PrintCount > 1)
                             {
-                                // Both branches add one. For example, 7 or 6 copies done with 3
-                                // per page both give page 3.
-                                int pageNumber = curCount / pageCount;
+                                // Both branches add one. For example, from start page 1, 7 or 6
+                                // copies done with 3 per page both give page 3.
+                                int pageNumber = curCount / pageCount + startPageN - 1;
                                 if (curCount % pageCount == 0)
                                 {
                                     pageNumber += 1;
@@ -158,9 +158,9 @@ namespace norlenex.Print.Printers
                             }
                             else 
                             {
-                                // With one copy per page, the copy count done is used directly as
-                                // the page number.
-                                printTask.UpdatePageNumber(printedCount);
+                                // With one copy per page, the page number is the start page plus
+                                // the copy count done.
+                                printTask.UpdatePageNumber(startPageN + curCount);
                             }
                             // On resume, copies already reported through OnPrintProgressChanged
                             // are taken off the remaining count.
@@ -170,6 +170,7 @@ namespace norlenex.Print.Printers
                         // &DB announces the variable-data count before the per-page data that
                         // follows.
                         string totalString = $"&DB{printCount}&";
+                        int dbPrintCount = printCount;
                         byte[] totalData = GetAscIIBytesByString(totalString);
                         this.Send(totalData);
                         if (needFillData)
@@ -210,6 +211,14 @@ namespace norlenex.Print.Printers
                                         }
                                     }
                                     isGenerateDataFinish = true;
+                                }).ContinueWith(t =>
+                                {
+                                    if (t.IsFaulted)
+                                    {
+                                        Log.Error($"Error:{t.Exception}");
+                                    }
+                                    isGenerateDataFinish = true;
+                                    autoReset.Set();
                                 });
                                 // CurrentPageIndex counts pages sent in this run, starting at 1,
                                 // and is compared with the printer's count below.
@@ -242,6 +251,11 @@ namespace norlenex.Print.Printers
                                                 {
                                                     break;
                                                 }
+                                                if (printTask.State == PrintTaskState.Canceled)
+                                                {
+                                                    this.OnPrintTaskCompleted(printTask);
+                                                    return;
+                                                }
                                             }
                                             printTask.State = PrintTaskState.Printing;
                                             this.LastError = PrinterError.NoError;
@@ -269,6 +283,11 @@ namespace norlenex.Print.Printers
                                     if (!isGenerateDataFinish)
                                     {
                                         autoReset.WaitOne();
+                                    }
+                                    if (printTask.State == PrintTaskState.Canceled)
+                                    {
+                                        this.OnPrintTaskCompleted(printTask);
+                                        return;
                                     }
                                     byte[] pageData = null;
                                     if(this.dic.ContainsKey(curPageNumber))
@@ -345,7 +364,7 @@ namespace norlenex.Print.Printers
                                 while (true)
                                 {
                                     // Waits at 100 ms steps until the printer's finished count
-                                    // reaches TotalPageCount or it reports an error.
+                                    // reaches the count sent with &DB or it reports an error.
                                     var progress = this.QueryPrintProgress();
                                     int finishedCount = progress.Item2;
                                     if (progress.Item1 != 0)
@@ -354,7 +373,7 @@ namespace norlenex.Print.Printers
                                         break;
                                     }
                                     this.OnPrintProgressChanged(finishedCount);
-                                    if (finishedCount >= this.TotalPageCount)
+                                    if (finishedCount >= dbPrintCount)
                                     {
                                         break;
                                     }
