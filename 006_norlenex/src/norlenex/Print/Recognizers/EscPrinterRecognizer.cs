@@ -21,10 +21,10 @@ namespace norlenex.Print.Recognizers
         protected List<string> _ignoredPrinters = new List<string>();
 
         /// <summary>
-        /// CancelGetPrintName clears this for 500 ms to stop the retry loop in TryGetName, then
-        /// sets it back to true.
+        /// CancelGetPrintName clears this to stop the retry loops in GetPrinter and TryGetName.
+        /// GetPrinter sets it back to true when it starts.
         /// </summary>
-        bool needContinue = true;
+        volatile bool needContinue = true;
         /// <summary>
         /// 初始化
         /// </summary>
@@ -131,11 +131,12 @@ namespace norlenex.Print.Recognizers
 
         public override USBPrinter GetPrinter(UsbPrinterID printerID)
         {
+            this.needContinue = true;
             var device = USBPrinter.GetUsbDevice(printerID.VID, printerID.PID);
             USBPrinter printer = null;
             // Up to 5 rounds of TryGetName, and each round reopens the device.
             var retryTimes = 5;
-            for (var count = 0; printer == null && count < retryTimes; count++)
+            for (var count = 0; printer == null && count < retryTimes && needContinue; count++)
             {
                 string name = TryGetName(device);
                 if (!string.IsNullOrWhiteSpace(name))
@@ -393,7 +394,6 @@ namespace norlenex.Print.Recognizers
         {
             this.needContinue = false;
             Thread.Sleep(500);
-            this.needContinue = true;
         }
     }
 }
