@@ -19,7 +19,7 @@ namespace norlenex.Print.Recognizers
 
         protected List<string> _ignoredPrinters = new List<string>();
 
-        bool needContinue = true;
+        volatile bool needContinue = true;
 
         private object _syncRoot = new object();
 
@@ -253,13 +253,14 @@ namespace norlenex.Print.Recognizers
 
         public override USBPrinter GetPrinter(UsbPrinterID printerID)
         {
+            this.needContinue = true;
             var device = USBPrinter.GetUsbDevice(printerID.VID, printerID.PID);
             USBPrinter printer = null;
             // Up to 10 rounds, each with up to 10 retries inside TryGetName.
             var retryTimes = 10;
             var count = 0;
 
-            while (printer == null && count < retryTimes)
+            while (printer == null && count < retryTimes && needContinue)
             {
                 string name = TryGetName(device);
                 if (!string.IsNullOrWhiteSpace(name))
@@ -326,7 +327,6 @@ namespace norlenex.Print.Recognizers
         {
             this.needContinue = false;
             Thread.Sleep(500);
-            this.needContinue= true;
         }
     }
 }
