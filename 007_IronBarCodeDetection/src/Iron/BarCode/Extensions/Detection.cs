@@ -84,9 +84,9 @@ internal class Detection : IEquatable<Detection?>
         return new PointF[]
         {
             new PointF(centerX + p.X + q.X, centerY + p.Y + q.Y), // top right
-            new PointF(centerX + p.X - q.X, centerY + p.Y - q.Y), // top left
+            new PointF(centerX - p.X + q.X, centerY - p.Y + q.Y), // top left
             new PointF(centerX - p.X - q.X, centerY - p.Y - q.Y), // bottom left
-            new PointF(centerX - p.X + q.X, centerY - p.Y + q.Y)  // bottom right
+            new PointF(centerX + p.X - q.X, centerY + p.Y - q.Y)  // bottom right
         };
     }
 
