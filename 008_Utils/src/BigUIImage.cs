@@ -105,7 +105,10 @@ namespace Utils
                 encoder.Save(stream);
                 canvas.Children.Clear();
 
-                return new Bitmap(stream);
+                using (Bitmap source = new Bitmap(stream))
+                {
+                    return new Bitmap(source);
+                }
             }
 
         }
