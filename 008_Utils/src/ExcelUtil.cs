@@ -105,7 +105,7 @@ namespace Utils
             try
             {
                 //创建Excel文件的对象
-                fileW = new FileStream(fullFileName, FileMode.OpenOrCreate);
+                fileW = new FileStream(fullFileName, FileMode.Create);
                 // HSSFWorkbook writes the legacy .xls format whatever extension the path has.
                 book = new HSSFWorkbook();
                 //添加一个sheet
@@ -197,6 +197,7 @@ namespace Utils
                 catch (Exception)
                 {
                     //2023-08-28 修正后缀名为XLSX的XLS文件无法打开
+                    fs.Position = 0;
                     workBook = new HSSFWorkbook(fs);
                 }
             }
@@ -209,6 +210,7 @@ namespace Utils
                 catch (Exception)
                 {
                     //2023-08-28 修正后缀名为XLS的XLSX文件无法打开
+                    fs.Position = 0;
                     workBook = new XSSFWorkbook(fs);
                 }
             }
@@ -316,13 +318,12 @@ namespace Utils
                             rowCount = Math.Min(rowCount, maxRowCount);
 
                             IRow firstRow = sheet.GetRow(0); //标题行
-                            // LastCellNum is one past the last cell index. The <= loop below
-                            // therefore reads one more header cell than the row holds, which adds
-                            // a trailing column named "column{n}".
-                            int cellCount = firstRow.LastCellNum; //列数
+                            // LastCellNum is one past the last cell index, so the loop below
+                            // stops before it.
+                            int cellCount = firstRow == null ? 0 : firstRow.LastCellNum; //列数
                             cellCount = Math.Min(cellCount, maxColumnCount);
                             startRow = 1;
-                            for (int i = firstRow.FirstCellNum; i <= cellCount; i++)
+                            for (int i = firstRow == null ? 0 : firstRow.FirstCellNum; i < cellCount; i++)
                             {
                                 cell = firstRow.GetCell(i);
                                 var columnName = GetValue(cell);
