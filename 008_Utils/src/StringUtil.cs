@@ -15,7 +15,7 @@ namespace Utils
         public static bool IsContainChinese(string str)
         {
             const int ChineseMin = '\u4e00'; //19968
-            const int ChineseMax = 171941;
+            const int ChineseMax = '\u9fa5'; //40869
 
             bool result = false;
             if (str == null)
