@@ -76,8 +76,8 @@ namespace Utils
                 var notifier = DefNotifier; try
                 {
                     //如果现有窗口,则获取新窗口,否则使用旧窗口;
-                    parentWindow = DefWindow;
-                    if (parentWindow != DefWindow)
+                    parentWindow = parentWindow ?? DefWindow;
+                    if (parentWindow != DefWindow || offestY != DefOffestY)
                     {
                         notifier = GetNewNotifier(parentWindow, offestY);
                         isNewNotifier = true;
