@@ -55,7 +55,7 @@ namespace norlenex.Editor
 
         private void ConfigureMainWindow(IClassicDesktopStyleApplicationLifetime desktop)
         {
-            if (desktop.MainWindow is null)
+            if (desktop.MainWindow is null || (_vm != null && ReferenceEquals(desktop.MainWindow.DataContext, _vm)))
             {
                 return;
             }
