@@ -109,7 +109,7 @@ public partial class App : Application
                     {
                         // DataTriggerBehavior compares against a string value, so the bound bool
                         // is matched against "True".
-                        Binding = new ReflectionBindingExtension("IsFill"),
+                        [~DataTriggerBehavior.BindingProperty] = new ReflectionBinding("IsFill"),
                         Value = bool.TrueString,
                         Actions =
                         {
