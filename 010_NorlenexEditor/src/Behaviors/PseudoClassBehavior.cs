@@ -27,7 +27,7 @@ public static class PseudoClassBehavior
         if (e.Sender is Control control)
         {
             // True adds the class and false removes it.
-            control.Classes.Set(":selected", e.NewValue.Value);
+            ((IPseudoClasses)control.Classes).Set(":selected", e.NewValue.Value);
         }
     }
 
