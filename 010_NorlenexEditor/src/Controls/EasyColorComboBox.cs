@@ -343,12 +343,12 @@ namespace norlenex.Editor.Controls
         /// <summary>
         /// Copies ItemTemplate into SelectionBoxItemTemplate only when the selection template is
         /// unset, or is still the item template being replaced. A selection template set to
-        /// something else is kept. When ItemTemplate is null nothing changes, so clearing
-        /// ItemTemplate leaves the last copied template in the selection box.
+        /// something else is kept. Clearing ItemTemplate also clears a selection template that was
+        /// copied from it.
         /// </summary>
         private void SyncSelectionBoxItemTemplate(AvaloniaPropertyChangedEventArgs? itemTemplateChange = null)
         {
-            if (ItemTemplate == null) return;
+            if (ItemTemplate == null && itemTemplateChange == null) return;
             if (itemTemplateChange != null)
             {
                 var oldTemplate = itemTemplateChange.GetOldValue<IDataTemplate?>();
