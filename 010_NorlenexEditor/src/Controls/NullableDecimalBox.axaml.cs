@@ -331,7 +331,7 @@ namespace norlenex.Editor.Controls
 
             // Changes that came from the text handler stop here, so typed text is not reformatted
             // mid-edit.
-            if (_isUpdating) return;  // 如果正在更新，忽略（防止循环）
+            if (_isUpdating) { ValueChanged?.Invoke(this, EventArgs.Empty); return; }  // 如果正在更新，忽略（防止循环）
 
             // newValue 在 Coerce 之后已经是 null 或有效值
             var newValue = e.NewValue as double?;
@@ -501,7 +501,7 @@ namespace norlenex.Editor.Controls
             decimal currentValue;
 
             // 优先使用 Value（如果当前有有效值）
-            if (Value.HasValue && IsValidValue)
+            if (Value.HasValue && IsValidValue && Math.Abs(Value.Value) < (double)decimal.MaxValue)
             {
                 // Converting a double outside decimal's range, including infinity, throws
                 // OverflowException.
