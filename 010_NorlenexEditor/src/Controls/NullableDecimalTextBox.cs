@@ -447,7 +447,7 @@ namespace norlenex.Editor.Controls
                 {
                     // Only empty text clears Value; unparsable text such as "-" leaves Value as it
                     // was.
-                    _isTextChanged = true;
+                    _isTextChanged = Value != null;
                     Value = null;
                 }
 
