@@ -53,8 +53,8 @@ public class NumberOnlyTextBox : TextBox
         {
             text = await clipboard.GetTextAsync() ?? string.Empty;
         }
-        int curStart = CaretIndex;
-        string newText = Text?.Insert(curStart, text) ?? text;
+        int curStart = System.Math.Min(SelectionStart, SelectionEnd);
+        string newText = Text?.Remove(curStart, System.Math.Abs(SelectionEnd - SelectionStart)).Insert(curStart, text) ?? text;
 
         if (IsValidText(newText))
         {
@@ -79,10 +79,15 @@ public class NumberOnlyTextBox : TextBox
     protected override void OnApplyTemplate(TemplateAppliedEventArgs e)
     {
         base.OnApplyTemplate(e);
-        // Tunnel routing with handledEventsToo set catches Ctrl+V before the TextBox's own paste,
+        // Tunnel routing with handledEventsToo set catches Ctrl+V and Shift+Insert before the TextBox's own paste,
         // even when the event is already handled.
         AddHandler(KeyDownEvent, async (s, ss) =>
         {
+            if (ss.Key == Key.Insert && ss.KeyModifiers == KeyModifiers.Shift)
+            {
+                ss.Handled = true;
+                OnPasting();
+            }
 
             if (ss.Key == Key.V && ss.KeyModifiers == KeyModifiers.Control)
             {
@@ -98,9 +103,9 @@ public class NumberOnlyTextBox : TextBox
                         // One non-digit rejects the whole paste, e.g. "12 34" inserts nothing.
                         if (text.All(char.IsDigit))
                         {
-                            // Inserts at the caret; a selection is not replaced.
-                            int curStart = CaretIndex;
-                            string newText = Text?.Insert(curStart, text) ?? text;
+                            // Replaces the selection, or inserts at the caret when nothing is selected.
+                            int curStart = System.Math.Min(SelectionStart, SelectionEnd);
+                            string newText = Text?.Remove(curStart, System.Math.Abs(SelectionEnd - SelectionStart)).Insert(curStart, text) ?? text;
 
 
                             if (IsValidText(newText))
