@@ -35,6 +35,11 @@ namespace norlenex.Editor.Controls
                  AvaloniaProperty.RegisterAttached<PasswordBoxExtend, bool>(
                      "IsPasswordBindingEnabled", typeof(PasswordBoxExtend), false);
 
+        static PasswordBoxExtend()
+        {
+            IsPasswordBindingEnabledProperty.Changed.AddClassHandler<AvaloniaObject>(OnIsPasswordBindingEnabledChanged);
+        }
+
 
 
         /// <summary>
