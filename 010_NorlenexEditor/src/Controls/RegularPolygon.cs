@@ -46,6 +46,10 @@ namespace norlenex.Editor.Controls
             AvaloniaProperty.Register<RegularPolygon, bool>(
                 nameof(IsCompatible),
                 defaultValue: false);
+        static RegularPolygon()
+        {
+            AffectsGeometry<RegularPolygon>(PointCountProperty, IsCompatibleProperty, BoundsProperty);
+        }
         /// <summary>
         /// 创建定义此控件形状的几何图形。
         /// </summary>
