@@ -51,6 +51,7 @@ namespace norlenex.Editor.Controls
     public SimTabItemDropDownButton()
     {
       IsVisible = false;
+      SetCurrentValue(TabItemViewModelListProperty, new ObservableCollection<object>());
       Click += TabItemDropDownButton_Click;
       AttachedToVisualTree += OnAttachedToVisualTree;
       DetachedFromVisualTree += OnDetachedFromVisualTree;
