@@ -15,6 +15,11 @@ public class Star : Avalonia.Controls.Shapes.Shape
     public static readonly StyledProperty<double> InnerRadiusProperty =
         AvaloniaProperty.Register<Star, double>(nameof(InnerRadius), 0.5);
 
+    static Star()
+    {
+        AffectsGeometry<Star>(PointCountProperty, InnerRadiusProperty);
+    }
+
     public int PointCount
     {
         get => GetValue(PointCountProperty);
