@@ -161,10 +161,14 @@ namespace norlenex.Editor
                                               MsBox.Avalonia.Enums.Icon.None)
                     .ShowAsync();
 
-                    // On "No" the label keeps its old table, but the lines below still run.
+                    // On "No" the label keeps its old table and file name, and the dialog stays open.
                     if (result == ButtonResult.Yes)
                     {
                         _label.ExternalData = _viewModel.DataTable;
+                    }
+                    else
+                    {
+                        return;
                     }
                 }
             }
@@ -190,9 +194,7 @@ namespace norlenex.Editor
                     {
                         if (currentElments[0] is TerminalPanelViewModel panel)
                         {
-                            // This binds the first cell to the first column of whichever table the
-                            // label holds after the prompt. That may be the old table if the user
-                            // declined.
+                            // This binds the first cell to the first column of the label's table.
                             panel.Cells[0].DataBindingExcel(_label.ExternalData.Columns[0].ColumnName);
                         }
                     }
