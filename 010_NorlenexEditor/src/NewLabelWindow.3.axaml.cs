@@ -173,9 +173,12 @@ namespace norlenex.Editor
             var modelsGrid = new Grid
             {
                 Margin = new Thickness(4, 8, 30, 0),
-                Theme = new ControlTheme(typeof(TextBlock))
+                Resources =
                 {
-                    BasedOn = this.FindResource("TextBlock.PrinterModel.Tip") as ControlTheme
+                    [typeof(TextBlock)] = new ControlTheme(typeof(TextBlock))
+                    {
+                        BasedOn = this.FindResource("TextBlock.PrinterModel.Tip") as ControlTheme
+                    }
                 },
                 ColumnDefinitions = new ColumnDefinitions("Auto,Auto,*")
             };
