@@ -375,7 +375,15 @@ namespace norlenex.Editor
             var installedPrinterSeries = new List<PrinterSeries>();
             foreach (var curPrinter in printers)
             {
+                if (!curPrinter.SeriesType.HasValue)
+                {
+                    continue;
+                }
                 var curPrinterSeries = printerManager.GetPrinterSeries(curPrinter.SeriesType.Value, curPrinter.Name);
+                if (curPrinterSeries == null)
+                {
+                    continue;
+                }
                 // The printer's IsNorlenexPrinter flag is copied onto its series because the
                 // filter below reads it from the series.
                 curPrinterSeries.IsNorlenexPrinter = curPrinter.IsNorlenexPrinter;
