@@ -87,7 +87,7 @@ public partial class ElecSinMarkControl : ElementControlBase
         //顶线是否要与标签顶边对齐
         if (_model.IsAliveAsLongAsNeed && _model.IsTopLineForced && !LogicService.Compare<decimal?>(currentTopBoundary, refereTopBoundary, "!="))
         {
-            _model.Y = (decimal)(point.Y + _model.Height);
+            _model.Y = point.Y;
             _model.IsRelocateingPlacekeeper = true;
         }
         else
