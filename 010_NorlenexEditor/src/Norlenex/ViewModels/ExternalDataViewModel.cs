@@ -155,6 +155,7 @@ public class ExternalDataViewModel : CommunityToolkit.Mvvm.ComponentModel.Observ
         OnReadStart();
         try
         {
+            DataTable = null;
             const int maxRow = 5000;
             const int rowCountFirstRead = 100;
             var index = Sheets.IndexOf(sheet);
