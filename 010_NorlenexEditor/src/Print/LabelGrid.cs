@@ -34,6 +34,7 @@ public class LabelGrid : DocumentPreviewGrid
         if (DocVM is PrintLabelViewModel vm)
         {
             vm.PrintCompleted -= LabelViewModel_PrintCompleted;
+            vm.PropertyChanged -= PrintLabelViewModel_PropertyChanged;
         }
         base.Dispose();
         DocVM = null!;
@@ -48,7 +49,10 @@ public class LabelGrid : DocumentPreviewGrid
       
         UIAction.Run(() =>
         {
-            Initialize(DocVM);
+            if (DocVM != null)
+            {
+                Initialize(DocVM);
+            }
         });
     }
 
