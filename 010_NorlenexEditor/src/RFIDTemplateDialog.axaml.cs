@@ -186,10 +186,11 @@ namespace norlenex.Editor
                         {
                             _labelViewModel.IsFollewMachineTubeConsumablesSpecEnable = true;
                         }
-                        // Returning here skips tube-marking setup and the preview binding, but
-                        // _labelViewModel is already set, so the apply button still acts on it.
+                        // Declining here clears the label and closes the dialog with no result.
                         if (!_labelViewModel.ShowFollewMachineTubeConsumablesSpecMessageBox(true))
                         {
+                            _labelViewModel = null;
+                            Close();
                             return;
                         }
                         _labelViewModel.TubeMarkingInitialize(newDocument);
