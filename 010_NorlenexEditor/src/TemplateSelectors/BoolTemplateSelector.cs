@@ -44,12 +44,12 @@ public class BoolTemplateSelector : IDataTemplate,ITemplate<object, Control>
         if (theme == null)
         {
             // For example, PropertyName "IsBold" with true gives "DataTemplate.IsBold.True". The
-            // fallback binds Text to a path equal to that key on the DataContext.
-            var resourceKey = $"DataTemplate.{PropertyName}.{enumValueStr1}";
+            // fallback shows the resource text "IsBold.True".
+            var resourceKey = $"{PropertyName}.{enumValueStr1}";
             return new FuncDataTemplate<object>((value, namescope) =>
             {
                 var _anchor = new TextBlock();
-                _anchor[!TextBlock.TextProperty] = new Binding(resourceKey);
+                _anchor.Bind(TextBlock.TextProperty, _anchor.GetResourceObservable(resourceKey));
                 return _anchor;
             }).Build(param);
         }
