@@ -37,6 +37,8 @@ public partial class BordersView : Popup
     /// </summary>
     private void ScrollViewer_PreviewMouseWheel(object? sender, PointerWheelEventArgs e)
     {
+        if (ReferenceEquals(e.Source, ScrollViewer))
+            return;
         var eventArgs = new PointerWheelEventArgs(ScrollViewer, e.Pointer, (Visual)ScrollViewer.GetVisualRoot(), 
             e.GetPosition((Visual)ScrollViewer.GetVisualRoot()), 
             e.Timestamp, e.Properties, e.KeyModifiers, e.Delta) ;
