@@ -10,6 +10,7 @@ namespace norlenex.Editor.Tools;
 public partial class SymbolView : Popup
 {
     private norlenex.Editor.ViewModels.Symbol.SymbolsViewModel _logosViewModel;
+    private bool _reraisingWheel;
     public SymbolView()
     {
        InitializeComponent();
@@ -23,6 +24,8 @@ public partial class SymbolView : Popup
 
     private void ScrollViewer_PreviewMouseWheel(object sender, PointerWheelEventArgs e)
     {
+        if (_reraisingWheel)
+            return;
         // Re-raise the wheel input on ScrollViewer, keeping pointer, delta and modifiers, with the
         // position measured against the visual root.
         var e2 = new PointerWheelEventArgs(ScrollViewer,
@@ -33,7 +36,15 @@ public partial class SymbolView : Popup
                                            e.Properties,
                                            e.KeyModifiers,
                                            e.Delta);
-        ScrollViewer.RaiseEvent(e2);
+        _reraisingWheel = true;
+        try
+        {
+            ScrollViewer.RaiseEvent(e2);
+        }
+        finally
+        {
+            _reraisingWheel = false;
+        }
     }
 
     private void SymbolsView_Opened(object sender, System.EventArgs e)
