@@ -2748,6 +2748,10 @@ namespace norlenex.Editor.ViewModels
                 }
                 await IndustryTemplateList.RefreshAsync().ConfigureAwait(false);
             }
+            catch (System.Exception ex)
+            {
+                Log.Error($"Error:{ex}");
+            }
             finally
             {
                 // Clearing the field lets StartSyncData start a new pass later, even after a
