@@ -836,7 +836,15 @@ namespace norlenex.Editor.ViewModels.Files
         /// </summary>
         private void ShowPagedFiles(bool resetToFirstPage)
         {
-            _displaySource = FilterForDisplay(LatestFileInfos);
+            List<FileInfoViewModel> infos;
+            // LatestFileInfos is changed under _latestRecordsLock by the thread that changed
+            // LatestFiles, so it is copied under the same lock before filtering.
+            lock (_latestRecordsLock)
+            {
+                infos = LatestFileInfos.ToList();
+            }
+
+            _displaySource = FilterForDisplay(infos);
 
             if (resetToFirstPage || _currentPage < 1)
             {
@@ -1002,8 +1010,9 @@ namespace norlenex.Editor.ViewModels.Files
             System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             // The rebuild goes to the UI thread because LatestFiles often changes on a background
-            // thread. The current page is kept.
-            UIAction.Run(() =>
+            // thread. The current page is kept. It is queued, not waited for: the changing thread
+            // holds _latestRecordsLock, which ShowPagedFiles takes.
+            UIAction.RunAsync(() =>
             {
                 try
                 {
