@@ -206,7 +206,17 @@ public class ConnectedPrinterViewModel : ObservableObject
     /// </summary>
     public virtual ICommand DeleteConnectTCPCommand
     {
-        get { return new RelayCommand(ManualConnectTCP); }
+        get { return new RelayCommand<object>(DeleteConnectTCP); }
+    }
+
+    /// <summary>
+    /// 删除历史连接记录
+    /// </summary>
+    private void DeleteConnectTCP(object arg)
+    {
+        var printInfo = arg as UdpPrintInfo;
+        if (printInfo == null) return;
+        HistorylineEndPoints.Remove(printInfo);
     }
     /// <summary>
     /// TCP连接
