@@ -60,8 +60,7 @@ namespace norlenex.Editor.ViewModels.Home
         }
 
         /// <summary>
-        /// Loaded through AssetLoader on first read and then cached. The path must be a URI that
-        /// AssetLoader can open.
+        /// Loaded from disk, or through AssetLoader for a URI, on first read and then cached.
         /// </summary>
         public Bitmap BaseImage
         {
@@ -69,15 +68,14 @@ namespace norlenex.Editor.ViewModels.Home
             {
                 if (_baseImage == null)
                 {
-                    _baseImage = new Bitmap(AssetLoader.Open(new Uri(this.DisplayBaseImagePath)));
+                    _baseImage = LoadBitmap(this.DisplayBaseImagePath);
                 }
                 return _baseImage;
             }
         }
 
         /// <summary>
-        /// When DisplayContentImagePath is empty, new Uri throws, so this is only readable when a
-        /// base image exists.
+        /// When DisplayContentImagePath is empty, this is null.
         /// </summary>
         public Bitmap ContentImage
         {
@@ -85,10 +83,17 @@ namespace norlenex.Editor.ViewModels.Home
             {
                 if (_contentImage == null)
                 {
-                    _contentImage = new Bitmap(AssetLoader.Open(new Uri(this.DisplayContentImagePath)));
+                    _contentImage = LoadBitmap(this.DisplayContentImagePath);
                 }
                 return _contentImage;
             }
+        }
+
+        private static Bitmap LoadBitmap(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            if (File.Exists(path)) return new Bitmap(path);
+            return new Bitmap(AssetLoader.Open(new Uri(path)));
         }
     }
 }
