@@ -215,7 +215,10 @@ namespace norlenex.Editor.ViewModels
                 // background thread.
                 Task.Factory.StartNew(() =>
                 {
-                    ReloadClassification();
+                    lock (_reloadLock)
+                    {
+                        ReloadClassification();
+                    }
                 });
             }
         }
@@ -755,8 +758,12 @@ namespace norlenex.Editor.ViewModels
 
                 // Only infos with a Guid are cached. Without one, each call builds a new view
                 // model.
-                if (!string.IsNullOrEmpty(info.Guid) && _vmCache.TryGetValue(info.Guid, out var vm))
-                    return vm;
+                TemplateViewModel vm;
+                lock (_vmCache)
+                {
+                    if (!string.IsNullOrEmpty(info.Guid) && _vmCache.TryGetValue(info.Guid, out vm))
+                        return vm;
+                }
 
                 var filePath = _publicTemplateList.GetLocalDataFilePath(info);
                 // A template whose local data file is missing is skipped, so a page can hold fewer
@@ -772,7 +779,12 @@ namespace norlenex.Editor.ViewModels
                 };
 
                 if (!string.IsNullOrEmpty(info.Guid))
-                    _vmCache[info.Guid] = vm;
+                {
+                    lock (_vmCache)
+                    {
+                        _vmCache[info.Guid] = vm;
+                    }
+                }
 
                 return vm;
             }
@@ -866,39 +878,45 @@ namespace norlenex.Editor.ViewModels
                 }
             }
 
-            foreach (var key in _vmCache.Keys.Where(k => !keep.Contains(k)).ToList())
+            lock (_vmCache)
             {
-                try
+                foreach (var key in _vmCache.Keys.Where(k => !keep.Contains(k)).ToList())
                 {
-                    var vm = _vmCache[key];
-                    vm?.ReleasePreviewImage();
-                    vm?.Dispose();
-                }
-                catch (Exception ex)
-                {
-                    Log.Error($"Error:{ex}");
-                }
+                    try
+                    {
+                        var vm = _vmCache[key];
+                        vm?.ReleasePreviewImage();
+                        vm?.Dispose();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error($"Error:{ex}");
+                    }
 
-                _vmCache.Remove(key);
+                    _vmCache.Remove(key);
+                }
             }
         }
 
         private void ClearVmCache()
         {
             CancelPreviewLoading();
-            foreach (var vm in _vmCache.Values.ToList())
+            lock (_vmCache)
             {
-                try
+                foreach (var vm in _vmCache.Values.ToList())
                 {
-                    vm?.ReleasePreviewImage();
-                    vm?.Dispose();
+                    try
+                    {
+                        vm?.ReleasePreviewImage();
+                        vm?.Dispose();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error($"Error:{ex}");
+                    }
                 }
-                catch (Exception ex)
-                {
-                    Log.Error($"Error:{ex}");
-                }
+                _vmCache.Clear();
             }
-            _vmCache.Clear();
             // The list state and page are reset here without raising pager changes. The next
             // ShowPagedFromInfos raises them.
             _classInfos = new List<SimpleTemplateInfo>();
