@@ -95,8 +95,14 @@ namespace norlenex.Editor.ViewModels
                                             // Items is observed by the UI and must be changed on
                                             // the UI thread. Invoke blocks until the item is
                                             // added, so previews appear in file order.
+                                            Thread scanThread = Thread.CurrentThread;
                                             Dispatcher.UIThread.Invoke(()=>
                                             {
+                                                if (_thread != scanThread)
+                                                {
+                                                    return;
+                                                }
+
                                                 var info = AppViewModel.Instance.PrivateTemplateList.TryGetInfo(temp);
                                                 if (info == null)
                                                 {
@@ -122,7 +128,7 @@ namespace norlenex.Editor.ViewModels
                                 {
                                     Log.Error($"Error:{e}");
                                 }
-                                _thread = null;
+                                Interlocked.CompareExchange(ref _thread, null, Thread.CurrentThread);
                 });
             // Runs as a background thread, so an unfinished scan does not keep the process alive
             // at exit.
