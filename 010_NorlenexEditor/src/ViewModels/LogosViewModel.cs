@@ -120,10 +120,10 @@ namespace norlenex.Editor.ViewModels
                     if (value != null)
                     {
                         // A logo's classification_id is a string. It matches when it equals the
-                        // child id or contains its text, so child 12 matches "12" and any id
-                        // string that contains "12".
+                        // child id or contains its text as a whole number, so child 12 matches
+                        // "12" but not "112" or "123".
                         var items = _logoList.Infos.Where(t => t.Detail.classification_id == value.classification_id.ToString()
-                        || t.Detail.classification_id.Contains(value.classification_id.ToString()));
+                        || ContainsWholeId(t.Detail.classification_id, value.classification_id.ToString()));
                         logos.AddRange(items);
                         logos.Sort(new DataInfoCompare());
                         foreach (var logo in logos)
@@ -138,6 +138,23 @@ namespace norlenex.Editor.ViewModels
                     }
                 }
             }
+        }
+
+        private static bool ContainsWholeId(string ids, string id)
+        {
+            int start = ids.IndexOf(id, StringComparison.Ordinal);
+            while (start >= 0)
+            {
+                int end = start + id.Length;
+                bool leftOk = start == 0 || !char.IsDigit(ids[start - 1]);
+                bool rightOk = end == ids.Length || !char.IsDigit(ids[end]);
+                if (leftOk && rightOk)
+                {
+                    return true;
+                }
+                start = ids.IndexOf(id, start + 1, StringComparison.Ordinal);
+            }
+            return false;
         }
 
         /// <summary>
