@@ -85,7 +85,7 @@ public class MutilColorPrintViewModel : PrintLabelViewModel
                     // colours stay ahead of it. [A printed, B, C] with C selected becomes [A, C,
                     // B].
                     var c = ColorInfos.FirstOrDefault(c => !c.IsPrinted);
-                    if (c != _selectedColor)
+                    if (c != null && c != _selectedColor)
                     {
                         var cIndex = ColorInfos.IndexOf(c);
                         var selectedIndex = ColorInfos.IndexOf(_selectedColor);
