@@ -297,7 +297,7 @@ namespace norlenex.Editor.ViewModels.Options
             {
                 if (PrinterSeriesVM != value)
                 {
-                    PrinterSeries = value.Model;
+                    PrinterSeries = value?.Model;
                     OnPropertyChanged(nameof(PrinterSeriesVM));
                 }
             }
@@ -434,6 +434,11 @@ namespace norlenex.Editor.ViewModels.Options
         /// </summary>
         private void SyncTemplatesFromInfos(IReadOnlyList<SimpleTemplateInfo> infos)
         {
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                Dispatcher.UIThread.Invoke(() => SyncTemplatesFromInfos(infos));
+                return;
+            }
             // A null input becomes an empty list and null entries are dropped. The result is
             // sorted with TemplateCompare, so _allInfos is always sorted after a sync.
             _allInfos = infos == null ? new List<SimpleTemplateInfo>() : infos.Where(i => i != null).ToList();
@@ -978,7 +983,7 @@ namespace norlenex.Editor.ViewModels.Options
                             var pData = this.PrivateTemplateList;
                             foreach (var dataInfo in temps)
                             {
-                                var temp = CacheAndGetTemplate(dataInfo);
+                                var temp = Dispatcher.UIThread.Invoke(() => CacheAndGetTemplate(dataInfo));
                                 if (temp != null) { temp.Delete(isDeleteFile, pData); }
                             }
                         }
