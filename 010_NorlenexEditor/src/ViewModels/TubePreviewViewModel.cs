@@ -22,7 +22,7 @@ public class TubePreviewViewModel : ObservableObject
         set
         {
             _labelVM = value;
-            OnPropertyChanged("LabelViewModel");
+            OnPropertyChanged(nameof(LabelVM));
         }
     }
 
