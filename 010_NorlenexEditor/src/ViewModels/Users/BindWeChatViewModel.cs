@@ -483,6 +483,7 @@ public class BindWeChatViewModel : ObservableObject
 
     private void _sendVerifyCodeAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
     {
+        this.GetVerifyCodeTimeSpan = 0;
         this.OnError(ErrorCode.NetWorkError);
     }
 
@@ -552,6 +553,12 @@ public class BindWeChatViewModel : ObservableObject
 
     public void StartBind()
     {
+        if (this.IsBinding)
+        {
+            return;
+        }
+
+        this.IsBinding = true;
         _apiAsyncInvoker = new ApiAsyncInvoker<Util.Response<UserInfo>>(Bind, 30000);
         _apiAsyncInvoker.ActionCompleted += _apiAsyncInvoker_ActionCompleted;
         _apiAsyncInvoker.ActionTimeOut += _apiAsyncInvoker_ActionTimeOut;
@@ -561,6 +568,7 @@ public class BindWeChatViewModel : ObservableObject
 
     private void _apiAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
     {
+        this.IsBinding = false;
         this.OnError(ErrorCode.NetWorkError);
     }
 
@@ -571,6 +579,7 @@ public class BindWeChatViewModel : ObservableObject
     /// </summary>
     private void _apiAsyncInvoker_ActionCompleted(object sender, Util.Response<UserInfo> response)
     {
+        this.IsBinding = false;
         if (response.IsSuccess)
         {
             try
