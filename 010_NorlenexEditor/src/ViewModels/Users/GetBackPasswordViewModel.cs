@@ -456,6 +456,7 @@ namespace norlenex.Editor.ViewModels.Users
         /// <param name="e">事件参数</param>
         private void _sendVerifyCodeAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
         {
+            GetVerifyCodeTimeSpan = 0;
             OnError(ErrorCode.Unknown_TimeOut);
         }
 
@@ -501,6 +502,12 @@ namespace norlenex.Editor.ViewModels.Users
         /// </summary>
         public void StartFindPassword()
         {
+            if (!CanFindPassword)
+            {
+                return;
+            }
+
+            IsFinding = true;
             _apiAsyncInvoker = new ApiAsyncInvoker<Response>(FindPassword, 30 * 1000);
             _apiAsyncInvoker.ActionCompleted += _apiAsyncInvoker_ActionCompleted;
             _apiAsyncInvoker.ActionTimeOut += _apiAsyncInvoker_ActionTimeOut;
@@ -514,6 +521,7 @@ namespace norlenex.Editor.ViewModels.Users
         /// <param name="e">事件参数</param>
         private void _apiAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
         {
+            IsFinding = false;
             OnError(ErrorCode.Unknown_TimeOut);
         }
 
@@ -524,6 +532,7 @@ namespace norlenex.Editor.ViewModels.Users
         /// <param name="response">响应对象</param>
         private void _apiAsyncInvoker_ActionCompleted(object sender, Response response)
         {
+            IsFinding = false;
             if (response.IsSuccess)
             {
                 if (GetBackPasswordSuccess != null)
