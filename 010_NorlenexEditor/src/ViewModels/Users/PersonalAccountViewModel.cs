@@ -50,6 +50,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canProfilePictureUpload = value;
                 OnPropertyChanged(nameof(CanProfilePictureUpload));
+                OnPropertyChanged(nameof(ProfilePictureUploadCommand));
             }
         }
 
@@ -61,6 +62,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canUsernameEdit = value;
                 OnPropertyChanged(nameof(CanUsernameEdit));
+                OnPropertyChanged(nameof(UsernameEditCommand));
             }
         }
 
@@ -72,6 +74,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canNicknameEdit = value;
                 OnPropertyChanged(nameof(CanNicknameEdit));
+                OnPropertyChanged(nameof(NicknameEditCommand));
             }
         }
 
@@ -83,6 +86,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canPasswordUpdate = value;
                 OnPropertyChanged(nameof(CanPasswordUpdate));
+                OnPropertyChanged(nameof(PasswordUpdateCommand));
             }
         }
 
@@ -94,6 +98,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canMobilePhoneChange = value;
                 OnPropertyChanged(nameof(CanMobilePhoneChange));
+                OnPropertyChanged(nameof(MobilePhoneChangeCommand));
             }
         }
 
@@ -105,6 +110,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canWeChatBind = value;
                 OnPropertyChanged(nameof(CanWeChatBind));
+                OnPropertyChanged(nameof(WeChatBindCommand));
             }
         }
 
@@ -116,6 +122,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canCompanyNameEdit = value;
                 OnPropertyChanged(nameof(CanCompanyNameEdit));
+                OnPropertyChanged(nameof(CompanyNameEditCommand));
             }
         }
 
@@ -127,6 +134,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canIndustryChange = value;
                 OnPropertyChanged(nameof(CanIndustryChange));
+                OnPropertyChanged(nameof(IndustryChangeCommand));
             }
         }
 
@@ -138,6 +146,7 @@ namespace norlenex.Editor.ViewModels.Users
             {
                 _canCompanyAddressEdit = value;
                 OnPropertyChanged(nameof(CanCompanyAddressEdit));
+                OnPropertyChanged(nameof(CompanyAddressEditCommand));
             }
         }
 
