@@ -36,7 +36,13 @@ public partial class ConnectedPrinterView : UserControl
         panel.Children.Add(tcpText);
         var tcpLink = new HyperlinkButton();
         tcpText.Inlines!.Add(tcpLink);
-        tcpLink.Bind(Button.CommandProperty, new ReflectionBinding("$parent[UserControl].DataContext.ConnectTcpCommand"));
+        tcpLink.Bind(Button.CommandProperty, new ReflectionBinding("DataContext.ConnectTcpCommand")
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+            {
+                AncestorType = typeof(UserControl)
+            }
+        });
         // A binding with no path passes the row's own DataContext, so the command receives the
         // current item.
         tcpLink.Bind(Button.CommandParameterProperty, new ReflectionBinding());
