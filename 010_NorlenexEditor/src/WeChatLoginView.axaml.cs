@@ -308,12 +308,18 @@ public partial class WeChatLoginView : CustomUserControl {
 				}
 				UIAction.Run(() => {
 					_userInfoRequested = false;
+					if (!IsLoaded) {
+						return;
+					}
 					StartScanMonitor(forceWaitAuth: true);
 				});
 			} catch (Exception ex) {
 				Log.Error($"WeChat callback/userInfo error:{ex}");
 				UIAction.Run(() => {
 					_userInfoRequested = false;
+					if (!IsLoaded) {
+						return;
+					}
 					StartScanMonitor(forceWaitAuth: true);
 				});
 			}
@@ -608,7 +614,9 @@ public partial class WeChatLoginView : CustomUserControl {
 				ShowError(response.Code);
 				ViewModel.IsModifying = false;
 				_userInfoRequested = false;
-				StartScanMonitor();
+				if (IsLoaded) {
+					StartScanMonitor();
+				}
 				return;
 			}
 
