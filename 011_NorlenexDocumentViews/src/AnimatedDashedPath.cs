@@ -24,6 +24,7 @@ public class AnimatedDashedPath : Shape
     static AnimatedDashedPath()
     {
         DataProperty = AvaloniaProperty.Register<AnimatedDashedPath, Geometry>(nameof(Data), defaultValue: null);
+        AffectsGeometry<AnimatedDashedPath>(DataProperty);
         _timer = new DispatcherTimer();
         _timer.Interval = TimeSpan.FromSeconds(0.2);
         _timer.Start();
