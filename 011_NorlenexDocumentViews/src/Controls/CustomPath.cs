@@ -16,6 +16,7 @@ namespace Norlenex.Document.Views.Controls {
     /// </summary>
     public class CustomPath : Shape {
         private PathViewModel? _pathVm;
+        private Geometry? _selfClip;
 
         /// <summary>
         /// A change to Data rebuilds the geometry. Changes to the clip, Data or Stretch refresh the
@@ -117,6 +118,10 @@ namespace Norlenex.Document.Views.Controls {
 
         private void ApplyClipToSelf() {
             if (!IsClipToSelf) {
+                if (_selfClip != null && ReferenceEquals(Clip, _selfClip)) {
+                    ClearValue(ClipProperty);
+                }
+                _selfClip = null;
                 return;
             }
 
@@ -127,6 +132,7 @@ namespace Norlenex.Document.Views.Controls {
             }
 
             Clip = clipGeometry;
+            _selfClip = clipGeometry;
         }
 
         private void ApplyDisplayStrokeThickness() {
