@@ -81,7 +81,9 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
             || change.Property == BackgroundProperty
             || change.Property == ForegroundProperty
             ||change.Property == FontWeightProperty
-            ||change.Property == FontStyleProperty)
+            ||change.Property == FontStyleProperty
+            || change.Property == LineSpacingProperty
+            || change.Property == CharacterSpacingProperty)
         {
             InvalidateMeasure();
             InvalidateVisual();
@@ -470,6 +472,7 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
                 // A NaN limit means no wrapping width. An infinite MaxWidth stays infinite.
                 if (double.IsNaN(w)) w = double.MaxValue;
                 var rows = TextUtil.GetRows(w, Bounds.Height, text, FontFamily, FontSize, ActualCharacterSpacing, ActualLineSpacing, Foreground, FontStyle, FontWeight, FontStretch, TextDirection);
+                rows = rows.Where(t => t.Count > 0).ToList();
                 var height = GetTextHeight(rows, FontFamily, FontSize, Foreground, FontStyle, FontWeight, FontStretch) + Padding.Top + Padding.Bottom;
                 height = Math.Max(MinAutoHeight, height);
                 return height;
@@ -659,7 +662,7 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
                     // right-aligned rows give the same span.
                     var left = rows.Min(t => t.Left);
                     var right = rows.Max(t => t.Right);
-                    var y = rows.First().Point.Y + Bounds.Top;
+                    var y = rows.First().Point.Y;
                     var height = rows.First().FormattedText.GetActualHeight(rows.First().Text);
                     if (hasThroughLine)
                     {
@@ -680,7 +683,7 @@ public class CustomTextBlock : Avalonia.Controls.Primitives.TemplatedControl
     {
         var w1 = Bounds.Width - Padding.Left - Padding.Right;
         var h1 = Bounds.Height - Padding.Top - Padding.Bottom;
-        return TextUtil.GetRows(w1, h1, Text, FontFamily, FontSize, CharacterSpacing, LineSpacing, Foreground, FontStyle, FontWeight, FontStretch, TextDirection);
+        return TextUtil.GetRows(w1, h1, Text, FontFamily, FontSize, ActualCharacterSpacing, ActualLineSpacing, Foreground, FontStyle, FontWeight, FontStretch, TextDirection);
     }
 
     /// <summary>
