@@ -134,7 +134,7 @@ namespace Norlenex.Document.Views.Controls
 
             double parentWidth = parentControl.Bounds.Width;
             double parentHeight = parentControl.Bounds.Height;
-            if (parentWidth <= 0 || parentHeight <= 0 || Width <= 0 || Height <= 0)
+            if (parentWidth <= 0 || parentHeight <= 0 || Width <= 0 || Height <= 0 || double.IsNaN(Width) || double.IsNaN(Height))
             {
                 return false;
             }
