@@ -50,6 +50,10 @@ namespace Norlenex.Document.Views
             base.OnPropertyChanged(change);
             if (change.Property == ItemsSourceProperty)
             {
+                if (change.GetOldValue<IEnumerable>() is INotifyCollectionChanged oldCollection)
+                {
+                    oldCollection.CollectionChanged -= ItemsSource_CollectionChanged;
+                }
                 AttachItemsSource(change.GetNewValue<IEnumerable>());
             }
             else if (change.Property == MirrorTypeProperty
@@ -63,7 +67,7 @@ namespace Norlenex.Document.Views
 
         private void OnMirrorTypeChanged()
         {
-            var items = ItemsSource as IEnumerable;
+            var items = GetValue(ItemsSourceProperty);
             if (items != null)
             {
                 // Existing mirrors are not reported again, since AddElementMirror returns null for
@@ -158,9 +162,12 @@ namespace Norlenex.Document.Views
             var removeMirrors = GetItemsMirrorList();
             var addMirrors = GetItemsMirrorList();
 
-            if (e.OldItems != null)
+            IList oldItems = e.Action == NotifyCollectionChangedAction.Reset ? _itemViews.Keys.ToList() : e.OldItems;
+            IEnumerable newItems = e.Action == NotifyCollectionChangedAction.Reset ? sender as IEnumerable : e.NewItems;
+
+            if (oldItems != null)
             {
-                foreach (var oldItem in e.OldItems)
+                foreach (var oldItem in oldItems)
                 {
                     // Items of another type become null here, and RemoveItem returns an empty
                     // result for them.
@@ -178,9 +185,9 @@ namespace Norlenex.Document.Views
                     }
                 }
             }
-            if (e.NewItems != null)
+            if (newItems != null)
             {
-                foreach (DocumentElementViewModel newItem in e.NewItems)
+                foreach (DocumentElementViewModel newItem in newItems)
                 {
                     var addedElement = AddItem(newItem);
                     if (addedElement != null)
