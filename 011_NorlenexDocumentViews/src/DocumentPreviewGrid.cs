@@ -281,7 +281,7 @@ public class DocumentPreviewGrid : Grid
             // is cleared.
             foreach(var child in Children)
             {
-                if(child.DataContext is DocumentViewModel docVM)
+                if(child.DataContext is DocumentViewModel docVM && !ReferenceEquals(docVM, DocVM))
                 {
                     docVM.Dispose();
                 }
