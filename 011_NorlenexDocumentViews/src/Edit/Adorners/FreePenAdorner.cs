@@ -89,6 +89,10 @@ public class FreePenAdorner : Canvas
     public void AddVisualChild(Visual visual)
     {
         _visualChildren.Add(visual);
+        if (visual is Control control && !Children.Contains(control))
+        {
+            Children.Add(control);
+        }
         // Raised on every add, including duplicates, before the redraw is queued.
         VisualChildrenChanged?.Invoke(this, EventArgs.Empty);
         InvalidateVisual();
@@ -100,6 +104,10 @@ public class FreePenAdorner : Canvas
     public bool RemoveVisualChild(Visual visual)
     {
         var result = _visualChildren.Remove(visual);
+        if (visual is Control control && !_visualChildren.Contains(visual))
+        {
+            Children.Remove(control);
+        }
         // The event and redraw fire only when the visual was found. A missing visual returns false
         // silently.
         if (result)
