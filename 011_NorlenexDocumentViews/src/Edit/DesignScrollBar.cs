@@ -33,13 +33,16 @@ namespace Norlenex.Document.Views.Edit
 
         public Orientation Orientation { get; set; }
 
+        static DesignScrollBar()
+        {
+            // Target changes move the size and layout subscriptions to the new target.
+            TargetProperty.Changed.AddClassHandler<DesignScrollBar>((control, e) => control.OnTargetChanged(control, e));
+        }
+
         public DesignScrollBar()
         {
 
             Loaded += DesignScrollBar_Loaded;
-
-            // Target changes move the size and layout subscriptions to the new target.
-            TargetProperty.Changed.AddClassHandler<DesignScrollBar>((control, e) => this.OnTargetChanged(this, e));
 
         }
 
@@ -126,8 +129,11 @@ namespace Norlenex.Document.Views.Edit
                 target.LayoutUpdated += scrollbar.NewTarget_LayoutUpdated;
 
                 var parent = target.Parent as Control;
-                parent.SizeChanged -= scrollbar.Parent_SizeChanged;
-                parent.SizeChanged += scrollbar.Parent_SizeChanged;
+                if (parent != null)
+                {
+                    parent.SizeChanged -= scrollbar.Parent_SizeChanged;
+                    parent.SizeChanged += scrollbar.Parent_SizeChanged;
+                }
 
 
 
