@@ -272,7 +272,7 @@ public partial class DocumentEditor : UserControl
             HorizontalAlignment = HorizontalAlignment.Right,
             VerticalAlignment = VerticalAlignment.Bottom,
             ClipToBounds = true,
-            RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute),
+            RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
             RenderTransform = new RotateTransform { Angle = 180 },
         };
         BindEditSize(mirrorContentGrid);
