@@ -92,10 +92,7 @@ public partial class DocumentEditor : UserControl
                 viewModel.ScaleToBestSizeAction -= ScaleToBestSize;
             }
             viewModel.ScaleToBestSizeAction += ScaleToBestSize;
-            if (viewModel.Elements.Count > 0)
-            {
-                _itemsPanel.ItemsSource = viewModel.Elements;
-            }
+            _itemsPanel.ItemsSource = viewModel.Elements;
             UpdateMirrorView(viewModel.MirrorType);
         }
         else
@@ -487,6 +484,7 @@ public partial class DocumentEditor : UserControl
         {
             // Tunnel routing on the window lets this handler see wheel events before controls
             // inside the window handle them.
+            window.RemoveHandler(Avalonia.Input.InputElement.PointerWheelChangedEvent, Parent_MouseWheel);
             window.AddHandler(Avalonia.Input.InputElement.PointerWheelChangedEvent, Parent_MouseWheel, Avalonia.Interactivity.RoutingStrategies.Tunnel, handledEventsToo: false);
             window.PropertyChanged -= OnWindowPropertyChanged;
             window.PropertyChanged += OnWindowPropertyChanged;
@@ -494,6 +492,19 @@ public partial class DocumentEditor : UserControl
             // Removing before adding keeps one handler when the editor is loaded again.
             window.RemoveHandler(Avalonia.Input.InputElement.PointerPressedEvent, TopLevel_PointerPressedCloseContextMenu);
             window.AddHandler(Avalonia.Input.InputElement.PointerPressedEvent, TopLevel_PointerPressedCloseContextMenu, Avalonia.Interactivity.RoutingStrategies.Bubble, handledEventsToo: false);
+        }
+    }
+
+    protected override void OnDetachedFromVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
+    {
+        base.OnDetachedFromVisualTree(e);
+        // The window's handlers go with the editor, so the window does not keep it; Loaded adds
+        // them again.
+        if (e.Root is Avalonia.Controls.Window window)
+        {
+            window.RemoveHandler(Avalonia.Input.InputElement.PointerWheelChangedEvent, Parent_MouseWheel);
+            window.PropertyChanged -= OnWindowPropertyChanged;
+            window.RemoveHandler(Avalonia.Input.InputElement.PointerPressedEvent, TopLevel_PointerPressedCloseContextMenu);
         }
     }
 
