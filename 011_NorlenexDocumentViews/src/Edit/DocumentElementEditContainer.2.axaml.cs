@@ -38,7 +38,7 @@ public partial class DocumentElementEditContainer : DocumentElementEditContainer
         if (IsLocked) return;
 
         var thumb = sender as Thumb;
-        var location = thumb!.TranslatePoint(new Point(), this);
+        var location = thumb!.TranslatePoint(new Point(), Parent as Control);
         double x = location!.Value.X + e.Vector.X;
         double y = location.Value.Y + e.Vector.Y;
         
