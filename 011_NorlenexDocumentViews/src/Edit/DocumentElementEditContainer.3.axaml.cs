@@ -282,9 +282,9 @@ namespace Norlenex.Document.Views.Edit
                 {
                     new Setter(Shape.FillProperty,
                         Application.Current!.ActualThemeVariant == ThemeVariant.Dark
-                            ? new SolidColorBrush(0x4169e1)
+                            ? new SolidColorBrush(0xFF4169e1)
                             : new SolidColorBrush(0xFFFFFFFF)),
-                    new Setter(Shape.StrokeProperty, new SolidColorBrush(0x0078D4)),
+                    new Setter(Shape.StrokeProperty, new SolidColorBrush(0xFF0078D4)),
                     new Setter(Shape.StrokeThicknessProperty, new ReflectionBinding("OwnerDocument.ActualScale")
                     {
                         Mode = BindingMode.OneWay,
