@@ -109,7 +109,7 @@ private void OnResizeHandlePressed(object? sender, PointerPressedEventArgs e,str
         
         switch (resizeDirection) {
             case "right":
-                element.LayoutWidth = Math.Max(2,documentScreenScale*originLayoutWidth+dx);
+                element.LayoutWidth = Math.Max(2, originLayoutWidth + rotatedDeltaX / scale);
                 break;
             case "left":
                 element.LayoutWidth = Math.Max((-rotatedDeltaX) / scale,2);
@@ -119,7 +119,7 @@ private void OnResizeHandlePressed(object? sender, PointerPressedEventArgs e,str
                 element.LayoutX =Math.Max(originLayoutX - deltaX/2*ltHandlePlus, 0); 
                 break;
             case "bottom":
-                element.LayoutHeight = Math.Max(2, rotatedDeltaY / scale);
+                element.LayoutHeight = Math.Max(2, originLayoutHeight + rotatedDeltaY / scale);
                 break;
             case "top":
                 element.LayoutHeight = Math.Max(rotatedDeltaY / scale,2);
@@ -139,7 +139,7 @@ private void OnResizeHandlePressed(object? sender, PointerPressedEventArgs e,str
 }
 private void ElementEditContainer_OnPointerPressed(object? sender, PointerPressedEventArgs e)
 {
-    var p = e.GetCurrentPoint(null);
+    var p = e.GetCurrentPoint(this);
     // Only primary-button presses start a move; middle, right and other updates are ignored.
     if (p.Properties.PointerUpdateKind is PointerUpdateKind.Other or PointerUpdateKind.MiddleButtonPressed  or PointerUpdateKind.RightButtonPressed) {
         return;
