@@ -50,6 +50,19 @@ namespace Norlenex.Document.Views.Edit
                     RemoveSelectedAdorner();
                 }
             }
+            else if (change.Property == IsSelectModeProperty)
+            {
+                bool value = change.GetNewValue<bool>();
+                // Entering select mode while unselected changes nothing.
+                if (value && IsSelected)
+                {
+                    ShowSelectedAdorner();
+                }
+                else if (!value)
+                {
+                    RemoveSelectedAdorner();
+                }
+            }
         }
         #endregion
 
@@ -60,20 +73,10 @@ namespace Norlenex.Document.Views.Edit
         public bool IsSelectMode
         {
             get => GetValue<bool>(IsSelectModeProperty);
-            // Only assignments through this setter show or remove the overlay; a value written to
-            // IsSelectModeProperty directly skips this block.
+            // The overlay is shown or removed in OnPropertyChanged, however the value was set.
             set
             {
                 SetCurrentValue<bool>(IsSelectModeProperty, value);
-                // Entering select mode while unselected changes nothing.
-                if (value && IsSelected)
-                {
-                    ShowSelectedAdorner();
-                }
-                else if (!value)
-                {
-                    RemoveSelectedAdorner();
-                }
             }
         }
         #endregion
