@@ -172,7 +172,7 @@ namespace Norlenex.Document.Views.Edit
                 IsClosed = true
             };
             pathGeometry.Figures.Add(pathFigure);
-            return pathGeometry;
+            return DefiningGeometry;
         }
     }
 }
