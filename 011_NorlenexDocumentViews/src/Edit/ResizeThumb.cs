@@ -425,7 +425,7 @@ public partial class ResizeThumb : Border
         {
             var deltaHeight = e.NewSize.Height - _startHeight;
             var transformOrgin = GetRenderTransformOrigin();
-            var rotateType = GetRotateAngle();
+            var rotateType = GetRotateTransform()?.Angle ?? 0;
             if (rotateType == 90)
             {
                 var deltaTop = deltaHeight * transformOrgin.Y;
