@@ -36,8 +36,8 @@ namespace Norlenex.Document.Views.Edit
             double oldX = Canvas.GetLeft(thumb);
             double oldY = Canvas.GetTop(thumb);
 
-            double newX = oldX + e.Vector.X;
-            double newY = oldY + e.Vector.Y;
+            double newX = oldX + thumb.Width / 2 + e.Vector.X;
+            double newY = oldY + thumb.Height / 2 + e.Vector.Y;
 
             var currentPoint = new Point(newX, newY);
 
