@@ -266,8 +266,8 @@ namespace Norlenex.Document.Views.NinePatch
         }
 
         /// <summary>
-        /// Returns the row just above the first border pixel below the centre, or 0 when none is
-        /// found.
+        /// Returns the row just above the first border pixel below the centre, or the last row when
+        /// none is found.
         /// </summary>
         protected virtual int GetBottom(FastBitmapIO fastBitmapIO, Point center)
         {
@@ -279,7 +279,7 @@ namespace Norlenex.Document.Views.NinePatch
                     return (y_bottom - 1);
                 }
             }
-            return 0;
+            return fastBitmapIO.Height - 1;
         }
 
         /// <summary>
