@@ -77,11 +77,11 @@ public class UpdatePropertysOperationList : List<UpdatePropertysOperation>, IOpe
     }
 
     /// <summary>
-    /// Undo walks the list in the same forward order as Do.
+    /// Undo walks the list in the reverse order of Do.
     /// </summary>
     public void Undo() {
-        foreach (var item in this) {
-            item.Undo();
+        for (int i = this.Count - 1; i >= 0; i--) {
+            this[i].Undo();
         }
     }
 
