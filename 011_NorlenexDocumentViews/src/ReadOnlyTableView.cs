@@ -142,7 +142,12 @@ public class ReadOnlyTableView : Canvas
 
     public Brush BorderBrush
     {
-        get => (Brush)GetValue(BorderBrushProperty);
+        get => GetValue(BorderBrushProperty) switch
+        {
+            Brush b => b,
+            ISolidColorBrush s => new SolidColorBrush(s.Color, s.Opacity),
+            _ => null!
+        };
         set => SetCurrentValue(BorderBrushProperty, value);
     }
 
