@@ -26,6 +26,7 @@ public partial class TimePicker : UserControl
         InitalizeHours();
         InitalizeMinutes();
         InitalizeSeconds();
+        UpdateText();
     }
 
     #region TimeFormat
@@ -158,15 +159,15 @@ public partial class TimePicker : UserControl
                 case TimeFormat.HHmmss:
                     if (text.Length >= 8)
                     {
-                        if (int.TryParse(text.Substring(0, 2), out int hour))
+                        if (int.TryParse(text.Substring(0, 2), out int hour) && hour >= 0 && hour < 24)
                         {
                             Hour = hour;
                         }
-                        if (int.TryParse(text.Substring(3, 2), out int minute))
+                        if (int.TryParse(text.Substring(3, 2), out int minute) && minute >= 0 && minute < 60)
                         {
                             Minute = minute;
                         }
-                        if (int.TryParse(text.Substring(6, 2), out int second))
+                        if (int.TryParse(text.Substring(6, 2), out int second) && second >= 0 && second < 60)
                         {
                             Second = second;
                         }
@@ -175,11 +176,11 @@ public partial class TimePicker : UserControl
                 case TimeFormat.HHmm:
                     if (text.Length >= 5)
                     {
-                        if (int.TryParse(text.Substring(0, 2), out int hour))
+                        if (int.TryParse(text.Substring(0, 2), out int hour) && hour >= 0 && hour < 24)
                         {
                             Hour = hour;
                         }
-                        if (int.TryParse(text.Substring(3, 2), out int minute))
+                        if (int.TryParse(text.Substring(3, 2), out int minute) && minute >= 0 && minute < 60)
                         {
                             Minute = minute;
                         }
@@ -188,11 +189,11 @@ public partial class TimePicker : UserControl
                 case TimeFormat.mmss:
                     if (text.Length >= 5)
                     {
-                        if (int.TryParse(text.Substring(0, 2), out int minute))
+                        if (int.TryParse(text.Substring(0, 2), out int minute) && minute >= 0 && minute < 60)
                         {
                             Minute = minute;
                         }
-                        if (int.TryParse(text.Substring(3, 2), out int second))
+                        if (int.TryParse(text.Substring(3, 2), out int second) && second >= 0 && second < 60)
                         {
                             Second = second;
                         }
