@@ -481,7 +481,7 @@ namespace Norlenex.Document.Views.VectorElements
                     bottom = (int)p.Y;
             }
 
-            rect = new Rect(left, top, right + 1, bottom + 1);
+            rect = new Rect(left, top, right + 1 - left, bottom + 1 - top);
             return visited;
         }
 
