@@ -299,6 +299,13 @@ namespace Norlenex.Document.Views.VectorElements
                         newBezierSegment.Point3 = temp.Point3.Scale(scaleX, scaleY);
                         newPathFigure.Segments.Add(newBezierSegment);
                     }
+                    else if (segment is PolyBezierSegment)
+                    {
+                        var temp = segment as PolyBezierSegment;
+                        var newPolyBezierSegment = new PolyBezierSegment();
+                        temp.Points.ToList().ForEach(p => newPolyBezierSegment.Points.Add(p.Scale(scaleX, scaleY)));
+                        newPathFigure.Segments.Add(newPolyBezierSegment);
+                    }
                     else if (segment is ArcSegment)
                     {
                         var temp = segment as ArcSegment;
@@ -306,6 +313,8 @@ namespace Norlenex.Document.Views.VectorElements
                         newArcSegment.Point = temp.Point.Scale(scaleX, scaleY);
                         newArcSegment.IsLargeArc = temp.IsLargeArc;
                         newArcSegment.SweepDirection = temp.SweepDirection;
+                        newArcSegment.RotationAngle = temp.RotationAngle;
+                        newArcSegment.IsStroked = temp.IsStroked;
                         // Arc radii are scaled per axis, e.g. radii 10 by 10 at 2 and 0.5 become
                         // 20 by 5.
                         newArcSegment.Size = new Size(temp.Size.Width * scaleX, temp.Size.Height * scaleY);
