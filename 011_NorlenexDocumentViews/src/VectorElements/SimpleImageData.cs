@@ -25,9 +25,20 @@ namespace Norlenex.Document.Views.VectorElements
             Width = (int)bitmap.Size.Width;
             Height = (int)bitmap.Size.Height;
             _fastBitmapIO = new norlenex.Util.FastBitmapIO(bitmap);
-            // The bits are locked here, before any pixel is read, and are unlocked only in the
-            // finalizer.
+            // The bits are locked only while a pixel is read.
+        }
+
+        private Color GetPixel(int x, int y)
+        {
             _fastBitmapIO.LockBits();
+            try
+            {
+                return _fastBitmapIO.GetPixel(x, y);
+            }
+            finally
+            {
+                _fastBitmapIO.UnlockBits();
+            }
         }
 
         /// <summary>
@@ -35,7 +46,7 @@ namespace Norlenex.Document.Views.VectorElements
         /// </summary>
         /// <param name="point">座標を保持する値。</param>
         /// <returns>指定した座標点の色。</returns>
-        public Color this[Point point] => _fastBitmapIO.GetPixel((int)point.X, (int)point.Y);
+        public Color this[Point point] => GetPixel((int)point.X, (int)point.Y);
 
         /// <summary>
         /// 指定したX,Y座標が表す点の色を取得します。
@@ -43,7 +54,7 @@ namespace Norlenex.Document.Views.VectorElements
         /// <param name="x">X座標。</param>
         /// <param name="y">Y座標。</param>
         /// <returns>指定した座標点の色。</returns>
-        public Color this[int x, int y] => _fastBitmapIO.GetPixel(x, y);
+        public Color this[int x, int y] => GetPixel(x, y);
 
         /// <summary>
         /// 幅を取得または設定する値。
@@ -60,8 +71,6 @@ namespace Norlenex.Document.Views.VectorElements
         /// </summary>
         ~SimpleImageData()
         {
-            // Unlocking happens only when the garbage collector finalizes this object.
-            _fastBitmapIO.UnlockBits();
             _fastBitmapIO = null;
         }
     }
