@@ -19,6 +19,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
     public class EraserAction : EditAction {
         private EraserAdorner _earserAdorner;
         private bool _isPathChanged;
+        private readonly HashSet<SVGViewModel> _changedItems = new HashSet<SVGViewModel>();
         /// <summary>
         /// 鼠标是否被按下
         /// </summary>
@@ -83,6 +84,15 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
         private void ItemsPanel_MouseLeftButtonUp(object sender, PointerReleasedEventArgs e) {
             HideEarserAdorner();
             _isPressed = false;
+            SaveChangedItems();
+        }
+
+        private void SaveChangedItems() {
+            foreach (var svgViewModel in _changedItems) {
+                svgViewModel.OnSave();
+                svgViewModel.OnPropertyChanged(nameof(OnMouseUp));
+            }
+            _changedItems.Clear();
         }
 
         private void ItemsPanel_MouseLeftButtonDown(object sender, PointerPressedEventArgs e) {
@@ -189,12 +199,8 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
 
         private void OnMouseUp(Control item, PointerEventArgs e) {
             _isPressed = false;
-            // The model is saved only when points were actually removed.
-            if (_isPathChanged) {
-                var svgViewModel = item.DataContext as SVGViewModel;
-                svgViewModel.OnSave();
-                svgViewModel.OnPropertyChanged(nameof(OnMouseUp));
-            }
+            // Models are saved only when points were actually removed.
+            SaveChangedItems();
             item.PointerReleased -= Item_MouseLeftButtonUp;
             e.Pointer.Capture(null);
             if (_earserAdorner != null) {
@@ -234,6 +240,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
                     // 100, scaleX is 2, so a path x of 50 sits at 25.
                     double scaleX = oldBounds.Width / editor.Width;
                     double scaleY = oldBounds.Height / editor.Height;
+                    _isPathChanged = false;
                     // Snapshots allow segments and figures to be removed inside the loops.
                     foreach (var figureTemp in pathGeometry.Figures.ToList()) {
                         foreach (var segment in figureTemp.Segments.ToList()) {
@@ -274,6 +281,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
                         }
                     }
                     if (_isPathChanged) {
+                        _changedItems.Add(svgViewModel);
                         var newBounds = pathGeometry.Bounds;
                         // When the bounds shift, the element is resized to the rebuilt geometry
                         // and moved by the new top-left in element units. For example,
