@@ -171,7 +171,6 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                 {
                     // The finally block runs after success, an empty result and an error alike, so
                     // every click that starts a trace ends the action.
-                    bitmap?.Dispose();
                     _isBuildingOutline = false;
                     UIAction.Run(() =>
                         {
