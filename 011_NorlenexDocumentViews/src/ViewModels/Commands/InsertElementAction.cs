@@ -301,6 +301,8 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                 // Capture keeps move and release events arriving at the canvas even if the pointer
                 // leaves it.
                 e.Pointer.Capture(this.Editor.LayoutCanvas);
+                this.Editor.LayoutCanvas.PointerMoved -= DocumentElementsEditPanel_MouseMove;
+                this.Editor.LayoutCanvas.PointerMoved += DocumentElementsEditPanel_MouseMove;
             }
             else if (e.Properties.IsRightButtonPressed)
             {
