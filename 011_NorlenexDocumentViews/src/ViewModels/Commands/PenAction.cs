@@ -39,7 +39,21 @@ namespace Norlenex.Document.Views.ViewModels.Commands
         {
             // Drawing and path edits are committed to the document before it is saved.
             EndDraw();
+            AddDrawPathAdorner();
             base.DocumentPreviewSave(sender, e);
+        }
+        private void AddDrawPathAdorner()
+        {
+            if (_drawPathAdorner != null)
+            {
+                return;
+            }
+            _drawPathAdorner = new PenAdorner(Editor.ItemsPanel);
+            var adornerLayer = GetAdornerLayer();
+            if (adornerLayer != null)
+            {
+                adornerLayer.Children.Add(_drawPathAdorner);
+            }
         }
         protected override void OnStart(List<DocumentElementEditContainer> items, List<ElementMirrorEditView> mirrorItems)
         {
@@ -80,6 +94,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
         public override void Start()
         {
             base.Start();
+            AddDrawPathAdorner();
             _window = Editor.GetWindow();
             _window.RemoveHandler(InputElement.PointerReleasedEvent, new Action<object?, PointerReleasedEventArgs>(Window_PreviewMouseRightButtonUp));
             // Tunnel routing lets the window see the right-button release before the controls
