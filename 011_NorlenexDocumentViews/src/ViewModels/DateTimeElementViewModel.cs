@@ -460,6 +460,9 @@ namespace Norlenex.Document.Views.ViewModels
 
             // The old text may name a day the target month lacks. For example, "02-29" converted
             // to yyyy-MM-dd in 2025 gives day 29, clamped to 28, so "2025-02-28".
+            if (year < 1 || year > 9999) year = now.Year;
+            if (month < 1 || month > 12) month = now.Month;
+            if (day < 1) day = now.Day;
             day = Math.Min(day, DateTime.DaysInMonth(year, month));
             var dt = new DateTime(year, month, day);
             return dt.ToString(GetFormat(newFormat));
@@ -482,6 +485,9 @@ namespace Norlenex.Document.Views.ViewModels
 
             // The date 2000-01-01 only carries the time fields. The time formats print no date
             // parts.
+            if (hour < 0 || hour > 23) hour = now.Hour;
+            if (minute < 0 || minute > 59) minute = now.Minute;
+            if (second < 0 || second > 59) second = now.Second;
             var dt = new DateTime(2000, 1, 1, hour, minute, second);
             return dt.ToString(GetFormat(newFormat));
         }
