@@ -217,6 +217,10 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
                     // A new brush is made on every read, and null is returned for an empty or
                     // unparsable value. Callers therefore compare colours rather than references,
                     // and check for null.
+                    if (Color.TryParse(Model.Background, out var parsedColor))
+                    {
+                        return new SolidColorBrush(parsedColor);
+                    }
                     return new SolidColorBrush(Color.Parse("#" + Model.Background));
                 }
             }
@@ -229,10 +233,10 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
         set
         {
             //不能用object.Reference(value,Background),需要比对颜色的字符串
-            if (Background == null || Background.Color != value.Color)
+            if (value == null ? Background != null : (Background == null || Background.Color != value.Color))
             {
                 // The colour is stored without '#'; the getter adds it back before parsing.
-                Model.Background = value.Color.ToString().Replace("#", "");
+                Model.Background = value?.Color.ToString().Replace("#", "");
                 OnPropertyChanged(nameof(Background));
                 OnPropertyChanged(nameof(DisplayBackground));
                 OnPropertyChanged(nameof(DisplayForeground));
