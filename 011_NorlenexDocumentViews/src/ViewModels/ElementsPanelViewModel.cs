@@ -38,6 +38,7 @@ namespace Norlenex.Document.Views.ViewModels
 
         public void RemoveItem(DocumentElementViewModel item)
         {
+            Elements.Remove(item);
             item.VisualChanged -= Item_VisualChanged;
         }
 
