@@ -103,7 +103,7 @@ namespace Norlenex.Document.Views.ViewModels
                     SVGContent = Encoding.Default.GetString(d);
                     IsSvg = true;
                 }
-                else
+                else if (File.Exists(Source))
                 {
                     byte[] svg = File.ReadAllBytes(Source);
                     // The file bytes are copied into the model, so the document carries the image
@@ -141,7 +141,7 @@ namespace Norlenex.Document.Views.ViewModels
                     {
                         // A Source that is not a local file is downloaded off the UI thread, and
                         // the fields are assigned back on the UI thread. UpdataImageToMode below
-                        // runs before the download completes. The callback does not call it;
+                        // runs before the download completes. The callback calls it again, and
                         // subclasses react through OnImageDownloaded.
                         Task.Factory.StartNew(() =>
                         {
@@ -155,6 +155,7 @@ namespace Norlenex.Document.Views.ViewModels
                                     OriginalBitmap = GetHightQualityBitmap(ImageUtil.GetBitmap(filePath));
                                     _orignalImage = ImageUtil.GetImageSource(filePath);
                                     ImageBase64String = ImageUtil.ImageToBase64(filePath);
+                                    UpdataImageToMode();
                                     OnImageDownloaded();
                                 });
                             }
