@@ -105,7 +105,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                 // Y is rescaled by the height-to-width ratio so the drag is measured as on a
                 // circle.
                 Point p2 = new(value.X,value.Y/pointRatio);
-                Point p = new(Width / 2, Height / 2);
+                Point p = new(Width / 2, Height / 2 / pointRatio);
                 Vector v1 = p2 - p;
                 Vector v2 = new(0, -1);
                 var angle = -MathHelper.AngleBetween(v1,v2)-agl;
