@@ -69,6 +69,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                 {
                     Model.Direction = value;
                     OnPropertyChanged(nameof(ArrowDirection));
+                    OnPropertyChanged(nameof(Geometry));
                 }
             }
         }
