@@ -88,6 +88,8 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                     // handle position must be re-read.
                     OnPropertyChanged(nameof(Geometry));
                     OnPropertyChanged(nameof(EditPoint));
+                    OnPropertyChanged(nameof(Clip));
+                    OnPropertyChanged(nameof(DisplayCornerRadius));
                 }
             }
         }
