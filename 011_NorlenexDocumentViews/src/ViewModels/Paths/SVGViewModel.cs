@@ -192,7 +192,7 @@ public class SVGViewModel : PathViewModel, ICarvingViewModel
                 double mx = cx * (1 - Math.Cos(angle)) + cy * Math.Sin(angle);
                 double my = cy * (1 - Math.Cos(angle)) - cx * Math.Sin(angle);
                 
-                rect.TransformToAABB(new Matrix(cosAngle, sinAngle, sinNAngle, 
+                rect = rect.TransformToAABB(new Matrix(cosAngle, sinAngle, sinNAngle, 
                     cosAngle, mx, my));
                 return rect;
             }
