@@ -410,6 +410,11 @@ namespace Norlenex.Document.Views.ViewModels.Tables
         /// </summary>
         protected override event PropertyChangedEventHandler PropertyChanged;
 
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            this.PropertyChanged?.Invoke(this, e);
+        }
+
         protected virtual void OnPropertyChanged<T>(Expression<Func<T>> changedProperty)
         {
             if (this.PropertyChanged != null)
