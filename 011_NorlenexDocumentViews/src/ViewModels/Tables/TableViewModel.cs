@@ -544,6 +544,10 @@ namespace Norlenex.Document.Views.ViewModels.Tables
             {
                 TableCellViewModel cell1 = c1.First();
                 c1.Remove(cell1);
+                if (!c2.Contains(cell1))
+                {
+                    c2.Add(cell1);
+                }
                 List<TableCellViewModel> removeCells = [];
                 foreach (var cell2 in c1)
                 {
