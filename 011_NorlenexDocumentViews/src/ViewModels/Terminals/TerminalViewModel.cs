@@ -146,7 +146,7 @@ namespace Norlenex.Document.Views.ViewModels.Terminals
             {
 
 
-                int startNumber = PageStartNumber-1;
+                int startNumber = Math.Max(PageStartNumber-1, 0);
                 // If this changes PageEndNumber, its setter runs UpdateTerminal once more before
                 // this loop.
                 PageEndNumber = Parent.Parent.ExternalData.Rows.Count;
