@@ -264,7 +264,7 @@ namespace Norlenex.Document.Views.ViewModels
                 Rect pathRect = this.Geometry.Bounds;
                 pathRect = Geometrys.RectUtil.Rotate(pathRect, this.RotateAngle);
                 Rect actualPathRect = new Rect(this.Left + pathRect.Left, this.Top + pathRect.Top, pathRect.Width, pathRect.Height);
-                actualPathRect.Union(rect);
+                actualPathRect = actualPathRect.Union(rect);
 
                 return actualPathRect;
             }
