@@ -158,6 +158,8 @@ public class NonBlockingAdorner
         if (_interactionPopup != null)
         {
             _interactionPopup.IsOpen = false;
+            if (_interactionPopup.PlacementTarget is Control target)
+                target.PropertyChanged -= OnTargetPropertyChanged;
             // Detaches the popup from its logical parent, if it has one, after closing it.
             var popupParent = (ILogical?)_interactionPopup.Parent;
             ((IList?)popupParent?.LogicalChildren)?.Remove(_interactionPopup);
