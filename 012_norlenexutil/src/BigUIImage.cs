@@ -76,10 +76,12 @@ namespace norlenex.Util
                 Position = new Avalonia.PixelPoint(-100000, -100000), //move window far away from visible area
             };
 
-            // A control can have only one visual parent, so it is taken out of its Canvas before
+            // A control can have only one visual parent, so it is taken out of its parent before
             // being moved into the temporary one. It is not put back here.
-            var originParent = Element.Parent as Avalonia.Controls.Canvas;
+            var originParent = Element.Parent as Avalonia.Controls.Panel;
             originParent?.Children.Remove(Element);
+            if (Element.Parent is Avalonia.Controls.ContentControl contentParent) contentParent.Content = null;
+            if (Element.Parent is Avalonia.Controls.Decorator decoratorParent) decoratorParent.Child = null;
 
             var canvas = new Avalonia.Controls.Canvas()
             {
