@@ -99,7 +99,7 @@ namespace norlenex.Util
 
                 numText = numText.Replace(".", "");
                 double deltaScale = 1;
-                string deltaString = delta.ToString(CultureInfo.InvariantCulture);
+                string deltaString = ExpandExponent(delta.ToString(CultureInfo.InvariantCulture));
                 int deltaPoingLength = 0;
                 int deltaIndex = deltaString.IndexOf(".");
                 if (deltaIndex >= 0)
@@ -111,8 +111,8 @@ namespace norlenex.Util
                 {
                     // Both values become integers with the same scale. For "1.5" + 0.25: 15*100 +
                     // 25*10 = 1750 with 3 decimals, which gives "1.750".
-                    num *= (BigInteger)deltaScale;
-                    BigInteger bigInteger = BigInteger.Parse(delta.ToString(CultureInfo.InvariantCulture).Replace(".", "")) *
+                    num *= BigInteger.Pow(10, deltaPoingLength);
+                    BigInteger bigInteger = BigInteger.Parse(deltaString.Replace(".", ""), CultureInfo.InvariantCulture) *
                                             (BigInteger)alreadyScale;
                     num += bigInteger;
                     int desicalPlace = alreadyPointLength + deltaPoingLength;
@@ -204,6 +204,38 @@ namespace norlenex.Util
             }
             stringValue = heading + stringValue;
             return stringValue;
+        }
+
+        /// <summary>
+        /// Writes a number given in exponent notation, such as "1.5E-05", as plain digits.
+        /// </summary>
+        private static string ExpandExponent(string value)
+        {
+            int e = value.IndexOf('E');
+            if (e < 0)
+            {
+                return value;
+            }
+            int exponent = int.Parse(value.Substring(e + 1), CultureInfo.InvariantCulture);
+            string mantissa = value.Substring(0, e);
+            string sign = string.Empty;
+            if (mantissa.StartsWith("-"))
+            {
+                sign = "-";
+                mantissa = mantissa.Substring(1);
+            }
+            int point = mantissa.IndexOf('.');
+            string digits = mantissa.Replace(".", "");
+            int intLength = (point >= 0 ? point : mantissa.Length) + exponent;
+            if (intLength <= 0)
+            {
+                return sign + "0." + new string('0', -intLength) + digits;
+            }
+            if (intLength >= digits.Length)
+            {
+                return sign + digits + new string('0', intLength - digits.Length);
+            }
+            return sign + digits.Substring(0, intLength) + "." + digits.Substring(intLength);
         }
     }
 }
