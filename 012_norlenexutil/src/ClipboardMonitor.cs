@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input.Platform;
+using Avalonia.Threading;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -26,7 +27,7 @@ namespace norlenex.util
         public ClipboardMonitor()
         {
             // Linux 上通过 Avalonia 的 Clipboard 仅作为兜底
-            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 _clipboard = GetClipboard();
             }
@@ -71,8 +72,15 @@ namespace norlenex.util
             p.OutputDataReceived += async (_, e) =>
             {
                 if (string.IsNullOrEmpty(e.Data) || _clipboard == null) return;
-                var data = await _clipboard.TryGetDataAsync();
-                ContentChanged?.Invoke(data);
+                try
+                {
+                    var data = await Dispatcher.UIThread.InvokeAsync(() => _clipboard.TryGetDataAsync());
+                    ContentChanged?.Invoke(data);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"[wl-paste] {ex.Message}");
+                }
             };
             p.ErrorDataReceived += (_, e) => Console.WriteLine($"[wl-paste] {e.Data}");
 
@@ -100,8 +108,15 @@ namespace norlenex.util
             p.OutputDataReceived += async (_, e) =>
             {
                 if (string.IsNullOrEmpty(e.Data) || _clipboard == null) return;
-                var data = await _clipboard.TryGetDataAsync();
-                ContentChanged?.Invoke(data);
+                try
+                {
+                    var data = await Dispatcher.UIThread.InvokeAsync(() => _clipboard.TryGetDataAsync());
+                    ContentChanged?.Invoke(data);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"[xclip] {ex.Message}");
+                }
             };
             p.ErrorDataReceived += (_, e) => Console.WriteLine($"[xclip] {e.Data}");
             p.Start();
