@@ -68,13 +68,42 @@ namespace norlenex.util
         {
             // 获取圆弧参数
             double rotationAngle = arc.RotationAngle * Math.PI / 180.0;
-            double sweepAngle = arc.IsLargeArc ? Math.PI : Math.PI / 2;
+            double rx = Math.Abs(arc.Size.Width);
+            double ry = Math.Abs(arc.Size.Height);
+            Point end = arc.Point;
+            if (rx == 0 || ry == 0 || start == end)
+                return new Point(start.X + (end.X - start.X) * t, start.Y + (end.Y - start.Y) * t);
+
+            // 由端点参数求圆心参数
+            double cos = Math.Cos(rotationAngle), sin = Math.Sin(rotationAngle);
+            double dx2 = (start.X - end.X) / 2, dy2 = (start.Y - end.Y) / 2;
+            double x1 = cos * dx2 + sin * dy2;
+            double y1 = -sin * dx2 + cos * dy2;
+            double lambda = x1 * x1 / (rx * rx) + y1 * y1 / (ry * ry);
+            if (lambda > 1)
+            {
+                rx *= Math.Sqrt(lambda);
+                ry *= Math.Sqrt(lambda);
+            }
+            bool sweep = arc.SweepDirection == SweepDirection.Clockwise;
+            double num = rx * rx * ry * ry - rx * rx * y1 * y1 - ry * ry * x1 * x1;
+            double den = rx * rx * y1 * y1 + ry * ry * x1 * x1;
+            double coef = (arc.IsLargeArc == sweep ? -1 : 1) * Math.Sqrt(Math.Max(0, num / den));
+            double cxp = coef * rx * y1 / ry;
+            double cyp = -coef * ry * x1 / rx;
+            double cx = cos * cxp - sin * cyp + (start.X + end.X) / 2;
+            double cy = sin * cxp + cos * cyp + (start.Y + end.Y) / 2;
+            double theta1 = Math.Atan2((y1 - cyp) / ry, (x1 - cxp) / rx);
+            double sweepAngle = Math.Atan2((-y1 - cyp) / ry, (-x1 - cxp) / rx) - theta1;
+            if (sweep && sweepAngle < 0) sweepAngle += 2 * Math.PI;
+            else if (!sweep && sweepAngle > 0) sweepAngle -= 2 * Math.PI;
 
             // 计算圆弧上的点
-            double x = arc.Size.Width * Math.Cos(rotationAngle + t * sweepAngle);
-            double y = arc.Size.Height * Math.Sin(rotationAngle + t * sweepAngle);
+            double angle = theta1 + t * sweepAngle;
+            double x = rx * Math.Cos(angle);
+            double y = ry * Math.Sin(angle);
 
-            return new Point(x + arc.Point.X, y + arc.Point.Y);
+            return new Point(cx + cos * x - sin * y, cy + sin * x + cos * y);
         }
 
         /// <summary>
