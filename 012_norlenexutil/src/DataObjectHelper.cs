@@ -59,6 +59,8 @@ namespace norlenex.Util
                 if ((e.Key == Key.V && e.KeyModifiers.HasFlag(KeyModifiers.Control)) ||
                     (e.Key == Key.Insert && e.KeyModifiers.HasFlag(KeyModifiers.Shift)))
                 {
+                    // 在首次 await 之前阻断原生粘贴，由下方统一写入文本
+                    if (element is TextBox) e.Handled = true;
                     await OnPasteAsync(element, e, handler);
                 }
             };
@@ -144,10 +146,10 @@ namespace norlenex.Util
                     {
                         e.Handled = true; // 阻断底层事件
                     }
-                    else if (args.Data != null && args.Data != text)
+                    else if (args.Data != null)
                     {
                         e.Handled = true; // 阻断原生的按键粘贴
-                        ReplacePastedText(element, args.Data); // 强制应用修改后的文本
+                        ReplacePastedText(element, args.Data); // 应用（可能已修改的）文本
                     }
                 });
             }
