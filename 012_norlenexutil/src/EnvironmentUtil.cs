@@ -109,7 +109,7 @@ namespace norlenex.Util
         /// <returns></returns>
         public static string GetOldDocBaseDir(bool autoCreate = false)
         {
-            var baseDir = Path.Combine(GetUserDataBaseDir(autoCreate), GetOldAppDomainName());
+            var baseDir = Path.Combine(GetUserDataHome(), "Norlenex", GetOldAppDomainName());
             if (!Directory.Exists(baseDir) & autoCreate)
             {
                 Directory.CreateDirectory(baseDir);
