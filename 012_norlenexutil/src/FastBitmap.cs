@@ -69,6 +69,17 @@ namespace norlenex.Util
                     _stride
                 );
             }
+
+            // RGBA sources are reordered so lookups can read B, G, R, A.
+            if (format == PixelFormat.Rgba8888)
+            {
+                for (int i = 0; i + 3 < _pixelData.Length; i += 4)
+                {
+                    byte t = _pixelData[i];
+                    _pixelData[i] = _pixelData[i + 2];
+                    _pixelData[i + 2] = t;
+                }
+            }
         }
 
         //获取原始色值(无旋转)
@@ -157,10 +168,32 @@ namespace norlenex.Util
                     source.PixelSize.Height
                 );
                 source.CopyPixels(rect,dest.Address,dest.RowBytes * source.PixelSize.Height,dest.RowBytes);
+                ToPremulBgra(dest, source.PixelSize.Width, source.PixelSize.Height,
+                    source.Format == PixelFormat.Rgba8888,
+                    source.AlphaFormat == AlphaFormat.Unpremul);
             }
 
             Width = _writeableBitmap.PixelSize.Width;
             Height = _writeableBitmap.PixelSize.Height;
+        }
+
+        private static unsafe void ToPremulBgra(ILockedFramebuffer dest, int width, int height, bool swap, bool premul)
+        {
+            if (!swap && !premul) return;
+            for (int y = 0; y < height; y++)
+            {
+                byte* p = (byte*)dest.Address + y * dest.RowBytes;
+                for (int x = 0; x < width; x++, p += 4)
+                {
+                    if (swap) { byte t = p[0]; p[0] = p[2]; p[2] = t; }
+                    if (premul)
+                    {
+                        p[0] = (byte)(p[0] * p[3] / 255);
+                        p[1] = (byte)(p[1] * p[3] / 255);
+                        p[2] = (byte)(p[2] * p[3] / 255);
+                    }
+                }
+            }
         }
 
         public void LockBits()
