@@ -27,7 +27,11 @@ namespace norlenex.util
         public GridLength Width
         {
             get => GetValue(WidthProperty);
-            set => SetValue(WidthProperty, value);
+            set
+            {
+                SetValue(WidthProperty, value);
+                OnPropertyChanged(nameof(Width));
+            }
         }
 
         public object? DataContext { get; set; }
@@ -55,7 +59,11 @@ namespace norlenex.util
         public GridLength Height
         {
             get => GetValue(HeightProperty);
-            set => SetValue(HeightProperty, value);
+            set
+            {
+                SetValue(HeightProperty, value);
+                OnPropertyChanged(nameof(Height));
+            }
         }
 
         public object? DataContext { get; set; }
