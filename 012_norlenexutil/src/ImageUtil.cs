@@ -149,9 +149,9 @@ public static class ImageUtil
         // 3. 写到内存/文件
         using var mem = new MemoryStream();
         CommandResult result;
-        // Here Wayland is inferred from the OS description text, not from XDG_SESSION_TYPE as in
+        // Wayland is detected from XDG_SESSION_TYPE, as in
         // GetImageAsync.
-        bool isWayland = RuntimeInformation.OSDescription.Contains("Wayland");
+        bool isWayland = Environment.GetEnvironmentVariable("XDG_SESSION_TYPE") == "wayland";
         if (isWayland)
         {
             result = await Cli.Wrap("wl-paste")
@@ -184,7 +184,7 @@ public static class ImageUtil
     private static async Task<List<string>> GetAvailableMimeAsync()
     {
         BufferedCommandResult mimeResult;
-        bool isWayland = RuntimeInformation.OSDescription.Contains("Wayland");
+        bool isWayland = Environment.GetEnvironmentVariable("XDG_SESSION_TYPE") == "wayland";
         if (isWayland)
         {
             mimeResult = await Cli.Wrap("wl-paste")
@@ -224,6 +224,7 @@ public static class ImageUtil
         catch (Exception ex)
         {
             Util.Log.Error($"Error: {ex}");
+            return false;
         }
 
         return true;
@@ -684,7 +685,7 @@ public static class ImageUtil
             return null;
         }
 
-        var renderBitmap = new RenderTargetBitmap(new PixelSize(width, height), new Vector(x: 96, y: 96));
+        var renderBitmap = new RenderTargetBitmap(new PixelSize(width, height), new Vector(x: 96 * scaling, y: 96 * scaling));
         renderBitmap.Render(element);
 
         // Encoding and decoding again gives a Bitmap that does not share the render target.
