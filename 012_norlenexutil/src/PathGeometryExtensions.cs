@@ -105,6 +105,13 @@ namespace norlenex.util
 
             // The first and last sampled points are always kept, so the figure starts and ends
             // where it did. From here on the figure holds only straight line segments.
+            if (toleranceType != ToleranceType.Absolute)
+            {
+                // A proportional tolerance is a fraction of the diagonal of the figure's bounds.
+                double width = flattenedPoints.Max(p => p.X) - flattenedPoints.Min(p => p.X);
+                double height = flattenedPoints.Max(p => p.Y) - flattenedPoints.Min(p => p.Y);
+                tolerance *= Math.Sqrt(width * width + height * height);
+            }
             var simplifiedPoints = DouglasPeuckerReduction(flattenedPoints, tolerance);
 
             return CreateFigureFromPoints(simplifiedPoints, figure.IsClosed);
@@ -311,9 +318,9 @@ namespace norlenex.util
             double bottom = Math.Sqrt(Math.Pow(lineEnd.X - lineStart.X, 2) +
                                      Math.Pow(lineEnd.Y - lineStart.Y, 2));
 
-            // A zero-length chord gives distance 0 for every point. No point between two equal end
-            // points is then kept.
-            return bottom != 0 ? (2 * area) / bottom : 0;
+            // A zero-length chord measures each point's distance to that shared end point, so a
+            // figure returning to its start still keeps its inner points.
+            return bottom != 0 ? (2 * area) / bottom : Distance(point, lineStart);
         }
 
         /// <summary>
@@ -403,9 +410,9 @@ namespace norlenex.util
                         var point1 = (Point)point1Prop.GetValue(segment);
                         var point2 = (Point)point2Prop.GetValue(segment);
 
-                        // The copy is a cubic BezierSegment, so code testing for
-                        // QuadraticBezierSegment will not find it in the clone.
-                        return ConvertQuadraticToCubicBezier(new Point(0, 0), point1, point2);
+                        // The copy stays a QuadraticBezierSegment, so it keeps the real start point
+                        // of the figure.
+                        return new QuadraticBezierSegment { Point1 = point1, Point2 = point2 };
                     }
                 }
                 catch
@@ -746,16 +753,37 @@ namespace norlenex.util
             var cos = Math.Cos(-rotation);
             var sin = Math.Sin(-rotation);
 
-            var dx = (startPoint.X - arc.Point.X) * cos - (startPoint.Y - arc.Point.Y) * sin;
-            var dy = (startPoint.X - arc.Point.X) * sin + (startPoint.Y - arc.Point.Y) * cos;
+            var rx = arc.Size.Width;
+            var ry = arc.Size.Height;
+            // A zero radius makes the arc a straight line, which sweeps no angle.
+            if (rx == 0 || ry == 0)
+                return 0;
+
+            // Half the chord, expressed in the ellipse's own axes.
+            var dx = ((startPoint.X - arc.Point.X) * cos - (startPoint.Y - arc.Point.Y) * sin) / 2;
+            var dy = ((startPoint.X - arc.Point.X) * sin + (startPoint.Y - arc.Point.Y) * cos) / 2;
+
+            // Radii too small to span the chord are scaled up until they just reach.
+            var lambda = dx * dx / (rx * rx) + dy * dy / (ry * ry);
+            if (lambda > 1)
+            {
+                rx *= Math.Sqrt(lambda);
+                ry *= Math.Sqrt(lambda);
+            }
+
+            // Ellipse centre in its own axes; the flags choose between the two candidates.
+            var num = rx * rx * ry * ry - rx * rx * dy * dy - ry * ry * dx * dx;
+            var den = rx * rx * dy * dy + ry * ry * dx * dx;
+            var coef = den > 0 ? Math.Sqrt(Math.Max(0, num / den)) : 0;
+            if (arc.IsLargeArc == (arc.SweepDirection == SweepDirection.Clockwise))
+                coef = -coef;
+            var cx = coef * rx * dy / ry;
+            var cy = -coef * ry * dx / rx;
 
             // Dividing by width and height maps the ellipse onto a unit circle, so Atan2 yields a
             // circle angle.
-            var angle1 = Math.Atan2(dy / arc.Size.Height, dx / arc.Size.Width);
-
-            var dx2 = 0.0;
-            var dy2 = 0.0;
-            var angle2 = Math.Atan2(dy2 / arc.Size.Height, dx2 / arc.Size.Width);
+            var angle1 = Math.Atan2((dy - cy) / ry, (dx - cx) / rx);
+            var angle2 = Math.Atan2((-dy - cy) / ry, (-dx - cx) / rx);
 
             double angleDiff = angle2 - angle1;
 
@@ -988,6 +1016,10 @@ namespace norlenex.util
                         Point2 = bezier.Point2,
                         Point3 = bezier.Point3
                     });
+                }
+                else
+                {
+                    clone.Segments.Add(ClonePathSegment(segment));
                 }
             }
 
