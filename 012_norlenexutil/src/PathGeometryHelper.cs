@@ -116,6 +116,22 @@ public static class PathGeometryHelper
                     SweepDirection = arc.SweepDirection
                 };
 
+            case PolyLineSegment polyLine:
+                var newPolyLine = new PolyLineSegment();
+                foreach (var p in polyLine.Points)
+                {
+                    newPolyLine.Points.Add(new Point(p.X * scaleX, p.Y * scaleY));
+                }
+                return newPolyLine;
+
+            case PolyBezierSegment polyBezier:
+                var newPolyBezier = new PolyBezierSegment();
+                foreach (var p in polyBezier.Points)
+                {
+                    newPolyBezier.Points.Add(new Point(p.X * scaleX, p.Y * scaleY));
+                }
+                return newPolyBezier;
+
             default:
                 // 对于其他类型的线段，返回原始
                 return CloneSegment(segment);
