@@ -42,6 +42,6 @@ namespace norlenex.util
             AvaloniaProperty.RegisterAttached<RowDefinition, bool>("BoolTag", typeof(RowDefinitionExtensions));
 
         public static readonly AttachedProperty<Dictionary<string, object>> CustomDataProperty =
-            AvaloniaProperty.RegisterAttached<RowDefinition, Dictionary<string, object>>("CustomData", typeof(RowDefinitionExtensions), new Dictionary<string, object>());
+            AvaloniaProperty.RegisterAttached<RowDefinition, Dictionary<string, object>>("CustomData", typeof(RowDefinitionExtensions), null);
     }
 }
