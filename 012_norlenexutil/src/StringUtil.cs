@@ -136,16 +136,20 @@ public static class StringUtil
             if (Regex.IsMatch(number, twoMaskPattern))
             {
                 var match = Regex.Match(number, twoMaskPattern);
+                maskedNumberBuilder.Append(number, 0, match.Index);
                 maskedNumberBuilder.Append(match.Result("${head}"));
                 match.Result("${mask}").ToList().ForEach(c => maskedNumberBuilder.Append(mask));
                 maskedNumberBuilder.Append(match.Result("${tail}"));
+                maskedNumberBuilder.Append(number, match.Index + match.Length, number.Length - match.Index - match.Length);
             }
             else if (Regex.IsMatch(number, fourMaskPattern))
             {
                 var match = Regex.Match(number, fourMaskPattern);
+                maskedNumberBuilder.Append(number, 0, match.Index);
                 maskedNumberBuilder.Append(match.Result("${head}"));
                 match.Result("${mask}").ToList().ForEach(c => maskedNumberBuilder.Append(mask));
                 maskedNumberBuilder.Append(match.Result("${tail}"));
+                maskedNumberBuilder.Append(number, match.Index + match.Length, number.Length - match.Index - match.Length);
             }
             else
             {
