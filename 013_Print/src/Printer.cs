@@ -1080,6 +1080,7 @@ namespace Print
                     {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
                     int startPageNumber = 1;
@@ -1174,6 +1175,7 @@ namespace Print
                                 {
                                     printTask.PrinterError = GetLastError();
                                     printTask.State = PrintTaskState.Fault;
+                                    OnPrintTaskCompleted(printTask);
                                     return;
                                 }
                             }
