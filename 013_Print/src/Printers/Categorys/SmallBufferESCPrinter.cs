@@ -225,7 +225,7 @@ namespace Print.Printers.Categorys
 
                         colorPointCount++;
 
-                        Color pointColor = bitmap.GetColor(colorPointCount, FI);
+                        Color pointColor = bitmap.GetColor(colorPointCount - 1, FI);
 
                         // A dot prints when the pixel is not fully transparent and not every
                         // channel is 150 or more. (200,200,100) prints; (160,160,160) does not.
