@@ -235,6 +235,7 @@ namespace Print.Printers.Categorys
                     var b = data[0];
                     if (b == (byte)TSPLPrinterState.Normal)
                     {
+                        _state = TSPLPrinterState.Normal;
                         return true;
                     }
                     else if (b != (byte)TSPLPrinterState.Pause
