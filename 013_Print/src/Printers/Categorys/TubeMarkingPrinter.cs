@@ -1295,6 +1295,7 @@ namespace Print.Printers.Categorys
                     {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
 
@@ -1338,6 +1339,7 @@ namespace Print.Printers.Categorys
                             {
                                 printTask.PrinterError = GetLastError();
                                 printTask.State = PrintTaskState.Fault;
+                                OnPrintTaskCompleted(printTask);
 
                                 return;
                             }
