@@ -98,18 +98,27 @@ namespace Print.Printers.Categorys
 
         public static void RemoveCache(string path)
         {
-            _devicesCache.Remove(path);
+            lock (_objectForLock)
+            {
+                _devicesCache.Remove(path);
+            }
         }
 
         public static void AddCache(string path)
         {
             // Replaces any existing entry without closing it.
-            _devicesCache[path] = new SyncUsbDevice(path);
+            lock (_objectForLock)
+            {
+                _devicesCache[path] = new SyncUsbDevice(path);
+            }
         }
 
         public static void AddCache(string path, IUsbDevice usbDevice)
         {
-            _devicesCache[path] = usbDevice;
+            lock (_objectForLock)
+            {
+                _devicesCache[path] = usbDevice;
+            }
         }
 
         /// <summary>
@@ -118,12 +127,15 @@ namespace Print.Printers.Categorys
         /// </summary>
         public static void RemoveAllDeviceCache()
         {
-            foreach (var key in _devicesCache.Keys)
+            lock (_objectForLock)
             {
-                _devicesCache[key]?.Close(true, true);
-                _devicesCache[key]?.CloseSomething();
+                foreach (var key in _devicesCache.Keys)
+                {
+                    _devicesCache[key]?.Close(true, true);
+                    _devicesCache[key]?.CloseSomething();
+                }
+                _devicesCache.Clear();
             }
-            _devicesCache.Clear();
         }
 
         protected override void OnPrintTaskBegin(PrintTask printTask)
