@@ -175,7 +175,7 @@ namespace norlenex.Print.Printers
                             }
                             else
                             {
-                                printTask.UpdatePageNumber(alreadyPrintCount);
+                                printTask.UpdatePageNumber(curCount + 1);
                             }
 
                             // On resume, labels already reported are taken off the count sent in
@@ -244,9 +244,14 @@ namespace norlenex.Print.Printers
                                                 return;
                                             }
 
-                                            // This inner loop does not check for cancellation.
+                                            // This inner loop also checks for cancellation.
                                             while (true)
                                             {
+                                                if (printTask.State == PrintTaskState.Canceled)
+                                                {
+                                                    OnPrintTaskCompleted(printTask);
+                                                    return;
+                                                }
                                                 var tuple = QueryPrintProgress();
                                                 Thread.Sleep(100);
                                                 if (tuple.Item1 == 1)
@@ -318,8 +323,18 @@ namespace norlenex.Print.Printers
                                     }
 
                                     byte[] data = null;
-                                    // A page the render task has not stored yet is not waited for;
-                                    // the job faults at once.
+                                    // A page the render task has not stored yet is waited for while
+                                    // the render task runs; if it ends without the page, the job faults.
+                                    while (!dic.ContainsKey(pageNumberStart) && !thread.IsCompleted
+                                        && printTask.State != PrintTaskState.Canceled)
+                                    {
+                                        Thread.Sleep(100);
+                                    }
+                                    if (printTask.State == PrintTaskState.Canceled)
+                                    {
+                                        OnPrintTaskCompleted(printTask);
+                                        return;
+                                    }
                                     if (dic.ContainsKey(pageNumberStart))
                                     {
                                         data = dic[pageNumberStart];
@@ -368,10 +383,10 @@ namespace norlenex.Print.Printers
                                         // CurrentPageIndex is written by GetPrintDataParallel on
                                         // the render task, and printCount now holds copies per
                                         // page, so this waits until the printer's count is within
-                                        // two labels of everything rendered. With 3 copies and
-                                        // CurrentPageIndex 4 it waits for a printed count of at
-                                        // least 10.
-                                        if (CurrentPageIndex * printCount - printedPaged <= 2)
+                                        // two labels of everything rendered from the range's first
+                                        // page. With 3 copies, first page 1 and CurrentPageIndex 4
+                                        // it waits for a printed count of at least 10.
+                                        if ((CurrentPageIndex - curPageNumber + 1) * printCount - printedPaged <= 2)
                                             break;
                                         if (printTask.State == PrintTaskState.Canceled)
                                         {
@@ -508,6 +523,9 @@ namespace norlenex.Print.Printers
 
                 }
 
+                if (getErrorResponse == null || getErrorResponse.Length < 5)
+                    break;
+
                 // Byte 4 carries the error code. A reply without the 0x0d/'c' header counts as
                 // ready.
                 if (getErrorResponse[0] == 0x0d && getErrorResponse[2] == 'c')
@@ -558,6 +576,11 @@ namespace norlenex.Print.Printers
         /// </summary>
         private void CloseChangePrintThread()
         {
+            if (fillDataThread == Thread.CurrentThread)
+            {
+                fillDataThread = null;
+                return;
+            }
             if (fillDataThread != null)
             {
                 try
@@ -614,8 +637,8 @@ namespace norlenex.Print.Printers
         }
 
         /// <summary>
-        /// The state is set to Completed last, so a Fault or Canceled state set before this call is
-        /// replaced. The stop command is sent only for a cancelled task.
+        /// The state is set to Completed last unless it is Fault, so a Canceled state set before
+        /// this call is replaced. The stop command is sent only for a cancelled task.
         /// </summary>
         protected override void OnPrintTaskCompleted(PrintTask printTask)
         {
@@ -633,7 +656,10 @@ namespace norlenex.Print.Printers
             pageDatas.Clear();
             printTask.ChangePrintDics.Clear();
 
-            printTask.State = PrintTaskState.Completed;
+            if (printTask.State != PrintTaskState.Fault)
+            {
+                printTask.State = PrintTaskState.Completed;
+            }
         }
 
 
