@@ -135,16 +135,16 @@ namespace Print.Printers
         }
 
         /// <summary>
-        /// Listening stops for any removed device, before the check for whether it is this one.
+        /// Listening stops only when the removed device is this one.
         /// </summary>
         public override void OnDeviceRemoved(string deviceID)
         {
-            OnPrinterDeviceListenStop(false);
             // The device path is rebuilt from the instance id, with backslashes turned into '#'
             // and the interface class GUID appended. string.Equals is ordinal, so the case must
             // match VPath.
             if (VPath.Equals(String.Format("\\\\?\\{0}#{1}", deviceID.Replace("\\", "#"), "{28d78fad-5a12-11d1-ae5b-0000f803a8c2}")))
             {
+                OnPrinterDeviceListenStop(false);
                 IsOnline = false;
                 // A running task is faulted and then canceled. Without a task, only the printer
                 // state changes.
@@ -165,12 +165,12 @@ namespace Print.Printers
 
         public override void OnDeviceInserted(string deviceID)
         {
-            // Listening restarts before IsOnline is set, and OnPrinterDeviceListenStart returns
+            // Listening restarts after IsOnline is set, since OnPrinterDeviceListenStart returns
             // early while IsOnline is false.
-            OnPrinterDeviceListenStart();
             if (VPath.Equals(String.Format("\\\\?\\{0}#{1}", deviceID.Replace("\\", "#"), "{28d78fad-5a12-11d1-ae5b-0000f803a8c2}")))
             {
                 IsOnline = true;
+                OnPrinterDeviceListenStart();
                 if (CurrentPrintTask != null)
                 {
                     CurrentPrintTask.PrinterError = PrinterError.OnLined;
@@ -425,6 +425,7 @@ namespace Print.Printers
             {
                 var dataPack = new NorlenexCmdDataPack();
                 dataPack.Data = receiveData.ToList();
+                dataPack.Length = receiveData[1] + receiveData[2] * 0X100;
                 OnPrinterStateChanged(dataPack);
             }
             isProcessing = false;
@@ -576,7 +577,7 @@ namespace Print.Printers
                     for (var k = 0; k < 8; k++)
                     {
                         var x = i * 8 + k;
-                        if (x > image.Width)
+                        if (x >= image.Width)
                         {
                             break;
                         }
