@@ -80,6 +80,7 @@ namespace norlenex.Print.Printers
                         {
                             printTask.PrinterError = GetLastError();
                             printTask.State = PrintTaskState.Fault;
+                            OnPrintTaskCompleted(printTask);
                             return;
                         }
 
@@ -148,7 +149,7 @@ namespace norlenex.Print.Printers
                                 {
 
                                     // If IsEndPrintTask returns false, the connection was restored
-                                    // and the loop carries on.
+                                    // and the same copy is tried again.
                                     if (IsEndPrintTask(printerError, printTask))
                                     {
                                         printTask.PrinterError = printerError;
@@ -156,6 +157,8 @@ namespace norlenex.Print.Printers
                                         OnPrintTaskCompleted(printTask);
                                         return;
                                     }
+                                    j--;
+                                    continue;
                                 }
                                 else
                                 {
@@ -170,6 +173,7 @@ namespace norlenex.Print.Printers
                                 {
                                     printTask.PrinterError = GetLastError();
                                     printTask.State = PrintTaskState.Fault;
+                                    OnPrintTaskCompleted(printTask);
                                     return;
                                 }
                                 printTask.PrintedCount++;
