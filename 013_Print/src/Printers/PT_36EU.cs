@@ -132,7 +132,7 @@ namespace norlenex.Print.Printers
                 // Unlike PT-29EU, retries continue until exactly one byte arrives or the limit is
                 // reached, so a multi-byte reply never ends them early. Each retry sleeps a fixed
                 // 50 ms instead of ReadTimeSpan.
-                while ((datas == null || datas.Length > 1) && tryReadCount < tryReadMaxCount)
+                while ((datas == null || datas.Length != 1) && tryReadCount < tryReadMaxCount)
                 {
                     Thread.Sleep(50);
                     datas = UsbDevice.WriteAndRead(ESCCommandBytes.GetState, 2000);
