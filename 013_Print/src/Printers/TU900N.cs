@@ -154,6 +154,8 @@ namespace Print.Printers
                             {
                                 printTask.PrinterError = GetLastError();
                                 printTask.State = PrintTaskState.Fault;
+                                OnPrintTaskCompleted(printTask);
+                                return;
                             }
                             if (printTask.State == PrintTaskState.Canceled)
                             {
@@ -204,6 +206,7 @@ namespace Print.Printers
                         var dbCmd = string.Format("&DB{0}&", printCount);
                         var dbData = GetAscIIBytesByString(dbCmd);
                         Send(dbData);
+                        var remainingCount = printCount;
                         if (needFillData)
                         {
                             CloseChangePrintThread();
@@ -278,7 +281,10 @@ namespace Print.Printers
                                         return;
                                     }
                                     LogUtil.Info($"发打印指令后-获取数据前-{startPageNum}");
-                                    printTask.PrintItem.Image = printTask.GetBitmap(startPageNum);
+                                    lock (printTask.PrintItem)
+                                    {
+                                        printTask.PrintItem.Image = printTask.GetBitmap(startPageNum);
+                                    }
                                     printCount = printTask.PrintCount;
                                     printTask.State = PrintTaskState.Printing;
                                     if (printTask.PrintItem.WriteRFID)
@@ -356,14 +362,14 @@ namespace Print.Printers
                                     times++;
                                 }
                                 // After the last page, waits until the printer's finished count
-                                // reaches TotalPageCount.
+                                // reaches the count sent with &DB&.
                                 while (true)
                                 {
 
                                     var printStatus = QueryPrintProgress();
                                     var finishCount = printStatus.Item2;
                                     OnPrintProgressChanged(finishCount);
-                                    if (finishCount >= TotalPageCount)
+                                    if (finishCount >= remainingCount)
                                     {
                                         break;
                                     }
@@ -411,8 +417,11 @@ namespace Print.Printers
         {
             LogUtil.Info($"当前页码:{pageNum},当前线程:{Thread.CurrentThread.ManagedThreadId.ToString()}");
             int printCount = printTask.PrintCount;
-            printTask.PrintItem.Image = printTask.GetBitmap(pageNum);
-            return GetPrintDataWithCopy(printTask.PrintItem, printCount);
+            lock (printTask.PrintItem)
+            {
+                printTask.PrintItem.Image = printTask.GetBitmap(pageNum);
+                return GetPrintDataWithCopy(printTask.PrintItem, printCount);
+            }
         }
         /// <summary>
         /// 返回元组，item1为查询结果，true正确
@@ -486,7 +495,7 @@ namespace Print.Printers
                 }
                 // Replies without the expected bytes 0 and 2 count as ready; otherwise byte 4 is
                 // the error code.
-                if (getErrorResponse[0] == 13 && getErrorResponse[2] == 0x63)
+                if (getErrorResponse != null && getErrorResponse.Length > 4 && getErrorResponse[0] == 13 && getErrorResponse[2] == 0x63)
                 {
                     LastError = GetError(getErrorResponse[4]);
                     IsBusying = false;
@@ -541,7 +550,7 @@ namespace Print.Printers
             {
                 try
                 {
-                    if (fillDataThread.IsAlive)
+                    if (fillDataThread.IsAlive && fillDataThread != Thread.CurrentThread)
                     {
                         fillDataThread.Abort();
                     }
@@ -591,7 +600,7 @@ namespace Print.Printers
         protected override void OnPrintTaskCompleted(PrintTask printTask)
         {
             // Also reached for faulted and cancelled tasks; &ZZ& goes out only for cancelled ones,
-            // and the state always ends as Completed.
+            // and the state ends as Completed unless the task faulted.
             if (printTask.State == PrintTaskState.Canceled)
             {
                 var data = GetAscIIBytesByString("&ZZ&");
@@ -605,7 +614,8 @@ namespace Print.Printers
             needFillData = true;
             pageDatas.Clear();
             printTask.ChangePrintDics.Clear();
-            printTask.State = PrintTaskState.Completed;
+            if (printTask.State != PrintTaskState.Fault)
+                printTask.State = PrintTaskState.Completed;
         }
         /// <summary>
         /// Codes not listed, such as 9 to 58, map to UnknowError. 7 and 63 both map to
