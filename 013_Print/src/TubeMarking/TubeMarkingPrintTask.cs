@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Print.TubeMarking
 {
@@ -39,12 +40,13 @@ namespace Print.TubeMarking
         /// <param name="paragraphIndex">段落的索引。</param>
         public void SetCurrentParagraphIndex(int paragraphIndex)
         {
-            // BeginInvoke runs the handlers on a thread-pool thread and returns at once. The print
+            // Task.Run runs the handlers on a thread-pool thread and returns at once. The print
             // loop does not wait for them, and handlers that touch WPF controls must go through
             // the dispatcher.
-            if (ParagraphChanged != null)
+            var handler = ParagraphChanged;
+            if (handler != null)
             {
-                ParagraphChanged.BeginInvoke(paragraphIndex, null, null);
+                Task.Run(() => handler(paragraphIndex));
             }
         }
 
