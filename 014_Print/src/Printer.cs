@@ -1005,6 +1005,7 @@ namespace Print
 						{
 							printTask.PrinterError = this.GetLastError();
 							printTask.State = PrintTaskState.Fault;
+							this.OnPrintTaskCompleted(printTask);
 							return;
 						}
 
@@ -1095,6 +1096,7 @@ namespace Print
 								{
 									printTask.PrinterError = this.GetLastError();
 									printTask.State = PrintTaskState.Fault;
+									this.OnPrintTaskCompleted(printTask);
 									return;
 								}
 
@@ -1180,6 +1182,7 @@ namespace Print
 			}
 			if (waitingTask != null)
 			{
+				CurrentPrintTask = waitingTask;
 				ExecutePrintTask(waitingTask);
 			}
 		}
