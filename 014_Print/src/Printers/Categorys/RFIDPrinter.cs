@@ -58,7 +58,12 @@ namespace Print.Printers.Categorys
             PrintItem printItem = printTask.PrintItem;
 
             // Paper type is sent only when no tag will be written; density and speed are sent for
-            // every task.
+            // every task that has a print item.
+            if (printItem == null)
+            {
+                return;
+            }
+
             if (printItem == null || !printItem.WriteRFID)
             {
                 SetPaperType(printTask.PrintItem.PagerGapType);
