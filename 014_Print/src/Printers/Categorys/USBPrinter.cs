@@ -89,7 +89,10 @@ namespace Print.Printers.Categorys
         {
             // Printers already holding the device keep it; the next lookup for the path creates a
             // new one.
-            _devicesCache.Remove(path);
+            lock (_objectForLock)
+            {
+                _devicesCache.Remove(path);
+            }
         }
         #endregion
         protected override void OnPrintTaskBegin(PrintTask printTask)
