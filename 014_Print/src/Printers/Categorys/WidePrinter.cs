@@ -368,6 +368,14 @@ namespace Print.Printers.Categorys
                 result.Add((byte)num4);
                 result.Add(lastvalue);
             }
+            else
+            {
+                if (srcData.Length == 1 && lastvalue > 192)
+                {
+                    result.Add(193);
+                }
+                result.Add(lastvalue);
+            }
             return result.ToArray();
         }
     }
