@@ -50,7 +50,7 @@ namespace Print.Printers
             PrintItem actualItem = GetActualPrintItem(printItem);
             // Bytes per row are rounded up: a 50-dot row needs 7 bytes, and the unused low bits of
             // the last byte stay 0.
-            double widthByte = Math.Ceiling(printItem.Image.Width / 8.0);
+            double widthByte = Math.Ceiling(actualItem.Image.Width / 8.0);
             List<byte> result = new List<byte>();
             int[] values = new int[] { 0x80, 0x40, 0x20, 0x10, 0x08, 0x04, 0x02, 0x01 };
             IImage image = actualItem.Image;
