@@ -443,6 +443,8 @@ namespace Print.Printers
                     {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        _usbListener.Stop();
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
 
@@ -488,6 +490,7 @@ namespace Print.Printers
                                     printTask.PrinterError = GetLastError();
                                     printTask.State = PrintTaskState.Fault;
                                     _usbListener.Stop();
+                                    OnPrintTaskCompleted(printTask);
                                     return;
                                 }
                                 if (printTask.State == PrintTaskState.Fault)
@@ -518,6 +521,7 @@ namespace Print.Printers
                                 printTask.PrinterError = GetLastError();
                                 printTask.State = PrintTaskState.Fault;
                                 _usbListener.Stop();
+                                OnPrintTaskCompleted(printTask);
                                 return;
                             }
                             if (printTask.State == PrintTaskState.Fault)
@@ -557,6 +561,7 @@ namespace Print.Printers
                             printTask.PrinterError = GetLastError();
                             printTask.State = PrintTaskState.Fault;
                             _usbListener.Stop();
+                            OnPrintTaskCompleted(printTask);
                             return;
                         }
                         currentImageInfo = imageInfo;
@@ -569,10 +574,11 @@ namespace Print.Printers
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
                         _usbListener.Stop();
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
                     //获取错误信息 
-                    while (printTask.PrintedPageCount < TotalPageCount && printTask.State != PrintTaskState.Canceled)
+                    while (printTask.PrintedPageCount < TotalPageCount && printTask.State != PrintTaskState.Canceled && !(LastError.HasValue && LastError.Value != 0))
                     {
                         Thread.Sleep(10);
                     }
@@ -581,6 +587,7 @@ namespace Print.Printers
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
                         _usbListener.Stop();
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
                     if (printTask.State == PrintTaskState.Fault)
