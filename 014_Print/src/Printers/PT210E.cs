@@ -111,8 +111,8 @@ namespace norlenex.Print.Printers
                 bitmap.Direction = ImageDirection.Rotate180;
                 bitmap.OffsetX = (int)(printItem.OffsetX * PixelCountPerMM);
                 bitmap.OffsetY = (int)(printItem.OffsetY * PixelCountPerMM);
-                bitmap.Width = printItem.Image.Height + bitmap.OffsetX;
-                bitmap.Height = printItem.Image.Width + bitmap.OffsetY;
+                bitmap.Width = printItem.Image.Width + bitmap.OffsetX;
+                bitmap.Height = printItem.Image.Height + bitmap.OffsetY;
             }
             double printWidth = printItem.Width;
             // For a rotated item, the width across the head is the item's height.
