@@ -74,7 +74,7 @@ namespace Print.Recognizers
         {
             if (!string.IsNullOrWhiteSpace(printerID.Name))
             {
-                if (!_printerTypes.ContainsKey(printerID.Name))
+                if (!_printerTypes.ContainsKey(printerID.Name.ToUpper()))
                     return false;
             }
             return base.CanRecognize(printerID);
@@ -273,7 +273,7 @@ namespace Print.Recognizers
         {
             if (printerID == null || string.IsNullOrWhiteSpace(printerID.Name))
                 return null;
-            string name = printerID.Name;
+            string name = printerID.Name.ToUpper();
             Type type = null;
             if (_printerTypes.ContainsKey(name))
             {
