@@ -34,12 +34,13 @@ namespace Norlenex.BarCodes.Views
 
         protected virtual void OnBarsChanged()
         {
-            // The list is never cleared, so rectangles removed earlier are removed again on every
-            // change.
+            // The list is cleared after removal, so only rectangles from the previous change are
+            // removed.
             foreach (Rectangle r in _barBorders)
             {
                 Children.Remove(r);
             }
+            _barBorders.Clear();
 
             if (Bars == null)
                 return;
