@@ -41,6 +41,7 @@ namespace Norlenex.BarCodes.Views
             {
                 Children.Remove(r);
             }
+            _barBorders.Clear();
 
             if (Bars == null)
                 return;
