@@ -1714,6 +1714,24 @@ namespace Norlenex.Documents.ViewModels
                 foreach (var item in values)
                 {
                     PropertyInfo property = type.GetProperty(item.Key);
+                    if (!property.CanWrite)
+                    {
+                        // Colours have no setter; they are written back through the model.
+                        if (item.Key == "Foreground")
+                        {
+                            SetForeground(item.Value as SolidColorBrush);
+                        }
+                        else if (item.Key == "Background")
+                        {
+                            SolidColorBrush brush = item.Value as SolidColorBrush;
+                            Model.Background = brush == null ? null : brush.Color.ToString().TrimStart('#');
+                        }
+                        OnPropertyChanged("Background");
+                        OnPropertyChanged("Foreground");
+                        OnPropertyChanged("DisplayBackground");
+                        OnPropertyChanged("DisplayForeground");
+                        continue;
+                    }
                     property.SetValue(this, item.Value, null);
                 }
 
