@@ -20,10 +20,10 @@ namespace Norlenex.Documents.ViewModels.Operations
 
         public void Undo()
         {
-            // Undo runs the operations in list order, the same order as Do.
-            foreach (var operation in this)
+            // Undo runs the operations in reverse list order, the opposite of Do.
+            for (int i = Count - 1; i >= 0; i--)
             {
-                operation.Undo();
+                this[i].Undo();
             }
         }
 
