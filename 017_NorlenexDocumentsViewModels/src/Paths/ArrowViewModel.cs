@@ -92,6 +92,7 @@ namespace Norlenex.Documents.ViewModels.Paths
                     // GetGeometry runs.
                     Model.Direction = value;
                     this.OnPropertyChanged(() => ArrowDirection);
+                    this.OnPropertyChanged(() => Geometry);
                 }
                 OnPropertyChanged();
             }
