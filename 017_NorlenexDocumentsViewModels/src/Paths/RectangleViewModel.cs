@@ -162,21 +162,21 @@ namespace Norlenex.Documents.ViewModels.Paths
                 // empty, which is why Clip uses the full rectangle for this type.
                 if (this.CornerType == CornerType.Paddy)
                 {
-                    var figure1 = new PathFigure { IsClosed = false, StartPoint = new Point(CornerRadius, 0) };
-                    figure1.Segments.Add(new LineSegment { Point = new Point(Width - CornerRadius, 0) });
+                    var figure1 = new PathFigure { IsClosed = false, StartPoint = new Point(radius, 0) };
+                    figure1.Segments.Add(new LineSegment { Point = new Point(Width - radius, 0) });
 
-                    var figure2 = new PathFigure { IsClosed = false, StartPoint = new Point(Width, CornerRadius) };
-                    figure2.Segments.Add(new LineSegment { Point = new Point(Width, Height - CornerRadius) });
+                    var figure2 = new PathFigure { IsClosed = false, StartPoint = new Point(Width, radius) };
+                    figure2.Segments.Add(new LineSegment { Point = new Point(Width, Height - radius) });
 
                     var figure3 = new PathFigure
                     {
                         IsClosed = false,
-                        StartPoint = new Point(Width - CornerRadius, Height)
+                        StartPoint = new Point(Width - radius, Height)
                     };
-                    figure3.Segments.Add(new LineSegment { Point = new Point(CornerRadius, Height) });
+                    figure3.Segments.Add(new LineSegment { Point = new Point(radius, Height) });
 
-                    var figure4 = new PathFigure { IsClosed = false, StartPoint = new Point(0, Height - CornerRadius) };
-                    figure4.Segments.Add(new LineSegment { Point = new Point(0, CornerRadius) });
+                    var figure4 = new PathFigure { IsClosed = false, StartPoint = new Point(0, Height - radius) };
+                    figure4.Segments.Add(new LineSegment { Point = new Point(0, radius) });
 
                     pathGeometry.Figures.Add(figure1);
                     pathGeometry.Figures.Add(figure2);
