@@ -500,7 +500,7 @@ namespace Norlenex.Documents.ViewModels
             }
             set
             {
-                if (FontSize == value)
+                if (FontSize == value && GetTextElements().All(t => t.FontSize == value))
                     return;
                 var list = GetTextElements();
                 var operationList = new UpdatePropertysOperationList();
