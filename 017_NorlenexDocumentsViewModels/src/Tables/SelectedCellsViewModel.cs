@@ -118,7 +118,7 @@ namespace Norlenex.Documents.ViewModels.Tables
 
             set
             {
-                if (this.FontSize == value)
+                if (this.All(c => c.FontSize == value))
                 {
                     return;
                 }
@@ -575,7 +575,11 @@ namespace Norlenex.Documents.ViewModels.Tables
         /// <summary>
         /// Event that raised when property was changed.
         /// </summary>
-        protected override event PropertyChangedEventHandler PropertyChanged;
+        protected override event PropertyChangedEventHandler PropertyChanged
+        {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
 
         /// <summary>
         /// This method for support 'property changed'. The calling implementation with a typical callback example:
@@ -587,12 +591,11 @@ namespace Norlenex.Documents.ViewModels.Tables
         /// <param name="changedProperty">The changed property.</param>
         protected virtual void OnPropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> changedProperty)
         {
-            if (this.PropertyChanged != null)
             {
                 // The lambda body must be a plain member access such as () => this.X. Any other
                 // expression makes this cast throw.
                 string propName = ((System.Linq.Expressions.MemberExpression)changedProperty.Body).Member.Name;
-                this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
+                base.OnPropertyChanged(new PropertyChangedEventArgs(propName));
             }
         }
 
