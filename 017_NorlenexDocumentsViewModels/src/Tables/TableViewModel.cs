@@ -682,6 +682,8 @@ namespace Norlenex.Documents.ViewModels.Tables
             {
                 var first = noMerged.First();
                 noMerged.Remove(first);
+                if (!cells2.Contains(first))
+                    cells2.Add(first);
                 var toRemove = new List<TableCellViewModel>();
                 foreach (var item2 in noMerged)
                 {
