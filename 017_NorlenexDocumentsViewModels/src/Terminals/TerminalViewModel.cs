@@ -112,9 +112,9 @@ namespace Norlenex.Documents.ViewModels.Terminals
                 PageEndNumber = Parent.Parent.ExternalData.Rows.Count;
                 foreach (TableCellViewModel cell in Parent.Cells)
                 {
-                    if (row > (PageEndNumber - 1))
+                    if (row < 0 || row > (PageEndNumber - 1))
                     {
-                        // Cells past the last data row are cleared.
+                        // Cells outside the data rows are cleared.
                         cell.SetCurrentValue("");
                     }
                     else
