@@ -23,11 +23,14 @@ namespace Norlenex.Documents.Views.Converters
 
             double scale = 1.0;
 
-            // Every value after the first is multiplied into the scale with no null or unset
-            // check, e.g. margin 10 with values 2 and 0.5 gives 10.
+            // Every double value after the first is multiplied into the scale and other values
+            // are skipped, e.g. margin 10 with values 2 and 0.5 gives 10.
             for (int i = 1; i < values.Length; i++)
             {
-                scale *= ((double)values[i]);
+                if (values[i] is double)
+                {
+                    scale *= ((double)values[i]);
+                }
             }
 
             return new Thickness(thickness.Left * scale, thickness.Top * scale, thickness.Right * scale, thickness.Bottom * scale);
