@@ -41,6 +41,7 @@ namespace Norlenex.Document.Views.Controls.BarCodeControls
             {
                 Children.Remove(r);
             }
+            _barBorders.Clear();
 
             if (Bars == null)
                 return;
