@@ -31,12 +31,8 @@ namespace norlenex.util
         public static readonly AttachedProperty<bool> BoolTagProperty =
             AvaloniaProperty.RegisterAttached<ColumnDefinition, bool>("BoolTag", typeof(ColumnDefinitionExtensions), defaultValue: false);
 
-        /// <summary>
-        /// The default dictionary is a single instance shared by every column that never sets its
-        /// own.
-        /// </summary>
         public static readonly AttachedProperty<Dictionary<string, object>> CustomDataProperty =
-            AvaloniaProperty.RegisterAttached<ColumnDefinition, Dictionary<string, object>>("CustomData", typeof(ColumnDefinitionExtensions), defaultValue: new());
+            AvaloniaProperty.RegisterAttached<ColumnDefinition, Dictionary<string, object>>("CustomData", typeof(ColumnDefinitionExtensions), defaultValue: null);
     }
 
 }
