@@ -133,24 +133,26 @@ namespace Utils
                     return number;
                 }
                 StringBuilder sb = new StringBuilder();
-                // Only the matched span is rebuilt, so any characters before or after the digits
-                // are dropped.
                 string phone1 = @"(?<head>\d{3})(?<mask>\d{4})(?<tail>\d{4})";
                 string phone2 = @"(?<head>\d{3})(?<mask>\d+)(?<tail>\d{3})";
 
                 if (Regex.IsMatch(number, phone1))
                 {
                     Match match = Regex.Match(number, phone1);
+                    sb.Append(number, 0, match.Index);
                     sb.Append(match.Result("${head}"));
                     match.Result("${mask}").ToList().ForEach(c => sb.Append(mask));
                     sb.Append(match.Result("${tail}"));
+                    sb.Append(number, match.Index + match.Length, number.Length - match.Index - match.Length);
                 }
                 else if (Regex.IsMatch(number, phone2))
                 {
                     Match match = Regex.Match(number, phone2);
+                    sb.Append(number, 0, match.Index);
                     sb.Append(match.Result("${head}"));
                     match.Result("${mask}").ToList().ForEach(c => sb.Append(mask));
                     sb.Append(match.Result("${tail}"));
+                    sb.Append(number, match.Index + match.Length, number.Length - match.Index - match.Length);
                 }
                 else
                 {
