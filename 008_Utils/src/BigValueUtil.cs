@@ -91,7 +91,7 @@ namespace Utils
                 double deltaTimes = 1;
                 // Invariant culture guarantees '.' as the separator that the parsing below splits
                 // on.
-                string stringDelta = delta.ToString(CultureInfo.InvariantCulture);
+                string stringDelta = ExpandExponent(delta.ToString(CultureInfo.InvariantCulture));
 
                 int deltaRealScale = 0;
                 int deltaDotIndex = stringDelta.IndexOf(".");
@@ -103,10 +103,8 @@ namespace Utils
                 BigInteger firstInt;
                 if (BigInteger.TryParse(stringValue, out firstInt))
                 {
-                    firstInt = firstInt * (BigInteger)deltaTimes;
+                    firstInt = firstInt * BigInteger.Pow(10, deltaRealScale);
 
-                    // Parse throws FormatException if delta formats with an exponent, such as
-                    // 1E-05.
                     BigInteger bigDelta = BigInteger.Parse(stringDelta.Replace(".", ""), CultureInfo.InvariantCulture);
                     bigDelta = bigDelta * (BigInteger)scaleTimes;
 
@@ -205,6 +203,38 @@ namespace Utils
             }
             stringValue = pre + stringValue;
             return stringValue;
+        }
+
+        /// <summary>
+        /// Writes a number given in exponent notation, such as "1.5E-05", as plain digits.
+        /// </summary>
+        private static string ExpandExponent(string value)
+        {
+            int e = value.IndexOf('E');
+            if (e < 0)
+            {
+                return value;
+            }
+            int exponent = int.Parse(value.Substring(e + 1), CultureInfo.InvariantCulture);
+            string mantissa = value.Substring(0, e);
+            string sign = string.Empty;
+            if (mantissa.StartsWith("-"))
+            {
+                sign = "-";
+                mantissa = mantissa.Substring(1);
+            }
+            int point = mantissa.IndexOf('.');
+            string digits = mantissa.Replace(".", "");
+            int intLength = (point >= 0 ? point : mantissa.Length) + exponent;
+            if (intLength <= 0)
+            {
+                return sign + "0." + new string('0', -intLength) + digits;
+            }
+            if (intLength >= digits.Length)
+            {
+                return sign + digits + new string('0', intLength - digits.Length);
+            }
+            return sign + digits.Substring(0, intLength) + "." + digits.Substring(intLength);
         }
     }
 }
