@@ -17,7 +17,7 @@ public class Star : Avalonia.Controls.Shapes.Shape
 
     static Star()
     {
-        AffectsGeometry<Star>(PointCountProperty, InnerRadiusProperty);
+        AffectsGeometry<Star>(PointCountProperty, InnerRadiusProperty, BoundsProperty);
     }
 
     public int PointCount
