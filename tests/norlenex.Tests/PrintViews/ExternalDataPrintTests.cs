@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -96,7 +99,8 @@ namespace norlenex.Tests.PrintViews
         /// <summary>
         /// A file that is not a spreadsheet lists no sheet and imports nothing (ExcelUtil logs
         /// the fault; the code shows no message for it); a sheet whose columns repeat a name does
-        /// not import, and its fault is the language's message.
+        /// not import, and its fault is the language's message; picked after a good sheet, it
+        /// leaves nothing of that sheet to import.
         /// </summary>
         [AvaloniaFact]
         public void NotASpreadsheet_ImportsNothing_ARepeatedColumnsFaultIsTheLanguagesMessage()
@@ -121,6 +125,36 @@ namespace norlenex.Tests.PrintViews
             File.Delete(repeated);
             Assert.Equal(ResourceUtil.GetString("ExcelError.SameNameColumn"), fault.Message);
             Assert.NotEmpty(fault.Message);
+
+            // Such a sheet picked after a good one of the same workbook imports nothing either.
+            var book = new XSSFWorkbook();
+            string two = Save(book, ".xlsx", "Code", "A-1");
+            var bad = book.CreateSheet("Repeated");
+            bad.CreateRow(0).CreateCell(0).SetCellValue("Code");
+            bad.GetRow(0).CreateCell(1).SetCellValue("Code");
+            bad.CreateRow(1).CreateCell(0).SetCellValue("B-2");
+            using (var stream = File.Create(two)) book.Write(stream, false);
+            data.FilePath = two;
+            data.SelectedSheet = "Codes";
+            Assert.NotNull(data.DataTable);
+            // Its fault's message box goes over the main window, here the dialog.
+            var field = typeof(Application).GetField("_applicationLifetime", BindingFlags.Instance | BindingFlags.NonPublic)!;
+            var before = field.GetValue(Application.Current);
+            using var lifetime = new ClassicDesktopStyleApplicationLifetime { MainWindow = dialog };
+            field.SetValue(Application.Current, lifetime);
+            try
+            {
+                data.SelectedSheet = "Repeated";
+                Dispatcher.UIThread.RunJobs();
+            }
+            finally
+            {
+                field.SetValue(Application.Current, before);
+            }
+            File.Delete(two);
+            Assert.Null(data.DataTable);
+            dialog.FindControl<Button>("OkButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Null(label.ExternalData);
             dialog.Close();
         }
     }
