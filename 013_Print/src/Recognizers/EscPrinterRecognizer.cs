@@ -24,10 +24,10 @@ namespace Print.Recognizers
         /// </summary>
         protected List<String> _ignoredPrinters = new List<string>();
         /// <summary>
-        /// CancelGetPrintName clears this for 500 ms. The retry loop in TryGetName stops when it
-        /// sees false.
+        /// CancelGetPrintName clears this to stop the retry loops in GetPrinter and TryGetName.
+        /// GetPrinter sets it back to true when it starts.
         /// </summary>
-        private bool needContinue = true;
+        private volatile bool needContinue = true;
 
         /// <summary>
         /// Register upper-cases every key and keeps the first type registered for it.
@@ -179,13 +179,14 @@ namespace Print.Recognizers
         /// <returns></returns>
         public override USBPrinter GetPrinter(UsbPrinterID printerID)
         {
+            needContinue = true;
             var device = USBPrinter.GetUsbDevice(printerID.VPath);
             USBPrinter printer = null;
             // A pass that opens the device but gets no name sleeps 8.5 s (1 s plus 5 × 1.5 s),
             // before read timeouts. Five passes can take over 42 s.
             var num = 5;
             var count = 0;
-            while (printer == null && count < num)
+            while (printer == null && count < num && needContinue)
             {
                 String name = TryGetName(device);
                 if (!String.IsNullOrWhiteSpace(name))
@@ -434,7 +435,6 @@ namespace Print.Recognizers
             needContinue = false;
             LogUtil.SystemDebug("EscPrinterRecognizer.CancelGetPrintName");
             Thread.Sleep(500);
-            needContinue = true;
         }
     }
 }
