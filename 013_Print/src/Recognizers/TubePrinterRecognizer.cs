@@ -264,13 +264,14 @@ namespace Print.Recognizers
 
         public override USBPrinter GetPrinter(UsbPrinterID printerID)
         {
+            needContinue = true;
             IUsbDevice device = USBPrinter.GetUsbDevice(printerID.VPath);
             USBPrinter printer = null;
             var count = 10;
             var currentCount = 0;
             // A name that is read but not registered leaves printer null, so the loop asks again,
             // up to 10 times. An ignored name stops at once with null.
-            while (printer == null && currentCount < count)
+            while (printer == null && currentCount < count && needContinue)
             {
                 var name = TryGetName(device);
                 if (!string.IsNullOrWhiteSpace(name))
@@ -303,15 +304,14 @@ namespace Print.Recognizers
             return ss;
         }
 
-        private bool needContinue = true;
+        private volatile bool needContinue = true;
         public override void CancelGetPrintName()
         {
-            // The flag is cleared only for 500 ms, then set again, so later name queries run
-            // normally. The caller is blocked for that time.
+            // The flag stays cleared until the next GetPrinter sets it again. The caller is
+            // blocked for 500 ms.
             needContinue = false;
             LogUtil.SystemDebug("TubePrinterRecognizer.CancelGetPrintName");
             Thread.Sleep(500);
-            needContinue = true;
         }
     }
 
