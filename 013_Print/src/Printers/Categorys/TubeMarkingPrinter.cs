@@ -485,8 +485,7 @@ namespace Print.Printers.Categorys
                 int tmpCount = 0;
                 int tmpMaxCount = 15;
                 // Up to 15 retries 100 ms apart when the state poll gets no reply. An "OK" reply
-                // here is an acknowledgement, not a state: it ends the retries with no state,
-                // which is reported below as offline.
+                // here is an acknowledgement, not a state: it is dropped and the poll retried.
                 while (data == null && tmpCount < tmpMaxCount)
                 {
                     Thread.Sleep(100);
@@ -495,7 +494,6 @@ namespace Print.Printers.Categorys
                     if (IsOk(data))
                     {
                         data = null;
-                        break;
                     }
                     tmpCount++;
                 }
