@@ -329,11 +329,11 @@ namespace norlenex.Util
 
                             //第一行为列名
                             IRow firstRow = sheet.GetRow(0);
-                            int cellCount = firstRow.LastCellNum;
+                            int cellCount = firstRow == null ? 0 : firstRow.LastCellNum;
                             cellCount = Math.Min(cellCount, maxColumnCount);
 
                             startRow = 1;
-                            for (int i = firstRow.FirstCellNum; i < cellCount; i++)
+                            for (int i = firstRow == null ? 0 : firstRow.FirstCellNum; i < cellCount; i++)
                             {
                                 cell = firstRow.GetCell(i);
 
