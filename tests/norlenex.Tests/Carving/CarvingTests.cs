@@ -46,6 +46,20 @@ namespace norlenex.Tests.Carving
         }
 
         [AvaloniaFact]
+        public void Optimizer_KeepsTheCutsOfAnOpenPath()
+        {
+            // An open L: (0,5) down to (0,0), then across to (5,0); its lowest point nearest the
+            // knife is the corner, in the middle of the path.
+            var path = new[] { (0.0, 5.0), (0.0, 0.0), (5.0, 0.0) }.Select(p => new CarvingPoint { X = p.Item1, Y = p.Item2 }).ToList();
+
+            var result = Assert.Single(new global::Carving.CarvingPathOptimizer().Optimize(new() { path }, new Point(0, 0)));
+
+            var points = result.Select(p => (p.X, p.Y)).ToList();
+            if (points[0] != (0.0, 5.0)) points.Reverse();
+            Assert.Equal(new[] { (0.0, 5.0), (0.0, 0.0), (5.0, 0.0) }, points);
+        }
+
+        [AvaloniaFact]
         public void CirclePoint_MeasuresTheGapToItsCircle()
         {
             var point = new CircleCarvingPoint { CenterX = 0, CenterY = 0, X = 3, Y = 0 };
