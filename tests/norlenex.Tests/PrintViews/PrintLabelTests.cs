@@ -92,6 +92,21 @@ namespace norlenex.Tests.PrintViews
         }
 
         /// <summary>
+        /// A task that ends as a fault because the printer is not ready (out of paper) gives the
+        /// printer back: it goes Idle again rather than staying Printing.
+        /// </summary>
+        [AvaloniaFact]
+        public void OutOfPaperFault_LeavesThePrinterIdle()
+        {
+            using (var session = new PrintSession("0483", "5720", "PT-66DC", error: "04"))
+            {
+                var progress = session.Print(new PrintLabelViewModel(TextAndBarcode()));
+                Assert.Equal(PrintTaskState.Fault, progress.State);
+                PrintSession.Until(() => session.Printer.State == PrinterState.Idle, "the printer stays " + session.Printer.State, 10);
+            }
+        }
+
+        /// <summary>
         /// The print preview's guides say the sizes they measure: a vertical label lies turned, so
         /// a 60 x 40 one is 40 mm across and 60 mm down (the texts said its width across).
         /// </summary>
