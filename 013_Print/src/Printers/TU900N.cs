@@ -175,13 +175,14 @@ namespace Print.Printers
                         {
                             var eachPrintCount = printTask.PrintCount;
                             var totalPrintedCount = curCount;
-                            // With one copy per page the resume page comes from curPrintedCount
-                            // instead.
+                            // With one copy per page the resume page is the start page plus the
+                            // copy count done.
                             if (printTask.PrintCount > 1)
                             {
-                                // E.g. PrintCount 3 and curCount 7 gives 7/3 = 2, remainder 1, so
-                                // page 3. curCount 6 also gives 3, since both branches add one.
-                                int addPage = totalPrintedCount / eachPrintCount;
+                                // E.g. from start page 1, PrintCount 3 and curCount 7 gives 7/3 = 2,
+                                // remainder 1, so page 3. curCount 6 also gives 3, since both
+                                // branches add one.
+                                int addPage = totalPrintedCount / eachPrintCount + startPageNumber - 1;
                                 int remainer = totalPrintedCount % eachPrintCount;
                                 if (remainer == 0)
                                 {
@@ -198,7 +199,7 @@ namespace Print.Printers
                                 LogUtil.SystemInfo(string.Format("printTask.CurrentPageNumber is {0}", printTask.CurrentPageNumber));
                             }
                             else
-                                printTask.UpdatePageNumber(curPrintedCount);
+                                printTask.UpdatePageNumber(startPageNumber + curCount);
                             printCount = printCount - curCount;
                             needFillData = true;
                         }
