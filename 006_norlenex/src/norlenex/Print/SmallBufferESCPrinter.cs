@@ -187,7 +187,7 @@ public class SmallBufferESCPrinter(string vid, string pid) : ESCPrinter(vid, pid
                 for (int j = 0; j < 8 && x < bitmap.Width; j++)
                 {
                     x++;
-                    var color = bitmap.GetColor(x, y);
+                    var color = bitmap.GetColor(x - 1, y);
                     // A pixel prints when it is not fully transparent and any channel is below
                     // 150. The first pixel of a byte goes to the highest bit.
                     if (color.A > 0)
