@@ -285,7 +285,7 @@ namespace Print.Printers.Categorys
                     {
                         index++;
 
-                        Color color = image.GetColor(index, i);
+                        Color color = image.GetColor(index - 1, i);
 
                         // A pixel prints when it is not fully transparent and any channel is below
                         // 150. Bits past the image width stay 0.
