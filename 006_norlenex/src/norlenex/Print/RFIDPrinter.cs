@@ -27,7 +27,10 @@ public class RFIDPrinter : ESCPrinter
 
     protected override void OnPrintTaskBegin(PrintTask printTask)
     {
-
+        if (printTask.PrintItem == null)
+        {
+            return;
+        }
         // When a tag is to be written, the paper type is left as it is.
         if (printTask.PrintItem == null || !printTask.PrintItem.WriteRFID)
         {
