@@ -69,6 +69,7 @@ namespace norlenex.Print.Printers
                     {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
 
