@@ -135,6 +135,8 @@ namespace norlenex.Print.Printers
                             {
                                 printTask.PrinterError = GetLastError();
                                 printTask.State = PrintTaskState.Fault;
+                                OnPrintTaskCompleted(printTask);
+                                return;
                             }
                             if (printTask.State == PrintTaskState.Canceled)
                             {
@@ -190,6 +192,7 @@ namespace norlenex.Print.Printers
                         var cmdStr = string.Format("&DB{0}&", printCount);
                         var cmd = GetAscIIBytesByString(cmdStr);
                         Send(cmd);
+                        var remainingCount = printCount;
                         if (needFillData)
                         {
                             CloseChangePrintThread();
@@ -281,7 +284,10 @@ namespace norlenex.Print.Printers
 
                                     #region 出出异常不打印
 
-                                    printTask.PrintItem.Image = printTask.GetBitmap(pageNumberStart);
+                                    lock (printTask.PrintItem)
+                                    {
+                                        printTask.PrintItem.Image = printTask.GetBitmap(pageNumberStart);
+                                    }
 
                                     // From here on printCount means copies per page, and the
                                     // progress wait below relies on that.
@@ -411,8 +417,8 @@ namespace norlenex.Print.Printers
                                     int result = queryResult.Item2;
                                     OnPrintProgressChanged(result);
                                     // The loop ends only when the printer's own count reaches
-                                    // TotalPageCount, or on cancel.
-                                    if (result >= TotalPageCount)
+                                    // the count sent with &DB&, or on cancel.
+                                    if (result >= remainingCount)
                                         break;
                                     Thread.Sleep(100);
                                     if (printTask.State == PrintTaskState.Canceled)
@@ -460,8 +466,11 @@ namespace norlenex.Print.Printers
             Utils.LogUtil.Info($"当前页码:{pageNum},当前线程:{Thread.CurrentThread.ManagedThreadId.ToString()}");
             int printCount = printTask.PrintCount;
             CurrentPageIndex = pageNum;
-            printTask.PrintItem.Image = printTask.GetBitmap(pageNum);
-            return GetPrintDataWithCopy(printTask.PrintItem, printCount);
+            lock (printTask.PrintItem)
+            {
+                printTask.PrintItem.Image = printTask.GetBitmap(pageNum);
+                return GetPrintDataWithCopy(printTask.PrintItem, printCount);
+            }
         }
 
         private Tuple<int, int> QueryPrintProgress()
