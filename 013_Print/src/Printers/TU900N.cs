@@ -97,6 +97,7 @@ namespace Print.Printers
                     {
                         printTask.PrinterError = GetLastError();
                         printTask.State = PrintTaskState.Fault;
+                        OnPrintTaskCompleted(printTask);
                         return;
                     }
                     int startPageNumber = 1;
