@@ -150,6 +150,40 @@ namespace norlenex.Tests.Print
         }
 
         /// <summary>
+        /// A PT-210E (a small-buffer ESC printer) sends an 8 x 4 mm label (64 x 32 dots) turned
+        /// over: 32 rows of 8 bytes (they were 64 rows of 4, the sides swapped), and the label's
+        /// top-left dot lands on the last row's last bit (it was shifted one column left).
+        /// </summary>
+        [Fact]
+        public void PT210ESendsTheLabelTurnedOverDotForDot()
+        {
+            var printer = new norlenex.Print.Printers.PT210E("28e9", "028d");
+            var item = new PrintItem { Width = 8, Height = 4, Image = new DotImage(64, 32, 0, 0) };
+            List<byte[]> packages = printer.GetPrintDataList(item);
+            var rows = packages.Skip(1).Take(packages.Count - 3).ToList();
+            Assert.Equal(32, rows.Count);
+            for (int y = 0; y < 32; y++)
+            {
+                Assert.Equal(new byte[] { 0x16, 8 }, rows[y].Take(2).ToArray());
+                byte[] expected = new byte[8];
+                if (y == 31) expected[7] = 0x01;
+                Assert.Equal(expected, rows[y].Skip(2).ToArray());
+            }
+        }
+
+        /// <summary>A white image with one black dot.</summary>
+        private sealed class DotImage(int width, int height, int dotX, int dotY) : IImage
+        {
+            public int Width => width;
+            public int Height => height;
+            public int OffsetX { get; set; }
+            public int OffsetY { get; set; }
+            public ImageDirection Direction { get; set; }
+            public Color GetColor(int x, int y) => x == dotX && y == dotY ? Colors.Black : Colors.White;
+            public void Dispose() { }
+        }
+
+        /// <summary>
         /// A write longer than one USB transfer (5000 bytes) reaches the printer whole and in order.
         /// </summary>
         [Fact]
