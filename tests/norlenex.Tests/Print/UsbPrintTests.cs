@@ -171,6 +171,40 @@ namespace norlenex.Tests.Print
             }
         }
 
+        /// <summary>
+        /// A PT-29EU that reports an error (out of paper) before the first copy ends the task as a
+        /// fault and goes back to Idle (it stayed Printing: the task was never completed).
+        /// </summary>
+        [Fact]
+        public void PT29EUNotReadyEndsTheTaskAndTheJob()
+        {
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", "195F");
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", "0003");
+            Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_ERROR", "04");
+            try
+            {
+                var printer = new norlenex.Print.Printers.PT_29EU("195F", "0003");
+                var task = printer.CreatePrintTask(new PrintItem { Width = 8, Height = 4 }, 1);
+                task.GetPrintImageHandler = n => new DotImage(64, 32, 0, 0);
+                printer.Do(task);
+                var deadline = DateTime.Now.AddSeconds(10);
+                while ((task.State != PrintTaskState.Fault || printer.State != PrinterState.Idle) && DateTime.Now < deadline)
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.Equal(PrintTaskState.Fault, task.State);
+                Assert.Equal(PrinterError.OutOfPaper, task.PrinterError);
+                Assert.Equal(PrinterState.Idle, printer.State);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_VID", null);
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_PID", null);
+                Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_ERROR", null);
+                USBPrinter.RemoveAllDeviceCache();
+            }
+        }
+
         /// <summary>A white image with one black dot.</summary>
         private sealed class DotImage(int width, int height, int dotX, int dotY) : IImage
         {
