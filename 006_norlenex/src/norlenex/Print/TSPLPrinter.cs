@@ -207,6 +207,7 @@ namespace norlenex.Print
                     var state = bytes[0];
                     if (state == 0)
                     {
+                        _state = TSPLPrinterState.Normal;
                         return true;
                     }
                     else if (state == 0x10 || state == 0x20)

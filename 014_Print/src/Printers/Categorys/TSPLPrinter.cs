@@ -278,6 +278,7 @@ namespace Print.Printers.Categorys
 
                     if (state == (byte)TSPLPrinterState.Normal)
                     {
+                        _state = TSPLPrinterState.Normal;
                         return true;
                     }
                     else if (state != (byte)TSPLPrinterState.Pause && state != (byte)TSPLPrinterState.Printing)
