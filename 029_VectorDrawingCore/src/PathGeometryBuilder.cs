@@ -263,8 +263,7 @@ namespace VectorDrawing.Core
         }
 
         /// <summary>
-        /// Builds a scaled copy. Segment types not listed, such as PolyBezierSegment, are dropped
-        /// without any error. Stroke and join flags and the arc rotation are not carried over.
+        /// Builds a scaled copy.
         /// </summary>
         public PathGeometry Scale(PathGeometry pathGeometry, double scaleX, double scaleY)
         {
@@ -300,6 +299,13 @@ namespace VectorDrawing.Core
                         newBezierSegment.Point3 = bezierSegment.Point3.Scale(scaleX, scaleY);
                         newPathFigure.Segments.Add(newBezierSegment);
                     }
+                    else if (pathSegment is PolyBezierSegment)
+                    {
+                        PolyBezierSegment polyBezierSegment = pathSegment as PolyBezierSegment;
+                        PolyBezierSegment newPolyBezierSegment = new PolyBezierSegment();
+                        polyBezierSegment.Points.ToList().ForEach(p => newPolyBezierSegment.Points.Add(p.Scale(scaleX, scaleY)));
+                        newPathFigure.Segments.Add(newPolyBezierSegment);
+                    }
                     else if (pathSegment is ArcSegment)
                     {
                         ArcSegment arcSegment = pathSegment as ArcSegment;
@@ -307,6 +313,8 @@ namespace VectorDrawing.Core
                         newArcSegment.Point = arcSegment.Point.Scale(scaleX, scaleY);
                         newArcSegment.IsLargeArc = arcSegment.IsLargeArc;
                         newArcSegment.SweepDirection = arcSegment.SweepDirection;
+                        newArcSegment.RotationAngle = arcSegment.RotationAngle;
+                        newArcSegment.IsStroked = arcSegment.IsStroked;
                         // The arc radii are scaled per axis, like the end point. This keeps the
                         // arc matching its ends under non-uniform scale when the rotation is 0.
                         newArcSegment.Size = new Size(arcSegment.Size.Width * scaleX, arcSegment.Size.Height * scaleY);
