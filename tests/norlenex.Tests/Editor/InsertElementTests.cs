@@ -147,6 +147,18 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
+        public void DraggedRectangle_TakesTheDraggedSize()
+        {
+            var label = new EditorWindow();
+            label.Document.DrawRectangle();
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            label.Drag(10, 10, 47, 33);
+            var rectangle = label.Document.Elements.Last();
+            Assert.Equal((10.0, 10.0, 37.0, 23.0), (System.Math.Round(rectangle.Left, 1), System.Math.Round(rectangle.Top, 1),
+                System.Math.Round(rectangle.Width, 1), System.Math.Round(rectangle.Height, 1)));
+        }
+
+        [AvaloniaFact]
         public void SerialNumber_TakesTheWidthOfItsTextOnOneLine()
         {
             var label = new EditorWindow(50, 30);
