@@ -711,14 +711,19 @@ namespace Norlenex.Document.Views.ViewModels.Tables
 
         public override SolidColorBrush? Background
         {
-            // The model keeps the colour as hex without '#'. The getter adds it back and falls
-            // back to transparent when the text is empty or fails to parse.
+            // The model keeps the colour as hex without '#', or as a colour name. The getter adds
+            // the '#' back to hex and falls back to transparent when the text is empty or fails to
+            // parse.
             get
             {
                 try
                 {
                     if (!string.IsNullOrWhiteSpace(Model!.Background))
                     {
+                        if (Avalonia.Media.Color.TryParse(Model.Background, out var parsedColor))
+                        {
+                            return new SolidColorBrush(parsedColor, 1);
+                        }
                         return new SolidColorBrush(Avalonia.Media.Color.Parse("#" + Model.Background), 1);
                     }
                 }
