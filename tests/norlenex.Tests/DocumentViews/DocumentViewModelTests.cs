@@ -63,6 +63,19 @@ namespace norlenex.Tests.DocumentViews
             Assert.DoesNotContain(shape, document.Elements);
         }
 
+        [AvaloniaFact]
+        public void NamedBackgroundColour_IsShown()
+        {
+            var document = NewLabel();
+            document.Add(new RectangleElement { Width = 10, Height = 10, Background = null });
+            var shape = document.Elements.Single();
+            Assert.Null(shape.Background);
+
+            // Red's string form is its name ("Red"), not hex.
+            shape.Background = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Colors.Red);
+            Assert.Equal(Avalonia.Media.Colors.Red, shape.Background?.Color);
+        }
+
         /// <summary>
         /// A vertical label (the carving series') lies turned on the canvas, its height across and
         /// its width down, so its auto height follows the elements' right edges (it followed their
