@@ -47,6 +47,23 @@ namespace norlenex.Tests.DocumentViews
             Assert.Equal(4, layout.Lines.Count(l => l.IsOuter));
             var inner = layout.Lines.Where(l => !l.IsOuter).Select(l => (l.IsVertical, l.X1, l.Y1, l.X2, l.Y2)).ToList();
             Assert.Equal(new[] { (true, 10.0, 10.0, 10.0, 20.0), (true, 20.0, 0.0, 20.0, 20.0), (false, 0.0, 10.0, 40.0, 10.0) }, inner);
+
+            // The wide cell and the two cells below it merge into one.
+            foreach (var cell in table.Cells.Where(c => c.Column < 2))
+                cell.MutilSelect();
+            table.Merge();
+            Assert.Equal(3, table.Cells.Count);
+            merged = table.Cells.Single(c => c.Row == 0 && c.Column == 0);
+            Assert.Equal((2, 2), (merged.RowSpan, merged.ColumnSpan));
+        }
+
+        [AvaloniaFact]
+        public void NamedBackgroundColour_IsShown()
+        {
+            var table = NewTable();
+            // Red's string form is its name ("Red"), not hex.
+            table.Background = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Colors.Red);
+            Assert.Equal(Avalonia.Media.Colors.Red, table.Background!.Color);
         }
 
         [AvaloniaFact]
