@@ -61,11 +61,9 @@ namespace Norlenex.Documents.ViewModels
             item.VisualChanged += Item_VisualChanged;
         }
 
-        /// <summary>
-        /// Only detaches the visual-change handler. Elements is left unchanged.
-        /// </summary>
         public void RemoveItem(DocumentElementViewModel item)
         {
+            this.Elements.Remove(item);
             item.VisualChanged -= Item_VisualChanged;
         }
 
