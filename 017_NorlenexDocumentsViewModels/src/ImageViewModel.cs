@@ -142,7 +142,7 @@ namespace Norlenex.Documents.ViewModels
                     this.SVGContent = System.Text.Encoding.Default.GetString(bytes);
                     IsSvg = true;
                 }
-                else
+                else if (File.Exists(Source))
                 {
                     var bytes = File.ReadAllBytes(Source);
                     ImageBase64String = Convert.ToBase64String(bytes);
@@ -187,8 +187,9 @@ namespace Norlenex.Documents.ViewModels
                                 ImageBase64String = filePath.ImageToBase64();
 
                                 // The call to UpdataImageToMode at the end of Initialize has
-                                // already run by now, before the downloaded bitmap existed, so
-                                // this hook is the place for any work that needs it.
+                                // already run by now, before the downloaded bitmap existed, so it
+                                // runs again here; the hook is for any other work that needs it.
+                                UpdataImageToMode();
                                 OnImageDownloaded();
                             });
                         }
