@@ -11,6 +11,24 @@ namespace norlenex.Tests.Carving
 {
     public class CarvingTests
     {
+        /// <summary>
+        /// The image outline tool (a carving path from an image) on a square away from the image's
+        /// top-left corner: its outline is the square's four corners.
+        /// </summary>
+        [AvaloniaFact]
+        public void ImageOutline_OfASquareOffTheCorner_IsTraced()
+        {
+            var image = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize(100, 100));
+            using (var context = image.CreateDrawingContext())
+            {
+                context.FillRectangle(Brushes.White, new Rect(0, 0, 100, 100));
+                context.FillRectangle(Brushes.Black, new Rect(60, 60, 30, 30));
+            }
+            var outline = new Norlenex.Document.Views.VectorElements.ImageOutLineBuilder(image).GetOutLines(new Point(70, 70));
+            Assert.Equal(new[] { new Point(60, 60), new Point(90, 60), new Point(90, 90), new Point(60, 90) }.OrderBy(p => p.X).ThenBy(p => p.Y),
+                Assert.Single(outline).OrderBy(p => p.X).ThenBy(p => p.Y));
+        }
+
         [AvaloniaFact]
         public void Converter_ClosesFiguresAndTurnsThemAboutTheElementCentre()
         {
