@@ -76,6 +76,14 @@ namespace norlenex.Tests.Users
             Dispatcher.UIThread.RunJobs();
         }
 
+        /// <summary>The wheel turned over the control, in the pop-up's own window.</summary>
+        private static void Wheel(Control control)
+        {
+            var root = (TopLevel)control.GetVisualRoot();
+            root.MouseWheel(control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value, new Vector(0, -1));
+            Dispatcher.UIThread.RunJobs();
+        }
+
         [AvaloniaFact]
         public void SymbolView_ListsTheSymbols_AndThePickedOneIsTheLabelsNextImage()
         {
@@ -84,6 +92,8 @@ namespace norlenex.Tests.Users
             var (label, window) = Open(view);
             Assert.Contains(view.Child.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Marks");
 
+            // The wheel over the list scrolls it; the pop-up goes on.
+            Wheel(Pictures(view, 2).First());
             Click(Pictures(view, 2).First());
             var image = Assert.IsType<ImageElement>(Assert.IsType<AddElementCommand>(label.CurrentCommand).Args);
             Assert.EndsWith(".png", image.Source);
@@ -140,6 +150,7 @@ namespace norlenex.Tests.Users
             Assert.IsType<ParagraphViewModel>(paragraph);
             Assert.Contains(view.Child.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Lines");
 
+            Wheel(Pictures(view, 2).Last());
             Click(Pictures(view, 2).Last());
             Assert.EndsWith(".png", paragraph.Model.ContentBorder.Source);
             Assert.NotNull(paragraph.ContentBorderOriginalBitmap);
