@@ -141,6 +141,12 @@ namespace norlenex.Tests.PrintViews
             Assert.Equal(new[] { ColorType.Red, ColorType.Blue, ColorType.Custom }, colours.ColorInfos.Select(c => c.Model.ColorType));
             Assert.Equal(colours.ColorInfos.Select(c => c.Model), colours.GetPrintItem().ColorInfos);
             Assert.Same(colours.ColorInfos[0], colours.SelectedColor);
+
+            // Once every colour is printed, another one can still be picked.
+            foreach (var colour in colours.ColorInfos)
+                colour.IsPrinted = true;
+            colours.SelectedColor = colours.ColorInfos[1];
+            Assert.Same(colours.ColorInfos[1], colours.SelectedColor);
         }
 
         /// <summary>
