@@ -398,6 +398,12 @@ namespace norlenex.Editor.ViewModels.Users
 
         public void StartRegist()
         {
+            if (IsRegisting)
+            {
+                return;
+            }
+
+            IsRegisting = true;
             _apiAsyncInvoker = new ApiAsyncInvoker<norlenex.Util.Response<UserInfo>>(Regist, 30000);
             _apiAsyncInvoker.ActionCompleted += _apiAsyncInvoker_ActionCompleted;
             _apiAsyncInvoker.ActionTimeOut += _apiAsyncInvoker_ActionTimeOut;
@@ -406,6 +412,7 @@ namespace norlenex.Editor.ViewModels.Users
 
         private void _apiAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
         {
+            IsRegisting = false;
             OnError(ErrorCode.ConnectFailed);
         }
 
@@ -415,6 +422,7 @@ namespace norlenex.Editor.ViewModels.Users
         /// </summary>
         private void _apiAsyncInvoker_ActionCompleted(object sender, norlenex.Util.Response<UserInfo> response)
         {
+            IsRegisting = false;
             if ((response).IsSuccess)
             {
                 AppViewModel.Instance.User.UpdateUserInfo(response.Data);
