@@ -445,6 +445,7 @@ namespace Norlenex.ViewModels.Users
 
         void _sendVerifyCodeAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
         {
+            GetVerifyCodeTimeSpan = 0;
             OnError(ErrorCode.Internet_Action_Timeout);
         }
 
@@ -477,6 +478,12 @@ namespace Norlenex.ViewModels.Users
 
         public void StartRegist() 
         {
+            if (IsRegisting)
+            {
+                return;
+            }
+
+            IsRegisting = true;
             _apiAsyncInvoker = new ApiAsyncInvoker<Response<UserInfo>>(Regist, 30000);
             _apiAsyncInvoker.ActionCompleted += _apiAsyncInvoker_ActionCompleted;
             _apiAsyncInvoker.ActionTimeOut += _apiAsyncInvoker_ActionTimeOut;
@@ -486,11 +493,13 @@ namespace Norlenex.ViewModels.Users
 
         void _apiAsyncInvoker_ActionTimeOut(object sender, EventArgs e)
         {
+            IsRegisting = false;
             OnError(ErrorCode.Internet_Action_Timeout);
         }
 
         void _apiAsyncInvoker_ActionCompleted(object sender, Response<WebApi.Model.UserInfo> response)
         {
+            IsRegisting = false;
             if (response.IsSuccess)
             {
                 AppViewModel.Instance.User.UpdateUserInfo(response.Data);
