@@ -66,7 +66,7 @@ namespace Norlenex.Documents.Views
 
         private void OnMirrorTypeChanged()
         {
-            var itemsSource = this.ItemsSource as IEnumerable;
+            var itemsSource = GetValue(ItemsSourceProperty) as IEnumerable;
             if (itemsSource != null)
             {
                 // Both lists come from GetItemsMirrorList, so a subclass decides the list type
@@ -164,11 +164,13 @@ namespace Norlenex.Documents.Views
             IList oldMirrors = this.GetItemsMirrorList();
             IList newMirrors = this.GetItemsMirrorList();
 
+            IList removedItems = e.Action == NotifyCollectionChangedAction.Reset ? _itemViews.Keys.ToList() : e.OldItems;
+            IEnumerable addedItems = e.Action == NotifyCollectionChangedAction.Reset ? sender as IEnumerable : e.NewItems;
             // Old items are handled before new ones, so a Replace or Move removes the view before
             // adding its successor.
-            if (e.OldItems != null)
+            if (removedItems != null)
             {
-                foreach (var item in e.OldItems)
+                foreach (var item in removedItems)
                 {
                     // A non-DocumentElementViewModel becomes null here and yields an empty
                     // ElementViewInfo instead of throwing.
@@ -186,11 +188,11 @@ namespace Norlenex.Documents.Views
                     }
                 }
             }
-            if (e.NewItems != null)
+            if (addedItems != null)
             {
                 // Unlike the removal loop, this cast throws if a new item is not a
                 // DocumentElementViewModel.
-                foreach (DocumentElementViewModel item in e.NewItems)
+                foreach (DocumentElementViewModel item in addedItems)
                 {
                     ElementViewInfo viewInfo = this.AddItem(item);
                     if (viewInfo != null)
@@ -361,7 +363,7 @@ namespace Norlenex.Documents.Views
             _elementMirrorViews.Clear();
 
             //生成新的
-            var items = this.ItemsSource as IEnumerable;
+            var items = GetValue(ItemsSourceProperty) as IEnumerable;
             if (items != null)
             {
                 // Item views are added without raising ChildrenChanged, so listeners see no event
