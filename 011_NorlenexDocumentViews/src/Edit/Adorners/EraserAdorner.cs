@@ -97,6 +97,10 @@ public class EraserAdorner : Canvas
     public void AddVisualChild(Visual visual)
     {
         _visualChildren.Add(visual);
+        if (visual is Control control && !Children.Contains(control))
+        {
+            Children.Add(control);
+        }
         // Raised on every add, including a visual that is already in the list, because List allows
         // duplicates.
         VisualChildrenChanged?.Invoke(this, EventArgs.Empty);
@@ -109,6 +113,10 @@ public class EraserAdorner : Canvas
     public bool RemoveVisualChild(Visual visual)
     {
         var result = _visualChildren.Remove(visual);
+        if (visual is Control control && !_visualChildren.Contains(visual))
+        {
+            Children.Remove(control);
+        }
         // The event and redraw happen only when the visual was actually in the list. Removing an
         // unknown visual just returns false.
         if (result)
