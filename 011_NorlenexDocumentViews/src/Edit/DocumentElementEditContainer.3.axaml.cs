@@ -151,7 +151,7 @@ namespace Norlenex.Document.Views.Edit
             var tipGrid = new Grid
             {
                 IsHitTestVisible = false,
-                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute)
+                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative)
             };
             var tipRotate = new RotateTransform();
             tipRotate.Bind(RotateTransform.AngleProperty, new ReflectionBinding("DataContext.RotateAngle")
@@ -168,7 +168,7 @@ namespace Norlenex.Document.Views.Edit
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch,
                 Opacity = 0.7,
-                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute),
+                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
                 Stroke = new ImmutableSolidColorBrush(4289309097u)
             };
             verticalTip.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsVerticalRotateTipVisible"));
@@ -180,7 +180,7 @@ namespace Norlenex.Document.Views.Edit
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch,
                 Opacity = 0.7,
-                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute),
+                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
                 Stroke = new ImmutableSolidColorBrush(4289309097u)
             };
             horizontalTip.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsHorizontalRotateTipVisible"));
