@@ -333,6 +333,10 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
+                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        {
+                            Day = day;
+                        }
                         break;
                     case DateFormat.MM_dd_hh_mm_ss_fff:
                         if (int.TryParse(Text.Substring(0, 2), out month))
