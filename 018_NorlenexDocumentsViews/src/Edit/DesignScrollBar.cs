@@ -179,12 +179,12 @@ namespace Norlenex.Documents.Views.Edit
             if (this.Orientation == Orientation.Horizontal)
             {
                 double left = Canvas.GetLeft(this);
-                viewBox.SetHorizontalOffset(left);
+                viewBox.SetHorizontalOffset(left * virtualScreen.Width / parent.ActualWidth);
             }
             else
             {
                 double top = Canvas.GetTop(this);
-                viewBox.SetVerticalOffset(top);
+                viewBox.SetVerticalOffset(top * virtualScreen.Height / parent.ActualHeight);
             }
             // Layout is run synchronously here; deferred layout events would arrive after the
             // guard is cleared.
