@@ -288,6 +288,10 @@ namespace Norlenex.Documents.Views.Edit
             double panelHeight = this.LayoutCanvas.ActualHeight;
             double gridWidth = this.EditGrid.ActualWidth;
             double gridHeight = this.EditGrid.ActualHeight;
+            if (panelWidth <= 0 || panelHeight <= 0 || gridWidth <= 0 || gridHeight <= 0)
+            {
+                return;
+            }
 
             double baseScale = EditViewBox.BaseScale;
             double relativeScale = BestViewLayoutPercent;
