@@ -28,6 +28,8 @@ namespace Norlenex.Documents.Views.Edit
             // delta stays NaN.
             double left = Canvas.GetLeft(view);
             double top = Canvas.GetTop(view);
+            if (double.IsNaN(left)) left = 0;
+            if (double.IsNaN(top)) top = 0;
 
             Canvas.SetLeft(view, left + deltaX);
             Canvas.SetTop(view, top + deltaY);
