@@ -70,9 +70,9 @@ namespace Norlenex.Documents.Views.Edit
                 var anchorViewModel = new AnchorViewModel(startAnchor);
                 anchorViewModel.IsFirstPoint = true;
                 var firstEditPointView = anchorViewModel;
-                // The start handle has no PositionChanged subscription, so moving it does not set
-                // IsChanged.
+                // The start handle is subscribed to PositionChanged like the segment handles.
                 var newPointView = new SVGEditPointView(anchorViewModel);
+                newPointView.PositionChanged += EditPointView_PositionChanged;
                 Children.Add(newPointView);
                 #endregion
 
@@ -167,7 +167,7 @@ namespace Norlenex.Documents.Views.Edit
         }
 
         /// <summary>
-        /// Only handles for segment end points are wired here; the view model is asked to refresh
+        /// Start and segment end point handles are wired here; the view model is asked to refresh
         /// ActualRect since the path bounds may have changed.
         /// </summary>
         private void EditPointView_PositionChanged(object sender, EventArgs e)
