@@ -307,7 +307,7 @@ namespace Norlenex.Documents.Views.Edit
             {
                 
                var bfe = GetRotateTransform();
-               if (bfe.Angle == 90 || bfe.Angle == 270)
+               if (bfe != null && (bfe.Angle == 90 || bfe.Angle == 270))
                {
                    deltaPoint.Y = 0;
                }
@@ -321,7 +321,7 @@ namespace Norlenex.Documents.Views.Edit
             if (!Target.CanUpdateWidth)
             {
                 var bfe = GetRotateTransform();
-                if (bfe.Angle == 90 || bfe.Angle == 270)
+                if (bfe != null && (bfe.Angle == 90 || bfe.Angle == 270))
                 {
                     deltaPoint.X = 0;
                 }
@@ -463,7 +463,7 @@ namespace Norlenex.Documents.Views.Edit
             {
                 double changedHeight = e.NewSize.Height - _startHeight;
                 Point transformOrgin = GetRenderTransformOrigin();
-                double angle = GetRotateAngle();
+                double angle = GetRotateTransform() != null ? GetRotateTransform().Angle : 0;
                 if (angle == 90)
                 {
                     double deltY = changedHeight * transformOrgin.Y;
