@@ -102,13 +102,20 @@ namespace Norlenex.Documents.Views
             }
 
             // The handler is removed on unload so the document does not keep this view alive.
-            // Loaded subscribes it again through Initialize.
+            // Loaded subscribes it again.
             vm.Parent.LayoutScaleChanged -= Parent_LayoutScaleChanged;
         }
 
         void ReadOnlyTableView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Initialize();
+
+            TableViewModel vm = this.DataContext as TableViewModel;
+            if (vm != null && this.Children.Count > 0)
+            {
+                vm.Parent.LayoutScaleChanged -= Parent_LayoutScaleChanged;
+                vm.Parent.LayoutScaleChanged += Parent_LayoutScaleChanged;
+            }
         }
 
         #region 显示框线及边框
