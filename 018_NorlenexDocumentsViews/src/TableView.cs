@@ -54,9 +54,12 @@ namespace Norlenex.Documents.Views
             _rectSelectBorder.SetBinding(Rectangle.StrokeThicknessProperty, binding);
         }
 
+        private Window _window;
+
         void TableView_Unloaded(object sender, RoutedEventArgs e)
         {
-            var window = Window.GetWindow(this);
+            var window = _window ?? Window.GetWindow(this);
+            _window = null;
             if (window != null)
             {
                 window.PreviewMouseLeftButtonDown -= Window_MouseLeftButtonDown;
@@ -93,6 +96,32 @@ namespace Norlenex.Documents.Views
                 // single subscription.
                 window.PreviewMouseLeftButtonDown -= Window_MouseLeftButtonDown;
                 window.PreviewMouseLeftButtonDown += Window_MouseLeftButtonDown;
+                _window = window;
+            }
+
+            var viewModel = (DataContext as TableViewModel);
+            if (viewModel != null)
+            {
+                viewModel.EditBegin -= Vm_EditBegin;
+                viewModel.EditBegin += Vm_EditBegin;
+            }
+
+            if (Cells != null)
+            {
+                Cells.CollectionChanged -= Cells_CollectionChanged;
+                Cells.CollectionChanged += Cells_CollectionChanged;
+            }
+
+            if (Rows != null)
+            {
+                Rows.CollectionChanged -= Rows_CollectionChanged;
+                Rows.CollectionChanged += Rows_CollectionChanged;
+            }
+
+            if (Columns != null)
+            {
+                Columns.CollectionChanged -= Columns_CollectionChanged;
+                Columns.CollectionChanged += Columns_CollectionChanged;
             }
         }
 
@@ -107,7 +136,13 @@ namespace Norlenex.Documents.Views
 
             if (!rect.Contains(point))
             {
-                var selectedCells = (DataContext as TableViewModel).SelectedCells.ToList();
+                var viewModel = DataContext as TableViewModel;
+                if (viewModel == null)
+                {
+                    return;
+                }
+
+                var selectedCells = viewModel.SelectedCells.ToList();
 
                 foreach (var cell in selectedCells)
                 {
@@ -155,14 +190,13 @@ namespace Norlenex.Documents.Views
         private void TableView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // A press on a splitter, or on anything inside one, starts a resize, not a rectangle
-            // selection. The selection is cleared and the event is marked handled so the drag does
-            // not begin.
+            // selection. The selection is cleared and the drag does not begin; the press goes on
+            // to the splitter.
             if (IsGridSplitterClick(e.OriginalSource as DependencyObject))
             {
                 ClearCellSelection();
 
 
-                e.Handled = true;
                 return;
             }
 
@@ -304,6 +338,12 @@ namespace Norlenex.Documents.Views
             // current rows and columns.
             HideLastGridSpliter();
 
+            var oldViewModel = e.OldValue as TableViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.EditBegin -= Vm_EditBegin;
+            }
+
             var viewModel = (DataContext as TableViewModel);
             if (viewModel != null)
             {
@@ -386,6 +426,11 @@ namespace Norlenex.Documents.Views
         private void Cells_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             var action = e.Action;
+            if (action == NotifyCollectionChangedAction.Reset)
+            {
+                InitialzeCells();
+                return;
+            }
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
@@ -518,6 +563,11 @@ namespace Norlenex.Documents.Views
 
         private void Rows_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                InitialzeRows();
+                return;
+            }
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
@@ -590,6 +640,11 @@ namespace Norlenex.Documents.Views
         }
         private void Columns_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                InitialzeColumns();
+                return;
+            }
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
