@@ -249,17 +249,19 @@ namespace Norlenex.SocketCommunication
             {
                 if (!IsConnectionAlive())
                 {
+                    StartHeartbeat();
                     return result;
                 }
                 try
                 {
                     int SleepTime = 10;
                     int CountTime = 0;//等待超时时间计数器
-                    // With IsReturn false, the method returns after the write and skips the
-                    // StartHeartbeat at the end.
+                    // With IsReturn false, the method restarts the heartbeat and returns right
+                    // after the write.
                     stream.Write(vData, 0, vData.Length);
                     if (!IsReturn)
                     {
+                        StartHeartbeat();
                         return new byte[0];
                     }
                     int readLen = 0;
@@ -542,6 +544,13 @@ namespace Norlenex.SocketCommunication
                 // 处理其他可能的异常
                 Console.WriteLine("接收数据时发生错误: {0}", e.Message);
             }
+            finally
+            {
+                if (_receiveThread == Thread.CurrentThread)
+                {
+                    IsListening = false;
+                }
+            }
         }
 
         private void ReadCallback(IAsyncResult ar)
@@ -597,7 +606,7 @@ namespace Norlenex.SocketCommunication
                     client.Close();
                     client.Client.Dispose();
                     client = null;
-                    timer?.Dispose();
+                    StopHeartbeat();
                     stream?.Dispose();
                 }
             }
