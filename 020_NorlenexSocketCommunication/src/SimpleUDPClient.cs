@@ -26,6 +26,7 @@ namespace Norlenex.SocketCommunication
         public SimpleUDPClient(string udpPort)
         {
             CloseUdpClient();
+            this.udpPort = Convert.ToInt32(udpPort);
             client = new UdpClient(new IPEndPoint(IPAddress.Any, Convert.ToInt32(udpPort)));
         }
 
@@ -108,9 +109,9 @@ namespace Norlenex.SocketCommunication
                 int SleepTime = 10;
                 int CountTime = 0;//等待超时时间计数器
                 //创建接收数据的客户端对象  
-                if (client == null)
                 {
-                    client = new UdpClient(new IPEndPoint(IPAddress.Any, 8080));
+                    if (client == null)
+                        client = new UdpClient(new IPEndPoint(IPAddress.Any, 8080));
                     client.Send(vData, vData.Length, remoteEP);
                     //无需返回
                     if (!IsReturn)
@@ -121,9 +122,17 @@ namespace Norlenex.SocketCommunication
                     while (CountTime < WaitTime && recvLen <= 0)
                     {
                         IPEndPoint sendIEP = null;
-                        // Receive blocks until a datagram arrives, so WaitTime only counts empty
-                        // datagrams and does not bound the wait.
-                        byte[] buffer = client.Receive(ref sendIEP);
+                        // Receive waits at most the rest of WaitTime for a datagram.
+                        client.Client.ReceiveTimeout = WaitTime - CountTime;
+                        byte[] buffer;
+                        try
+                        {
+                            buffer = client.Receive(ref sendIEP);
+                        }
+                        catch (SocketException)
+                        {
+                            break;
+                        }
                         //回复数据的长度
                         recvLen = buffer.Length;
                         if (buffer.Length != 0)
@@ -151,7 +160,13 @@ namespace Norlenex.SocketCommunication
             {
                 if (client != null)
                 {
-                    client.Client.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        client.Client.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (SocketException)
+                    {
+                    }
                     client.Client?.Close();
                     client.Client?.Dispose();
                     client.Close();
@@ -213,6 +228,7 @@ namespace Norlenex.SocketCommunication
                 client = new UdpClient(udpPort);
             }
             var ipEndPoint = new IPEndPoint(IPAddress.Any, 0);
+            IsListening = true;
             client.BeginReceive(new AsyncCallback(ReceiveCallback), ipEndPoint);
         }
 
@@ -222,13 +238,28 @@ namespace Norlenex.SocketCommunication
         /// </summary>
         private void ReceiveCallback(IAsyncResult ar)
         {
-            var ipEndPoint = (IPEndPoint)ar.AsyncState;
-            var receiveBytes = client.EndReceive(ar, ref ipEndPoint);
-            if (DataCallback != null && IsListening)
+            var udp = client;
+            if (udp == null)
             {
-                DataCallback(receiveBytes);
+                return;
             }
-            client.BeginReceive(new AsyncCallback(ReceiveCallback), ipEndPoint);
+            try
+            {
+                var ipEndPoint = (IPEndPoint)ar.AsyncState;
+                var receiveBytes = udp.EndReceive(ar, ref ipEndPoint);
+                if (DataCallback != null && IsListening)
+                {
+                    DataCallback(receiveBytes);
+                }
+                udp.BeginReceive(new AsyncCallback(ReceiveCallback), ipEndPoint);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (SocketException ex)
+            {
+                Utils.LogUtil.Log(ex);
+            }
         }
 
         public byte[] WriteAndReadData(byte[] vData, bool IsReturn, int WaitTime)
@@ -239,9 +270,9 @@ namespace Norlenex.SocketCommunication
                 int SleepTime = 10;
                 int CountTime = 0;//等待超时时间计数器
                 //创建接收数据的客户端对象  
-                if (client == null)
                 {
-                    client = new UdpClient(new IPEndPoint(IPAddress.Any, 8080));
+                    if (client == null)
+                        client = new UdpClient(new IPEndPoint(IPAddress.Any, 8080));
                     // Sends to groupEp, which is only set after RecvThread has received a
                     // datagram.
                     client.Send(vData, vData.Length, groupEp);
@@ -254,7 +285,17 @@ namespace Norlenex.SocketCommunication
                     while (CountTime < WaitTime && recvLen <= 0)
                     {
                         IPEndPoint sendIEP = null;
-                        byte[] buffer = client.Receive(ref sendIEP);
+                        // Receive waits at most the rest of WaitTime for a datagram.
+                        client.Client.ReceiveTimeout = WaitTime - CountTime;
+                        byte[] buffer;
+                        try
+                        {
+                            buffer = client.Receive(ref sendIEP);
+                        }
+                        catch (SocketException)
+                        {
+                            break;
+                        }
                         //回复数据的长度
                         recvLen = buffer.Length;
                         if (buffer.Length != 0)
