@@ -193,7 +193,7 @@ public abstract partial class DataList<T, O> : IDataList<T, O> where T : ICloudD
 
         if (_isBulkUpdating)
         {
-            lock (_pendingBulkRemoveInfos)
+            lock (_pendingBulkAddInfos)
             {
                 _pendingBulkRemoveInfos.Add(info);
             }
