@@ -58,7 +58,7 @@ namespace Norlenex.Templates
                 Guid = guid,
                 Width = item.tWidth,
                 Height = item.tHeight,
-                TemplateType = int.Parse(item.tClassificationId),
+                TemplateType = int.Parse(item.tClassificationId.Split(',').Last()),
                 PrinterSeries = item.series
             };
             if (TemplateApi.IsTubeSeries(item.series))
