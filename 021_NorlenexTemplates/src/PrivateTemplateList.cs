@@ -276,7 +276,7 @@ namespace Norlenex.Templates
                             return;
                         }
 
-                        if (response.Data == null || response.Data.Count < 0)
+                        if (response.Data == null || response.Data.Count <= 0)
                         {
                             break;
                         }
