@@ -147,7 +147,7 @@ namespace Norlenex.Templates
                             return;
                         }
 
-                        if (response.Data == null || response.Data.Count < 0)
+                        if (response.Data == null || response.Data.Count <= 0)
                         {
                             break;
                         }
@@ -294,8 +294,8 @@ namespace Norlenex.Templates
         /// <param name="localInfo"></param>
         protected override void UpdateInfo(Mobile.Template data, SimpleTemplateInfo localInfo)
         {
-            // Each comma part must parse as an integer. Every pass rewrites the same info, so
-            // TemplateType ends as the last listed id.
+            // Each comma part must parse as an integer. A TemplateType already listed is kept;
+            // otherwise it becomes the first listed id.
             var types = data.tClassificationId.Split(',');
             foreach (var type in types)
             {
@@ -306,7 +306,10 @@ namespace Norlenex.Templates
                 localInfo.PreviewImage = data.tPreviewImage;
                 localInfo.Width = data.tWidth;
                 localInfo.Height = data.tHeight;
-                localInfo.TemplateType = int.Parse(type);
+                if (!types.Any(t => int.Parse(t) == localInfo.TemplateType))
+                {
+                    localInfo.TemplateType = int.Parse(type);
+                }
 
                 if (TemplateApi.IsTubeSeries(data.series))
                 {
