@@ -394,10 +394,12 @@ namespace Norlenex.Templates
                             labelInfo.Paragraphs = new List<LabelInfo>();
                             foreach (var paragraphInfo in paragraphInfos)
                             {
-                                // A paragraph's own blankArea is used as its left margin and the
-                                // template-wide upLowBlankArea as its top margin. The template
-                                // height is passed so the paragraph gets the same height.
-                                labelInfo.Paragraphs.Add(ToLabelInfo(paragraphInfo, paragraphInfo.blankArea, appTemplate.upLowBlankArea, appTemplate.tHeight));
+                                // The label's page margin from ExtentInfo, which ToParagraphInfo
+                                // added, is used as the left margin (a template without ExtentInfo
+                                // keeps the paragraph's own blankArea) and the template-wide
+                                // upLowBlankArea as the top margin. The template height is passed
+                                // so the paragraph gets the same height.
+                                labelInfo.Paragraphs.Add(ToLabelInfo(paragraphInfo, string.IsNullOrWhiteSpace(appTemplate.ExtentInfo) ? paragraphInfo.blankArea : labelInfo.PageMargin, appTemplate.upLowBlankArea, appTemplate.tHeight));
                             }
 
                             // The full paragraph length and blank area replace the Width and
@@ -1571,7 +1573,11 @@ namespace Norlenex.Templates
                     List<Norlenex.Templates.Mobile.TemplateElement> templateElements = JsonUtil.Deserialize<List<Norlenex.Templates.Mobile.TemplateElement>>(templateElement._content);
                     foreach (var childTemplateElement in templateElements)
                     {
-                        panel.Elements.Add(ConvertToDocumentElement(childTemplateElement, false));
+                        var childElement = ConvertToDocumentElement(childTemplateElement, false);
+                        if (childElement != null)
+                        {
+                            panel.Elements.Add(childElement);
+                        }
                     }
                 }
             }
@@ -2260,7 +2266,10 @@ namespace Norlenex.Templates
                 (pathElement as LineWithCapsElement).EndCapType = (CapType)templateElement.endCapType.GetValueOrDefault();
             }
 
-            pathElement.LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false);
+            if (pathElement != null)
+            {
+                pathElement.LockAspectRatio = IntToBool(templateElement.lockAspectRatio, false);
+            }
             return pathElement;
         }
 

@@ -29,5 +29,20 @@ namespace norlenex.Tests.DocumentViews
             var shape = Assert.IsType<RectangleElement>(opened.Elements[2]);
             Assert.Equal((35.0, 15.0, 10.0, 8.0), (shape.Left, shape.Top, shape.Width, shape.Height));
         }
+
+        [AvaloniaFact]
+        public void TubeParagraph_AddedAfterTheLabelsMargin_OpensWithItsElementsInPlace()
+        {
+            // A paragraph added in the editor keeps margin 0 while the label has 5 (LabelViewModel's CreateNewParagraphCommand).
+            var label = new LabelInfo { Width = 40, Height = 9, PageMargin = 5 };
+            var paragraph = new LabelInfo { Width = 40, Height = 9 };
+            paragraph.Elements.Add(new TextElement { Text = "L1", Left = 2, Top = 1, Width = 10, Height = 5, FontSize = 12, FontFamily = "Arial" });
+            label.Paragraphs.Add(paragraph);
+
+            var opened = TemplateConvert.ToLabelInfo(TemplateConvert.ToTemplate(label));
+
+            var text = Assert.IsType<TextElement>(Assert.Single(opened.Paragraphs).Elements.Single());
+            Assert.Equal((2.0, 1.0), (text.Left, text.Top));
+        }
     }
 }
