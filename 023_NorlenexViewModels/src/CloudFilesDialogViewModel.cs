@@ -63,6 +63,7 @@ namespace Norlenex.ViewModels
             private ThreadSafeObservableCollection<FolderModel> _displayFiles;
 
             private readonly object _reloadLock = new object();
+            private Task _infosChanges = Task.CompletedTask;
 
         #endregion Fields
 
@@ -419,7 +420,13 @@ namespace Norlenex.ViewModels
                     AppViewModel.Instance.Settings.PrinterSeries = PrinterSeries.Name;
                 }
 
-                Task.Factory.StartNew(() => { ReloadTemplates(); });
+                Task.Factory.StartNew(() =>
+                {
+                    lock (_reloadLock)
+                    {
+                        ReloadTemplates();
+                    }
+                });
             }
         }
 
@@ -946,33 +953,42 @@ namespace Norlenex.ViewModels
         /// </summary>
         private void Infos_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            try
+            // The changes are applied in order on a worker thread under the reload lock. Most are
+            // raised on the UI thread, which must not wait for the lock while its holder waits for
+            // the UI thread to change Templates.
+            _infosChanges = _infosChanges.ContinueWith(_ =>
             {
-                if (e.OldItems != null)
+                lock (_reloadLock)
                 {
-                    foreach (SimpleTemplateInfo ti in e.OldItems)
+                    try
                     {
-                        RemoveItem(ti);
+                        if (e.OldItems != null)
+                        {
+                            foreach (SimpleTemplateInfo ti in e.OldItems)
+                            {
+                                RemoveItem(ti);
+                            }
+                        }
+
+                        if (e.NewItems != null)
+                        {
+                            foreach (SimpleTemplateInfo ti in e.NewItems)
+                            {
+                                AddItem(ti,true);
+                            }
+                        }
+
+                        if (e.Action == NotifyCollectionChangedAction.Reset)
+                        {
+                            ClearItems();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Log(ex, "");
                     }
                 }
-
-                if (e.NewItems != null)
-                {
-                    foreach (SimpleTemplateInfo ti in e.NewItems)
-                    {
-                        AddItem(ti,true);
-                    }
-                }
-
-                if (e.Action == NotifyCollectionChangedAction.Reset)
-                {
-                    ClearItems();
-                }
-            }
-            catch (Exception ex)
-            {
-                LogUtil.Log(ex, "");
-            }
+            }, TaskScheduler.Default);
         }
 
         /// <summary>
