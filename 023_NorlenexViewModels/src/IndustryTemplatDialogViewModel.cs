@@ -516,13 +516,21 @@ namespace Norlenex.ViewModels
                     this.OnPropertyChanged(() => this.SelectedClassification);
 
                     // The templates are collected off the UI thread. ShowTemplates serialises
-                    // overlapping loads with a lock, but a slower load can still finish last and
-                    // overwrite a newer one.
+                    // overlapping loads with a lock, and a load whose classification is no longer
+                    // selected is not shown.
                     if (SelectedClassification != null)
                     {
+                        var classification = SelectedClassification;
                         Task.Factory.StartNew(() =>
                         {
-                            ShowTemplates(GetClassTemplates(SelectedClassification));
+                            var templates = GetClassTemplates(classification);
+                            lock (_showTemplatesLock)
+                            {
+                                if (classification == SelectedClassification)
+                                {
+                                    ShowTemplates(templates);
+                                }
+                            }
                         });
                     }
                 }
