@@ -176,14 +176,15 @@ namespace Norlenex.Views.Files
             LabelViewModel openedLabel = AppViewModel.Instance.GetOpenedLabels().FirstOrDefault(l => l.FilePath == label.FilePath);
             if (openedLabel == null)
             {
-                AppViewModel.Instance.AddLabel(new LabelViewModel(label.Model, label.DataInfo, false), true);
+                LabelViewModel newLabel = new LabelViewModel(label.Model, label.DataInfo, false);
+                AppViewModel.Instance.AddLabel(newLabel, true);
 
                 // When there is no DataInfo, the shared Model gets an empty Guid and the label is
                 // marked changed.
                 if (label.DataInfo == null)
                 {
                     label.Model.Guid = string.Empty;
-                    label.IsChanged = true;
+                    newLabel.IsChanged = true;
                 }
             }
             else
