@@ -25,9 +25,9 @@ namespace Norlenex.Views
 
         private void LabelEditView_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Clearing DataContext on unload drops this view's bindings to its view model. Nothing
-            // in this class sets it again if the view is reloaded.
-            this.DataContext = null;
+            // Clearing the local DataContext value on unload lets the inherited view model apply
+            // again if the view is reloaded.
+            this.ClearValue(DataContextProperty);
         }
 
         /// <summary>
