@@ -85,8 +85,8 @@ namespace Norlenex.Views.Users
 
         int _pageLoadCount;
         /// <summary>
-        /// The first navigation is the sign-in page itself. Every later one is treated as sign-in
-        /// having completed and starts another profile fetch.
+        /// The first navigation is the sign-in page itself. The second one is treated as sign-in
+        /// having completed and starts the profile fetch; later ones start nothing.
         /// </summary>
         void WeChatLoginWebBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
@@ -96,7 +96,7 @@ namespace Norlenex.Views.Users
                 this.ViewModel.IsModifying = true;
             }
 
-            if (_pageLoadCount >= 2)
+            if (_pageLoadCount == 2)
             {
                 Task.Factory.StartNew(() =>
                 {
