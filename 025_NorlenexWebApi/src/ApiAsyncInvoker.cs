@@ -26,6 +26,8 @@ namespace Norlenex.WebApi
         /// </summary>
         private Thread _checkResponseThread;
 
+        private volatile bool _responded;
+
         /// <summary>
         /// The timeout is in milliseconds and defaults to 30000, which is 30 seconds.
         /// </summary>
@@ -63,7 +65,17 @@ namespace Norlenex.WebApi
         /// </summary>
         public void Start()
         {
-            this._actionThread = new Thread(new ThreadStart(this.RunAction));
+            this._actionThread = new Thread(() =>
+            {
+                try
+                {
+                    this.RunAction();
+                    this._responded = true;
+                }
+                catch (Exception)
+                {
+                }
+            });
             this._actionThread.IsBackground = true;
             this._actionThread.Start();
             this._checkResponseThread = new Thread(new ThreadStart(this.CheckResponse));
@@ -85,7 +97,7 @@ namespace Norlenex.WebApi
 
         /// <summary>
         /// Derived classes can override this, but they must set _response, because the watcher
-        /// decides between completion and timeout only by whether it is null.
+        /// decides between completion and timeout by whether it is null once this has returned.
         /// </summary>
         protected virtual void RunAction()
         {
@@ -96,13 +108,13 @@ namespace Norlenex.WebApi
         {
             // Polls every 30 ms. With a TimeOut of 30000 that is up to 1000 checks. A TimeOut of
             // zero or less skips the loop and decides straight away.
-            for (int i = 0; i < this.TimeOut && this._response == null; i += 30)
+            for (int i = 0; i < this.TimeOut && !this._responded && (this._response == null || typeof(T).IsValueType); i += 30)
             {
                 Thread.Sleep(30);
             }
             // A request that returns null counts as a timeout. If T is a value type, the response
-            // is never null, so this branch always reports completion.
-            if (this._response == null)
+            // is never null, so completion is reported only once the request has returned.
+            if (this._response == null || (typeof(T).IsValueType && !this._responded))
             {
                 this.OnTimeOut();
             }
