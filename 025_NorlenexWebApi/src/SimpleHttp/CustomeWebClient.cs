@@ -19,7 +19,7 @@ namespace Norlenex.WebApi.SimpleHttp
                
             // 1. 创建 TLS 客户端
             var recived = new MemoryStream();
-            var tlsClientProtocol = new TlsClientProtocol(baseStream, recived);
+            var tlsClientProtocol = new TlsClientProtocol(baseStream);
                 var tlsClient = new MyTlsClient(new BcTlsCrypto());
                 tlsClientProtocol.Connect(tlsClient);
                 using var tlsStream = tlsClientProtocol.Stream;
@@ -38,43 +38,25 @@ namespace Norlenex.WebApi.SimpleHttp
                 {
                     string line = reader.ReadLine();
                     bool isFound = false;
+                    bool isChunked = false;
                     while (line != null)
                     {
                         if (string.IsNullOrWhiteSpace(line)) {
                             isFound = true;
                             break;
                         }
+                        if (line.ToLower().StartsWith("transfer-encoding") && line.ToLower().Contains("chunked"))
+                        {
+                            isChunked = true;
+                        }
                         line = reader.ReadLine();
                     }
 
                     if (isFound)
                     {
-                        if (reader.ReadLine().ToLower() == "de")
+                        if (isChunked)
                         {
-                            var response = new StringBuilder();
-                            line = reader.ReadLine();
-                            while (line != null && line != "0")
-                            {
-                                response.AppendLine(line);
-                                line = reader.ReadLine();
-                            }
-                            return response.ToString();
-                        }
-                        else
-                        {
-                            var response = new StringBuilder();
-                            bool flag = true;
-                            line = reader.ReadLine();
-                            while (line != null && line != "0")
-                            {
-                                if (flag)
-                                {
-                                    response.Append(line);
-                                }
-                                flag = !flag;
-                                line = reader.ReadLine();
-                            }
-                            return response.ToString();
+                            return ReadChunkedBody(reader);
                         }
                     }
 
@@ -91,7 +73,7 @@ namespace Norlenex.WebApi.SimpleHttp
             var uri = new Uri(url);
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
-            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(),recived);
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
             var tlsClient = new MyTlsClient(new BcTlsCrypto());
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
@@ -102,6 +84,7 @@ namespace Norlenex.WebApi.SimpleHttp
                 sb.AppendLine("Host: " + uri.Host);
                 sb.AppendLine("Content-Type: application/json");
                 sb.AppendLine("Content-Length: " + requestBody.Length);
+                sb.AppendLine("Connection: close");
                 sb.AppendLine(); // HTTP 头和内容之间空行
                 var request = Encoding.UTF8.GetBytes(sb.ToString());
                 tlsStream.Write(request, 0, request.Length);
@@ -115,7 +98,7 @@ namespace Norlenex.WebApi.SimpleHttp
                     bool isFound = false;
                     while (line != null)
                     {
-                        if (line == "0")
+                        if (line.Length == 0)
                         {
                             isFound = true;
                             break;
@@ -129,7 +112,7 @@ namespace Norlenex.WebApi.SimpleHttp
 
                     if (isFound)
                     {
-                        var value = response.ToString();
+                        var value = response.ToString().ToLower().Replace(" ", "").Contains("transfer-encoding:chunked") ? ReadChunkedBody(reader) : reader.ReadToEnd();
                         var index = value.IndexOf("{\"code\":");
                         if (index >= 0)
                         {
@@ -149,7 +132,7 @@ namespace Norlenex.WebApi.SimpleHttp
             var uri = new Uri(url);
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
-            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(), recived);
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
             var tlsClient = new MyTlsClient(new BcTlsCrypto());
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
@@ -207,7 +190,7 @@ namespace Norlenex.WebApi.SimpleHttp
             var uri = new Uri(url);
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
-            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(),recived);
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
             var tlsClient = new MyTlsClient(new BcTlsCrypto());
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
@@ -267,7 +250,7 @@ namespace Norlenex.WebApi.SimpleHttp
             var uri = new Uri(url);
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
-            var tlsClientProtocol = new TlsClientProtocol(client.GetStream(),recived);
+            var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
             var tlsClient = new MyTlsClient(new BcTlsCrypto());
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
@@ -348,6 +331,35 @@ namespace Norlenex.WebApi.SimpleHttp
                 return reader.ReadToEnd();
         }
 
+
+        private static string ReadChunkedBody(StreamReader reader)
+        {
+            var body = new StringBuilder();
+            string sizeLine = reader.ReadLine();
+            while (!string.IsNullOrWhiteSpace(sizeLine))
+            {
+                int size = Convert.ToInt32(sizeLine.Split(';')[0].Trim(), 16);
+                if (size <= 0)
+                {
+                    break;
+                }
+                int read = 0;
+                while (read < size)
+                {
+                    int c = reader.Read();
+                    if (c < 0)
+                    {
+                        return body.ToString();
+                    }
+                    char ch = (char)c;
+                    body.Append(ch);
+                    read += char.IsSurrogate(ch) ? 2 : Encoding.UTF8.GetByteCount(new[] { ch });
+                }
+                reader.ReadLine();
+                sizeLine = reader.ReadLine();
+            }
+            return body.ToString();
+        }
 
         public void Dispose()
         {
