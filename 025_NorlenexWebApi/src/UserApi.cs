@@ -28,7 +28,7 @@ namespace Norlenex.WebApi
             parameters["client_type"] = clientType.GetHashCode().ToString();
             parameters["regions"] = region.ToString();
 
-            return Get<UserInfo>(Actions.Regist, parameters);
+            return Post<UserInfo>(Actions.Regist, parameters);
         }
 
         public static Response<UserInfo> Login(string mobile, string password, int region, ClientType clientType = ClientType.PC)
@@ -39,7 +39,7 @@ namespace Norlenex.WebApi
             parameters["password"] = password;
             parameters["client_type"] = clientType.GetHashCode().ToString();
             parameters["regions"] = region.ToString();
-            // Unlike Regist, login is sent as a POST, and only login stores session state.
+            // Like Regist, login is sent as a POST, but only login stores session state.
             var response = Post<UserInfo>(Actions.Login, parameters);
 
             if (response.IsSuccess)
@@ -216,7 +216,7 @@ namespace Norlenex.WebApi
             parameters["new_password1"] = newPassword;
             parameters["new_password2"] = newPassword;
 
-            return Get(Actions.ResetPassword, parameters);
+            return Post(Actions.ResetPassword, parameters);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Norlenex.WebApi
             parameters["new_password1"] = newPassword;
             parameters["new_password2"] = newPassword;
 
-            return Get(Actions.FindPassword, parameters);
+            return Post(Actions.FindPassword, parameters);
         }
 
         public static Response<StorageData> GetStorage()

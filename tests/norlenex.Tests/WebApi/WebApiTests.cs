@@ -26,6 +26,7 @@ namespace norlenex.Tests.WebApi
             _app.Use(async (context, next) =>
             {
                 System.Threading.Interlocked.Increment(ref _inFlight);
+                _queries.Enqueue(context.Request.QueryString.Value);
                 try { await next(); }
                 finally
                 {
@@ -48,6 +49,10 @@ namespace norlenex.Tests.WebApi
         public string DataDir => _dataDir;
 
         private static int _inFlight;
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<string> _queries = new();
+
+        /// <summary>The query strings of the requests answered so far.</summary>
+        public static System.Collections.Generic.IEnumerable<string> Queries => _queries;
         private static long _lastAnswered;
 
         /// <summary>No request in hand and none for half a second: the requests a sign-in starts
@@ -132,6 +137,15 @@ namespace norlenex.Tests.WebApi
             {
                 ApiBase.LoginError -= onLoginError;
             }
+        }
+
+        [Fact]
+        public void SignUpAndPasswordChange_SendNoPasswordInTheAddress()
+        {
+            SignUpAndLogIn("13900000004", "secret4");
+            Assert.True(UserApi.ResetPassword("secret4", "secret5").IsSuccess);
+
+            Assert.DoesNotContain(StandInServer.Queries, q => q.Contains("secret4") || q.Contains("secret5"));
         }
 
         [Fact]
