@@ -14,7 +14,7 @@ namespace SimpleHttp
         {
             if (serverCertificate == null || serverCertificate.IsEmpty)
             {
-                return;
+                throw new TlsFatalAlert(AlertDescription.bad_certificate);
             }
             var certificates = serverCertificate.GetCertificateList();
             X509Chain chain = new X509Chain();
