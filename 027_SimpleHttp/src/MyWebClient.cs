@@ -38,6 +38,7 @@ namespace SimpleHttp
                         {
                             string header = reader.ReadLine();
                             bool recvHeader = false;
+                            bool chunked = false;
                             while (header != null)
                             {
                                 if (string.IsNullOrWhiteSpace(header))
@@ -45,38 +46,41 @@ namespace SimpleHttp
                                     recvHeader = true;
                                     break;
                                 }
+                                if (header.ToLower().StartsWith("transfer-encoding") && header.ToLower().Contains("chunked"))
+                                {
+                                    chunked = true;
+                                }
                                 header = reader.ReadLine();
                             }
                             if (recvHeader)
                             {
+                                if (!chunked)
+                                {
+                                    return reader.ReadToEnd();
+                                }
+                                StringBuilder sbData = new StringBuilder();
                                 string datalen = reader.ReadLine();
-                                if (datalen.ToLower() == "de")
+                                while (datalen != null)
                                 {
-                                    StringBuilder sbData = new StringBuilder();
-                                    header = reader.ReadLine();
-                                    while (header != null && header != "0")
+                                    int size = Convert.ToInt32(datalen.Split(';')[0].Trim(), 16);
+                                    if (size == 0)
                                     {
-                                        sbData.AppendLine(header);
-                                        header = reader.ReadLine();
+                                        break;
                                     }
-                                    return sbData.ToString();
-                                }
-                                else
-                                {
-                                    StringBuilder sbData = new StringBuilder();
-                                    bool ignoreLine = true;
-                                    header = reader.ReadLine();
-                                    while (header != null&&header!="0" )
+                                    while (size > 0)
                                     {
-                                        if (ignoreLine)
+                                        int c = reader.Read();
+                                        if (c < 0)
                                         {
-                                            sbData.Append(header);
+                                            break;
                                         }
-                                        ignoreLine = !ignoreLine;
-                                        header = reader.ReadLine();
+                                        size -= c < 0x80 ? 1 : c < 0x800 ? 2 : char.IsHighSurrogate((char)c) ? 4 : char.IsLowSurrogate((char)c) ? 0 : 3;
+                                        sbData.Append((char)c);
                                     }
-                                    return sbData.ToString();
+                                    reader.ReadLine();
+                                    datalen = reader.ReadLine();
                                 }
+                                return sbData.ToString();
                             }
 
 
@@ -110,6 +114,7 @@ namespace SimpleHttp
                     sb.AppendLine("Host: " + uri.Host);
                     sb.AppendLine("Content-Type: application/json");
                     sb.AppendLine("Content-Length: " + data.Length);
+                    sb.AppendLine("Connection: close");
                     sb.AppendLine();
                     byte[] output = Encoding.UTF8.GetBytes(sb.ToString());
 
@@ -176,6 +181,7 @@ namespace SimpleHttp
                     sb.AppendLine("Host: " + uri.Host);
                     sb.AppendLine("Content-Type: application/x-www-form-urlencoded");
                     sb.AppendLine("Content-Length: " + data.Length);
+                    sb.AppendLine("Connection: close");
                     sb.AppendLine();
                     byte[] output = Encoding.UTF8.GetBytes(sb.ToString());
 
@@ -344,6 +350,7 @@ namespace SimpleHttp
                         sb.AppendLine("Host: " + uri.Host);
                     }
                     sb.AppendLine("Content-Length: " + contentLength);
+                    sb.AppendLine("Connection: close");
                     sb.AppendLine();
                     byte[] output = Encoding.UTF8.GetBytes(sb.ToString());
 
