@@ -234,6 +234,8 @@ namespace norlenex.USB
         /// </summary>
         private void BeginRead()
         {
+            // A read still pending from an earlier call delivers the next reply itself.
+            if (_beginReadThread != null && _beginReadThread.IsAlive) return;
             _beginReadThread = new Thread(new ThreadStart(RunBeginRead));
             _beginReadThread.IsBackground = true;
             _beginReadThread.Start();
