@@ -33,8 +33,8 @@ namespace norlenex.USB
             DeviceID deviceID = new DeviceID();
             string s = rows[1];
             string[] vidpid = s.Split('&');
-            string svid = vidpid[0].Replace("VID_", "");
-            string spid = vidpid[1].Replace("PID_", "");
+            string svid = vidpid[0].ToUpperInvariant().Replace("VID_", "");
+            string spid = vidpid[1].ToUpperInvariant().Replace("PID_", "");
             deviceID.VID = Convert.ToUInt16(svid, 16);
             deviceID.PID = Convert.ToUInt16(spid, 16);
             deviceID.SerialNumber = rows[2];
