@@ -22,6 +22,7 @@ namespace norlenex.USB
         private FileStream _fileStream = null;
         private BinaryWriter _writer;
         private BinaryReader _reader;
+        private System.Threading.Tasks.Task<byte[]> _readTask;
         public byte[] _buffer = null;
         private bool _isOpend = false;
         /// <summary>
@@ -79,6 +80,7 @@ namespace norlenex.USB
                 }
                 _writer = null;
                 _reader = null;
+                _readTask = null;
             }
             catch (Exception ex)
             {
@@ -187,9 +189,21 @@ namespace norlenex.USB
         public byte[] Read(int readTimeOut = 2000)
         {
             if (!Open()) return null;
-            // ReadBytes blocks until 1024 bytes arrive or the stream ends, and returns a shorter
-            // array only at the end of the stream.
-            return _reader.ReadBytes(BUFFERLENGTH);
+            // A single Read returns as soon as the device delivers data, possibly fewer than
+            // 1024 bytes; null is returned when nothing arrives within readTimeOut. A read still
+            // pending from an earlier call delivers the next reply itself.
+            if (_readTask == null || _readTask.IsCompleted)
+            {
+                BinaryReader reader = _reader;
+                _readTask = System.Threading.Tasks.Task.Factory.StartNew(() =>
+                {
+                    byte[] data = new byte[BUFFERLENGTH];
+                    Array.Resize(ref data, reader.Read(data, 0, BUFFERLENGTH));
+                    return data;
+                });
+            }
+            if (!_readTask.Wait(readTimeOut)) return null;
+            return _readTask.Result;
         }
         /// <summary>
         /// 
