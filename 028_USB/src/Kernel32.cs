@@ -103,8 +103,12 @@ namespace norlenex.USB
         /// <param name="hHandle"></param>
         /// <param name="dwMilliseconds"></param>
         /// <returns></returns>
+        internal static bool WaitForSingleObject(IntPtr hHandle, int dwMilliseconds)
+        {
+            return WaitForSingleObjectNative(hHandle, dwMilliseconds) == 0;
+        }
         [DllImport("kernel32.dll", SetLastError = true, EntryPoint = "WaitForSingleObject")]
-        internal static extern bool WaitForSingleObject(IntPtr hHandle, int dwMilliseconds);
+        private static extern uint WaitForSingleObjectNative(IntPtr hHandle, int dwMilliseconds);
         /// <summary>
         /// 
         /// </summary>
