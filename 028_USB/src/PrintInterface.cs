@@ -159,6 +159,7 @@ namespace norlenex.USB
             // A manual-reset event that starts unsignalled; the system signals it when the
             // overlapped write completes.
             overlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
+            GCHandle pinned = GCHandle.Alloc(sendDatas, GCHandleType.Pinned);
 
             uint dwResult = (uint)0;
             // On an overlapped handle, false with ERROR_IO_PENDING means the write was queued. Any
@@ -169,6 +170,7 @@ namespace norlenex.USB
                 dwResult = GetLastErrorWin32();
                 if (ERROR_IO_PENDING != dwResult)
                 {
+                    ReleaseOverlapped(pinned, overlapped.EventHandle);
                     hFile.Close();
                     return false;
                 }
@@ -185,6 +187,7 @@ namespace norlenex.USB
                     if (bRet == false)
                     {
                         dwResult = GetLastErrorWin32();
+                        ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
                     }
@@ -205,8 +208,10 @@ namespace norlenex.USB
                             }
                             else
                                 dwResult = GetLastErrorWin32();
+                            GetOverlappedResult(hFile, ref overlapped, ref dwRet, true);
                         }
 
+                        ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
                     }
@@ -214,11 +219,15 @@ namespace norlenex.USB
                 default:
                     {
                         dwResult = GetLastErrorWin32();
+                        CancelIo(hFile);
+                        GetOverlappedResult(hFile, ref overlapped, ref dwRet, true);
+                        ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
                     }
             }
 
+            ReleaseOverlapped(pinned, overlapped.EventHandle);
             hFile.Close();
             return true;
         }
@@ -240,6 +249,7 @@ namespace norlenex.USB
 
             NativeOverlapped overlapped = new NativeOverlapped();
             overlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
+            GCHandle pinned = GCHandle.Alloc(recvBuffer, GCHandleType.Pinned);
 
             bool bRet = ReadFile(hFile, recvBuffer, bufferLen, IntPtr.Zero, ref overlapped);
             if (bRet == false)
@@ -247,6 +257,7 @@ namespace norlenex.USB
                 dwResult = GetLastErrorWin32();
                 if (ERROR_IO_PENDING != dwResult)
                 {
+                    ReleaseOverlapped(pinned, overlapped.EventHandle);
                     hFile.Close();
                     return false;
                 }
@@ -262,6 +273,7 @@ namespace norlenex.USB
                     if (bRet == false)
                     {
                         dwResult = GetLastErrorWin32();
+                        ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
                     }
@@ -279,8 +291,10 @@ namespace norlenex.USB
                             }
                             else
                                 dwResult = GetLastErrorWin32();
+                            GetOverlappedResult(hFile, ref overlapped, ref pRecvedLen, true);
                         }
 
+                        ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
                     }
@@ -288,14 +302,24 @@ namespace norlenex.USB
                 default:
                     {
                         dwResult = GetLastErrorWin32();
+                        CancelIo(hFile);
+                        GetOverlappedResult(hFile, ref overlapped, ref pRecvedLen, true);
+                        ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
                     }
             }
 
+            ReleaseOverlapped(pinned, overlapped.EventHandle);
             hFile.Close();
 
             return true;
+        }
+
+        private static void ReleaseOverlapped(GCHandle pinned, IntPtr hEvent)
+        {
+            pinned.Free();
+            CloseHandle(hEvent);
         }
 
         private static byte[] GetNextPointer(byte[] buffer, int offset)
