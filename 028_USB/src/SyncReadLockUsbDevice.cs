@@ -81,7 +81,7 @@ namespace norlenex.USB
             {
                 if (_safeFileHandle.IsClosed)//如果设备被拔出，则句柄已经关闭
                 {
-                    Close();//释放资源
+                    Close(true);//释放资源
                 }
                 else
                 {
@@ -179,6 +179,7 @@ namespace norlenex.USB
         public byte[] WriteAndRead(byte[] command, int readTimeOut = 20000)
         {
             _buffer = null;
+            autoResetEvent.Reset();
             if (!this.Open())
             {
                 return null;
@@ -620,6 +621,7 @@ namespace norlenex.USB
             {
                 LogUtil.SystemInfo("_fileStream 关闭");
                 _fileStream.Dispose();
+                _fileStream = null;
                 _safeFileHandle.Dispose();
             }
             catch (Exception ex)
