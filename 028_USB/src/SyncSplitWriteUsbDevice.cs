@@ -220,8 +220,9 @@ namespace norlenex.USB
         /// </summary>
         private void BeginRead(int readTimeOut)
         {
-            // Each call starts a new read thread. The caller polls _buffer rather than joining the
-            // thread.
+            // A new read thread is started only when no earlier one is still waiting on the
+            // stream. The caller polls _buffer rather than joining the thread.
+            if (_readThread != null && _readThread.IsAlive) return;
             _readThread = new Thread(new ParameterizedThreadStart(RunRead));
             _readThread.Name = "Read Thread";
             _readThread.IsBackground = true;
