@@ -158,10 +158,11 @@ namespace USB
         /// <returns></returns>
         public byte[] Read(int readTimeOut = 2000)
         {
-            // A reply received before this call is returned at once. The flag stays set, so the
-            // same array comes back again until a waiting read clears it.
+            // A reply received before this call is returned at once, and the flag is cleared so
+            // the same array is not returned again.
             if (isDataReceivce && _buffer != null)
             {
+                isDataReceivce = false;
                 return _buffer;
             }
             else
