@@ -123,7 +123,7 @@ namespace VectorDrawing.Core
             {
                 PathFigure newPathFigure = new PathFigure();
                 smallest.Figures.Add(newPathFigure);
-                newPathFigure.IsClosed = true;
+                newPathFigure.IsClosed = pathFigure.IsClosed;
                 newPathFigure.StartPoint = GetNewPoint(pathFigure.StartPoint, rect);
                 foreach (PathSegment pathSegment in pathFigure.Segments)
                 {
