@@ -130,6 +130,7 @@ namespace WPF.Controls
 
         private static void OnDataChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
+            (sender as CustomPath).InvalidateMeasure();
             (sender as CustomPath).InvalidateVisual();
         }
 
