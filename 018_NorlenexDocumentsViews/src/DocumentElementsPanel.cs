@@ -350,6 +350,10 @@ namespace Norlenex.Documents.Views
         private void InitialzeItemsSource()
         {
             //删除之前生成的
+            foreach (DocumentElementViewModel element in _itemViews.Keys)
+            {
+                element.HasElementMirrorChanged -= this.Item_HasElementMirrorChanged;
+            }
             foreach (var item in _itemViews.Values)
             {
                 this.Children.Remove(item);
