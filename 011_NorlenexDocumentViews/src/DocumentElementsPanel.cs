@@ -398,6 +398,11 @@ namespace Norlenex.Document.Views
         /// </summary>
         private void InitialzeItemsSource(IEnumerable items)
         {
+            foreach (DocumentElementViewModel element in _itemViews.Keys)
+            {
+                element.HasElementMirrorChanged -= Item_HasElementMirrorChanged;
+            }
+
             foreach (var itemView in _itemViews.Values)
             {
                 Children.Remove(itemView);
