@@ -36,6 +36,7 @@ public class TableView : Canvas
     private INotifyCollectionChanged? _subscribedRows;
     private INotifyCollectionChanged? _subscribedColumns;
     private TableViewModel? _subscribedViewModel;
+    private Window? _window;
     private ResizeDrag? _resizeDrag;
     private Point _startPoint;
 
@@ -155,6 +156,7 @@ public class TableView : Canvas
         {
             window.PointerPressed -= Window_PointerPressed;
             window.AddHandler(PointerPressedEvent, Window_PointerPressed, Avalonia.Interactivity.RoutingStrategies.Tunnel, handledEventsToo: true);
+            _window = window;
         }
 
         AttachViewModelHandlers();
@@ -164,7 +166,10 @@ public class TableView : Canvas
     private void TableView_Unloaded(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         EndResizeDrag();
-        var window = this.GetWindow();
+        // The view is already out of the visual tree here, so the window it was loaded in is
+        // used.
+        var window = _window ?? this.GetWindow();
+        _window = null;
         if (window != null)
         {
             window.PointerPressed -= Window_PointerPressed;
