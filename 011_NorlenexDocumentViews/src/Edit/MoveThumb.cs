@@ -52,13 +52,15 @@ namespace Norlenex.Document.Views.Edit
         }
 
         /// <summary>
-        /// Moves the view by the delta from its current Canvas Left and Top. Those must already be
-        /// set, since unset values are NaN and stay NaN after adding.
+        /// Moves the view by the delta from its current Canvas Left and Top. Unset values read as
+        /// NaN and are taken as 0.
         /// </summary>
         protected virtual void UpdatePosition(Avalonia.Controls.Control? view, double deltaX, double deltaY)
         {
             var left = Canvas.GetLeft(view);
             var top = Canvas.GetTop(view);
+            if (double.IsNaN(left)) left = 0;
+            if (double.IsNaN(top)) top = 0;
 
             Canvas.SetLeft(view, left + deltaX);
             Canvas.SetTop(view, top + deltaY);
