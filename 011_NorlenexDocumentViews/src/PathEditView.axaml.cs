@@ -50,6 +50,7 @@ public partial class PathEditView : Canvas
             var startAnchor = new AnchorViewModel(new StartAnchor(figure)) { IsFirstPoint = true };
             var startPoint = startAnchor;
             SVGEditPointView point = new SVGEditPointView(startAnchor);
+            point.PositionChanged += new EventHandler(this.EditPointView_PositionChanged);
             Children.Add(point);
             AnchorViewModel? preAnchor = startAnchor;
             foreach (var segment in figure.Segments)
