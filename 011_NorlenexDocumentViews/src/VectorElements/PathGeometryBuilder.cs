@@ -131,7 +131,7 @@ namespace Norlenex.Document.Views.VectorElements
             {
                 var newPathFigure = new PathFigure();
                 newPathGeometry.Figures.Add(newPathFigure);
-                newPathFigure.IsClosed = true;
+                newPathFigure.IsClosed = oldPathFigure.IsClosed;
                 newPathFigure.StartPoint = GetNewPoint(oldPathFigure.StartPoint, rect);
                 foreach (var oldSegment in oldPathFigure.Segments)
                 {

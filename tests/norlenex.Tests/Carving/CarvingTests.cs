@@ -63,6 +63,27 @@ namespace norlenex.Tests.Carving
             Assert.All(path, p => Assert.Equal(1, Math.Pow((p.X - 2) / 2, 2) + Math.Pow(p.Y - 1, 2), 6));
         }
 
+        /// <summary>
+        /// An open path, as the pen tool draws, moved to the origin for its carving element: it
+        /// stays open, so the knife cuts no closing line back to the start.
+        /// </summary>
+        [AvaloniaFact]
+        public void SmallestPathGeometry_OfAnOpenPath_IsCutOpen()
+        {
+            var figure = new PathFigure
+            {
+                StartPoint = new Point(20, 30),
+                IsClosed = false,
+                Segments = new PathSegments { new LineSegment { Point = new Point(20, 10) }, new LineSegment { Point = new Point(40, 10) } },
+            };
+            var geometry = new Norlenex.Document.Views.VectorElements.PathGeometryBuilder()
+                .GetSmallestPathGeometry(new PathGeometry { Figures = new PathFigures { figure } });
+
+            var path = Assert.Single(new CarvingPathConverter(0, 0, 20, 20, 0).ToCarvingPaths(geometry));
+
+            Assert.Equal(new[] { (0.0, 20.0), (0.0, 0.0), (20.0, 0.0) }, path.Select(p => (p.X, p.Y)));
+        }
+
         [AvaloniaFact]
         public void Optimizer_KeepsTheCutsOfAnOpenPath()
         {
