@@ -48,6 +48,7 @@ namespace norlenex.Editor.ViewModels {
 
         private PrivateTemplateList? _privateTemplateList;
         private readonly object _reloadLock = new object();
+        private Task _infosChanges = Task.CompletedTask;
 
         public CloudFilesDialogViewModel(Services.IFileDialogService dialogService) {
             // Removing before adding keeps a single subscription per handler on the shared
@@ -259,7 +260,9 @@ namespace norlenex.Editor.ViewModels {
                 }
 
                 Task.Factory.StartNew(() => {
-                    ReloadTemplates();
+                    lock (_reloadLock) {
+                        ReloadTemplates();
+                    }
                 });
             }
         }
@@ -663,27 +666,35 @@ namespace norlenex.Editor.ViewModels {
         #region Events
 
         private void Infos_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) {
-            try {
-                // Old items are removed before new ones are added, so a Replace for the same Guid
-                // ends with a freshly built view model. Reset clears both the cache and the list.
-                if (e.OldItems != null) {
-                    foreach (SimpleTemplateInfo objectInfo in e.OldItems) {
-                        RemoveItem(objectInfo);
-                    }
-                }
-                if (e.NewItems != null) {
-                    foreach (SimpleTemplateInfo dataInfo in e.NewItems) {
-                        AddItem(dataInfo, true);
-                    }
-                }
+            // The changes are applied in order on a worker thread under the reload lock. Most are
+            // raised on the UI thread, which must not wait for the lock while its holder waits for
+            // the UI thread to change Templates.
+            _infosChanges = _infosChanges.ContinueWith(_ => {
+                lock (_reloadLock) {
+                    try {
+                        // Old items are removed before new ones are added, so a Replace for the same
+                        // Guid ends with a freshly built view model. Reset clears both the cache and
+                        // the list.
+                        if (e.OldItems != null) {
+                            foreach (SimpleTemplateInfo objectInfo in e.OldItems) {
+                                RemoveItem(objectInfo);
+                            }
+                        }
+                        if (e.NewItems != null) {
+                            foreach (SimpleTemplateInfo dataInfo in e.NewItems) {
+                                AddItem(dataInfo, true);
+                            }
+                        }
 
-                if (e.Action == NotifyCollectionChangedAction.Reset) {
-                    ClearItems();
+                        if (e.Action == NotifyCollectionChangedAction.Reset) {
+                            ClearItems();
+                        }
+                    }
+                    catch (Exception ex) {
+                        Log.Error($"Error:{ex}");
+                    }
                 }
-            }
-            catch (Exception ex) {
-                Log.Error($"Error:{ex}");
-            }
+            }, TaskScheduler.Default);
         }
 
         private void Templates_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) {
