@@ -153,11 +153,12 @@ namespace norlenex.Editor
                 LabelViewModel existingLabel = AppViewModel.Instance.GetOpenedLabels().FirstOrDefault(l => l.FilePath == label.FilePath);
                 if (existingLabel == null)
                 {
-                    AppViewModel.Instance.AddLabel(new LabelViewModel(label.Model, label.DataInfo, false, null), true);
+                    LabelViewModel newLabel = new LabelViewModel(label.Model, label.DataInfo, false, null);
+                    AppViewModel.Instance.AddLabel(newLabel, true);
                     if (label.DataInfo == null)
                     {
                         ((Document)label.Model).Guid = string.Empty;
-                        label.IsChanged = true;
+                        newLabel.IsChanged = true;
                     }
                 }
                 else
