@@ -241,6 +241,9 @@ namespace norlenex.USB
         /// <param name="readTimeOut"></param>
         private void BeginRead(int readTimeOut)
         {
+            // A read thread still waiting on the stream from an earlier call delivers the next
+            // reply itself, so no second thread reads the same stream.
+            if (_readThread != null && _readThread.IsAlive) return;
             _readThread = new Thread(new ParameterizedThreadStart(RunRead));
             _readThread.Name = "Read Thread";
             _readThread.IsBackground = true;
