@@ -197,10 +197,14 @@ namespace norlenex.USB
         {
             // Declared outside the try so finally can close its event on every return path.
             NativeOverlapped ovl = new NativeOverlapped();
+            GCHandle pinned = default;
             try
             {
                 if (!Open()) return false;
                 if (data == null) return false;
+                // Pinned until finally: an overlapped write can still read the array after
+                // WriteFile returns, and the call itself pins it only while it runs.
+                pinned = GCHandle.Alloc(data, GCHandleType.Pinned);
                 // A manual-reset event, initially unsignalled, that the I/O completion signals.
                 ovl.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
                 UInt32 bytesWritten = 0;
@@ -252,6 +256,7 @@ namespace norlenex.USB
             }
             finally
             {
+                if (pinned.IsAllocated) pinned.Free();
                 // Closing the event here covers every return path, including the early ones after
                 // CreateEvent.
                 try
@@ -276,6 +281,7 @@ namespace norlenex.USB
         public byte[] Read(int readTimeOut = 2000)
         {
             NativeOverlapped ovl = new NativeOverlapped();
+            GCHandle pinned = default;
             try
             {
                 if (!Open()) return null;
@@ -284,6 +290,7 @@ namespace norlenex.USB
                 // The buffer holds ReadBufferSize bytes, and the reply is trimmed to the bytes
                 // transferred. For example, 64 bytes read into 1024 give a 64-byte array.
                 byte[] buf = new byte[ReadBufferSize];
+                pinned = GCHandle.Alloc(buf, GCHandleType.Pinned);
                 if (!ReadFile(_hUsb, buf, (UInt32)buf.Length, IntPtr.Zero, ref ovl))
                 {
                     UInt32 errno = GetLastErrorWin32();
@@ -336,6 +343,7 @@ namespace norlenex.USB
             }
             finally
             {
+                if (pinned.IsAllocated) pinned.Free();
                 try
                 {
                     if (ovl.EventHandle != IntPtr.Zero)
