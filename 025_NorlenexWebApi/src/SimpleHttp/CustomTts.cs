@@ -33,7 +33,7 @@ namespace Norlenex.WebApi.SimpleHttp
         {
             var certificates = serverCertificate?.Certificate;
             if (certificates == null || certificates.IsEmpty)
-                return;
+                throw new TlsFatalAlert(AlertDescription.bad_certificate);
             using var chain = new System.Security.Cryptography.X509Certificates.X509Chain();
             chain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.NoCheck;
             for (int i = 1; i < certificates.Length; i++)
