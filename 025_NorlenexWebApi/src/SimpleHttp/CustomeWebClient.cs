@@ -143,6 +143,7 @@ namespace Norlenex.WebApi.SimpleHttp
                 sb.AppendLine("Host: " + uri.Host);
                 sb.AppendLine("Content-Type: application/x-www-form-urlencoded");
                 sb.AppendLine("Content-Length: " + requestBody.Length);
+                sb.AppendLine("Connection: close");
                 sb.AppendLine(); // HTTP 头和内容之间空行
                 var request = Encoding.UTF8.GetBytes(sb.ToString());
                 tlsStream.Write(request, 0, request.Length);
@@ -156,7 +157,7 @@ namespace Norlenex.WebApi.SimpleHttp
                     bool isFound = false;
                     while (line != null)
                     {
-                        if (line == "0")
+                        if (line.Length == 0)
                         {
                             isFound = true;
                             break;
@@ -170,7 +171,7 @@ namespace Norlenex.WebApi.SimpleHttp
 
                     if (isFound)
                     {
-                        var value = response.ToString();
+                        var value = response.ToString().ToLower().Replace(" ", "").Contains("transfer-encoding:chunked") ? ReadChunkedBody(reader) : reader.ReadToEnd();
                         var index = value.IndexOf("{\"code\":");
                         if (index >= 0)
                         {
@@ -283,6 +284,7 @@ namespace Norlenex.WebApi.SimpleHttp
                 }
                 
                 sb.AppendLine("Content-Length: " + contentLength);
+                sb.AppendLine("Connection: close");
                 sb.AppendLine();
                 var request = Encoding.UTF8.GetBytes(sb.ToString());
 
@@ -302,7 +304,7 @@ namespace Norlenex.WebApi.SimpleHttp
                     bool isFound = false;
                     while (line != null)
                     {
-                        if (line == "0")
+                        if (line.Length == 0)
                         {
                             isFound = true;
                             break;
@@ -316,7 +318,7 @@ namespace Norlenex.WebApi.SimpleHttp
 
                     if (isFound)
                     {
-                        var value = response.ToString();
+                        var value = response.ToString().ToLower().Replace(" ", "").Contains("transfer-encoding:chunked") ? ReadChunkedBody(reader) : reader.ReadToEnd();
                         var index = value.IndexOf("{\"code\":");
                         if (index >= 0)
                         {
