@@ -14,7 +14,7 @@ namespace Norlenex.Document.Views.Edit
     {
         private partial class XamlClosure_16
         {
-            public static object Build_29(IServiceProvider serviceProvider)
+            public static object BuildTwoDimensionalCodeTemplate(IServiceProvider serviceProvider)
             {
                 NameScope nameScope = new NameScope();
 
