@@ -37,7 +37,7 @@ namespace Norlenex.Document.Views.Edit
             root.Bind(Canvas.TopProperty, new ReflectionBinding("Top") { Mode = BindingMode.TwoWay });
             root.Bind(Layoutable.WidthProperty, new ReflectionBinding("Width") { Mode = BindingMode.TwoWay });
             root.Bind(Layoutable.HeightProperty, new ReflectionBinding("Height") { Mode = BindingMode.TwoWay });
-            root.Background = new ImmutableSolidColorBrush(16777215u);
+            root.Background = new ImmutableSolidColorBrush(Colors.Transparent);
             root.ClipToBounds = false;
             root.RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute);
             root.Bind(Visual.ZIndexProperty, new ReflectionBinding("ZIndex"));
@@ -86,7 +86,7 @@ namespace Norlenex.Document.Views.Edit
             var resizeGrid = new Grid
             {
                 Name = "ResizeGrid",
-                Background = new ImmutableSolidColorBrush(16777215u),
+                Background = new ImmutableSolidColorBrush(Colors.Transparent),
                 ClipToBounds = false
             };
             nameScope.Register("ResizeGrid", resizeGrid);
@@ -131,7 +131,7 @@ namespace Norlenex.Document.Views.Edit
             {
                 Name = "ContentPanel",
                 Margin = new Thickness(0.5, 0.5, 0.5, 0.5),
-                Background = new ImmutableSolidColorBrush(16777215u),
+                Background = new ImmutableSolidColorBrush(Colors.Transparent),
                 Cursor = new Cursor(StandardCursorType.SizeAll)
             };
             nameScope.Register("ContentPanel", contentPanel);
@@ -169,7 +169,7 @@ namespace Norlenex.Document.Views.Edit
                 VerticalAlignment = VerticalAlignment.Stretch,
                 Opacity = 0.7,
                 RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
-                Stroke = new ImmutableSolidColorBrush(4289309097u)
+                Stroke = new ImmutableSolidColorBrush(Colors.DarkGray)
             };
             verticalTip.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsVerticalRotateTipVisible"));
             verticalTip.Bind(Shape.StrokeThicknessProperty, ScaleBinding("TipThicknessConverter"));
@@ -181,7 +181,7 @@ namespace Norlenex.Document.Views.Edit
                 VerticalAlignment = VerticalAlignment.Stretch,
                 Opacity = 0.7,
                 RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
-                Stroke = new ImmutableSolidColorBrush(4289309097u)
+                Stroke = new ImmutableSolidColorBrush(Colors.DarkGray)
             };
             horizontalTip.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsHorizontalRotateTipVisible"));
             horizontalTip.Bind(Shape.StrokeThicknessProperty, ScaleBinding("TipThicknessConverter"));
@@ -219,7 +219,7 @@ namespace Norlenex.Document.Views.Edit
                 Name = "ThumbRotate",
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch,
-                Background = new ImmutableSolidColorBrush(16777215u),
+                Background = new ImmutableSolidColorBrush(Colors.Transparent),
                 Cursor = new Cursor(StandardCursorType.Hand),
                 IsHitTestVisible = true
             };
@@ -264,7 +264,7 @@ namespace Norlenex.Document.Views.Edit
                     HorizontalAlignment = horizontal,
                     VerticalAlignment = vertical,
                     Cursor = new Cursor(cursor),
-                    Fill = new ImmutableSolidColorBrush(uint.MaxValue),
+                    Fill = new ImmutableSolidColorBrush(Colors.White),
                     IsHitTestVisible = true,
                     Stroke = new ImmutableSolidColorBrush(4285030655u)
                 };
