@@ -41,8 +41,8 @@ private void OnResizeHandlePressed(object? sender, PointerPressedEventArgs e,str
     var rotateAngleDegrees = 0d;
     var rotateAngleRadians = 0d;
     
-    if (element is IRotateElement rotateAngle) {
-        rotateAngleDegrees = rotateAngle.RotateAngle();
+    if (element is IRotateElement rotateElement) {
+        rotateAngleDegrees = rotateElement.RotateAngle();
         // Negated degrees-to-radians conversion, so the rotation below turns the screen-space drag
         // back into the element's unrotated frame. At 90° the angle is -π/2, and a drag of dx=10,
         // dy=0 becomes rotatedDeltaX=0, rotatedDeltaY=-10.

@@ -278,8 +278,7 @@ public partial class DocumentElementEditContainer : DocumentElementEditContainer
         var parent = Parent as Visual;
         if (parent != null)
         {
-            var mouse = e.GetPosition(parent);
-            _startPoint = mouse;
+            _startPoint = e.GetPosition(parent);
             // Atan2 yields -180..180 degrees measured around the control center in parent
             // coordinates. Screen y grows downward, so positive angles turn clockwise.
             _startAngle = Math.Atan2(_startPoint.Y - _rotateCenter.Y, _startPoint.X - _rotateCenter.X) * 180.0 / Math.PI;
