@@ -41,7 +41,7 @@ public partial class App : Application
     public override void Initialize()
     {
         AvaloniaXamlLoader.Load(this);
-        // The document element views the App files build (App.17).
+        // The document element views the App files build (App.ElementTemplateRegistration).
         AddElementTemplates();
 
         // 确保应用程序使用现代主题
