@@ -35,67 +35,67 @@ namespace norlenex.Editor {
             /// Every builder here returns the same layout, so changes to the panel's look belong in
             /// the shared template, not in these methods.
             /// </summary>
-            public static object Build_39(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_40(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost2(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_41(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost3(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_42(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost4(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_43(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost5(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_44(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost6(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_45(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost7(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_46(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost8(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_47(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost9(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_48(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost10(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_49(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost11(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_50(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost12(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_51(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost13(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_52(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost14(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_53(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost15(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }
-            public static object Build_54(IServiceProvider serviceProvider)
+            public static object BuildBarCodeDetailHost16(IServiceProvider serviceProvider)
             {
                 return CreateBarCodeDetailContent(serviceProvider);
             }

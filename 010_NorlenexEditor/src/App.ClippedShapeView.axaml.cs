@@ -36,7 +36,7 @@ namespace norlenex.Editor
   {
     private partial class XamlClosure_1
     {
-      public static object Build_16(IServiceProvider serviceProvider)
+      public static object BuildClippedShapeView(IServiceProvider serviceProvider)
       {
         var viewbox = new Viewbox();
         var nameScope = new NameScope();

@@ -21,7 +21,7 @@ public partial class App : Application
         /// name against the DataContext at run time, so renaming a view-model property breaks that
         /// binding without a compile error.
         /// </summary>
-        public static object Build_27(IServiceProvider? serviceProvider)
+        public static object BuildDateTimeElementView(IServiceProvider? serviceProvider)
         {
             var root = new ElementLayoutRoot();
             root.BeginInit();

@@ -58,7 +58,7 @@ namespace norlenex.Editor
             foreach (var type in new[] { typeof(TextElementViewModel), typeof(BarCodeViewModel), typeof(TwoDimensionalCodeViewModel), typeof(TextPathElementViewModel) })
                 Resources[$"EditTemplate.{type.Name}"] = editTemplate;
 
-            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.Build_27(null)));
+            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.BuildDateTimeElementView(null)));
             DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildDocumentItemLayout(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, nameScope) => ElementTemplates.BuildDetailElement(nameScope)));
             // The text element's view: its text as set, or stretched to the element when IsFill.
@@ -66,13 +66,13 @@ namespace norlenex.Editor
             DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, nameScope) => ElementTemplates.BuildBarCodeElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<ImageViewModel>((_, nameScope) => ElementTemplates.BuildImageElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<TableViewModel>((_, _) => BuildLayoutPanel()));
-            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.Build_10(null)));
+            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.BuildLineElementView(null)));
             DataTemplates.Add(new FuncDataTemplate<RectangleViewModel>((_, _) => BuildShapeView()));
             DataTemplates.Add(new FuncDataTemplate<Norlenex.Document.Views.ViewModels.Paths.LineWithCapsViewModel>((_, _) => BuildPathElementView(clipToSelf: false)));
             DataTemplates.Add(new FuncDataTemplate<PathViewModel>((_, _) => BuildPathElementView()));
             DataTemplates.Add(new FuncDataTemplate<CombinationViewModel>((_, _) => CreateElementsPanel()));
             // A barcode's bars and text line (BarCodeViewModel.Detail).
-            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.Build_39(null)));
+            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.BuildBarCodeDetailHost(null)));
         }
 
         /// <summary>

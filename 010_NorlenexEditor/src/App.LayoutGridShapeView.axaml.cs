@@ -17,7 +17,7 @@ namespace norlenex.Editor;
 
 public partial class App : Application {
     private partial class XamlClosure_1 {
-        public static object Build_17(IServiceProvider serviceProvider) {
+        public static object BuildLayoutGridShapeView(IServiceProvider serviceProvider) {
             // The Viewbox scales the grid, sized to the shape's own Width and Height, to fit the
             // available area.
             var viewbox = new Viewbox();

@@ -16,7 +16,7 @@ public partial class App : Application
 {
     private partial class XamlClosure_1
     {
-        public static object Build_10(IServiceProvider serviceProvider)
+        public static object BuildLineElementView(IServiceProvider serviceProvider)
         {
             var layout = new Grid
             {
