@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Data.Core;
 using Avalonia.Data.Core.Plugins;
-using System.Linq;
 using Avalonia.Controls.Templates;
 using Norlenex.Document.Views;
 using Norlenex.Document.Views.Controls;
@@ -59,10 +58,10 @@ namespace norlenex.Editor
                 Resources[$"EditTemplate.{type.Name}"] = editTemplate;
 
             DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.BuildDateTimeElementView(null)));
-            DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildDocumentItemLayout(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildTextPathElementView(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, nameScope) => ElementTemplates.BuildDetailElement(nameScope)));
             // The text element's view: its text as set, or stretched to the element when IsFill.
-            DataTemplates.Add(new FuncDataTemplate<TextElementViewModel>((_, nameScope) => BuildBarCodeDetail(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<TextElementViewModel>((_, nameScope) => BuildTextElementView(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, nameScope) => ElementTemplates.BuildBarCodeElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<ImageViewModel>((_, nameScope) => ElementTemplates.BuildImageElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<TableViewModel>((_, _) => BuildLayoutPanel()));
@@ -173,7 +172,7 @@ namespace norlenex.Editor
             return textBlock;
         }
 
-        private Avalonia.Controls.Control BuildBarCodeDetail(Avalonia.Controls.INameScope nameScope)
+        private Avalonia.Controls.Control BuildTextElementView(Avalonia.Controls.INameScope nameScope)
         {
             // The mirror (ScaleX/ScaleY of -1) turns the content about its centre (WPF's relative
             // origin 0.5,0.5; about the top-left corner it left the element's box).

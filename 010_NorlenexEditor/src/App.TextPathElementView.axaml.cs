@@ -21,7 +21,7 @@ namespace norlenex.Editor;
 
 public partial class App : Application
 {
-    internal Control BuildDocumentItemLayout(INameScope nameScope)
+    internal Control BuildTextPathElementView(INameScope nameScope)
     {
         // Visibility of each shape depends on both OwnerDocument.IsReadOnly and its own mode flag.
         MultiBinding VisibleWhen(string modePath) => new MultiBinding
