@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Data.Core;
 using Avalonia.Data.Core.Plugins;
-using System.Linq;
 using Avalonia.Controls.Templates;
 using Norlenex.Document.Views;
 using Norlenex.Document.Views.Controls;
@@ -58,21 +57,21 @@ namespace norlenex.Editor
             foreach (var type in new[] { typeof(TextElementViewModel), typeof(BarCodeViewModel), typeof(TwoDimensionalCodeViewModel), typeof(TextPathElementViewModel) })
                 Resources[$"EditTemplate.{type.Name}"] = editTemplate;
 
-            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.Build_27(null)));
-            DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildDocumentItemLayout(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.BuildDateTimeElementView(null)));
+            DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildTextPathElementView(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, nameScope) => ElementTemplates.BuildDetailElement(nameScope)));
             // The text element's view: its text as set, or stretched to the element when IsFill.
-            DataTemplates.Add(new FuncDataTemplate<TextElementViewModel>((_, nameScope) => BuildBarCodeDetail(nameScope)));
+            DataTemplates.Add(new FuncDataTemplate<TextElementViewModel>((_, nameScope) => BuildTextElementView(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, nameScope) => ElementTemplates.BuildBarCodeElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<ImageViewModel>((_, nameScope) => ElementTemplates.BuildImageElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<TableViewModel>((_, _) => BuildLayoutPanel()));
-            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.Build_10(null)));
+            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.BuildLineElementView(null)));
             DataTemplates.Add(new FuncDataTemplate<RectangleViewModel>((_, _) => BuildShapeView()));
             DataTemplates.Add(new FuncDataTemplate<Norlenex.Document.Views.ViewModels.Paths.LineWithCapsViewModel>((_, _) => BuildPathElementView(clipToSelf: false)));
             DataTemplates.Add(new FuncDataTemplate<PathViewModel>((_, _) => BuildPathElementView()));
             DataTemplates.Add(new FuncDataTemplate<CombinationViewModel>((_, _) => CreateElementsPanel()));
             // A barcode's bars and text line (BarCodeViewModel.Detail).
-            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.Build_39(null)));
+            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.BuildBarCodeDetailHost(null)));
         }
 
         /// <summary>
@@ -173,7 +172,7 @@ namespace norlenex.Editor
             return textBlock;
         }
 
-        private Avalonia.Controls.Control BuildBarCodeDetail(Avalonia.Controls.INameScope nameScope)
+        private Avalonia.Controls.Control BuildTextElementView(Avalonia.Controls.INameScope nameScope)
         {
             // The mirror (ScaleX/ScaleY of -1) turns the content about its centre (WPF's relative
             // origin 0.5,0.5; about the top-left corner it left the element's box).
