@@ -159,9 +159,9 @@ namespace Norlenex.Documents.Views.Edit
 
             Vector deltaPoint = currentPoint - scalePointBeforeChange;
 
-            var ddeev = this.Target.DataContext as DocumentElementViewModel;
-            var scaleXBeforeChange = ddeev.OwnerDocument.ActualScale;
-            var scaleYBeforeChange = ddeev.OwnerDocument.ActualScale;
+            var element = this.Target.DataContext as DocumentElementViewModel;
+            var scaleXBeforeChange = element.OwnerDocument.ActualScale;
+            var scaleYBeforeChange = element.OwnerDocument.ActualScale;
 
             // Converts the screen delta into document units. For example, a 20px move at
             // ActualScale 2 becomes 10 units. A scale of zero would make the delta infinite.
@@ -306,8 +306,8 @@ namespace Norlenex.Documents.Views.Edit
             if (!Target.CanUpdateHeight)
             {
                 
-               var bfe = GetRotateTransform();
-               if (bfe != null && (bfe.Angle == 90 || bfe.Angle == 270))
+               var rotateTransform = GetRotateTransform();
+               if (rotateTransform != null && (rotateTransform.Angle == 90 || rotateTransform.Angle == 270))
                {
                    deltaPoint.Y = 0;
                }
@@ -320,8 +320,8 @@ namespace Norlenex.Documents.Views.Edit
 
             if (!Target.CanUpdateWidth)
             {
-                var bfe = GetRotateTransform();
-                if (bfe != null && (bfe.Angle == 90 || bfe.Angle == 270))
+                var rotateTransform = GetRotateTransform();
+                if (rotateTransform != null && (rotateTransform.Angle == 90 || rotateTransform.Angle == 270))
                 {
                     deltaPoint.X = 0;
                 }
@@ -505,10 +505,10 @@ namespace Norlenex.Documents.Views.Edit
             try
             {
 
-            var ddeev = Target.DataContext as DocumentElementViewModel;
+            var element = Target.DataContext as DocumentElementViewModel;
 
-            if (ddeev != null)
-                ddeev.OnResizeStart();
+            if (element != null)
+                element.OnResizeStart();
             }
             catch (Exception ex)
             {
@@ -520,9 +520,9 @@ namespace Norlenex.Documents.Views.Edit
         {
             try
             {
-            var ddeev = Target.DataContext as DocumentElementViewModel;
-            if (ddeev != null)
-                ddeev.OnResizeCompleted();
+            var element = Target.DataContext as DocumentElementViewModel;
+            if (element != null)
+                element.OnResizeCompleted();
             }
             catch (Exception ex)
             {
@@ -689,8 +689,7 @@ namespace Norlenex.Documents.Views.Edit
         {
             double x = (p1.X - center.X) * Math.Cos(angle) + (p1.Y - center.Y) * Math.Sin(angle) + center.X;
             double y = -(p1.X - center.X) * Math.Sin(angle) + (p1.Y - center.Y) * Math.Cos(angle) + center.Y;
-            var wfew = new Point(x, y);
-            return wfew;
+            return new Point(x, y);
         }
         #endregion
     }
