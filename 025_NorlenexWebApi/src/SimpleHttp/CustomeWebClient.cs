@@ -260,18 +260,18 @@ namespace Norlenex.WebApi.SimpleHttp
 
                 var sb = new StringBuilder();
                 var boudary = "---------------------8d8e250740f9c21";
-                var sbequet1 = new StringBuilder();
-                sbequet1.AppendLine("--" + boudary);
-                sbequet1.AppendLine($"Content-Disposition: form-data; name=\"file\"; filename=\"{fileInfo.Name}\"");
-                sbequet1.AppendLine("Content-Type: application/octet-stream");
-                sbequet1.AppendLine();
-                var sbequet2 = new StringBuilder();
-                sbequet2.AppendLine();
-                sbequet2.AppendLine("--" + boudary + "--");
+                var sbHeader = new StringBuilder();
+                sbHeader.AppendLine("--" + boudary);
+                sbHeader.AppendLine($"Content-Disposition: form-data; name=\"file\"; filename=\"{fileInfo.Name}\"");
+                sbHeader.AppendLine("Content-Type: application/octet-stream");
+                sbHeader.AppendLine();
+                var sbTail = new StringBuilder();
+                sbTail.AppendLine();
+                sbTail.AppendLine("--" + boudary + "--");
 
-                var content = sbequet1.ToString();
+                var content = sbHeader.ToString();
                 var contentBytes = System.Text.Encoding.UTF8.GetBytes(content);
-                var endBytes = System.Text.Encoding.UTF8.GetBytes(sbequet2.ToString());
+                var endBytes = System.Text.Encoding.UTF8.GetBytes(sbTail.ToString());
 
                 int contentLength = contentBytes.Length + bytes.Length + endBytes.Length;
 
