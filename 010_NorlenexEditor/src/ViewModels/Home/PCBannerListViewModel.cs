@@ -65,22 +65,22 @@ namespace norlenex.Editor.ViewModels.Home
                     {
                         var strPath = System.IO.Path.GetDirectoryName(strExeFilePath);
                     }
-                    string avaroniaBannersPrePath = string.Empty;
+                    string avaloniaBannersPrePath = string.Empty;
                     if (OperatingSystem.IsWindows())
                     {
-                        avaroniaBannersPrePath = System.IO.Path.Combine(@"avares://norlenex.Editor/", @"Themes/", @"Banners");
+                        avaloniaBannersPrePath = System.IO.Path.Combine(@"avares://norlenex.Editor/", @"Themes/", @"Banners");
                     }
                     else
                     {
-                        avaroniaBannersPrePath = System.IO.Path.Combine(@"avares://norlenex.Editor/", @"Themes/", @"Banners");
+                        avaloniaBannersPrePath = System.IO.Path.Combine(@"avares://norlenex.Editor/", @"Themes/", @"Banners");
                     }
                     // Bundled images are numbered from 1. With a count of 3 this uses base_1.png
                     // to base_3.png and content_1.png to content_3.png. Id, title, content and url
                     // are left empty, so these banners carry only images.
                     for (int i = 0; i < count; i++)
                     {
-                        string basePath = AppResHelper.CombinePathWithAttachAppCode(avaroniaBannersPrePath, string.Format(baseImageFormat, i + 1), "App", false);
-                        string imagePath = AppResHelper.CombinePathWithAttachAppCode(avaroniaBannersPrePath, string.Format(contentImageFormat, i + 1), "App", false);
+                        string basePath = AppResHelper.CombinePathWithAttachAppCode(avaloniaBannersPrePath, string.Format(baseImageFormat, i + 1), "App", false);
+                        string imagePath = AppResHelper.CombinePathWithAttachAppCode(avaloniaBannersPrePath, string.Format(contentImageFormat, i + 1), "App", false);
                         Console.WriteLine(imagePath);
                         var tempBanner = new Banner() { poster_pc_image = basePath, poster_image = imagePath, poster_id="",poster_title="",poster_content="",poster_url=""};
                         PCBannerViewModel bvm = new PCBannerViewModel(tempBanner);
