@@ -844,21 +844,21 @@ namespace Norlenex.ViewModels
 
         /// <summary>
         /// This appends the template or inserts it at insertIdx. seriesID is parsed into a nullable
-        /// int, so an ID that is not numeric leaves ipsreis null.
+        /// int, so an ID that is not numeric leaves tSeriesType null.
         /// </summary>
         private void AddTemplateWithFilter(TemplateViewModel template,bool isInsert=false,int insertIdx=0)
         {
             string seriesID = this.SeriesID;
-            int? ipsreis = null;
-            int isreis = 0;
-            if(int.TryParse(seriesID,out isreis))
+            int? tSeriesType = null;
+            int seriesVal = 0;
+            if(int.TryParse(seriesID,out seriesVal))
             {
-                ipsreis = isreis;
+                tSeriesType = seriesVal;
             }
 
             var fs = 0;
             var seriesTypes = template.GetSeriesTypes();
-            if (fs != 0 && seriesTypes != null && !seriesTypes.Contains(ipsreis.Value))
+            if (fs != 0 && seriesTypes != null && !seriesTypes.Contains(tSeriesType.Value))
             {
                 return;
             }
