@@ -511,7 +511,7 @@ namespace norlenex.Editor.ViewModels.Options
                 }
                 // These are the template types that survive the series filter. A child category is
                 // kept only if its id is among them.
-                var ors = temps.Select(x => x.TemplateType).Distinct().ToList();
+                var templateTypes = temps.Select(x => x.TemplateType).Distinct().ToList();
                 ObservableCollectionHelper.Do(RootClassifications, NotifyCollectionChangedAction.Reset, null);
                 ObservableCollectionHelper.Do(Classifications, NotifyCollectionChangedAction.Reset, null);
                 ObservableCollectionHelper.Do(AllClassifications, NotifyCollectionChangedAction.Reset, null);
@@ -530,7 +530,7 @@ namespace norlenex.Editor.ViewModels.Options
                         };
                         foreach (var item in info.Detail.children)
                         {
-                            if (ors.Contains(item.classification_id))
+                            if (templateTypes.Contains(item.classification_id))
                             {
                                 temp.children.Add(item);
                             }
