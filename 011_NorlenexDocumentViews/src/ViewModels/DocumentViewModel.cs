@@ -727,12 +727,12 @@ namespace Norlenex.Document.Views.ViewModels
                 {
                     _fontFamilys = new List<FontFamily>();
                     var fontCollection = FontManager.Current.SystemFonts;
-                    bool isXts = false;
+                    bool isHeiTiFirst = false;
                     foreach (var fontFamily in fontCollection)
                     {
                         if (norlenex.Util.StringUtil.IsContainChinese(fontFamily.Name))
                         {
-                            if (isXts)
+                            if (isHeiTiFirst)
                             {
                                 _fontFamilys.Insert(1, new FontFamily(fontFamily.Name));
                             }
@@ -743,9 +743,9 @@ namespace Norlenex.Document.Views.ViewModels
 
                             // The first entry matters because GetTextElementDefFontFamilyName
                             // falls back to FontFamilys' first entry as the default text font.
-                            if (fontFamily.Name == "黑体" && isXts == false)
+                            if (fontFamily.Name == "黑体" && isHeiTiFirst == false)
                             {
-                                isXts = true;
+                                isHeiTiFirst = true;
                             }
                         }
                         else
