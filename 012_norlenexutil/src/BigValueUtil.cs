@@ -140,14 +140,14 @@ namespace norlenex.Util
 
                     // The result is cut to the larger of the two decimal counts. For example,
                     // "1.750" becomes "1.75".
-                    int sgh = alreadyPointLength;
-                    if (deltaPoingLength > sgh)
+                    int maxPointLength = alreadyPointLength;
+                    if (deltaPoingLength > maxPointLength)
                     {
-                        sgh = deltaPoingLength;
+                        maxPointLength = deltaPoingLength;
                     }
-                    if (sgh > 0)
+                    if (maxPointLength > 0)
                     {
-                        int mm = aimNumText.Length - aimNumText.IndexOf(".") - 1 - sgh;
+                        int mm = aimNumText.Length - aimNumText.IndexOf(".") - 1 - maxPointLength;
                         mm = aimNumText.Length - mm;
                         aimNumText = aimNumText.Substring(0, mm);
                     }
