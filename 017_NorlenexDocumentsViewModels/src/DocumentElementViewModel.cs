@@ -1605,10 +1605,10 @@ namespace Norlenex.Documents.ViewModels
             {
                 if (DataBinding != null)
                 {
-                    var scdState = DataBinding as ExternalDataBindingViewModel;
-                    if (scdState != null)
+                    var extVm = DataBinding as ExternalDataBindingViewModel;
+                    if (extVm != null)
                     {
-                        return scdState.ColumnName;
+                        return extVm.ColumnName;
                     }
                 }
                 return null;
@@ -1624,10 +1624,10 @@ namespace Norlenex.Documents.ViewModels
             {
                 if (DataBinding != null)
                 {
-                    var scdState = DataBinding as ExternalDataBindingViewModel;
-                    if (scdState != null)
+                    var extVm = DataBinding as ExternalDataBindingViewModel;
+                    if (extVm != null)
                     {
-                        return scdState.ColumnName;
+                        return extVm.ColumnName;
                     }
                 }
                 return null;
