@@ -15,7 +15,7 @@ public partial class IndustryTemplateDialog : SimpleWindow
 
     public IndustryTemplateDialog()
     {
-        // The layout is built in code (IndustryTemplateDialog.2).
+        // The layout is built in code (IndustryTemplateDialog.Layout).
         BuildLayout();
 
         itemsContainer.Loaded -= ItemsContainer_Loaded;
