@@ -30,7 +30,7 @@ public partial class PrintLabelView : SimpleWindow
 
     public PrintLabelView()
     {
-        // The window's templates and themes (PrintLabelView.2), which its markup names.
+        // The window's templates and themes (PrintLabelView.Resources), which its markup names.
         Resources["PrinterDisplayNameTemplateSelector"] = CreatePrinterTemplateSelector();
         Resources["LabelTemplateSelector"] = CreateLabelTemplateSelector();
         Resources[typeof(TextBlock)] = CreateLightDescTextTheme();
