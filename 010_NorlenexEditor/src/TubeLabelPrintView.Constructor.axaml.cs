@@ -9,7 +9,8 @@ public partial class TubeLabelPrintView : SimpleWindow {
   /// </summary>
   public TubeLabelPrintView () : base () {
     InitializeComponent();
-    // The repeat mode's M112233 picture and the 690-line toggle's text (.3, .5).
+    // The repeat mode's M112233 picture and the 690-line toggle's text (the pieces
+    // .RepeatModeM112233Content and .Line690Template).
     RepeatModeM112233Button.Content = BuildRepeatModeM112233Content();
     Line690CheckBox.Content = Line690Template.Build();
   }
