@@ -6,7 +6,7 @@ public partial class ConnectedPrinterView : UserControl
 {
     public ConnectedPrinterView()
     {
-        // The layout and its resources are built in code (ConnectedPrinterView.2); they must exist
+        // The layout and its resources are built in code (ConnectedPrinterView.Layout); they must exist
         // before controls are used.
         BuildLayout(null, this);
     }
