@@ -36,7 +36,7 @@ namespace norlenex.Editor
                 };
             }
 
-            public static object Build_13(IServiceProvider serviceProvider)
+            public static object BuildAutoIncreaseContent(IServiceProvider serviceProvider)
             {
                 var nameScope = new NameScope();
 

@@ -23,7 +23,7 @@ public partial class ConnectedPrinterView : UserControl
         /// <summary>
         /// Control theme for ListBoxItem that replaces the template and alternates row backgrounds.
         /// </summary>
-        public static object Build_15(IServiceProvider serviceProvider)
+        public static object BuildListBoxItemTheme(IServiceProvider serviceProvider)
         {
             var controlTheme = new ControlTheme
             {
@@ -33,7 +33,7 @@ public partial class ConnectedPrinterView : UserControl
                 TemplatedControl.TemplateProperty,
                 new FuncControlTemplate<ListBoxItem>((_, scope) =>
                 {
-                    var border = (Border)Build_16(serviceProvider);
+                    var border = (Border)BuildListBoxItemTemplate(serviceProvider);
                     // Registered under the same name the Border carries, so lookups by "border"
                     // within the template resolve to it.
                     scope.Register("border", border);
@@ -54,7 +54,7 @@ public partial class ConnectedPrinterView : UserControl
             return controlTheme;
         }
 
-        public static object Build_16(IServiceProvider serviceProvider)
+        public static object BuildListBoxItemTemplate(IServiceProvider serviceProvider)
         {
             // The ContentPresenter child is where the item's content is shown.
             var border = new Border
@@ -65,14 +65,14 @@ public partial class ConnectedPrinterView : UserControl
             return border;
         }
 
-        public static object Build_17(IServiceProvider serviceProvider)
+        public static object BuildPrinterListItem(IServiceProvider serviceProvider)
         {
             var textBlock = new TextBlock();
             textBlock.Bind(TextBlock.TextProperty, new ReflectionBinding { Path = "DisplayName" });
             return textBlock;
         }
 
-        public static object Build_18(IServiceProvider serviceProvider)
+        public static object BuildSelectedPrinterItem(IServiceProvider serviceProvider)
         {
             var textBlock = new TextBlock
             {
@@ -86,7 +86,7 @@ public partial class ConnectedPrinterView : UserControl
         /// Builds one printer row: a fixed 190-pixel name column, with the link column taking the
         /// remaining width.
         /// </summary>
-        public static object Build_19(IServiceProvider serviceProvider)
+        public static object BuildEndPointRow(IServiceProvider serviceProvider)
         {
             var root = new Grid
             {
@@ -182,7 +182,7 @@ public partial class ConnectedPrinterView : UserControl
             return root;
         }
 
-        public static object Build_20(IServiceProvider serviceProvider)
+        public static object BuildConnectCell(IServiceProvider serviceProvider)
         {
             var textBlock = new TextBlock
             {

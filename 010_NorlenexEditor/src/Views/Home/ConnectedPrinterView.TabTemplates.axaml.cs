@@ -30,7 +30,7 @@ namespace norlenex.Editor.Views.Home
             /// the tabs and whose bottom row fills the remaining height with the selected tab's
             /// content.
             /// </summary>
-            public static object Build_12(IServiceProvider serviceProvider)
+            public static object BuildTabControlTemplate(IServiceProvider serviceProvider)
             {
                 // The name scope can be absent; each registration below is then skipped, so the
                 // named parts cannot be found by name.
@@ -214,7 +214,7 @@ namespace norlenex.Editor.Views.Home
             /// Default theme for each tab: foreground, background, border brush, zero margin and
             /// stretched content, plus its template.
             /// </summary>
-            public static unsafe object Build_13(IServiceProvider serviceProvider)
+            public static unsafe object BuildTabItemTheme(IServiceProvider serviceProvider)
             {
                 var controlTheme = new ControlTheme();
                 controlTheme.TargetType = typeof(TabItem);
@@ -262,9 +262,9 @@ namespace norlenex.Editor.Views.Home
                     }
                 );
 
-                // The template tree is built by Build_14 each time the template is applied, so
-                // every tab gets its own copy.
-                var controlTemplate = new FuncControlTemplate<TabItem>((_, _) => (Control)Build_14(serviceProvider));
+                // The template tree is built by BuildTabItemTemplate each time the template is
+                // applied, so every tab gets its own copy.
+                var controlTemplate = new FuncControlTemplate<TabItem>((_, _) => (Control)BuildTabItemTemplate(serviceProvider));
                 controlTheme.Setters.Add(
                     new Setter()
                     {
@@ -280,7 +280,7 @@ namespace norlenex.Editor.Views.Home
             /// border, bold while the pointer is over it, underlined in blue while selected. The
             /// tabs sit at the top, where that file's conditions hold.
             /// </summary>
-            public static object Build_14(IServiceProvider serviceProvider)
+            public static object BuildTabItemTemplate(IServiceProvider serviceProvider)
             {
                 var templateRoot = new Border { Name = "templateRoot", Background = Brushes.Transparent, UseLayoutRounding = true };
                 var txt = new TextBlock

@@ -108,10 +108,11 @@ public partial class ConnectedPrinterView : UserControl
                 new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("ControlTextBrush")),
                 new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<TabControl>((_, scope) =>
                 {
-                    // Build_12 registers the template's parts in the name scope its services give.
+                    // BuildTabControlTemplate registers the template's parts in the name scope its
+                    // services give.
                     var services = new System.ComponentModel.Design.ServiceContainer();
                     services.AddService(typeof(INameScope), scope);
-                    return (Control)XamlClosure_38.Build_12(services);
+                    return (Control)XamlClosure_38.BuildTabControlTemplate(services);
                 }))
             }
         };
