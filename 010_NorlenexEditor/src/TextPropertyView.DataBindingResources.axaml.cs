@@ -24,7 +24,7 @@ public partial class TextPropertyView : UserControl
         resources.Add("TabControl.DataBindings.Style", CreateTabControlTheme());
         resources.Add("TabItem.DataBindings.Style", CreateTabItemTheme());
         resources.Add("DataTemplate.DataBindingType.Input", new FuncDataTemplate<object>((_, nameScope) => BuildInputTextContent(nameScope)));
-        resources.Add("DataTemplate.DataBindingType.AutoIncrease", new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_97.BuildAutoIncreaseContent(null)));
+        resources.Add("DataTemplate.DataBindingType.AutoIncrease", new FuncDataTemplate<object>((_, _) => (Control)AutoIncreaseTemplate.BuildAutoIncreaseContent(null)));
         resources.Add("DataTemplate.DataBindingType.ExternalData", new FuncDataTemplate<object>((_, _) => BuildExternalDataPanel()));
     }
 

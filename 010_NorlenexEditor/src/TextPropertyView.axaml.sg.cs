@@ -17,7 +17,7 @@ namespace norlenex.Editor
 {
     public partial class TextPropertyView : UserControl
     {
-        private class XamlClosure_97
+        private class AutoIncreaseTemplate
         {
             private static RelativeSource TabControlAncestor()
             {
