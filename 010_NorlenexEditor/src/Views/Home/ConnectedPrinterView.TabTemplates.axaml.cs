@@ -214,7 +214,7 @@ namespace norlenex.Editor.Views.Home
             /// Default theme for each tab: foreground, background, border brush, zero margin and
             /// stretched content, plus its template.
             /// </summary>
-            public static unsafe object BuildTabItemTheme(IServiceProvider serviceProvider)
+            public static object BuildTabItemTheme(IServiceProvider serviceProvider)
             {
                 var controlTheme = new ControlTheme();
                 controlTheme.TargetType = typeof(TabItem);
