@@ -17,7 +17,7 @@ namespace norlenex.Editor
 {
     public partial class TextPropertyView : UserControl
     {
-        private class XamlClosure_97
+        private class AutoIncreaseTemplate
         {
             private static RelativeSource TabControlAncestor()
             {
@@ -36,7 +36,7 @@ namespace norlenex.Editor
                 };
             }
 
-            public static object Build_13(IServiceProvider serviceProvider)
+            public static object BuildAutoIncreaseContent(IServiceProvider serviceProvider)
             {
                 var nameScope = new NameScope();
 
