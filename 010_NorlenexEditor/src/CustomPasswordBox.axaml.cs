@@ -36,7 +36,7 @@ namespace norlenex.Editor
                     AvaloniaProperty.Register<CustomPasswordBox, string>("Password");
         public string Password
         {
-            get { return (string)GetValue(PasswordProperty); }
+            get { return GetValue(PasswordProperty); }
             // SetCurrentValue changes the value without replacing a binding placed on Password by
             // the host.
             set { SetCurrentValue(PasswordProperty, value); }

@@ -157,7 +157,7 @@ namespace norlenex.Editor
                     AppViewModel.Instance.AddLabel(newLabel, true);
                     if (label.DataInfo == null)
                     {
-                        ((Document)label.Model).Guid = string.Empty;
+                        label.Model.Guid = string.Empty;
                         newLabel.IsChanged = true;
                     }
                 }

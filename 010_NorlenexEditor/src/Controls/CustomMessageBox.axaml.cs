@@ -28,7 +28,7 @@ namespace norlenex.Editor.Controls
                 // Closing through CloseCommand reports Cancel, even when the button set is Ok or
                 // YesNo.
                 MessageBoxResult = ButtonResult.Cancel;
-                this.Close((object?) ButtonResult.Cancel);
+                this.Close(ButtonResult.Cancel);
             });
         }
 

@@ -92,8 +92,8 @@ public partial class FontColorSelector : UserControl
     public FontColorSelector()
     {
         InitializeComponent();
-        ((Button)ApplyButton).Click += ApplyButton_Click;
-        ((Button)DropDownButton).Click += DropDownButton_Click;
+        ApplyButton.Click += ApplyButton_Click;
+        DropDownButton.Click += DropDownButton_Click;
 
         // Lifecycle hookup — see AttachLightDismissHandler/DetachLightDismissHandler.
         AttachedToVisualTree += OnAttachedToVisualTree;

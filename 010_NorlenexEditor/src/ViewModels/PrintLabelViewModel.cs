@@ -584,7 +584,7 @@ namespace norlenex.Editor.ViewModels
                 printItem.WriteRFID = true;
                 printItem.RFIDType = RFID.Model.RFIDType;
                 printItem.RFIDPosition = RFID.Model.RFIDPosition;
-                printItem.RFIDData = GetRFIDData(((TextElement)this.RFID.Model).Text);
+                printItem.RFIDData = GetRFIDData(this.RFID.Model.Text);
             }
             return printItem;
         }
