@@ -379,11 +379,11 @@ AvaloniaProperty.Register<Ruler, bool>(nameof(IsVerticalRulerVisible), true);
             long digitBy = 5;
             if (unitScale <= 1)
             {
-                digitBy = 5 * (long)Math.Ceiling((double)dpi / unitScale);
+                digitBy = 5 * (long)Math.Ceiling(dpi / unitScale);
             }
             else
             {
-                digitBy = (long)Math.Ceiling((double)(5 * dpi) / unitScale);
+                digitBy = (long)Math.Ceiling(5 * dpi / unitScale);
             }
             var step = unitScale * digitBy;
 

@@ -122,10 +122,10 @@ namespace Norlenex.Document.Views.NinePatch
             int b3 = stream.ReadByte();
             int b4 = stream.ReadByte();
             return (
-                (((int)b1) << 24) +
-                 ((int)(b2 << 16)) +
-                 ((int)(b3 << 8)) +
-                 ((int)(b4 << 0))
+                (b1 << 24) +
+                 (b2 << 16) +
+                 (b3 << 8) +
+                 (b4 << 0)
                 );
         }
 

@@ -362,8 +362,8 @@ namespace Norlenex.Document.Views.VectorElements
 
                     // The left end rounds up and the right end truncates. So x = 640 (2.5) and x =
                     // 1408 (5.5) give a span starting at 3 with width 2.
-                    int x1 = (int)((e1.x + 255) >> 8);
-                    int x2 = (int)(e2.x >> 8);
+                    int x1 = (e1.x + 255) >> 8;
+                    int x2 = e2.x >> 8;
 
                     result[sbcount] = new ScanLine(x1, miny, x2 - x1);
                     sbcount++;

@@ -1541,7 +1541,7 @@ namespace Norlenex.Document.Views.ViewModels
             LineElement element = new LineElement();
             element.Height = GetElementBorderThickness();
             element.Width = 0.1;
-            var vm = (DocumentElementViewModel)GetViewModel(element);
+            var vm = GetViewModel(element);
             vm.ZIndex = GetMaxZindex();
             CurrentCommand = new DrawLineCommand(vm as ILineViewModel);
         }
@@ -1560,7 +1560,7 @@ namespace Norlenex.Document.Views.ViewModels
             // The start height is a tenth of the page's shorter side. Example: a 60×40 page gives
             // 4.
             element.Height = Math.Min(Height, Width) / 10;
-            var vm = (DocumentElementViewModel)GetViewModel(element);
+            var vm = GetViewModel(element);
             vm.ZIndex = GetMaxZindex();
             CurrentCommand = new DrawLineCommand(vm as ILineViewModel);
         }

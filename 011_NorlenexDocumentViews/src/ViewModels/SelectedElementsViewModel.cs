@@ -1266,7 +1266,7 @@ namespace Norlenex.Document.Views.ViewModels
                 double pos = win.RenderWidth - win.ContentMargin.Left - win.ContentMargin.Right;
                 if (list.Count > 1)
                 {
-                    pos = list.Max(i => (i as DocumentElementViewModel).DisplayRect.Right);
+                    pos = list.Max(i => i.DisplayRect.Right);
                 }
                 else if (Owner.EditColumnCount > 1)
                 {
@@ -1280,7 +1280,7 @@ namespace Norlenex.Document.Views.ViewModels
                         double minLeft = 0;
                         if (list.Count == 1 && Owner.EditColumnCount > 1)
                         {
-                            minLeft = GetLeftEdge(((DocumentElementViewModel)item).DisplayRect);
+                            minLeft = GetLeftEdge(item.DisplayRect);
                         }
                         // Only a lone item is shrunk, to the room between minLeft and the target.
                         // Example: content width 100 and an item 120 wide becomes 100 wide,
@@ -1373,11 +1373,11 @@ namespace Norlenex.Document.Views.ViewModels
                 double pos = win.RenderHeight - win.ContentMargin.Top - win.ContentMargin.Bottom;
                 if (list.Count > 1)
                 {
-                    pos = list.Max(i => (i as DocumentElementViewModel).DisplayRect.Bottom);
+                    pos = list.Max(i => i.DisplayRect.Bottom);
                 }
                 else if (Owner.EditRowCount > 1)
                 {
-                    pos = GetBottomEdge((list.First() as DocumentElementViewModel).DisplayRect);
+                    pos = GetBottomEdge(list.First().DisplayRect);
                 }
                 foreach (var item in this.ToList())
                 {
@@ -1387,7 +1387,7 @@ namespace Norlenex.Document.Views.ViewModels
                         double minTop = 0;
                         if (list.Count == 1 && Owner.EditRowCount > 1)
                         {
-                            minTop = GetTopEdge(((DocumentElementViewModel)item).DisplayRect);
+                            minTop = GetTopEdge(item.DisplayRect);
                         }
                         if (list.Count == 1)
                         {
@@ -1422,7 +1422,7 @@ namespace Norlenex.Document.Views.ViewModels
             {
                 // In auto-width horizontal mode, items are centred on the unselected elements
                 // rather than on the page. Nothing moves when every element is selected.
-                var elements = Owner.Elements.Where(e => !this.Contains(e as DocumentElementViewModel)).ToList();
+                var elements = Owner.Elements.Where(e => !this.Contains(e)).ToList();
                 if (elements.Count < 1)
                 {
                     return;
@@ -1495,7 +1495,7 @@ namespace Norlenex.Document.Views.ViewModels
             UpdatePropertysOperationList updatePropertysOperationList = new UpdatePropertysOperationList();
             if (Owner.IsAutoWidth && Owner.IsDocumentDirectionEnabled && Owner.DocumentDirection == DocumentDirection.Vertical)
             {
-                var elements = Owner.Elements.Where(e => !this.Contains(e as DocumentElementViewModel)).ToList();
+                var elements = Owner.Elements.Where(e => !this.Contains(e)).ToList();
                 if (elements.Count < 1)
                 {
                     return;

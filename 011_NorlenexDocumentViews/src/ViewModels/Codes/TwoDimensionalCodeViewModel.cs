@@ -244,9 +244,9 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             get => Model.Code.Level;
             set
             {
-                if (Model.Code.Level != (int)value)
+                if (Model.Code.Level != value)
                 {
-                    Model.Code.Level = (int)value;
+                    Model.Code.Level = value;
                     OnPropertyChanged();
                     // The call above records the change for undo; this one shows it.
                     OnPropertyChanged(nameof(PDF417ECLevel));

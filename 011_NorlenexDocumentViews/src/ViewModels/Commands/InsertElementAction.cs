@@ -69,7 +69,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
             _IsTubeSeries = document.GetIsTubeSeriersJudge();
             if(_IsTubeSeries)
             {
-                var documentVM = document as DocumentViewModel;
+                var documentVM = document;
                 double max_X = 0.0;
 
                 for (int i = 0, c = documentVM.Elements.Count; i < c; i++)
