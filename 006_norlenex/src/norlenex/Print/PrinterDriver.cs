@@ -484,15 +484,15 @@ namespace norlenex.Print
             switch (paperGapType)
             {
                 case PaperGapType.None:
-                    return (byte)0;
+                    return 0;
                 case PaperGapType.Black:
-                    return (byte)1;
+                    return 1;
                 case PaperGapType.Gap:
-                    return (byte)2;
+                    return 2;
                 case PaperGapType.Hole:
-                    return (byte)3;
+                    return 3;
                 default:
-                    return (byte)2;
+                    return 2;
             }
         }
 

@@ -354,7 +354,7 @@ public class RFIDPrinter : ESCPrinter
             byte antinna = 0x20;
             // The filter length is given in bits: a 12-byte EPC is 96, sent as 60 00. A null EPC
             // sends nothing and returns false.
-            int epcLength = (int)(epcData.Length * 8);
+            int epcLength = epcData.Length * 8;
             byte epc_type = 0x01;
             List<byte> list = new List<byte>();
             list.Add(epc_type);

@@ -1094,7 +1094,7 @@ namespace norlenex.Print.Printers.Categorys
                     for (int i = 0; i < baseCount; i++)
                     {
                         bytes.AddRange(CustomCommandBytes.Forward);
-                        bytes.Add((byte)0xFF);
+                        bytes.Add(0xFF);
                     }
                     int byteValue = fullCutDistance - baseCount * 0xFF;
                     bytes.AddRange(CustomCommandBytes.Forward);
