@@ -32,8 +32,8 @@ namespace norlenex.Util
             // A null bitmap leaves the size at 0, so every lookup returns Transparent.
             if (bitmap == null) return;
 
-            _width = (int)bitmap.PixelSize.Width;
-            _height = (int)bitmap.PixelSize.Height;
+            _width = bitmap.PixelSize.Width;
+            _height = bitmap.PixelSize.Height;
 
             // 获取像素格式
             var format = bitmap.Format;

@@ -59,7 +59,7 @@ namespace norlenex.util
         attachedColumns = new System.Collections.ObjectModel.ObservableCollection<BindableColumnDefinition>();
         grid.SetValue(GridBindings.BindableColumnsProperty, attachedColumns);
     }
-    ((System.Collections.ObjectModel.ObservableCollection<BindableColumnDefinition>)attachedColumns).Add(bindableColumn);
+    attachedColumns.Add(bindableColumn);
     
     return columnDef;
 }
@@ -108,7 +108,7 @@ public static RowDefinition AddRowWithBinding(
         attachedRows = new System.Collections.ObjectModel.ObservableCollection<BindableRowDefinition>();
         grid.SetValue(GridBindings.BindableRowsProperty, attachedRows);
     }
-    ((System.Collections.ObjectModel.ObservableCollection<BindableRowDefinition>)attachedRows).Add(bindableRow);
+    attachedRows.Add(bindableRow);
     
     return rowDef;
 }

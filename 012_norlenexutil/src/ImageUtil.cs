@@ -690,7 +690,7 @@ public static class ImageUtil
 
         // Encoding and decoding again gives a Bitmap that does not share the render target.
         using var ms = new MemoryStream();
-        ((Bitmap)renderBitmap).Save(ms);
+        renderBitmap.Save(ms);
         ms.Position = 0;
         return new Bitmap(ms);
     }
@@ -921,7 +921,7 @@ public static class ImageUtil
         }
 
         using var memoryStream = new MemoryStream();
-        ((Bitmap)cropBitmap).Save(memoryStream);
+        cropBitmap.Save(memoryStream);
         memoryStream.Position = 0;
         return new Bitmap(memoryStream);
     }
@@ -945,7 +945,7 @@ public static class ImageUtil
 
         // 保存为MemoryStream返回Bitmap
         using var memoryStream = new MemoryStream();
-        ((Bitmap)renderBitmap).Save(memoryStream);
+        renderBitmap.Save(memoryStream);
         memoryStream.Position = 0;
         return new Bitmap(memoryStream);
     }

@@ -504,7 +504,7 @@ namespace norlenex.util
 
             // A API do Avalonia funciona de forma diferente
             // Usamos o StreamGeometry para construir o PathGeometry
-            using (var ctx = ((StreamGeometry)pathGeometry).Open())
+            using (var ctx = pathGeometry.Open())
             {
                 // overallBounds is used only by the default branch.
                 var overallBounds = combinedGeometry.Bounds;
