@@ -1005,7 +1005,7 @@ namespace Norlenex.Templates
                 else if (element is StarElement)
                 {
                     StarElement starElement = element as StarElement;
-                    templateElement.pointCount = (int)starElement.PointCount;
+                    templateElement.pointCount = starElement.PointCount;
                 }
                 else if (element is LineWithCapsElement)
                 {
