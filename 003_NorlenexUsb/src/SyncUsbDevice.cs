@@ -95,7 +95,7 @@ namespace norlenex.USB
                         Pid = Convert.ToInt32(pid, 16)
                     };
                     Console.WriteLine("deviceinfo:"+vid+":"+pid);
-                    _device = _context.Find(finder) as UsbDevice;
+                    _device = _context.Find(finder);
                     if (_device == null)
                     {
                         try { Log.Error("❌ 设备未找到"); } catch { }
