@@ -266,7 +266,7 @@ namespace norlenex.Print
             data_byteList.Add((byte)label_margin_low);
             data_byteList.Add((byte)label_margin_high);
             data_byteList.Add((byte)x);
-            data_byteList.Add((byte)defaultOffset);
+            data_byteList.Add(defaultOffset);
             data_byteList.Add(totalPagers);
             data_byteList.Add(currentpager);
 

@@ -102,9 +102,9 @@ namespace norlenex.Print
           }
         }
         // Each band ends with a carriage return, and the job ends with a form feed.
-        bts.Add((byte)0x0d);
+        bts.Add(0x0d);
       }
-      bts.Add((byte)0x0c);
+      bts.Add(0x0c);
       return bts.ToArray();
     }
 
