@@ -291,9 +291,9 @@ namespace norlenex.Print.Printers
             byte densityValue = 0;
             // Strong sends 1, Light sends 255, and any other value sends 0.
             if (PT3100PDensity.Strong == pt3100PDensity)
-                densityValue = (byte)1;
+                densityValue = 1;
             else if (PT3100PDensity.Light == pt3100PDensity)
-                densityValue = (byte)255;
+                densityValue = 255;
 
             byte cutFlag = 1;
             if (!isCut)

@@ -70,7 +70,7 @@ namespace norlenex.Print.Printers.Categorys
             PrintItem newPrintItem = new PrintItem();
             newPrintItem.ColorInfos = printItem.ColorInfos;
             newPrintItem.CarvingInfo = printItem.CarvingInfo;
-            TransformImage tImage = new TransformImage((IImage)printItem.Image);
+            TransformImage tImage = new TransformImage(printItem.Image);
             newPrintItem.Density = printItem.Density;
             newPrintItem.Speed = printItem.Speed;
             newPrintItem.PagerGapType = printItem.PagerGapType;
@@ -465,7 +465,7 @@ namespace norlenex.Print.Printers.Categorys
             datas2.AddRange(new byte[] { 0x1A, 0x35, paperHeadType });
             datas2.AddRange(new byte[] { 0x1A, 0x36, 0x00 });
             datas2.AddRange(new byte[] { 0x1A, 0x37, GetDefaultOffset() });
-            datas2.AddRange(new byte[] { 0x1A, 0x38, (byte)(autoCut) });
+            datas2.AddRange(new byte[] { 0x1A, 0x38, autoCut });
             datas2.AddRange(new byte[] { 0x1A, 0x39, 0x00 });
             datas2.AddRange(new byte[] { 0x1A, 0x3A, 0x01 });
             datas2.AddRange(new byte[] { 0x1A, 0x3B, 0x00 });

@@ -32,7 +32,7 @@ namespace norlenex.Print.Printers.MS
 			byte b1 = (byte)density;
 			byte b2 = (byte)speed;
 
-			byte pageType = (byte)1;
+			byte pageType = 1;
 
 			lst.AddRange(InitailizeCmd);
 
