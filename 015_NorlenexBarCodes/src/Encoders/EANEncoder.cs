@@ -109,7 +109,7 @@ namespace Norlenex.BarCodes.Encoders
             for (int i = length - 1; i >= 0; i -= 2)
             {
                 // 48 is the code of '0'; anything outside '0'-'9' is rejected here.
-                var digit = (int)s[i] - 48;
+                var digit = s[i] - 48;
                 if (digit < 0 || digit > 9)
                 {
                     throw new ArgumentException("Contents should only contain digits, but got '" + s[i] + "'");
@@ -119,7 +119,7 @@ namespace Norlenex.BarCodes.Encoders
             sum *= 3;
             for (int i = length - 2; i >= 0; i -= 2)
             {
-                var digit2 = (int)s[i] - 48;
+                var digit2 = s[i] - 48;
                 if (digit2 < 0 || digit2 > 9)
                 {
                     throw new ArgumentException("Contents should only contain digits, but got '" + s[i] + "'");

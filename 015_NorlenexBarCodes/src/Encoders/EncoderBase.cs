@@ -24,7 +24,7 @@ namespace Norlenex.BarCodes.Encoders
                 bool[] flagArray = this.Encode();
                 if (flagArray != null)
                 {
-                    return (double) flagArray.Length;
+                    return flagArray.Length;
                 }
             }
             catch (Exception)
