@@ -161,7 +161,7 @@ namespace norlenex.USB
             overlapped.EventHandle = CreateEvent(IntPtr.Zero, true, false, null);
             GCHandle pinned = GCHandle.Alloc(sendDatas, GCHandleType.Pinned);
 
-            uint dwResult = (uint)0;
+            uint dwResult = 0;
             // On an overlapped handle, false with ERROR_IO_PENDING means the write was queued. Any
             // other error ends the call.
             bool bRet = WriteFile(hFile, sendDatas, sendLen, IntPtr.Zero, ref overlapped);
@@ -244,7 +244,7 @@ namespace norlenex.USB
             SafeFileHandle hFile = CreateFile(vpath, GENERIC_READ | GENERIC_WRITE, 0, IntPtr.Zero, OPEN_EXISTING, FILE_FLAG_OVERLAPPED, IntPtr.Zero);
             if (hFile == null || hFile.IsInvalid == true) return false;
 
-            uint dwResult = (uint)0;
+            uint dwResult = 0;
             var result = WAIT_FAILED;
 
             NativeOverlapped overlapped = new NativeOverlapped();
