@@ -102,8 +102,7 @@ public abstract class Printer : IPrinter
     }
     protected virtual Bitmap GetIconSource()
     {
-        Bitmap bmp = PrinterIconLoader.Load(IconPath);
-        return bmp;
+        return PrinterIconLoader.Load(IconPath);
     }
 
     public virtual int GetActualSpeed(int speed)

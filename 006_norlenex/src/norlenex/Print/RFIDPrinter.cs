@@ -343,8 +343,7 @@ public class RFIDPrinter : ESCPrinter
         list.Add((byte)low);
         list.Add((byte)high);
         var package = GetPackage(RFIDCommands.ReadTagInfo, list.ToArray());
-        var response = UsbDevice.WriteAndRead(package, 2000);
-        return response;
+        return UsbDevice.WriteAndRead(package, 2000);
     }
 
     protected bool SetRFIDFilter(byte[] epcData)

@@ -78,8 +78,7 @@ namespace norlenex.Print
             // Dot counts are divided by 8 to give millimetres, so 384 dots gives 48 mm. The SIZE
             // height also includes the y offset. The BITMAP width is in bytes and its height is in
             // rows.
-            var strSetting = $"SIZE {width} mm,{height} mm\r\nDIRECTION 0,0\r\nSET GAP ON\r\nCLS\r\nSPEED {speed}\r\nDENSITY {density}\r\nBITMAP {x},{y},{realWidth},{realHeight},0,";
-            return strSetting;
+            return $"SIZE {width} mm,{height} mm\r\nDIRECTION 0,0\r\nSET GAP ON\r\nCLS\r\nSPEED {speed}\r\nDENSITY {density}\r\nBITMAP {x},{y},{realWidth},{realHeight},0,";
         }
 
         protected byte[] ImageToPrintContent(int x, int y, IImage bmp, int speed, int density, PaperGapType gapType)

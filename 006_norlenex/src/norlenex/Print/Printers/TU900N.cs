@@ -419,8 +419,7 @@ namespace norlenex.Print.Printers
             printTask.PrintItem.Image = printTask.GetBitmap(pageNum);
             // Each page's data carries the copy count, so the printer repeats every page
             // PrintCount times.
-            var pageData = this.GetPrintDataWithCopy(printTask.PrintItem,curPrintCount);
-            return pageData;
+            return this.GetPrintDataWithCopy(printTask.PrintItem,curPrintCount);
         }
 
         private Tuple<int, int> QueryPrintProgress(bool isQueryRecover = false)

@@ -764,8 +764,7 @@ namespace norlenex.Print.Printers.Categorys
 
         protected virtual double GetImageTopFix(Norlenex.WebApi.Model.NorlenexTubeConsumablesSpec material)
         {
-            double ret = 0;
-            return ret;
+            return 0;
         }
         protected virtual  double GetImageLeftFix(Norlenex.WebApi.Model.NorlenexTubeConsumablesSpec material)
         {
