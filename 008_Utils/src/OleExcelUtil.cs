@@ -13,8 +13,7 @@ namespace Utils
         public static OleDbConnection GetExcelConnection(string excelPath, bool includeHeader, int IMEXMode)
         {
             string strConn = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties='Excel 8.0;HDR={1};IMEX={2};'", excelPath, includeHeader ? "YES" : "NO", IMEXMode);
-            OleDbConnection connection = new OleDbConnection(strConn);
-            return connection;
+            return new OleDbConnection(strConn);
         }
 
         /// <summary>
