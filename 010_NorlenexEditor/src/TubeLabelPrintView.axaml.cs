@@ -163,8 +163,7 @@ namespace norlenex.Editor
                 targetWidth = availableWidth;
                 targetHeight = targetWidth / docAspectRatio;
             }
-            var scale = targetWidth / docWidth;
-            return scale;
+            return targetWidth / docWidth;
         }
         /// <summary>
         /// A multiplier on the fitted size, so 1 is an exact fit. Values outside 0.3 to 3 are

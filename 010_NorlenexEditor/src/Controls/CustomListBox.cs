@@ -25,8 +25,7 @@ namespace norlenex.Editor.Controls
                 foreach (Control child in ItemsPanelRoot.Children)
                 {
                     if (child is null) continue;
-                    Control tab = child;
-                    tabList.Add(tab);
+                    tabList.Add(child);
                 }
                 return tabList;
             }

@@ -223,8 +223,7 @@ namespace norlenex.Editor.Controls
             var parentWindow = owner ?? GetActiveWindow() ?? GetMainWindow();
             CustomMessageBox messageBox = new CustomMessageBox();
             messageBox.Initial(msg, caption, messageBoxButton, messageBoxButtonVisibility, messageElement, parentWindow);
-            var result = await messageBox.ShowDialog<ButtonResult>(parentWindow);
-            return result;
+            return await messageBox.ShowDialog<ButtonResult>(parentWindow);
         }
 
         public static async Task<ButtonResult> Show(string msg, string caption = default, ButtonEnum messageBoxButton = ButtonEnum.Ok, bool messageBoxButtonVisibility = true, CustomUserControl messageElement = null, Window owner = null)

@@ -911,14 +911,13 @@ namespace norlenex.Editor.ViewModels
         /// <returns></returns>
         protected virtual UsbPrinterID GetUsbPrinterID(PrinterInfo printerInfo)
         {
-            UsbPrinterID id = new UsbPrinterID()
+            return new UsbPrinterID()
             {
                 Name = printerInfo.mModel,
                 PID = printerInfo.pId,
                 VID = printerInfo.vId,
                 MsType = printerInfo.mSType
             };
-            return id;
         }
 
         /// <summary>

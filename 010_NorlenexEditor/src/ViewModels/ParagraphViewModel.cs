@@ -877,8 +877,7 @@ namespace norlenex.Editor.ViewModels
                         recWidth = 0;
                     if (recHeight < 0)
                         recHeight = 0;
-                    var geometry = new RectangleGeometry() { Rect = new Rect(left, top, recWidth, recHeight) };
-                    return geometry;
+                    return new RectangleGeometry() { Rect = new Rect(left, top, recWidth, recHeight) };
                 }
                 return base.ContentBounds;
             }

@@ -384,10 +384,9 @@ namespace norlenex.Editor.ViewModels
                 // 检查所有合并的字典
                 // App.axaml's include of the language file is compiled into the file's dictionary
                 // itself, with no Source: that one holds the language files' DefaultFontFamily.
-                var includes = appResources.MergedDictionaries.FirstOrDefault(rd => rd is ResourceInclude include
+                return appResources.MergedDictionaries.FirstOrDefault(rd => rd is ResourceInclude include
                     ? include.Source?.ToString().Contains("Languages") == true
                     : rd is ResourceDictionary dictionary && dictionary.ContainsKey("DefaultFontFamily"));
-                return includes;
             }
 			catch (Exception ex) 
             {

@@ -104,32 +104,27 @@ namespace norlenex.Editor.ViewModels.Files
 
         private string GetRecordFilePath()
         {
-            var filePath = Path.Combine(EnvironmentUtil.GetAppDataDir(false), LastestFilesRecordFileName);
-            return filePath;
+            return Path.Combine(EnvironmentUtil.GetAppDataDir(false), LastestFilesRecordFileName);
         }
 
         private string GetOldFileInfoListPath()
         {
-            var filePath = Path.Combine(EnvironmentUtil.GetOldDocDataDir(false), LastestFileInfosFileName);
-            return filePath;
+            return Path.Combine(EnvironmentUtil.GetOldDocDataDir(false), LastestFileInfosFileName);
         }
 
         private string GetFileInfoListPath()
         {
-            var filePath = Path.Combine(EnvironmentUtil.GetDocDataDir(true), LastestFileInfosFileName);
-            return filePath;
+            return Path.Combine(EnvironmentUtil.GetDocDataDir(true), LastestFileInfosFileName);
         }
 
         private string GetDirectoryRecordsFilePath()
         {
-            var filePath = Path.Combine(EnvironmentUtil.GetAppDataDir(false), LastestDirectorysRecordFileName);
-            return filePath;
+            return Path.Combine(EnvironmentUtil.GetAppDataDir(false), LastestDirectorysRecordFileName);
         }
 
         private string GetNewDirectoryRecordsFilePath()
         {
-            var filePath = Path.Combine(EnvironmentUtil.GetDocDataDir(true), LastestDirectorysRecordFileName);
-            return filePath;
+            return Path.Combine(EnvironmentUtil.GetDocDataDir(true), LastestDirectorysRecordFileName);
         }
 
         private void Upgrade()

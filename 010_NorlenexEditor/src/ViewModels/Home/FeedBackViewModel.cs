@@ -225,10 +225,9 @@ namespace norlenex.Editor.ViewModels.Home
             try
             {
                 string fmt = "\r\n\r\nSoft:{0} OS:{1} {2} SoftMem:{3:F2}GB/{4:F2}GB";
-                string str = string.Format(fmt, AppViewModel.Instance.GetCurrentVersion(),
+                return string.Format(fmt, AppViewModel.Instance.GetCurrentVersion(),
                     Environment.OSVersion.Version, Environment.Is64BitOperatingSystem ? 64 : 32,
                     EnvironmentUtil.GetProcessMemory() / 1024.0, 4);
-                return str;
             }
             catch (System.Exception ex)
             {

@@ -633,13 +633,12 @@ namespace norlenex.Editor.ViewModels.Options
                 var filePath = _publicTemplateList.GetLocalDataFilePath(info);
                 if (!File.Exists(filePath))
                     return null;
-                var tem = new TemplateViewModel(DataOwner.Public, info.Name, filePath, info.PreviewImage, info.BackgroundImage)
+                return new TemplateViewModel(DataOwner.Public, info.Name, filePath, info.PreviewImage, info.BackgroundImage)
                 {
                     Width = info.Width,
                     Height = info.Height,
                     PrinterSeries = info.PrinterSeries
                 };
-                return tem;
             }
             catch (Exception ex)
             {

@@ -165,8 +165,7 @@ public class LoginViewModel : ObservableObject
     private ApiAsyncInvoker<Response<Norlenex.WebApi.Model.UserInfo>> _apiAsyncInvoker;
     private Response<Norlenex.WebApi.Model.UserInfo> LoginAcion()
     {
-        var resp = UserApi.Login(Account, Password, Region.Code, Norlenex.WebApi.Model.ClientType.LeaDesignerDesktop);
-        return resp;
+        return UserApi.Login(Account, Password, Region.Code, Norlenex.WebApi.Model.ClientType.LeaDesignerDesktop);
     }
 
     public void Login()

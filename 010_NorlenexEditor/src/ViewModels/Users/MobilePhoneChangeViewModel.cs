@@ -276,8 +276,7 @@ public class MobilePhoneChangeViewModel : ObservableObject, IPersonalModify
         var apiAsyncInvoker = new ApiAsyncInvoker<Response>(() =>
         {
             IsModifying = true;
-            var resp = UserApi.MobileNew(Account, Region.Code, VerifyCode);
-            return resp;
+            return UserApi.MobileNew(Account, Region.Code, VerifyCode);
         }, 30000);
         apiAsyncInvoker.ActionTimeOut += (s, e) =>
         {

@@ -140,8 +140,7 @@ public class NicknameEditViewModel : ObservableObject, IPersonalModify
         var apiAsyncInvoker = new ApiAsyncInvoker<Response>(() =>
         {
             IsModifying = true;
-            var resp = UserApi.UpdateUserNickName(ActualNickname);
-            return resp;
+            return UserApi.UpdateUserNickName(ActualNickname);
         }, 30000);
         apiAsyncInvoker.ActionTimeOut += (s, e) =>
         {
