@@ -859,8 +859,7 @@ public abstract class DocumentElementViewModel : ObservableObject, IDataBindingT
         // A floor of 5 applies for tiny documents: 8 by 8 gives 4, raised to 5.
         if (defWidth < 5) defWidth = 5;
         var defHeight = defWidth;
-        var defSize = new Size(defWidth, defHeight);
-        return defSize;
+        return new Size(defWidth, defHeight);
     }
 
     protected virtual void OnHeightChanged(double oldHeight, double newHeight)

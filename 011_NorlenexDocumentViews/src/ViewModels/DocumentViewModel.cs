@@ -4572,11 +4572,10 @@ namespace Norlenex.Document.Views.ViewModels
                 {
                     height = 0;
                 }
-                Avalonia.Media.RectangleGeometry rectangleGeometry = new Avalonia.Media.RectangleGeometry()
+                return new Avalonia.Media.RectangleGeometry()
                 {
                     Rect = new Rect(left, top, width, height),
                 };
-                return rectangleGeometry;
             }
         }
 
@@ -5499,8 +5498,7 @@ namespace Norlenex.Document.Views.ViewModels
         {
             if (this.ExternalData != null && columnName != null && this.ExternalData.Rows.Count > pageIndex && this.ExternalData.Columns.Contains(columnName))
             {
-                object value = this.ExternalData.Rows[pageIndex][columnName];
-                return value;
+                return this.ExternalData.Rows[pageIndex][columnName];
             }
             return null;
         }

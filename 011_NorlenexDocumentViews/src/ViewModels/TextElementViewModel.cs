@@ -264,8 +264,7 @@ namespace Norlenex.Document.Views.ViewModels
                 testText = "1";
 
             var testHeight = GetTextHeight(testText, fontSize);
-            var newFontSize = System.Math.Round(fontSize * height / testHeight, 1);
-            return newFontSize;
+            return System.Math.Round(fontSize * height / testHeight, 1);
         }
 
         private double GetFontSizeByWidth(double width)
@@ -277,8 +276,7 @@ namespace Norlenex.Document.Views.ViewModels
                 testText = "1";
 
             var testWidth = GetTextWidth(testText, fontSize);
-            var newFontSize = System.Math.Round(fontSize * width / testWidth, 1);
-            return newFontSize;
+            return System.Math.Round(fontSize * width / testWidth, 1);
         }
 
         private double GetFontSizeByActualWidth(double width)
@@ -290,8 +288,7 @@ namespace Norlenex.Document.Views.ViewModels
                 testText = "1";
 
             var testWidth = GetTextActualWidth(testText, fontSize);
-            var newFontSize = System.Math.Round(fontSize * width / testWidth, 1);
-            return newFontSize;
+            return System.Math.Round(fontSize * width / testWidth, 1);
         }
 
 

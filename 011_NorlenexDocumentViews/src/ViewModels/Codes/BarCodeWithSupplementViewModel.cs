@@ -39,8 +39,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             }
             string mainText = text.Substring(0, MainTextLength);
             BarCode barCode = new BarCode() { System= MainCodeSystem, Text=mainText};
-            Geometry geometry = BarCodeFactory.GetPathGeometry(barCode, 500, 100);
-            return geometry;
+            return BarCodeFactory.GetPathGeometry(barCode, 500, 100);
         }
 
         public virtual string MainText

@@ -36,8 +36,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             };
             var data = code128.Encode();
 
-            var geometry = new BitMatrixToPathGeometryConverter().ToPathGeometry(data);
-            return geometry;
+            return new BitMatrixToPathGeometryConverter().ToPathGeometry(data);
         }
 
         /// <summary>

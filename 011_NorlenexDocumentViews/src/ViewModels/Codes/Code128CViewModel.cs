@@ -20,13 +20,12 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             {
                 return null;
             }
-            var geometry = Models.BarCodes.BarCodeFactory.GetPathGeometry(new Models.BarCodes.BarCode()
+            return Models.BarCodes.BarCodeFactory.GetPathGeometry(new Models.BarCodes.BarCode()
             {
                 System = Norlenex.BarCodes.BarCodeSystem.Code_128,
                 Text = Parent.Text
             },
             500, 100);
-            return geometry;
         }
 
         /// <summary>

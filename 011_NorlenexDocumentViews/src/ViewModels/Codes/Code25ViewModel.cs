@@ -39,8 +39,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             var code25=new Code25(Parent.Text);
             var data = code25.Encode();
 
-            var geometry = new BitMatrixToPathGeometryConverter().ToPathGeometry(data);
-            return geometry;
+            return new BitMatrixToPathGeometryConverter().ToPathGeometry(data);
         }
     }
 }

@@ -22,13 +22,12 @@ namespace Norlenex.Document.Views.ViewModels.Codes
         {
             // No validity check happens here. The factory's result decides, and a null path makes
             // IsValid false.
-            var geometry = Models.BarCodes.BarCodeFactory.GetPathGeometry(new Models.BarCodes.BarCode()
+            return Models.BarCodes.BarCodeFactory.GetPathGeometry(new Models.BarCodes.BarCode()
             {
                 System = this.CodeSystem,
                 Text = Parent.Text
             },
             500, 100);
-            return geometry;
         }
 
         public Avalonia.Media.Geometry Geometry

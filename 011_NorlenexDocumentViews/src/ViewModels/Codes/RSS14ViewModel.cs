@@ -37,8 +37,7 @@ namespace Norlenex.Document.Views.ViewModels.Codes
             var code=new RSS14(Parent.Text);
             var data = code.Encode();
 
-            var geometry = new BitMatrixToPathGeometryConverter().ToPathGeometry(data);
-            return geometry;
+            return new BitMatrixToPathGeometryConverter().ToPathGeometry(data);
         }
     }
 }

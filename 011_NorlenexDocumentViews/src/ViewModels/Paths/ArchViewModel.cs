@@ -86,8 +86,7 @@ namespace Norlenex.Document.Views.ViewModels.Paths
                 }
                 double a = agl * Math.PI / 180;
                 Point p = new(Width / 2, Height / 2);
-                Point p2 = new Point(p.X + XInnerRadius * Math.Sin(a), p.Y - YInnerRadius * Math.Cos(a));
-                return p2;
+                return new Point(p.X + XInnerRadius * Math.Sin(a), p.Y - YInnerRadius * Math.Cos(a));
             }
             set
             {

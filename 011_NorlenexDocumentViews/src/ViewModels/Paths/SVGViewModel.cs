@@ -132,8 +132,7 @@ public class SVGViewModel : PathViewModel, ICarvingViewModel
                 }
                 else
                 {
-                    var newSegment = segment;
-                    newFigure.Segments.Add(newSegment);
+                    newFigure.Segments.Add(segment);
                 }
         }
 
