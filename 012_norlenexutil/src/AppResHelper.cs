@@ -56,8 +56,7 @@ namespace norlenex.Util
         {
             try
             {
-                var newKey = $"{srcKey}.{additionalPrefixDir}.{AppConfigManager.CurrentAppInfo.Code}";
-                return newKey;
+                return $"{srcKey}.{additionalPrefixDir}.{AppConfigManager.CurrentAppInfo.Code}";
             }
             catch (Exception e)
             {

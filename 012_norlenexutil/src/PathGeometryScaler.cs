@@ -87,7 +87,7 @@ public class PathGeometryScaler
             // point but leaves Size and RotationAngle as they were.
             case ArcSegment arc:
                 // ArcSegment 需要特殊处理，因为它包含终点、大小和旋转
-                var transformedArc = new ArcSegment
+                return new ArcSegment
                 {
                     Point = matrix.Transform(arc.Point),
                     // Size 需要缩放，但不考虑旋转
@@ -99,7 +99,6 @@ public class PathGeometryScaler
                     IsLargeArc = arc.IsLargeArc,
                     SweepDirection = arc.SweepDirection
                 };
-                return transformedArc;
 
             // Any other segment type stops the whole transform instead of being passed through.
             default:

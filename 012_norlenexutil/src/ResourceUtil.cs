@@ -16,7 +16,6 @@ public class ResourceUtil
 
     public static object GetObject(string key)
     {
-        var res = Application.Current.FindResource(key);
-        return res;
+        return Application.Current.FindResource(key);
     }
 }
