@@ -72,8 +72,7 @@ namespace norlenex.Print
       GC.WaitForPendingFinalizers();
       GC.Collect();
       sbu.Append(newLine + "FORM" + newLine + "PRINT" + newLine);
-      byte[] contents = Encoding.UTF8.GetBytes(sbu.ToString());
-      return contents;
+      return Encoding.UTF8.GetBytes(sbu.ToString());
     }
   }
 }
