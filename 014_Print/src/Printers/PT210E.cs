@@ -55,8 +55,7 @@ namespace norlenex.Print.Printers
             if (response != null && response.Length == 2)
             {
                 // Low byte first: a reply of 0x40, 0x01 gives 64 + 1 × 256 = 320.
-                int size = response[0] + response[1] * 256;
-                return size;
+                return response[0] + response[1] * 256;
             }
             return null;
         }

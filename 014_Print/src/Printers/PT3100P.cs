@@ -326,8 +326,7 @@ namespace norlenex.Print.Printers
             {
                 // All parameter bytes are read as ASCII; an empty parameter list yields an empty
                 // string, not null.
-                string model = Encoding.ASCII.GetString(response.Parameters.ToArray());
-                return model;
+                return Encoding.ASCII.GetString(response.Parameters.ToArray());
             }
             return null;
         }
@@ -340,8 +339,7 @@ namespace norlenex.Print.Printers
             var response = SendCommand(package);
             if (response != null && response.CommandType == PT3100PCommandType.GetPrinterVersion && response.Parameters != null)
             {
-                byte[] versionValue = response.Parameters.ToArray();
-                return versionValue;
+                return response.Parameters.ToArray();
             }
             return null;
         }

@@ -592,8 +592,7 @@ namespace norlenex.Print.Printers.Categorys
             int pos = (int)Math.Round((GetMarksWidth(printItem) - GetMarkThickness()) / 2 * 40, 0, MidpointRounding.AwayFromZero);
             int b1 = pos & 0xff;
             int b2 = (pos >> 8) & 0xff;
-            var data = new byte[] { 0x1A, 0x27, (byte)b1, (byte)b2 };
-            return data;
+            return new byte[] { 0x1A, 0x27, (byte)b1, (byte)b2 };
         }
 
         public string GetCarvingCmd(CarvingInfo carvingInfo, int speed, PrintItem printItem)
