@@ -181,8 +181,7 @@ namespace Norlenex.Templates
         {
             // The language is part of the file name, e.g. "IndustryTemplateList.en.json", so each
             // language keeps its own info list.
-            var path = Path.Combine(EnvironmentUtil.GetDocDataDir(true), this.Owner, this.DataType + "List." + Language + ".json");
-            return path;
+            return Path.Combine(EnvironmentUtil.GetDocDataDir(true), this.Owner, this.DataType + "List." + Language + ".json");
         }
     }
 }

@@ -391,8 +391,7 @@ namespace Norlenex.Templates
         protected override string GetInfoListFilePath()
         {
             // The language is part of the file name, so each language keeps its own info list.
-            var path = Path.Combine(EnvironmentUtil.GetDocDataDir(true), this.Owner, this.DataType + "List." + Language + ".json");
-            return path;
+            return Path.Combine(EnvironmentUtil.GetDocDataDir(true), this.Owner, this.DataType + "List." + Language + ".json");
         }
     }
 }

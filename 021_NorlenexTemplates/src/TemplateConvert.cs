@@ -2317,8 +2317,7 @@ namespace Norlenex.Templates
             {
                 if (string.IsNullOrWhiteSpace(enumValueString))
                 {
-                    T result = default(T);
-                    return result;
+                    return default(T);
                 }
                 return (T)Enum.Parse(typeof(T), enumValueString);
             }
