@@ -176,8 +176,7 @@ namespace norlenex.USB
         internal static string GetSysErrMsg(int errCode)
         {
             IntPtr lpMsgBuf = IntPtr.Zero;
-            string swhat = @"errorCode:" + errCode.ToString();
-            return swhat;
+            return @"errorCode:" + errCode.ToString();
         }
         /// <summary>
         /// 

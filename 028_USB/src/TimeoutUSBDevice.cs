@@ -373,8 +373,7 @@ namespace norlenex.USB
                 bool isWrite = this.Write(command);
                 // No read is attempted when the write fails.
                 if (!isWrite) return null;
-                byte[] usbData = this.Read(readTimeOut);
-                return usbData;
+                return this.Read(readTimeOut);
             }
             catch (Exception ex)
             {
