@@ -105,8 +105,8 @@ namespace Norlenex.Document.Views.Edit
         {
             // Offsets by the radius so the centre sits on Position; for example, (50,30) places
             // the handle at left 44, top 24.
-            Canvas.SetLeft(this, Position.X - 6);
-            Canvas.SetTop(this, Position.Y - 6);
+            Canvas.SetLeft(this, Position.X - Radius);
+            Canvas.SetTop(this, Position.Y - Radius);
             // The line runs from the rule's start point to Position, both in the same coordinates
             // as the handle.
             if (EditPointRule.IsOutOfBounts(Position))
