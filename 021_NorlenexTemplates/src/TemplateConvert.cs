@@ -1005,7 +1005,7 @@ namespace Norlenex.Templates
                 else if (element is StarElement)
                 {
                     StarElement starElement = element as StarElement;
-                    templateElement.pointCount = (int)starElement.PointCount;
+                    templateElement.pointCount = starElement.PointCount;
                 }
                 else if (element is LineWithCapsElement)
                 {
@@ -2317,8 +2317,7 @@ namespace Norlenex.Templates
             {
                 if (string.IsNullOrWhiteSpace(enumValueString))
                 {
-                    T result = default(T);
-                    return result;
+                    return default(T);
                 }
                 return (T)Enum.Parse(typeof(T), enumValueString);
             }

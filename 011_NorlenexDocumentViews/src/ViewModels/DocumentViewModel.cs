@@ -1541,7 +1541,7 @@ namespace Norlenex.Document.Views.ViewModels
             LineElement element = new LineElement();
             element.Height = GetElementBorderThickness();
             element.Width = 0.1;
-            var vm = (DocumentElementViewModel)GetViewModel(element);
+            var vm = GetViewModel(element);
             vm.ZIndex = GetMaxZindex();
             CurrentCommand = new DrawLineCommand(vm as ILineViewModel);
         }
@@ -1560,7 +1560,7 @@ namespace Norlenex.Document.Views.ViewModels
             // The start height is a tenth of the page's shorter side. Example: a 60×40 page gives
             // 4.
             element.Height = Math.Min(Height, Width) / 10;
-            var vm = (DocumentElementViewModel)GetViewModel(element);
+            var vm = GetViewModel(element);
             vm.ZIndex = GetMaxZindex();
             CurrentCommand = new DrawLineCommand(vm as ILineViewModel);
         }
@@ -4572,11 +4572,10 @@ namespace Norlenex.Document.Views.ViewModels
                 {
                     height = 0;
                 }
-                Avalonia.Media.RectangleGeometry rectangleGeometry = new Avalonia.Media.RectangleGeometry()
+                return new Avalonia.Media.RectangleGeometry()
                 {
                     Rect = new Rect(left, top, width, height),
                 };
-                return rectangleGeometry;
             }
         }
 
@@ -5499,8 +5498,7 @@ namespace Norlenex.Document.Views.ViewModels
         {
             if (this.ExternalData != null && columnName != null && this.ExternalData.Rows.Count > pageIndex && this.ExternalData.Columns.Contains(columnName))
             {
-                object value = this.ExternalData.Rows[pageIndex][columnName];
-                return value;
+                return this.ExternalData.Rows[pageIndex][columnName];
             }
             return null;
         }

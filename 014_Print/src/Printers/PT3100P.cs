@@ -291,9 +291,9 @@ namespace norlenex.Print.Printers
             byte densityValue = 0;
             // Strong sends 1, Light sends 255, and any other value sends 0.
             if (PT3100PDensity.Strong == pt3100PDensity)
-                densityValue = (byte)1;
+                densityValue = 1;
             else if (PT3100PDensity.Light == pt3100PDensity)
-                densityValue = (byte)255;
+                densityValue = 255;
 
             byte cutFlag = 1;
             if (!isCut)
@@ -326,8 +326,7 @@ namespace norlenex.Print.Printers
             {
                 // All parameter bytes are read as ASCII; an empty parameter list yields an empty
                 // string, not null.
-                string model = Encoding.ASCII.GetString(response.Parameters.ToArray());
-                return model;
+                return Encoding.ASCII.GetString(response.Parameters.ToArray());
             }
             return null;
         }
@@ -340,8 +339,7 @@ namespace norlenex.Print.Printers
             var response = SendCommand(package);
             if (response != null && response.CommandType == PT3100PCommandType.GetPrinterVersion && response.Parameters != null)
             {
-                byte[] versionValue = response.Parameters.ToArray();
-                return versionValue;
+                return response.Parameters.ToArray();
             }
             return null;
         }

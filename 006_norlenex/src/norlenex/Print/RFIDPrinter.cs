@@ -343,8 +343,7 @@ public class RFIDPrinter : ESCPrinter
         list.Add((byte)low);
         list.Add((byte)high);
         var package = GetPackage(RFIDCommands.ReadTagInfo, list.ToArray());
-        var response = UsbDevice.WriteAndRead(package, 2000);
-        return response;
+        return UsbDevice.WriteAndRead(package, 2000);
     }
 
     protected bool SetRFIDFilter(byte[] epcData)
@@ -354,7 +353,7 @@ public class RFIDPrinter : ESCPrinter
             byte antinna = 0x20;
             // The filter length is given in bits: a 12-byte EPC is 96, sent as 60 00. A null EPC
             // sends nothing and returns false.
-            int epcLength = (int)(epcData.Length * 8);
+            int epcLength = epcData.Length * 8;
             byte epc_type = 0x01;
             List<byte> list = new List<byte>();
             list.Add(epc_type);

@@ -764,8 +764,7 @@ namespace norlenex.Print.Printers.Categorys
 
         protected virtual double GetImageTopFix(Norlenex.WebApi.Model.NorlenexTubeConsumablesSpec material)
         {
-            double ret = 0;
-            return ret;
+            return 0;
         }
         protected virtual  double GetImageLeftFix(Norlenex.WebApi.Model.NorlenexTubeConsumablesSpec material)
         {
@@ -1094,7 +1093,7 @@ namespace norlenex.Print.Printers.Categorys
                     for (int i = 0; i < baseCount; i++)
                     {
                         bytes.AddRange(CustomCommandBytes.Forward);
-                        bytes.Add((byte)0xFF);
+                        bytes.Add(0xFF);
                     }
                     int byteValue = fullCutDistance - baseCount * 0xFF;
                     bytes.AddRange(CustomCommandBytes.Forward);
