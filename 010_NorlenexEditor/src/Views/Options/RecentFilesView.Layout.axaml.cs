@@ -265,7 +265,7 @@ public partial class RecentFilesView : UserControl
         };
         // The factory ignores the item and the name scope and builds a fresh control for each
         // item. The item reaches the control through the container's DataContext.
-        itemsContainer.ItemTemplate = new FuncDataTemplate<FileInfoViewModel>((_, _) => (Control)CreateFileInfoItem(serviceProvider));
+        itemsContainer.ItemTemplate = new FuncDataTemplate<FileInfoViewModel>((_, _) => CreateFileInfoItem(serviceProvider));
         contentGrid.Children.Add(itemsContainer);
 
         // Empty state
