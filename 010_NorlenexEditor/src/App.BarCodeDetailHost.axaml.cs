@@ -8,7 +8,7 @@ using ReflectionBinding = Avalonia.Data.Binding;
 namespace norlenex.Editor {
     
     public partial class App : Application {
-        private partial class XamlClosure_1 {
+        private partial class ElementViewBuilders {
             private const string BarCodeDetailTemplateKey = "DefaultBarCodeDetailDataTemplate";
 
             /// <summary>

@@ -34,7 +34,7 @@ namespace norlenex.Editor
 {
   public partial class App : Avalonia.Application
   {
-    private partial class XamlClosure_1
+    private partial class ElementViewBuilders
     {
       public static object BuildClippedShapeView(IServiceProvider serviceProvider)
       {

@@ -14,7 +14,7 @@ using System;
 
 public partial class App : Application
 {
-    private partial class XamlClosure_1
+    private partial class ElementViewBuilders
     {
         /// <summary>
         /// Builds the view of a date/time element. Every ReflectionBinding resolves its path by

@@ -57,7 +57,7 @@ namespace norlenex.Editor
             foreach (var type in new[] { typeof(TextElementViewModel), typeof(BarCodeViewModel), typeof(TwoDimensionalCodeViewModel), typeof(TextPathElementViewModel) })
                 Resources[$"EditTemplate.{type.Name}"] = editTemplate;
 
-            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)XamlClosure_1.BuildDateTimeElementView(null)));
+            DataTemplates.Add(new FuncDataTemplate<DateTimeElementViewModel>((_, _) => (Control)ElementViewBuilders.BuildDateTimeElementView(null)));
             DataTemplates.Add(new FuncDataTemplate<TextPathElementViewModel>((_, nameScope) => BuildTextPathElementView(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<BarCodeViewModel>((_, nameScope) => ElementTemplates.BuildDetailElement(nameScope)));
             // The text element's view: its text as set, or stretched to the element when IsFill.
@@ -65,13 +65,13 @@ namespace norlenex.Editor
             DataTemplates.Add(new FuncDataTemplate<TwoDimensionalCodeViewModel>((_, nameScope) => ElementTemplates.BuildBarCodeElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<ImageViewModel>((_, nameScope) => ElementTemplates.BuildImageElement(nameScope)));
             DataTemplates.Add(new FuncDataTemplate<TableViewModel>((_, _) => BuildLayoutPanel()));
-            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)XamlClosure_1.BuildLineElementView(null)));
+            DataTemplates.Add(new FuncDataTemplate<LineViewModel>((_, _) => (Control)ElementViewBuilders.BuildLineElementView(null)));
             DataTemplates.Add(new FuncDataTemplate<RectangleViewModel>((_, _) => BuildShapeView()));
             DataTemplates.Add(new FuncDataTemplate<Norlenex.Document.Views.ViewModels.Paths.LineWithCapsViewModel>((_, _) => BuildPathElementView(clipToSelf: false)));
             DataTemplates.Add(new FuncDataTemplate<PathViewModel>((_, _) => BuildPathElementView()));
             DataTemplates.Add(new FuncDataTemplate<CombinationViewModel>((_, _) => CreateElementsPanel()));
             // A barcode's bars and text line (BarCodeViewModel.Detail).
-            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)XamlClosure_1.BuildBarCodeDetailHost(null)));
+            DataTemplates.Add(new FuncDataTemplate<DefaultBarCodeDetailViewModel>((_, _) => (Control)ElementViewBuilders.BuildBarCodeDetailHost(null)));
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace norlenex.Editor
         /// </summary>
         private static Control BuildUnfilledContent(INameScope nameScope)
         {
-            var textBlock = XamlClosure_1.CreateTextBlock("Text");
+            var textBlock = ElementViewBuilders.CreateTextBlock("Text");
             nameScope?.Register("TextBlock", textBlock);
             return textBlock;
         }

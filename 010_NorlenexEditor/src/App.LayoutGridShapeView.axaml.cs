@@ -16,7 +16,7 @@ using ReflectionBinding = Avalonia.Data.Binding;
 namespace norlenex.Editor;
 
 public partial class App : Application {
-    private partial class XamlClosure_1 {
+    private partial class ElementViewBuilders {
         public static object BuildLayoutGridShapeView(IServiceProvider serviceProvider) {
             // The Viewbox scales the grid, sized to the shape's own Width and Height, to fit the
             // available area.

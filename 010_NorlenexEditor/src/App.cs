@@ -14,7 +14,7 @@ namespace norlenex.Editor;
 
 public partial class App : Application
 {
-    private partial class XamlClosure_1
+    private partial class ElementViewBuilders
     {
         public static object BuildLineElementView(IServiceProvider serviceProvider)
         {

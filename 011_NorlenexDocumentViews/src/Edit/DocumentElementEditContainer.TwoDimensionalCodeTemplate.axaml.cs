@@ -12,7 +12,7 @@ namespace Norlenex.Document.Views.Edit
 {
     public partial class DocumentElementEditContainer : DocumentElementEditContainerBase
     {
-        private partial class XamlClosure_16
+        private partial class TwoDimensionalCodeTemplate
         {
             public static object BuildTwoDimensionalCodeTemplate(IServiceProvider serviceProvider)
             {

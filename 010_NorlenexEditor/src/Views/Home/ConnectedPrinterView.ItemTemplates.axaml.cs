@@ -19,7 +19,7 @@ namespace norlenex.Editor.Views.Home;
 
 public partial class ConnectedPrinterView : UserControl
 {
-    private partial class XamlClosure_38 {
+    private partial class TemplateBuilders {
         /// <summary>
         /// Control theme for ListBoxItem that replaces the template and alternates row backgrounds.
         /// </summary>

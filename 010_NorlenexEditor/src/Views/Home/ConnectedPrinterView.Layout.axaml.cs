@@ -43,8 +43,8 @@ namespace norlenex.Editor.Views.Home
             resources.AddDeferred("Printers.ComboBox.Style", _ => view.CreateColorComboBoxTheme());
             resources.AddDeferred("NetworkInput.TextBox.Style", _ => view.CreateTipTextBoxTheme());
             resources.AddDeferred("TabControlStyle", _ => CreateTabControlTheme());
-            resources.AddDeferred("TabItemStyle", XamlClosure_38.BuildTabItemTheme);
-            resources.AddDeferred("NoramalListBoxItemStyle", XamlClosure_38.BuildListBoxItemTheme);
+            resources.AddDeferred("TabItemStyle", TemplateBuilders.BuildTabItemTheme);
+            resources.AddDeferred("NoramalListBoxItemStyle", TemplateBuilders.BuildListBoxItemTheme);
 
             var rootGrid = new Grid();
             view.Content = rootGrid;
@@ -111,8 +111,8 @@ namespace norlenex.Editor.Views.Home
             printerComboBox.Theme = (ControlTheme?)FindStaticResource(view, "Printers.ComboBox.Style");
             // The drop-down items and the closed box use separate templates, so the selected
             // printer can look different from the list entries.
-            printerComboBox.ItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => (Control)XamlClosure_38.BuildPrinterListItem(null));
-            printerComboBox.SelectionBoxItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => (Control)XamlClosure_38.BuildSelectedPrinterItem(null));
+            printerComboBox.ItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => (Control)TemplateBuilders.BuildPrinterListItem(null));
+            printerComboBox.SelectionBoxItemTemplate = new FuncDataTemplate<IPrinter>((_, _) => (Control)TemplateBuilders.BuildSelectedPrinterItem(null));
 
             var disconnectButton = new EasyColorButton
             {
@@ -402,7 +402,7 @@ namespace norlenex.Editor.Views.Home
                 Setters = { new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0xFFFFFFFF)) }
             });
             // The template is typed to object, so it applies to any item in OnlineEndPoints.
-            endPointList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_38.BuildEndPointRow(null));
+            endPointList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)TemplateBuilders.BuildEndPointRow(null));
 
             // This canvas shares row 2 with searchPanel. It starts hidden and no binding here
             // shows it.
@@ -478,7 +478,7 @@ namespace norlenex.Editor.Views.Home
                 Width = new DataGridLength(50)
             };
             BindResource(onlineOperateColumn, DataGridColumn.HeaderProperty, onlineGrid, "ConnectedPrinterView.Operate");
-            onlineOperateColumn.CellTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_38.BuildConnectCell(null));
+            onlineOperateColumn.CellTemplate = new FuncDataTemplate<object>((_, _) => (Control)TemplateBuilders.BuildConnectCell(null));
             onlineGrid.Columns.Add(onlineOperateColumn);
 
             var historyTab = new TabItem

@@ -23,7 +23,7 @@ namespace norlenex.Editor.Views.Home
 {
     public partial class ConnectedPrinterView : UserControl
     {
-        private partial class XamlClosure_38
+        private partial class TemplateBuilders
         {
             /// <summary>
             /// Builds the tab strip template: a rounded border around a grid whose top row holds

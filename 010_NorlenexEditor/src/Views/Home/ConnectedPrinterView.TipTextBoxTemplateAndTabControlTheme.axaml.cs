@@ -112,7 +112,7 @@ public partial class ConnectedPrinterView : UserControl
                     // services give.
                     var services = new System.ComponentModel.Design.ServiceContainer();
                     services.AddService(typeof(INameScope), scope);
-                    return (Control)XamlClosure_38.BuildTabControlTemplate(services);
+                    return (Control)TemplateBuilders.BuildTabControlTemplate(services);
                 }))
             }
         };
