@@ -77,7 +77,7 @@ public partial class App : Application
             Padding = new Thickness(0.0, 0.0, 0.0, 0.0),
             HorizontalAlignment = HorizontalAlignment.Stretch,
             VerticalAlignment = VerticalAlignment.Center,
-            Background = new ImmutableSolidColorBrush(16777215u)
+            Background = new ImmutableSolidColorBrush(Colors.Transparent)
         };
         mainGrid.Children.Add(textBlock);
         nameScope.Register("TextBlock", textBlock);

@@ -92,7 +92,7 @@ public partial class ConnectedPrinterView : UserControl
             {
                 Name = "root",
                 Height = 25.0,
-                Background = new ImmutableSolidColorBrush(16777215u)
+                Background = new ImmutableSolidColorBrush(Colors.Transparent)
             };
             root.ColumnDefinitions.Add(new ColumnDefinition
             {
@@ -163,9 +163,9 @@ public partial class ConnectedPrinterView : UserControl
             // Zero border and padding make the button sit like text inside the TextBlock's
             // inlines.
             var hyperlinkStyle = new Style(x => x.OfType<Button>().Class("hyperlink"));
-            hyperlinkStyle.Add(new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)));
+            hyperlinkStyle.Add(new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent)));
             hyperlinkStyle.Add(new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0.0, 0.0, 0.0, 0.0)));
-            hyperlinkStyle.Add(new Setter(TemplatedControl.ForegroundProperty, new ImmutableSolidColorBrush(4278190335u)));
+            hyperlinkStyle.Add(new Setter(TemplatedControl.ForegroundProperty, new ImmutableSolidColorBrush(Colors.Blue)));
             hyperlinkStyle.Add(new Setter(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)));
             hyperlinkStyle.Add(new Setter(TemplatedControl.PaddingProperty, new Thickness(0.0, 0.0, 0.0, 0.0)));
             // Added to the button's own Styles, so these apply only to this button.
