@@ -379,7 +379,7 @@ namespace norlenex.USB
                     {
                         // 0x81 is IN endpoint 1. The reader is cached until the device is
                         // released.
-                        _reader = _device.OpenEndpointReader((ReadEndpointID)0x81);
+                        _reader = _device.OpenEndpointReader(ReadEndpointID.Ep01);
                     }
                     if (_reader == null)
                     {
@@ -435,7 +435,7 @@ namespace norlenex.USB
             {
                 if (_writer == null)
                 {
-                    _writer = _device.OpenEndpointWriter((WriteEndpointID)1);
+                    _writer = _device.OpenEndpointWriter(WriteEndpointID.Ep01);
                 }
                 // The deadline is at least 3000 ms, even when writeTimeOut is smaller.
                 var deadline = DateTime.UtcNow.AddMilliseconds(Math.Max(writeTimeOut, 3000));
@@ -767,7 +767,7 @@ namespace norlenex.USB
                     transferred = 0;
                     if (_reader == null)
                     {
-                        _reader = _device.OpenEndpointReader((ReadEndpointID)0x81);
+                        _reader = _device.OpenEndpointReader(ReadEndpointID.Ep01);
                     }
                     _reader.Read(readBytes, 5000, out transferred);
                     if (transferred > 0)
