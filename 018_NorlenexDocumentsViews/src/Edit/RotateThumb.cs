@@ -35,8 +35,8 @@ namespace Norlenex.Documents.Views.Edit
             if (this.Target == null || Target.IsLocked)
                 return;
 
-            var ddeev = this.Target.DataContext as DocumentElementViewModel;
-            ddeev.IsRotating = true;
+            var element = this.Target.DataContext as DocumentElementViewModel;
+            element.IsRotating = true;
 
             Point ptCenterOfRotateThumb = this.TranslatePoint(
                             new Point(this.ActualWidth / 2, this.ActualHeight / 2), Target.Parent as UIElement);
@@ -49,17 +49,17 @@ namespace Norlenex.Documents.Views.Edit
             this.startVector = ptCenterOfRotateThumb - CenterOfTarget;
             this.startAngle = GetRotateTransform().Angle;
 
-            ddeev.SaveCurrentValues();
+            element.SaveCurrentValues();
         }
 
         private void RotateThumb_DragCompleted(object sender, Primitives.DragCompletedEventArgs e)
         {
             if (this.Target == null || Target.IsLocked)
                 return;
-            var ddeev = this.Target.DataContext as DocumentElementViewModel;
+            var element = this.Target.DataContext as DocumentElementViewModel;
 
-            ddeev.IsRotating = false;
-            ddeev.OnPropertyChanged();
+            element.IsRotating = false;
+            element.OnPropertyChanged();
         }
 
         private void RotateThumb_DragDelta(object sender, Primitives.DragDeltaEventArgs e)
