@@ -32,7 +32,7 @@ public class LinuxUsbDevice
         {
             // Permissions are changed before open so that open can succeed for the current user. A
             // chmod failure is only logged, and the open is still attempted.
-            SetDevicePermissions(devicePath, "0666");
+            SetDevicePermissions(devicePath, "0660");
             // O_NONBLOCK keeps open from waiting on the carrier line. O_NOCTTY stops the device
             // from becoming this process's controlling terminal.
             _fileDescriptor = LinuxNative.open(devicePath, (int)(LinuxNative.OpenFlags.O_RDWR | LinuxNative.OpenFlags.O_NOCTTY | LinuxNative.OpenFlags.O_NONBLOCK), 0);
@@ -243,7 +243,7 @@ public class LinuxUsbDevice
         /// <summary>
         /// 设置设备文件权限（Linux）
         /// </summary>
-        public void SetDevicePermissions(string devicePath, string mode = "0666")
+        public void SetDevicePermissions(string devicePath, string mode = "0660")
         {
             try
             {

@@ -242,5 +242,26 @@ namespace norlenex.Tests.Print
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// Opening a device node that this user owns leaves it readable and writable by its owner
+        /// and group only (it was made writable by every user).
+        /// </summary>
+        [Fact]
+        public void OpenedDeviceNodeStaysClosedToOtherUsers()
+        {
+            string node = System.IO.Path.GetTempFileName();
+            var device = new norlenex.USB.LinuxUsbDevice();
+            try
+            {
+                device.Open(node);
+                Assert.Equal(UnixFileMode.None, File.GetUnixFileMode(node) & (UnixFileMode.OtherRead | UnixFileMode.OtherWrite));
+            }
+            finally
+            {
+                device.Dispose();
+                File.Delete(node);
+            }
+        }
     }
 }
