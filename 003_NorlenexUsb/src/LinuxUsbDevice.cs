@@ -67,7 +67,7 @@ public class LinuxUsbDevice
                 _handle = new SafeFileHandle(_fileDescriptor, true);
                 // The handle was created with ownsHandle true, so disposing the stream or the
                 // handle closes the descriptor.
-                _stream = new FileStream(_handle, FileAccess.ReadWrite, bufferSize, isAsync: true);
+                _stream = new FileStream(_handle, FileAccess.ReadWrite, bufferSize, isAsync: false);
                 
                 // Cleared so that Dispose and the catch below do not close a descriptor the handle
                 // already owns.

@@ -244,8 +244,9 @@ namespace norlenex.Tests.Print
         }
 
         /// <summary>
-        /// Opening a device node that this user owns leaves it readable and writable by its owner
-        /// and group only (it was made writable by every user).
+        /// A device node that this user owns opens (it never did: the stream asked for asynchronous
+        /// use of a descriptor opened without it) and stays readable and writable by its owner and
+        /// group only (it was made writable by every user).
         /// </summary>
         [Fact]
         public void OpenedDeviceNodeStaysClosedToOtherUsers()
@@ -255,6 +256,7 @@ namespace norlenex.Tests.Print
             try
             {
                 device.Open(node);
+                Assert.True(device.IsOpen);
                 Assert.Equal(UnixFileMode.None, File.GetUnixFileMode(node) & (UnixFileMode.OtherRead | UnixFileMode.OtherWrite));
             }
             finally
