@@ -13,12 +13,16 @@ namespace Norlenex.WebApi.SimpleHttp
 {
     internal class MyTlsClient : DefaultTlsClient
     {
-        public MyTlsClient(TlsCrypto crypto) : base(crypto) { }
-        public override TlsAuthentication GetAuthentication() => new MyTlsAuthentication();
+        private readonly string _host;
+        public MyTlsClient(TlsCrypto crypto, string host) : base(crypto) { _host = host; }
+        public override TlsAuthentication GetAuthentication() => new MyTlsAuthentication(_host);
     }
 
     public class MyTlsAuthentication : TlsAuthentication
     {
+        private readonly string _host;
+        public MyTlsAuthentication(string host) { _host = host; }
+
         public TlsCredentials GetClientCredentials(CertificateRequest certificateRequest)
         {
             // 实现合适的证书提供逻辑（如果不需要客户端认证，可以返回 null）
@@ -41,7 +45,7 @@ namespace Norlenex.WebApi.SimpleHttp
                 chain.ChainPolicy.ExtraStore.Add(System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadCertificate(certificates.GetCertificateAt(i).GetEncoded()));
             }
             using var leaf = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadCertificate(certificates.GetCertificateAt(0).GetEncoded());
-            if (!chain.Build(leaf))
+            if (!chain.Build(leaf) || !leaf.MatchesHostname(_host))
                 throw new TlsFatalAlert(AlertDescription.bad_certificate);
         }
     }

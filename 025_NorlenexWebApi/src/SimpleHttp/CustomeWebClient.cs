@@ -20,7 +20,7 @@ namespace Norlenex.WebApi.SimpleHttp
             // 1. 创建 TLS 客户端
             var recived = new MemoryStream();
             var tlsClientProtocol = new TlsClientProtocol(baseStream);
-                var tlsClient = new MyTlsClient(new BcTlsCrypto());
+                var tlsClient = new MyTlsClient(new BcTlsCrypto(), uri.Host);
                 tlsClientProtocol.Connect(tlsClient);
                 using var tlsStream = tlsClientProtocol.Stream;
                 var sb = new System.Text.StringBuilder();
@@ -74,7 +74,7 @@ namespace Norlenex.WebApi.SimpleHttp
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
             var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
-            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            var tlsClient = new MyTlsClient(new BcTlsCrypto(), uri.Host);
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
             // HTTP 请求体
@@ -133,7 +133,7 @@ namespace Norlenex.WebApi.SimpleHttp
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
             var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
-            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            var tlsClient = new MyTlsClient(new BcTlsCrypto(), uri.Host);
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
             // HTTP 请求体
@@ -192,7 +192,7 @@ namespace Norlenex.WebApi.SimpleHttp
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
             var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
-            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            var tlsClient = new MyTlsClient(new BcTlsCrypto(), uri.Host);
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
                 var sb = new System.Text.StringBuilder();
@@ -252,7 +252,7 @@ namespace Norlenex.WebApi.SimpleHttp
             using var client = new TcpClient(uri.Host, uri.Port);
             var recived = new MemoryStream();
             var tlsClientProtocol = new TlsClientProtocol(client.GetStream());
-            var tlsClient = new MyTlsClient(new BcTlsCrypto());
+            var tlsClient = new MyTlsClient(new BcTlsCrypto(), uri.Host);
             tlsClientProtocol.Connect(tlsClient);
             using var tlsStream = tlsClientProtocol.Stream;
             var bytes = File.ReadAllBytes(localFileName);

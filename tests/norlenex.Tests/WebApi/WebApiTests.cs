@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Builder;
 using Norlenex.WebApi;
 using Norlenex.WebApi.Model;
+using Org.BouncyCastle.Tls.Crypto.Impl.BC;
 using Xunit;
 
 namespace norlenex.Tests.WebApi
@@ -160,6 +163,44 @@ namespace norlenex.Tests.WebApi
             CommonApi.DownloadFile(uploaded.Data.file_url, copy);
 
             Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(copy));
+        }
+
+        private sealed class ServerCertificate(Org.BouncyCastle.Tls.Certificate certificate) : Org.BouncyCastle.Tls.TlsServerCertificate
+        {
+            public Org.BouncyCastle.Tls.Certificate Certificate => certificate;
+            public Org.BouncyCastle.Tls.CertificateStatus CertificateStatus => null;
+        }
+
+        /// <summary>
+        /// The TLS client (SimpleHttp) takes a trusted certificate only for the host it connects
+        /// to: one for localhost is refused at 127.0.0.1 (only its chain was checked).
+        /// </summary>
+        [Fact]
+        public void TlsClient_TakesTrustedCertificateOnlyForItsHost()
+        {
+            using var caKey = RSA.Create(2048);
+            var caRequest = new CertificateRequest("CN=Test root", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+            using var ca = caRequest.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName("localhost");
+            request.CertificateExtensions.Add(names.Build());
+            using var server = request.Create(ca, DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now.AddHours(1), new byte[] { 1 });
+            var sent = new ServerCertificate(new Org.BouncyCastle.Tls.Certificate(new Org.BouncyCastle.Tls.Crypto.TlsCertificate[] { new BcTlsCertificate(new BcTlsCrypto(), server.RawData) }));
+            using var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            roots.Open(OpenFlags.ReadWrite);
+            using var trusted = X509CertificateLoader.LoadCertificate(ca.RawData);
+            roots.Add(trusted);
+            try
+            {
+                new Norlenex.WebApi.SimpleHttp.MyTlsAuthentication("localhost").NotifyServerCertificate(sent);
+                Assert.Throws<Org.BouncyCastle.Tls.TlsFatalAlert>(() => new Norlenex.WebApi.SimpleHttp.MyTlsAuthentication("127.0.0.1").NotifyServerCertificate(sent));
+            }
+            finally
+            {
+                roots.Remove(trusted);
+            }
         }
     }
 }
