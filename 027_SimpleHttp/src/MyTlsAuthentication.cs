@@ -5,6 +5,13 @@ namespace SimpleHttp
 {
     public class MyTlsAuthentication : TlsAuthentication
     {
+        private readonly string _host;
+
+        public MyTlsAuthentication(string host)
+        {
+            _host = host;
+        }
+
         public TlsCredentials GetClientCredentials(CertificateRequest certificateRequest)
         {
             return null;
@@ -22,7 +29,7 @@ namespace SimpleHttp
             {
                 chain.ChainPolicy.ExtraStore.Add(new X509Certificate2(certificates[i].GetEncoded()));
             }
-            if (!chain.Build(new X509Certificate2(certificates[0].GetEncoded())))
+            if (!chain.Build(new X509Certificate2(certificates[0].GetEncoded())) || !chain.ChainElements[0].Certificate.MatchesHostname(_host))
             {
                 throw new TlsFatalAlert(AlertDescription.bad_certificate);
             }

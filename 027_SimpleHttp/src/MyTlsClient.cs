@@ -5,9 +5,16 @@ namespace SimpleHttp
 {
     class MyTlsClient : DefaultTlsClient
     {
+        private readonly string _host;
+
+        public MyTlsClient(string host)
+        {
+            _host = host;
+        }
+
         public override TlsAuthentication GetAuthentication()
         {
-            return new MyTlsAuthentication();
+            return new MyTlsAuthentication(_host);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace SimpleHttp
             Uri uri = new Uri(url);
             using (var tcp = new TcpClient(uri.Host, uri.Port))
             {
-                MyTlsClient bouncyTls = new MyTlsClient();
+                MyTlsClient bouncyTls = new MyTlsClient(uri.Host);
                 SecureRandom rs = new SecureRandom();
                 TlsClientProtocol protocol = new TlsClientProtocol(tcp.GetStream(), rs);
                 protocol.Connect(bouncyTls);
@@ -101,7 +101,7 @@ namespace SimpleHttp
             Uri uri = new Uri(url);
             using (var tcp = new TcpClient(uri.Host, uri.Port))
             {
-                MyTlsClient bouncyTls = new MyTlsClient();
+                MyTlsClient bouncyTls = new MyTlsClient(uri.Host);
                 SecureRandom rs = new SecureRandom();
                 TlsClientProtocol protocol = new TlsClientProtocol(tcp.GetStream(), rs);
                 protocol.Connect(bouncyTls);
@@ -168,7 +168,7 @@ namespace SimpleHttp
             Uri uri = new Uri(url);
             using (var tcp = new TcpClient(uri.Host, uri.Port))
             {
-                MyTlsClient bouncyTls = new MyTlsClient();
+                MyTlsClient bouncyTls = new MyTlsClient(uri.Host);
                 SecureRandom rs = new SecureRandom();
                 TlsClientProtocol protocol = new TlsClientProtocol(tcp.GetStream(), rs);
                 protocol.Connect(bouncyTls);
@@ -235,7 +235,7 @@ namespace SimpleHttp
             Uri uri = new Uri(url);
             using (var tcp = new TcpClient(uri.Host, uri.Port))
             {
-                MyTlsClient bouncyTls = new MyTlsClient();
+                MyTlsClient bouncyTls = new MyTlsClient(uri.Host);
                 SecureRandom rs = new SecureRandom();
                 TlsClientProtocol protocol = new TlsClientProtocol(tcp.GetStream(), rs);
                 protocol.Connect(bouncyTls);
@@ -311,7 +311,7 @@ namespace SimpleHttp
             using (var tcp = new TcpClient(uri.Host, uri.Port))
             {
                 SecureRandom rs = new SecureRandom();
-                MyTlsClient bouncyTls = new MyTlsClient();
+                MyTlsClient bouncyTls = new MyTlsClient(uri.Host);
                 TlsClientProtocol protocol = new TlsClientProtocol(tcp.GetStream(), rs);
                 protocol.Connect(bouncyTls);
 
