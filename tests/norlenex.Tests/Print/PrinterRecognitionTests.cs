@@ -42,5 +42,41 @@ namespace norlenex.Tests.Print
             Assert.Equal("5741", manager.GetBasePrinterID(new UsbPrinterID { VID = "0483", PID = "5741" }, "PT-66DC").PID);
             Assert.Null(manager.GetBasePrinterID(id, "ZZ9"));
         }
+
+        /// <summary>
+        /// A printer stays in the manager's list while others are added and removed on another
+        /// thread (the list came back empty when a change met the listing).
+        /// </summary>
+        [Fact]
+        public void ListedPrintersStayWhileOthersComeAndGo()
+        {
+            var manager = new PrinterManager();
+            var printer = new PT210E("28e9", "028d");
+            PrinterManager.AddUsbDevice("stays", printer);
+            bool stop = false;
+            var churn = new System.Threading.Thread(() =>
+            {
+                for (int i = 0; !System.Threading.Volatile.Read(ref stop); i++)
+                {
+                    PrinterManager.AddUsbDevice("comes" + i % 64, printer);
+                    PrinterManager.RemoveUsbDevice("comes" + (i + 32) % 64);
+                }
+            });
+            churn.Start();
+            try
+            {
+                for (int i = 0; i < 5000; i++)
+                {
+                    Assert.Contains(printer, manager.GetPrinters());
+                }
+            }
+            finally
+            {
+                System.Threading.Volatile.Write(ref stop, true);
+                churn.Join();
+                for (int i = 0; i < 64; i++) PrinterManager.RemoveUsbDevice("comes" + i);
+                PrinterManager.RemoveUsbDevice("stays");
+            }
+        }
     }
 }

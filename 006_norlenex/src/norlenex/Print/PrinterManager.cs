@@ -9,6 +9,7 @@ using norlenex.Util;
 using System.Threading.Channels;
 using RFID;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -29,7 +30,7 @@ namespace norlenex.Print
         /// Static, so it is shared by every manager instance and by AddUsbDevice and
         /// RemoveUsbDevice.
         /// </summary>
-        private static Dictionary<string, USBPrinter> _usbPrintersCache = new Dictionary<string, USBPrinter>();
+        private static ConcurrentDictionary<string, USBPrinter> _usbPrintersCache = new ConcurrentDictionary<string, USBPrinter>();
         Dictionary<string, UsbPrinterID> _basePrinterTypes = new Dictionary<string, UsbPrinterID>();
 
         readonly string UsbPrintService = "usbprint";
@@ -320,7 +321,7 @@ namespace norlenex.Print
                     Log.Error($"{removeTag} Name={printer.Name} DisplayName={printer.DisplayName} Type={printer.GetType().Name} DeviceName={device.Name} VID={printer.VId} PID={printer.PId} State=Offline");
                     Log.Error($"设备{device.Name}移除");
                     USBPrinter.EvictCachedDevice(printer.PId, printer.UsbDevice);
-                    _usbPrintersCache.Remove(device.Name);
+                    _usbPrintersCache.TryRemove(device.Name, out _);
                     Log.Error($"设备移除");
                     printer.UsbDevice.Close(true, false);
                     OnPrinterRemoved(printer);
@@ -350,7 +351,7 @@ namespace norlenex.Print
                         USBPrinter.EvictCachedDevice(printer.PId, printer.UsbDevice);
                         printer.UsbDevice?.Close(true, false);
                         printer.OnDeviceRemoved(device.Name);
-                        _usbPrintersCache.Remove(device.Name);
+                        _usbPrintersCache.TryRemove(device.Name, out _);
                         OnPrinterRemoved(printer);
                     }
                     catch
@@ -431,7 +432,7 @@ namespace norlenex.Print
         { 
             if (_usbPrintersCache.ContainsKey(deviceID))
             {
-                _usbPrintersCache.Remove(deviceID);
+                _usbPrintersCache.TryRemove(deviceID, out _);
             }
         }
 
