@@ -205,6 +205,35 @@ namespace norlenex.Tests.Print
             }
         }
 
+        /// <summary>
+        /// A TU900N that takes no data (switched off) ends its task as a fault (the fault was
+        /// overwritten with Completed).
+        /// </summary>
+        [Fact]
+        public void TU900NThatTakesNoDataEndsTheTaskAsAFault()
+        {
+            try
+            {
+                var printer = new norlenex.Print.Printers.TU900N("0483", "5732");
+                var task = printer.CreatePrintTask(new PrintItem { Width = 8, Height = 4 }, 1);
+                task.GetPrintImageHandler = n => new DotImage(64, 32, 0, 0);
+                var faulted = new ManualResetEventSlim();
+                task.StateChanged += (s, state) =>
+                {
+                    if (state == PrintTaskState.Fault) faulted.Set();
+                };
+                printer.Do(task);
+                Assert.True(faulted.Wait(20000), "the task did not fail");
+                Thread.Sleep(500);
+                Assert.Equal(PrintTaskState.Fault, task.State);
+                Assert.Equal(PrinterError.Offlined, task.PrinterError);
+            }
+            finally
+            {
+                USBPrinter.RemoveAllDeviceCache();
+            }
+        }
+
         /// <summary>A white image with one black dot.</summary>
         private sealed class DotImage(int width, int height, int dotX, int dotY) : IImage
         {

@@ -615,7 +615,10 @@ namespace norlenex.Print.Printers
             this.needFillData = true;
             this.pageDatas.Clear();
             printTask.ChangePrintDics.Clear();
-            printTask.State = PrintTaskState.Completed;
+            if (printTask.State != PrintTaskState.Fault)
+            {
+                printTask.State = PrintTaskState.Completed;
+            }
         }
 
         private PrinterStatus GetPrinterStatus(int state)
