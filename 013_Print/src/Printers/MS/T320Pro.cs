@@ -37,8 +37,8 @@ namespace Print.Printers.MS
 
     /// <summary>
     /// Returns the job as ordered chunks: a settings header, then the image chunks from
-    /// GetImageData, then FinishCmd. The same chunks are also written in that order to a file in
-    /// the application base directory, replacing that file on each call.
+    /// GetImageData, then FinishCmd. In a debug build the same chunks are also written in that
+    /// order to a file in the application base directory, replacing that file on each call.
     /// </summary>
     protected override List<byte[]> ImageToPrintContent(IImage bmp, int density, int speed, PaperGapType paperGapType)
     {
@@ -59,6 +59,7 @@ namespace Print.Printers.MS
       items.Add(currentItemBytes.ToArray());
       items.AddRange(GetImageData(bmp));
       items.Add(FinishCmd);
+#if DEBUG
       string filename = Path.Combine(EnvironmentUtil.GetAppBaseDir(), "T320ProTest.bytes");
       using (FileStream fs = File.Create(filename))
       {
@@ -68,6 +69,7 @@ namespace Print.Printers.MS
           fs.Flush();
         }
       }
+#endif
       return items;
     }
   }
