@@ -27,6 +27,11 @@ public class SimTabItemHeader : RadioButton
     /// </summary>
     private bool? lastIsChecked;
     private CornerRadius lastCornerRadius;
+    static SimTabItemHeader()
+    {
+        // A binding or style sets Text without the CLR setter, so Content follows it here.
+        TextProperty.Changed.AddClassHandler<SimTabItemHeader>((o, e) => o.TextPropertyChangedCallback(o.Text));
+    }
     public SimTabItemHeader()
     {
         // Both a checked-state change and a layout pass lead to RefreshCheckedAppearance, which

@@ -225,6 +225,20 @@ namespace norlenex.Tests.Files
             }
         }
 
+        /// <summary>
+        /// A tab's header (LabelsTab binds its Text to the label's title) takes the title as its
+        /// content too.
+        /// </summary>
+        [AvaloniaFact]
+        public void TabHeader_TakesTheBoundTitleAsItsContent()
+        {
+            _ = App; // a label reads the editor's series list
+            var header = new SimTabItemHeader { DataContext = new LabelViewModel(new LabelInfo { Name = "Shelf", Width = 60, Height = 40 }) };
+            header.Bind(SimTabItemHeader.TextProperty, new Avalonia.Data.Binding(nameof(LabelViewModel.Title)));
+            Assert.StartsWith("Shelf", header.Text);
+            Assert.Equal(header.Text, header.Content);
+        }
+
         private static void Click(Window window, Control control)
         {
             var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
