@@ -376,7 +376,7 @@ namespace norlenex.Editor.ViewModels
                 else if(this.DrawingElement is EllipseViewModel)
                 {
                     var ellipse = this.DrawingElement as EllipseViewModel;
-                    if (ellipse.EllipseType == Norlenex.Documents.Elements.Paths.EllipseType.Circle)
+                    if (ellipse.EllipseType == Norlenex.Documents.Elements.Paths.EllipseType.Ellipse)
                         newWidth = newHeight * 1.2;
                     else
                         newWidth = newHeight;

@@ -11,6 +11,7 @@ using Norlenex.BarCodes;
 using Norlenex.Document.Views.Controls;
 using Norlenex.Document.Views.ViewModels;
 using Norlenex.Document.Views.ViewModels.Codes;
+using Norlenex.Documents.Elements.Paths;
 using Xunit;
 using ZXing;
 using ZXing.Common;
@@ -156,6 +157,27 @@ namespace norlenex.Tests.Editor
             var rectangle = label.Document.Elements.Last();
             Assert.Equal((10.0, 10.0, 37.0, 23.0), (System.Math.Round(rectangle.Left, 1), System.Math.Round(rectangle.Top, 1),
                 System.Math.Round(rectangle.Width, 1), System.Math.Round(rectangle.Height, 1)));
+        }
+
+        [AvaloniaFact]
+        public void ClickedCircleAndEllipse_InATubeParagraph_TakeEqualAndWiderSides()
+        {
+            var info = new Norlenex.Templates.LabelInfo { Width = 40, Height = 12 };
+            info.Paragraphs = new List<Norlenex.Templates.LabelInfo> { new() { Width = 40, Height = 12 } };
+            _ = norlenex.Tests.Users.UserAccountTests.App; // a label reads the editor's series list
+            var paragraph = new norlenex.Editor.ViewModels.LabelViewModel(info).EditingParagraph;
+            // As the insert action hands the element to the paragraph, then a click without a drag.
+            DocumentElementViewModel Placed(EllipseType type)
+            {
+                paragraph.DrawingElement = paragraph.GetViewModel(new EllipseElement { EllipseType = type }, null, true);
+                var element = paragraph.DrawingElement;
+                paragraph.DrawCompleted(new Rect(2, 2, 0, 0));
+                return element;
+            }
+            var circle = Placed(EllipseType.Circle);
+            var ellipse = Placed(EllipseType.Ellipse);
+            Assert.Equal(circle.Height, circle.Width, 6);
+            Assert.Equal(ellipse.Height * 1.2, ellipse.Width, 6);
         }
 
         [AvaloniaFact]
