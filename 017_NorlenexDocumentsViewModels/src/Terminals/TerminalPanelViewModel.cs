@@ -30,6 +30,7 @@ namespace Norlenex.Documents.ViewModels.Terminals
         private bool _updateWidthByColumnCount;
         public string selctColumn = null;
         public DataBindingType TerminalTextData = DataBindingType.None;
+        public DataBindingType TerminalBindingType;
         /// <summary>
         /// Every cell view model created here is kept, so AddColumn can reuse the one at the same
         /// column and row instead of building a new cell.

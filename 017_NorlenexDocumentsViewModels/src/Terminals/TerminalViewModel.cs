@@ -18,10 +18,10 @@ namespace Norlenex.Documents.ViewModels.Terminals
     public class TerminalViewModel : Norlenex.Documents.ViewModels.Tables.TableCellViewModel
     {
         /// <summary>
-        /// Static, so one binding type is shared by every terminal cell in every panel. The getter
-        /// also copies it to the parent's TerminalTextData.
+        /// Kept on the panel, so one binding type is shared by every terminal cell of that panel.
+        /// The getter also copies it to the parent's TerminalTextData.
         /// </summary>
-        private static DataBindingType BindingType;
+        private DataBindingType BindingType { get => Parent.TerminalBindingType; set => Parent.TerminalBindingType = value; }
         public int _PageStartNumber = 1;
         private int _PageEndNumber = 1;
         public TerminalViewModel(Terminal terminal, TerminalPanelViewModel parent)
