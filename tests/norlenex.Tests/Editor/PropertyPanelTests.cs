@@ -9,6 +9,8 @@ using norlenex.Editor.Controls;
 using norlenex.Editor.ViewModels;
 using norlenex.Editor.Views.PropertyViews;
 using Norlenex.Document.Views.Elements;
+using Norlenex.Document.Views.ViewModels.Terminals;
+using Norlenex.Documents.DataBindings;
 using Norlenex.Documents.Elements.Codes;
 using Norlenex.Documents.Elements.Paths;
 using Norlenex.Templates;
@@ -71,6 +73,19 @@ namespace norlenex.Tests.Editor
                 .GetVisualDescendants().OfType<Avalonia.Controls.Shapes.Path>().ToList();
             Assert.Equal(3, icons.Count);
             Assert.All(icons, icon => Assert.NotNull(icon.Fill));
+        }
+
+        [AvaloniaFact]
+        public void TerminalBindingType_ChosenInOnePanel_LeavesTheOtherPanel()
+        {
+            var label = new EditorWindow();
+            var first = Assert.IsType<TerminalPanelViewModel>(label.Insert(label.Document.DrawTerminalPannel, 2, 2));
+            var second = Assert.IsType<TerminalPanelViewModel>(label.Insert(label.Document.DrawTerminalPannel, 2, 30));
+            // The properties panel's binding type tabs of a terminal in the first panel.
+            ((TerminalViewModel)first.Cells[0]).TerminalTextDataBindingType = DataBindingType.AutoIncrease;
+            Assert.Equal(DataBindingType.AutoIncrease, ((TerminalViewModel)first.Cells[1]).TerminalTextDataBindingType);
+            Assert.Equal(DataBindingType.Input, ((TerminalViewModel)second.Cells[0]).TerminalTextDataBindingType);
+            Assert.Equal(DataBindingType.Input, second.TerminalTextData);
         }
     }
 }

@@ -42,6 +42,7 @@ namespace Norlenex.Document.Views.ViewModels.Terminals
         /// 终端绑定输出方式
         /// </summary>
         public DataBindingType TerminalTextData;
+        public DataBindingType TerminalBindingType;
         public TerminalPanelViewModel(TerminalPanelElement element, DocumentViewModel parent)
             : base(element, parent)
         {

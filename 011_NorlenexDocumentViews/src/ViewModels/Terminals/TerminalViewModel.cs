@@ -28,9 +28,9 @@ namespace Norlenex.Document.Views.ViewModels.Terminals
         public int _PageStartNumber = 1;
         private int _PageEndNumber =1;
         /// <summary>
-        /// Static, so this binding type is shared by every terminal in every panel.
+        /// Kept on the panel, so this binding type is shared by every terminal of that panel.
         /// </summary>
-        static DataBindingType BindingType;
+        DataBindingType BindingType { get => Parent.TerminalBindingType; set => Parent.TerminalBindingType = value; }
 
         public TerminalViewModel(Terminal terminal, TerminalPanelViewModel parent)
             : base(terminal, parent)
