@@ -29,8 +29,10 @@ public class SimTabItemHeader : RadioButton
     private CornerRadius lastCornerRadius;
     static SimTabItemHeader()
     {
-        // A binding or style sets Text without the CLR setter, so Content follows it here.
+        // A binding or style sets Text and BorderStrokeThickness without the CLR setters, so
+        // Content and BorderThickness follow them here.
         TextProperty.Changed.AddClassHandler<SimTabItemHeader>((o, e) => o.TextPropertyChangedCallback(o.Text));
+        BorderStrokeThicknessProperty.Changed.AddClassHandler<SimTabItemHeader>((o, e) => o.BorderStrokeThicknessPropertyChangedCallback(o.BorderStrokeThickness));
     }
     public SimTabItemHeader()
     {

@@ -237,6 +237,8 @@ namespace norlenex.Tests.Files
             header.Bind(SimTabItemHeader.TextProperty, new Avalonia.Data.Binding(nameof(LabelViewModel.Title)));
             Assert.StartsWith("Shelf", header.Text);
             Assert.Equal(header.Text, header.Content);
+            header[SimTabItemHeader.BorderStrokeThicknessProperty] = 2.0;
+            Assert.Equal(new Thickness(2), header.BorderThickness);
         }
 
         private static void Click(Window window, Control control)
