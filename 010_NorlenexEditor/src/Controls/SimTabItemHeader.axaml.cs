@@ -27,6 +27,13 @@ public class SimTabItemHeader : RadioButton
     /// </summary>
     private bool? lastIsChecked;
     private CornerRadius lastCornerRadius;
+    static SimTabItemHeader()
+    {
+        // A binding or style sets Text and BorderStrokeThickness without the CLR setters, so
+        // Content and BorderThickness follow them here.
+        TextProperty.Changed.AddClassHandler<SimTabItemHeader>((o, e) => o.TextPropertyChangedCallback(o.Text));
+        BorderStrokeThicknessProperty.Changed.AddClassHandler<SimTabItemHeader>((o, e) => o.BorderStrokeThicknessPropertyChangedCallback(o.BorderStrokeThickness));
+    }
     public SimTabItemHeader()
     {
         // Both a checked-state change and a layout pass lead to RefreshCheckedAppearance, which
