@@ -94,6 +94,10 @@ public partial class DatePicker : UserControl
     public static readonly StyledProperty<int> MonthProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Month), DateTime.Now.Month, false, BindingMode.OneWay, default, OnDaysChanged);
     public static readonly StyledProperty<int> DayProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Day), DateTime.Now.Day, false, BindingMode.OneWay, default, OnDayChanged);
 
+    static DatePicker()
+    {
+        TextProperty.Changed.AddClassHandler<DatePicker>(OnTextChanged);
+    }
     public DatePicker()
     {
         Years = new ();
@@ -241,7 +245,7 @@ public partial class DatePicker : UserControl
     /// <summary>
     /// The default Text is always in yyyy-MM-dd form, whatever DateFormat is.
     /// </summary>
-    public static readonly StyledProperty<string> TextProperty = AvaloniaProperty.Register<DatePicker, string>(nameof(Text), DateTime.Now.Date.ToString("yyyy-MM-dd"), false, BindingMode.OneWay, default, OnTextChanged);
+    public static readonly StyledProperty<string> TextProperty = AvaloniaProperty.Register<DatePicker, string>(nameof(Text), DateTime.Now.Date.ToString("yyyy-MM-dd"), false, BindingMode.OneWay);
     public string Text
     {
         get
@@ -254,10 +258,9 @@ public partial class DatePicker : UserControl
         }
     }
     private bool _isTextChanged = false;
-    private static string OnTextChanged(object sender, string args)
+    private static void OnTextChanged(object sender, AvaloniaPropertyChangedEventArgs args)
     {
         (sender as DatePicker).OnTextChanged();
-        return args;
     }
     private void OnTextChanged()
     {

@@ -72,5 +72,16 @@ namespace norlenex.Tests.Editor
             Assert.Equal(3, icons.Count);
             Assert.All(icons, icon => Assert.NotNull(icon.Fill));
         }
+
+        /// <summary>
+        /// The custom date's picker takes a new Text.
+        /// </summary>
+        [AvaloniaFact]
+        public void DatePicker_TakesTheNewText()
+        {
+            EditorWindow.AddEditorResources();
+            var picker = new Norlenex.Document.Views.DatePicker { Text = "2023-05-10" };
+            Assert.Equal((2023, 5, 10), (picker.Year, picker.Month, picker.Day));
+        }
     }
 }
