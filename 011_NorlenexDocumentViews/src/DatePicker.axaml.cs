@@ -87,16 +87,18 @@ public partial class DatePicker : UserControl
     });
 
     /// <summary>
-    /// Year and Month rebuild the day list and refresh Text on every set. The defaults come from
+    /// Year and Month rebuild the day list and refresh Text on every change. The defaults come from
     /// DateTime.Now once, when the type is first initialized.
     /// </summary>
-    public static readonly StyledProperty<int> YearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Year), DateTime.Now.Year, false, BindingMode.OneWay, default, OnDaysChanged);
-    public static readonly StyledProperty<int> MonthProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Month), DateTime.Now.Month, false, BindingMode.OneWay, default, OnDaysChanged);
+    public static readonly StyledProperty<int> YearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Year), DateTime.Now.Year, false, BindingMode.OneWay);
+    public static readonly StyledProperty<int> MonthProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Month), DateTime.Now.Month, false, BindingMode.OneWay);
     public static readonly StyledProperty<int> DayProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Day), DateTime.Now.Day, false, BindingMode.OneWay, default, OnDayChanged);
 
     static DatePicker()
     {
         TextProperty.Changed.AddClassHandler<DatePicker>(OnTextChanged);
+        YearProperty.Changed.AddClassHandler<DatePicker>(OnDaysChanged);
+        MonthProperty.Changed.AddClassHandler<DatePicker>(OnDaysChanged);
     }
     public DatePicker()
     {
@@ -189,7 +191,7 @@ public partial class DatePicker : UserControl
         }
     }
     /// <summary>
-    /// Setting through this property refreshes Text even when the coerce callback has not already
+    /// Setting through this property refreshes Text even when the change handler has not already
     /// done so.
     /// </summary>
     public int Year
@@ -233,12 +235,11 @@ public partial class DatePicker : UserControl
     {
         return args;
     }
-    private static int OnDaysChanged(object sender, int args) 
+    private static void OnDaysChanged(object sender, AvaloniaPropertyChangedEventArgs args) 
     {
         var dp = sender as DatePicker;
         dp.InitalizeDays();
         dp.UpdateText();
-        return args;
     }
 
 

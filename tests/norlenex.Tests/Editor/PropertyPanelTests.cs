@@ -74,14 +74,22 @@ namespace norlenex.Tests.Editor
         }
 
         /// <summary>
-        /// The custom date's picker takes a new Text.
+        /// The custom date's picker takes a new Text, and a day past the end of the month it
+        /// moves to resets the day instead of failing.
         /// </summary>
         [AvaloniaFact]
-        public void DatePicker_TakesTheNewText()
+        public void DatePicker_TakesTheNewText_AndResetsADayTheMonthLacks()
         {
             EditorWindow.AddEditorResources();
             var picker = new Norlenex.Document.Views.DatePicker { Text = "2023-05-10" };
             Assert.Equal((2023, 5, 10), (picker.Year, picker.Month, picker.Day));
+
+            picker.Text = "2024-03-31";
+            picker.Month = 4;
+            Assert.Equal("2024-04-01", picker.Text);
+            picker.Text = "2024-02-29";
+            picker.Year = 2023;
+            Assert.Equal("2023-02-01", picker.Text);
         }
     }
 }
