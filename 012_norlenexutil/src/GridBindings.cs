@@ -24,13 +24,17 @@ namespace norlenex.util
                 defaultValue: GridLength.Auto,
                 defaultBindingMode: BindingMode.OneWay);
 
+        static BindableColumnDefinition()
+        {
+            WidthProperty.Changed.AddClassHandler<BindableColumnDefinition>((x, _) => x.OnPropertyChanged(nameof(Width)));
+        }
+
         public GridLength Width
         {
             get => GetValue(WidthProperty);
             set
             {
                 SetValue(WidthProperty, value);
-                OnPropertyChanged(nameof(Width));
             }
         }
 
@@ -56,13 +60,17 @@ namespace norlenex.util
                 defaultValue: GridLength.Auto,
                 defaultBindingMode: BindingMode.OneWay);
 
+        static BindableRowDefinition()
+        {
+            HeightProperty.Changed.AddClassHandler<BindableRowDefinition>((x, _) => x.OnPropertyChanged(nameof(Height)));
+        }
+
         public GridLength Height
         {
             get => GetValue(HeightProperty);
             set
             {
                 SetValue(HeightProperty, value);
-                OnPropertyChanged(nameof(Height));
             }
         }
 
