@@ -88,5 +88,16 @@ namespace norlenex.Tests.DocumentViews
             other.ApplyPointerAction(TablePointerInteraction.ResolveClick(false, false, table.SelectedCells.Count));
             Assert.Equal(new[] { other }, table.SelectedCells);
         }
+
+        [AvaloniaFact]
+        public void EditableCell_ShowsItsEditBox_WhileEditing()
+        {
+            var cell = new Norlenex.Document.Views.Views.Controls.EditableTableCell { Text = "A1" };
+            var container = Assert.IsType<Avalonia.Controls.Border>(cell.Content);
+            cell.IsEditing = true;
+            Assert.Equal("A1", Assert.IsType<Avalonia.Controls.TextBox>(container.Child).Text);
+            cell.IsEditing = false;
+            Assert.IsType<Avalonia.Controls.TextBlock>(container.Child);
+        }
     }
 }

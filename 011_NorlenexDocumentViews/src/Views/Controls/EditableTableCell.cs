@@ -46,6 +46,11 @@ public class EditableTableCell : ContentControl
         set => SetValue(IsEditingProperty, value);
     }
 
+    static EditableTableCell()
+    {
+        IsEditingProperty.Changed.AddClassHandler<EditableTableCell>((x, _) => x.UpdateEditState(x.IsEditing));
+    }
+
     public EditableTableCell()
     {
         InitializeComponent();
