@@ -87,13 +87,19 @@ public partial class DatePicker : UserControl
     });
 
     /// <summary>
-    /// Year and Month rebuild the day list and refresh Text on every set. The defaults come from
+    /// Year and Month rebuild the day list and refresh Text on every change. The defaults come from
     /// DateTime.Now once, when the type is first initialized.
     /// </summary>
-    public static readonly StyledProperty<int> YearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Year), DateTime.Now.Year, false, BindingMode.OneWay, default, OnDaysChanged);
-    public static readonly StyledProperty<int> MonthProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Month), DateTime.Now.Month, false, BindingMode.OneWay, default, OnDaysChanged);
+    public static readonly StyledProperty<int> YearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Year), DateTime.Now.Year, false, BindingMode.OneWay);
+    public static readonly StyledProperty<int> MonthProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Month), DateTime.Now.Month, false, BindingMode.OneWay);
     public static readonly StyledProperty<int> DayProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(Day), DateTime.Now.Day, false, BindingMode.OneWay, default, OnDayChanged);
 
+    static DatePicker()
+    {
+        TextProperty.Changed.AddClassHandler<DatePicker>(OnTextChanged);
+        YearProperty.Changed.AddClassHandler<DatePicker>(OnDaysChanged);
+        MonthProperty.Changed.AddClassHandler<DatePicker>(OnDaysChanged);
+    }
     public DatePicker()
     {
         Years = new ();
@@ -185,7 +191,7 @@ public partial class DatePicker : UserControl
         }
     }
     /// <summary>
-    /// Setting through this property refreshes Text even when the coerce callback has not already
+    /// Setting through this property refreshes Text even when the change handler has not already
     /// done so.
     /// </summary>
     public int Year
@@ -229,19 +235,18 @@ public partial class DatePicker : UserControl
     {
         return args;
     }
-    private static int OnDaysChanged(object sender, int args) 
+    private static void OnDaysChanged(object sender, AvaloniaPropertyChangedEventArgs args) 
     {
         var dp = sender as DatePicker;
         dp.InitalizeDays();
         dp.UpdateText();
-        return args;
     }
 
 
     /// <summary>
     /// The default Text is always in yyyy-MM-dd form, whatever DateFormat is.
     /// </summary>
-    public static readonly StyledProperty<string> TextProperty = AvaloniaProperty.Register<DatePicker, string>(nameof(Text), DateTime.Now.Date.ToString("yyyy-MM-dd"), false, BindingMode.OneWay, default, OnTextChanged);
+    public static readonly StyledProperty<string> TextProperty = AvaloniaProperty.Register<DatePicker, string>(nameof(Text), DateTime.Now.Date.ToString("yyyy-MM-dd"), false, BindingMode.OneWay);
     public string Text
     {
         get
@@ -254,10 +259,9 @@ public partial class DatePicker : UserControl
         }
     }
     private bool _isTextChanged = false;
-    private static string OnTextChanged(object sender, string args)
+    private static void OnTextChanged(object sender, AvaloniaPropertyChangedEventArgs args)
     {
         (sender as DatePicker).OnTextChanged();
-        return args;
     }
     private void OnTextChanged()
     {
