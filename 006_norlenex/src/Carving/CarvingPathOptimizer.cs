@@ -195,7 +195,14 @@ namespace Carving
             List<CarvingPoint> newPath = new List<CarvingPoint>();
             for (int i = 0; i < path.Count; i++)
             {
-                newPath.Add(path[path.Count - i - 1]);
+                // A curve point holds the curve ending at it, so walked back that curve ends at the
+                // point before it and turns the other way; the new first point is a plain one.
+                CarvingPoint point = i == 0 ? new CarvingPoint() : path[path.Count - i].Copy();
+                point.X = path[path.Count - i - 1].X;
+                point.Y = path[path.Count - i - 1].Y;
+                if (point is ArcCarvingPoint arc) arc.IsClockDirection = !arc.IsClockDirection;
+                if (point is CircleCarvingPoint circle) circle.IsClockDirection = !circle.IsClockDirection;
+                newPath.Add(point);
             }
             return newPath;
         }

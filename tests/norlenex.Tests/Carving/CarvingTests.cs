@@ -98,6 +98,27 @@ namespace norlenex.Tests.Carving
             Assert.Equal(new[] { (0.0, 5.0), (0.0, 0.0), (5.0, 0.0) }, points);
         }
 
+        /// <summary>
+        /// A counter-clockwise square whose right side is an arc and left side a circle move is cut
+        /// clockwise: each curve then ends where it began, turns the other way, and none leads.
+        /// </summary>
+        [AvaloniaFact]
+        public void Optimizer_ReversesTheCurvesOfACounterClockwisePath()
+        {
+            var path = new CarvingPoint[]
+            {
+                new CarvingPoint { X = 0, Y = 0 }, new CarvingPoint { X = 10, Y = 0 },
+                new ArcCarvingPoint { X = 10, Y = 10, Raidus = 5, IsClockDirection = false }, new CarvingPoint { X = 0, Y = 10 },
+                new CircleCarvingPoint { X = 0, Y = 0, CenterX = 0, CenterY = 5, IsClockDirection = false },
+            }.ToList();
+
+            var result = Assert.Single(new global::Carving.CarvingPathOptimizer().Optimize(new() { path }, new Point(0, 0)));
+
+            Assert.Equal(new (string, double, double, bool?)[] { ("CarvingPoint", 0, 0, null), ("CircleCarvingPoint", 0, 10, true),
+                ("CarvingPoint", 10, 10, null), ("ArcCarvingPoint", 10, 0, true), ("CarvingPoint", 0, 0, null) },
+                result.Select(p => (p.GetType().Name, p.X, p.Y, (p as ArcCarvingPoint)?.IsClockDirection ?? (p as CircleCarvingPoint)?.IsClockDirection)));
+        }
+
         [AvaloniaFact]
         public void CirclePoint_MeasuresTheGapToItsCircle()
         {
