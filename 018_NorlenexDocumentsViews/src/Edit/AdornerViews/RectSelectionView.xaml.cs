@@ -97,10 +97,18 @@ namespace Norlenex.Documents.Views.Edit.AdornerViews
                 }
             }
             
+            // The corner at the start point stays, so shrinking trims the sides being dragged: from
+            // (10,10) to (-10,4) in square mode the rect is x 4, y 4, 6 by 6, not x -10.
+            if (endPoint.X < _startPoint.X)
+            {
+                minX = _startPoint.X - width;
+            }
+            if (endPoint.Y < _startPoint.Y)
+            {
+                minY = _startPoint.Y - height;
+            }
             SelectedRectBorder.SetCurrentValue(FrameworkElement.WidthProperty, width);
             SelectedRectBorder.SetCurrentValue(FrameworkElement.HeightProperty, height);
-            // The left top corner stays at the minimum point, so shrinking trims the right and
-            // bottom sides and not the side being dragged.
             SelectedRectBorder.SetCurrentValue(Canvas.LeftProperty, minX);
             SelectedRectBorder.SetCurrentValue(Canvas.TopProperty, minY);
             _currentRect = new Rect(minX, minY, width, height);
