@@ -62,6 +62,11 @@ public partial class RectSelectionView : UserControl
          else height = hd;
       }
 
+      // The corner at the start point stays, so shrinking trims the sides being dragged: from
+      // (10,10) to (-10,4) as a square the rect is x 4, y 4, 6 by 6, not x -10.
+      if (endPoint.X < _startPoint.X) left = _startPoint.X - width;
+      if (endPoint.Y < _startPoint.Y) top = _startPoint.Y - height;
+
       _currentRect = new Rect(left, top, width, height);
 
       // If every edge moved by 0.01 or less, the border update and SelectedRectChanged are

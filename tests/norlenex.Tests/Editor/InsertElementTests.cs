@@ -159,6 +159,19 @@ namespace norlenex.Tests.Editor
         }
 
         [AvaloniaFact]
+        public void CircleDraggedUpAndLeft_KeepsTheCornerWhereTheDragBegan()
+        {
+            var label = new EditorWindow();
+            label.Document.DrawCircle();
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            // The drag spans 30 by 10: the circle is 10 across, its lower right corner at the start.
+            label.Drag(40, 30, 10, 20);
+            var circle = label.Document.Elements.Last();
+            Assert.Equal((30.0, 20.0, 10.0, 10.0), (System.Math.Round(circle.Left, 1), System.Math.Round(circle.Top, 1),
+                System.Math.Round(circle.Width, 1), System.Math.Round(circle.Height, 1)));
+        }
+
+        [AvaloniaFact]
         public void SerialNumber_TakesTheWidthOfItsTextOnOneLine()
         {
             var label = new EditorWindow(50, 30);
