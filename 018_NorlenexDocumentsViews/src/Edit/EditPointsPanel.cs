@@ -44,6 +44,14 @@ namespace Norlenex.Documents.Views.Edit
         protected virtual void OnEditPointRulesChanged()
         {
             //  构建点控件
+            // The guide-line canvas a loaded point put into the parent panel goes with the point.
+            foreach (EditPointView point in this.Children)
+            {
+                if (point.OuterLine.Parent is Canvas guide)
+                {
+                    (guide.Parent as Panel).Children.Remove(guide);
+                }
+            }
             this.Children.Clear();
             if (this.EditPointRules != null)
             {
