@@ -27,7 +27,15 @@ namespace Norlenex.Document.Views.Edit
         }
         protected virtual void OnEditPointRulesChanged()
         {
-            // Existing point views are dropped first, and a null rule set leaves the panel empty.
+            // Existing point views are dropped first, each with the guide-line canvas it put into
+            // the parent panel once loaded, and a null rule set leaves the panel empty.
+            foreach (EditPointView point in Children)
+            {
+                if (point.OuterLine.Parent is Canvas guide)
+                {
+                    (guide.Parent as Panel).Children.Remove(guide);
+                }
+            }
             Children.Clear();
             if (this.EditPointRules != null)
             {

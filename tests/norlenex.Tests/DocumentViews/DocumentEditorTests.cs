@@ -65,5 +65,26 @@ namespace norlenex.Tests.DocumentViews
             var drawn = ((Run(1, 0) + Run(-1, 0) - 1) / perUnit.X, (Run(0, 1) + Run(0, -1) - 1) / perUnit.Y);
             Assert.Equal((50.0, 30.0), (Math.Round(drawn.Item1), Math.Round(drawn.Item2)));
         }
+
+        /// <summary>
+        /// An arc's two edit points built again for a new rule set: the guide-line canvases the old
+        /// points put beside the panel go with them.
+        /// </summary>
+        [AvaloniaFact]
+        public void EditPoints_BuiltAgain_LeaveOneGuideLineCanvasPerPoint()
+        {
+            var document = DocumentViewModelTests.NewLabel();
+            document.Add(new Norlenex.Document.Views.Elements.Paths.ArcElement { Width = 10, Height = 10 });
+            var arc = (Norlenex.Document.Views.ViewModels.Paths.PathViewModel)document.Elements[0];
+            var panel = new EditPointsPanel { DataContext = arc };
+            var grid = new Grid { Children = { panel } };
+            new Window { Content = grid }.Show();
+            panel.EditPointRules = arc.EditPointRules;
+            Dispatcher.UIThread.RunJobs();
+            panel.EditPointRules = arc.EditPointRules.ToList();
+            Dispatcher.UIThread.RunJobs();
+
+            Assert.Equal(1 + 2, grid.Children.Count);
+        }
     }
 }
