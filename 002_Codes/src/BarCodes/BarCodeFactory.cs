@@ -52,7 +52,7 @@ namespace Codes.BarCodes
                 if (system == BarCodeSystem.Code_128B)
                 {
                     system = BarCodeSystem.Code_128;
-                    dict.Add(ZXing.EncodeHintType.CODE128_B, true);
+                    dict.Add(ZXing.EncodeHintType.CODE128_FORCE_CODESET_B, true);
                 }
                 else if (system == BarCodeSystem.EAN_128)
                 {
@@ -70,7 +70,7 @@ namespace Codes.BarCodes
                 dict.Add(ZXing.EncodeHintType.PURE_BARCODE, true);
 
                 ZXing.MultiFormatWriter writer = new ZXing.MultiFormatWriter();
-                var matrix = writer.encode(content, system, width, height, dict);
+                var matrix = writer.encode(content, (ZXing.BarcodeFormat)system, width, height, dict);
 
                 {
 
