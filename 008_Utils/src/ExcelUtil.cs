@@ -303,8 +303,7 @@ namespace Utils
                     // Throws if sheetsIndex is outside the workbook's sheet range.
                     sheet = workBook.GetSheetAt(sheetsIndex);
                     IFormulaEvaluator ev = workBook.GetCreationHelper().CreateFormulaEvaluator();
-                    // If Open returned null, dataTable stays null and the trailing-row cleanup
-                    // below throws.
+                    // If Open returned null, dataTable stays null and null is returned.
                     dataTable = new DataTable(sheet.SheetName);
                     if (sheet != null)
                     {
@@ -483,7 +482,7 @@ namespace Utils
             }
 
             //inner if all row is null should delete 
-            for (int i = dataTable.Rows.Count - 1; i >= 0; i--)
+            for (int i = (dataTable?.Rows.Count ?? 0) - 1; i >= 0; i--)
             {
                 // Trailing rows with every cell empty are removed, stopping at the first row from
                 // the bottom that has any value.
