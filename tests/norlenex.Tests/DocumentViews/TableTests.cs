@@ -95,9 +95,13 @@ namespace norlenex.Tests.DocumentViews
             var cell = new Norlenex.Document.Views.Views.Controls.EditableTableCell { Text = "A1" };
             var container = Assert.IsType<Avalonia.Controls.Border>(cell.Content);
             cell.IsEditing = true;
-            Assert.Equal("A1", Assert.IsType<Avalonia.Controls.TextBox>(container.Child).Text);
+            var box = Assert.IsType<Avalonia.Controls.TextBox>(container.Child);
+            Assert.Equal("A1", box.Text);
+            box.Text = "B2";
             cell.IsEditing = false;
             Assert.IsType<Avalonia.Controls.TextBlock>(container.Child);
+            // What was typed is the cell's text.
+            Assert.Equal("B2", cell.Text);
         }
     }
 }

@@ -95,7 +95,7 @@ public class EditableTableCell : ContentControl
 
         _editTextBox.Bind(
             TextBox.TextProperty,
-            this.GetObservable(TextProperty)
+            new Avalonia.Data.Binding(nameof(Text)) { Source = this, Mode = Avalonia.Data.BindingMode.TwoWay }
         );
 
         // 添加点击事件处理
