@@ -102,6 +102,15 @@ namespace norlenex.Tests.DocumentViews
             Assert.IsType<Avalonia.Controls.TextBlock>(container.Child);
             // What was typed is the cell's text.
             Assert.Equal("B2", cell.Text);
+
+            // Enter still ends editing once the cell has left its window and come back.
+            var window = new Avalonia.Controls.Window { Content = cell };
+            window.Show();
+            window.Content = null;
+            window.Content = cell;
+            cell.IsEditing = true;
+            box.RaiseEvent(new Avalonia.Input.KeyEventArgs { RoutedEvent = Avalonia.Input.InputElement.KeyDownEvent, Key = Avalonia.Input.Key.Enter });
+            Assert.False(cell.IsEditing);
         }
     }
 }

@@ -164,6 +164,23 @@ public class EditableTableCell : ContentControl
     }
 
     /// <summary>
+    /// Hooks the TextBox handlers again when the cell comes back into the visual tree; they are
+    /// removed first so the first attach does not add them twice.
+    /// </summary>
+    protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+    {
+        base.OnAttachedToVisualTree(e);
+
+        if (_editTextBox != null)
+        {
+            _editTextBox.LostFocus -= OnEditTextBoxLostFocus;
+            _editTextBox.KeyDown -= OnEditTextBoxKeyDown;
+            _editTextBox.LostFocus += OnEditTextBoxLostFocus;
+            _editTextBox.KeyDown += OnEditTextBoxKeyDown;
+        }
+    }
+
+    /// <summary>
     /// Unhooks the TextBox handlers once the cell leaves the visual tree.
     /// </summary>
     protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
