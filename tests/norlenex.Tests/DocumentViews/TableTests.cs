@@ -95,9 +95,22 @@ namespace norlenex.Tests.DocumentViews
             var cell = new Norlenex.Document.Views.Views.Controls.EditableTableCell { Text = "A1" };
             var container = Assert.IsType<Avalonia.Controls.Border>(cell.Content);
             cell.IsEditing = true;
-            Assert.Equal("A1", Assert.IsType<Avalonia.Controls.TextBox>(container.Child).Text);
+            var box = Assert.IsType<Avalonia.Controls.TextBox>(container.Child);
+            Assert.Equal("A1", box.Text);
+            box.Text = "B2";
             cell.IsEditing = false;
             Assert.IsType<Avalonia.Controls.TextBlock>(container.Child);
+            // What was typed is the cell's text.
+            Assert.Equal("B2", cell.Text);
+
+            // Enter still ends editing once the cell has left its window and come back.
+            var window = new Avalonia.Controls.Window { Content = cell };
+            window.Show();
+            window.Content = null;
+            window.Content = cell;
+            cell.IsEditing = true;
+            box.RaiseEvent(new Avalonia.Input.KeyEventArgs { RoutedEvent = Avalonia.Input.InputElement.KeyDownEvent, Key = Avalonia.Input.Key.Enter });
+            Assert.False(cell.IsEditing);
         }
     }
 }

@@ -95,7 +95,7 @@ public class EditableTableCell : ContentControl
 
         _editTextBox.Bind(
             TextBox.TextProperty,
-            this.GetObservable(TextProperty)
+            new Avalonia.Data.Binding(nameof(Text)) { Source = this, Mode = Avalonia.Data.BindingMode.TwoWay }
         );
 
         // 添加点击事件处理
@@ -160,6 +160,23 @@ public class EditableTableCell : ContentControl
         {
             IsEditing = false;
             e.Handled = true;
+        }
+    }
+
+    /// <summary>
+    /// Hooks the TextBox handlers again when the cell comes back into the visual tree; they are
+    /// removed first so the first attach does not add them twice.
+    /// </summary>
+    protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+    {
+        base.OnAttachedToVisualTree(e);
+
+        if (_editTextBox != null)
+        {
+            _editTextBox.LostFocus -= OnEditTextBoxLostFocus;
+            _editTextBox.KeyDown -= OnEditTextBoxKeyDown;
+            _editTextBox.LostFocus += OnEditTextBoxLostFocus;
+            _editTextBox.KeyDown += OnEditTextBoxKeyDown;
         }
     }
 
