@@ -113,7 +113,8 @@ namespace norlenex.Tests.PrintViews
         /// them and the label printed through the print window: the raster holds the barcode and not
         /// the rectangle's outline (it was inked), then the switch to carving mode with the length
         /// of the path text that follows; the stand-in's carving-finished reply is read at once
-        /// (the print waited out reads of 20 s and 6 x 60 s).
+        /// (the print waited out reads of 20 s and 6 x 60 s). With no ribbon colour read, a
+        /// multi-colour print cancelled while it waits for the ribbon change ends.
         /// </summary>
         [AvaloniaFact]
         public void CarvingPrinter_IsRecognised_AndPrintsInColours()
@@ -174,6 +175,17 @@ namespace norlenex.Tests.PrintViews
                 int switchAt = System.Convert.ToHexString(data).IndexOf("00001A3C4D5E6F") / 2;
                 string path = System.Text.Encoding.ASCII.GetString(data, switchAt + 11, System.BitConverter.ToInt32(data, switchAt + 7));
                 Assert.Matches(@"^IN;.*;U\d+,\d+;(D\d+,\d+;){4}U0,0;@;@;\0\0$", path);
+
+                // A printer whose ribbon colour can't be read waits for the lid to be opened and
+                // closed; cancelled there, the print ends (the wait went on polling the lid).
+                System.Environment.SetEnvironmentVariable("NORLENEX_STUB_USB_RIBBON", null);
+                progress = session.Print(new MutilColorPrintViewModel(label), p =>
+                {
+                    PrintSession.Until(() => p.PrintTask.State == PrintTaskState.NeedChangeRibbon, "no ribbon-change wait");
+                    p.CancelPrintCommand.Execute(null);
+                });
+                Assert.Equal(PrintTaskState.Canceled, progress.State);
+                PrintSession.Until(() => session.Printer.State == PrinterState.Idle, "the ribbon-change wait went on", 10);
             }
             finally
             {

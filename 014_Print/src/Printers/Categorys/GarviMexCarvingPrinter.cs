@@ -197,11 +197,12 @@ namespace norlenex.Print.Printers.Categorys
                     else
                     {
                         // When the ribbon colour cannot be read, a lid opening followed by a
-                        // closing is taken as the ribbon change. The state is polled every 50 ms.
+                        // closing is taken as the ribbon change. The state is polled every 50 ms
+                        // until then, or until the task is cancelled.
                         bool isPausedBefore = false;
                         CurrentPrintTask.IsPaused = true;
                         var state = GetPrinterState();                                            
-                        while (state != null && CurrentPrintTask.IsPaused)
+                        while (state != null && CurrentPrintTask.IsPaused && CurrentPrintTask.State != PrintTaskState.Canceled)
                         {
                             if (!isPausedBefore)
                             {
