@@ -212,7 +212,7 @@ namespace norlenex.USB
                 // fails at once.
                 if (!WriteFile(_hUsb, data, (UInt32)data.Length, IntPtr.Zero, ref ovl))
                 {
-                    UInt32 errno = GetLastErrorWin32();
+                    UInt32 errno = (UInt32)Marshal.GetLastWin32Error();
                     if (ERROR_IO_PENDING != errno)
                     {
                         return false;
@@ -232,14 +232,14 @@ namespace norlenex.USB
                         // On timeout or wait failure, one non-waiting check catches a write that
                         // finished right at the deadline.
                         if (GetOverlappedResult(_hUsb, ref ovl, ref bytesWritten, false)) return true;
-                        UInt32 errno = GetLastErrorWin32();
+                        UInt32 errno = (UInt32)Marshal.GetLastWin32Error();
                         // The pending write is cancelled and then waited on with bWait true, so
                         // the I/O is over before finally closes its event.
                         if (CancelIo(_hUsb))
                         {
                             if (!GetOverlappedResult(_hUsb, ref ovl, ref bytesWritten, true))
                             {
-                                UInt32 errno2 = GetLastErrorWin32();
+                                UInt32 errno2 = (UInt32)Marshal.GetLastWin32Error();
                                 if (ERROR_OPERATION_ABORTED == errno2)
                                 {
                                 }
@@ -293,7 +293,7 @@ namespace norlenex.USB
                 pinned = GCHandle.Alloc(buf, GCHandleType.Pinned);
                 if (!ReadFile(_hUsb, buf, (UInt32)buf.Length, IntPtr.Zero, ref ovl))
                 {
-                    UInt32 errno = GetLastErrorWin32();
+                    UInt32 errno = (UInt32)Marshal.GetLastWin32Error();
                     if (ERROR_IO_PENDING != errno)
                     {
                         return null;
@@ -320,12 +320,12 @@ namespace norlenex.USB
                             return temp;
                         }
 
-                        UInt32 errno = GetLastErrorWin32();
+                        UInt32 errno = (UInt32)Marshal.GetLastWin32Error();
                         if (CancelIo(_hUsb))
                         {
                             if (!GetOverlappedResult(_hUsb, ref ovl, ref bytesRead, true))
                             {
-                                UInt32 errno2 = GetLastErrorWin32();
+                                UInt32 errno2 = (UInt32)Marshal.GetLastWin32Error();
                                 if (ERROR_OPERATION_ABORTED == errno2)
                                 {
                                 }
