@@ -167,7 +167,7 @@ namespace norlenex.USB
             bool bRet = WriteFile(hFile, sendDatas, sendLen, IntPtr.Zero, ref overlapped);
             if (bRet == false)
             {
-                dwResult = GetLastErrorWin32();
+                dwResult = (uint)Marshal.GetLastWin32Error();
                 if (ERROR_IO_PENDING != dwResult)
                 {
                     ReleaseOverlapped(pinned, overlapped.EventHandle);
@@ -186,7 +186,7 @@ namespace norlenex.USB
                     bRet = GetOverlappedResult(hFile, ref overlapped, ref dwRet, true);
                     if (bRet == false)
                     {
-                        dwResult = GetLastErrorWin32();
+                        dwResult = (uint)Marshal.GetLastWin32Error();
                         ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
@@ -199,7 +199,7 @@ namespace norlenex.USB
                     bRet = GetOverlappedResult(hFile, ref overlapped, ref dwRet, false);
                     if (bRet == false)
                     {
-                        dwResult = GetLastErrorWin32();
+                        dwResult = (uint)Marshal.GetLastWin32Error();
                         if (ERROR_IO_INCOMPLETE == dwResult)
                         {
                             bRet = CancelIo(hFile);
@@ -207,7 +207,7 @@ namespace norlenex.USB
                             {
                             }
                             else
-                                dwResult = GetLastErrorWin32();
+                                dwResult = (uint)Marshal.GetLastWin32Error();
                             GetOverlappedResult(hFile, ref overlapped, ref dwRet, true);
                         }
 
@@ -218,7 +218,7 @@ namespace norlenex.USB
                     break;
                 default:
                     {
-                        dwResult = GetLastErrorWin32();
+                        dwResult = (uint)Marshal.GetLastWin32Error();
                         CancelIo(hFile);
                         GetOverlappedResult(hFile, ref overlapped, ref dwRet, true);
                         ReleaseOverlapped(pinned, overlapped.EventHandle);
@@ -254,7 +254,7 @@ namespace norlenex.USB
             bool bRet = ReadFile(hFile, recvBuffer, bufferLen, IntPtr.Zero, ref overlapped);
             if (bRet == false)
             {
-                dwResult = GetLastErrorWin32();
+                dwResult = (uint)Marshal.GetLastWin32Error();
                 if (ERROR_IO_PENDING != dwResult)
                 {
                     ReleaseOverlapped(pinned, overlapped.EventHandle);
@@ -272,7 +272,7 @@ namespace norlenex.USB
                     bRet = GetOverlappedResult(hFile, ref overlapped, ref pRecvedLen, true);
                     if (bRet == false)
                     {
-                        dwResult = GetLastErrorWin32();
+                        dwResult = (uint)Marshal.GetLastWin32Error();
                         ReleaseOverlapped(pinned, overlapped.EventHandle);
                         hFile.Close();
                         return false;
@@ -282,7 +282,7 @@ namespace norlenex.USB
                     bRet = GetOverlappedResult(hFile, ref overlapped, ref pRecvedLen, false);
                     if (bRet == false)
                     {
-                        dwResult = GetLastErrorWin32();
+                        dwResult = (uint)Marshal.GetLastWin32Error();
                         if (ERROR_IO_INCOMPLETE == dwResult)
                         {
                             bRet = CancelIo(hFile);
@@ -290,7 +290,7 @@ namespace norlenex.USB
                             {
                             }
                             else
-                                dwResult = GetLastErrorWin32();
+                                dwResult = (uint)Marshal.GetLastWin32Error();
                             GetOverlappedResult(hFile, ref overlapped, ref pRecvedLen, true);
                         }
 
@@ -301,7 +301,7 @@ namespace norlenex.USB
                     break;
                 default:
                     {
-                        dwResult = GetLastErrorWin32();
+                        dwResult = (uint)Marshal.GetLastWin32Error();
                         CancelIo(hFile);
                         GetOverlappedResult(hFile, ref overlapped, ref pRecvedLen, true);
                         ReleaseOverlapped(pinned, overlapped.EventHandle);
