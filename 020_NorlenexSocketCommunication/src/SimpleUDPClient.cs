@@ -247,6 +247,7 @@ namespace Norlenex.SocketCommunication
             {
                 var ipEndPoint = (IPEndPoint)ar.AsyncState;
                 var receiveBytes = udp.EndReceive(ar, ref ipEndPoint);
+                groupEp = ipEndPoint;
                 if (DataCallback != null && IsListening)
                 {
                     DataCallback(receiveBytes);
@@ -273,8 +274,8 @@ namespace Norlenex.SocketCommunication
                 {
                     if (client == null)
                         client = new UdpClient(new IPEndPoint(IPAddress.Any, 8080));
-                    // Sends to groupEp, which is only set after RecvThread has received a
-                    // datagram.
+                    // Sends to groupEp, the sender of the last datagram received (by RecvThread
+                    // or after Start); before any datagram there is none and Send throws.
                     client.Send(vData, vData.Length, groupEp);
                     //无需返回
                     if (!IsReturn)

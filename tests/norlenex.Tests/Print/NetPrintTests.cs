@@ -135,5 +135,34 @@ namespace norlenex.Tests.Print
             // The TCP client's heartbeat (FF 16 AA) is the one thing a USB device does not get.
             Assert.Equal(overUsb, Convert.ToHexString(File.ReadAllBytes(standIn.Record)).Replace("FF16AA", ""));
         }
+
+        /// <summary>
+        /// The UDP client, listening (Start), sends without an address to the peer it heard from
+        /// (it threw: only its receive thread kept the sender).
+        /// </summary>
+        [Fact]
+        public void UdpClient_SendsToThePeerItHeard()
+        {
+            int port;
+            using (var probe = new System.Net.Sockets.UdpClient(0)) port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var udp = new Norlenex.SocketCommunication.SimpleUDPClient(port.ToString());
+            using var peer = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0));
+            using var heard = new ManualResetEventSlim();
+            udp.DataCallback += data => heard.Set();
+            udp.Start();
+            try
+            {
+                peer.Send(new byte[] { 1 }, 1, new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port));
+                Assert.True(heard.Wait(5000), "nothing heard");
+                udp.WriteAndReadData(new byte[] { 2, 3 }, false, 1000);
+                peer.Client.ReceiveTimeout = 5000;
+                System.Net.IPEndPoint from = null;
+                Assert.Equal(new byte[] { 2, 3 }, peer.Receive(ref from));
+            }
+            finally
+            {
+                udp.Stop();
+            }
+        }
     }
 }
