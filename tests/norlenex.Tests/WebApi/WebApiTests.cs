@@ -202,5 +202,59 @@ namespace norlenex.Tests.WebApi
                 roots.Remove(trusted);
             }
         }
+
+        /// <summary>
+        /// A download through the TLS client (SimpleHttp) writes a chunked body, bytes as sent
+        /// (it wrote nothing), and an error status fails the download (it returned as if done).
+        /// </summary>
+        [Fact]
+        public void TlsClientDownload_WritesAChunkedBody_AndFailsOnAnErrorStatus()
+        {
+            using var caKey = RSA.Create(2048);
+            var caRequest = new CertificateRequest("CN=Test root", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+            using var ca = caRequest.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName("localhost");
+            request.CertificateExtensions.Add(names.Build());
+            using var issued = request.Create(ca, DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now.AddHours(1), new byte[] { 2 });
+            using var certificate = issued.CopyWithPrivateKey(key);
+            using var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            roots.Open(OpenFlags.ReadWrite);
+            using var trusted = X509CertificateLoader.LoadCertificate(ca.RawData);
+            roots.Add(trusted);
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var answers = new[] { "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n6\r\n\u0089PNG\r\n\r\n2\r\n\u001A\n\r\n0\r\n\r\n", "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n" };
+            var server = System.Threading.Tasks.Task.Run(() =>
+            {
+                foreach (var answer in answers)
+                {
+                    using var client = listener.AcceptTcpClient();
+                    using var tls = new System.Net.Security.SslStream(client.GetStream());
+                    tls.AuthenticateAsServer(certificate);
+                    tls.Read(new byte[4096]); // the request, one record
+                    tls.Write(System.Text.Encoding.Latin1.GetBytes(answer));
+                    tls.ShutdownAsync().Wait();
+                }
+            });
+            try
+            {
+                string url = $"https://localhost:{((System.Net.IPEndPoint)listener.LocalEndpoint).Port}/statics/a.png";
+                string file = Path.Combine(_server.DataDir, "chunked.png");
+                new Norlenex.WebApi.SimpleHttp.CustomeWebClient().DownloadFile(url, file);
+                Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, File.ReadAllBytes(file));
+                Assert.ThrowsAny<Exception>(() => new Norlenex.WebApi.SimpleHttp.CustomeWebClient().DownloadFile(url, file + "2"));
+                Assert.False(File.Exists(file + "2"));
+                server.Wait();
+            }
+            finally
+            {
+                listener.Stop();
+                roots.Remove(trusted);
+            }
+        }
     }
 }
