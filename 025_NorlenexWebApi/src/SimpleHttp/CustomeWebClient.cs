@@ -237,21 +237,6 @@ namespace Norlenex.WebApi.SimpleHttp
                                     fs.Close();
                                     return;
                                 }
-                                if (line != null && line.ToLower().StartsWith("transfer-encoding") && line.ToLower().Contains("chunked"))
-                                {
-                                    // After the blank line each chunk is its size in hex, CRLF, its
-                                    // bytes and CRLF, up to the chunk of size 0.
-                                    byte[] data = ms.ToArray();
-                                    using MemoryStream body = new MemoryStream();
-                                    int at = Encoding.ASCII.GetString(data).IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
-                                    for (int size; (size = Convert.ToInt32(Encoding.ASCII.GetString(data, at, Array.IndexOf(data, (byte)'\r', at) - at).Split(';')[0].Trim(), 16)) > 0; at += size + 2)
-                                    {
-                                        at = Array.IndexOf(data, (byte)'\n', at) + 1;
-                                        body.Write(data, at, size);
-                                    }
-                                    File.WriteAllBytes(localFileName, body.ToArray());
-                                    return;
-                                }
                             }
 
                         }
