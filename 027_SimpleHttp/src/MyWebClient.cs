@@ -292,6 +292,7 @@ namespace SimpleHttp
                                                 fs.Write(bytes, 0, contentLength);
                                                 fs.Close();
                                             }
+                                            return;
                                         }
 
 
@@ -299,6 +300,8 @@ namespace SimpleHttp
                                     }
                                 }
                             }
+                            // An error status or a body of no known length: no file is written.
+                            throw new System.Net.WebException("The download failed: " + url);
                         }
                     }
                 }

@@ -240,7 +240,8 @@ namespace Norlenex.WebApi.SimpleHttp
                             }
 
                         }
-                        return;
+                        // An error status or a body of no known length: no file is written.
+                        throw new System.Net.WebException("The download failed: " + url);
                     }
                 }
                 
