@@ -73,18 +73,9 @@ public partial class DatePicker : UserControl
 
 
     // 最小年份
-    public static readonly StyledProperty<int> MinYearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(MinYear), 1900, false, BindingMode.OneWay, default, (sender, args) =>
-    {
-        (sender as DatePicker).InitalizeYears();
-        // The value passes through unchanged; the callback only rebuilds the year list.
-        return args;
-    });
+    public static readonly StyledProperty<int> MinYearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(MinYear), 1900, false, BindingMode.OneWay);
     // 最大年份
-    public static readonly StyledProperty<int> MaxYearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(MaxYear), 2100, false, BindingMode.OneWay, default, (sender, args) =>
-    {
-        (sender as DatePicker).InitalizeYears();
-        return args;
-    });
+    public static readonly StyledProperty<int> MaxYearProperty = AvaloniaProperty.Register<DatePicker, int>(nameof(MaxYear), 2100, false, BindingMode.OneWay);
 
     /// <summary>
     /// Year and Month rebuild the day list and refresh Text on every change. The defaults come from
@@ -99,6 +90,8 @@ public partial class DatePicker : UserControl
         TextProperty.Changed.AddClassHandler<DatePicker>(OnTextChanged);
         YearProperty.Changed.AddClassHandler<DatePicker>(OnDaysChanged);
         MonthProperty.Changed.AddClassHandler<DatePicker>(OnDaysChanged);
+        MinYearProperty.Changed.AddClassHandler<DatePicker>((sender, args) => sender.InitalizeYears());
+        MaxYearProperty.Changed.AddClassHandler<DatePicker>((sender, args) => sender.InitalizeYears());
     }
     public DatePicker()
     {

@@ -106,5 +106,18 @@ namespace norlenex.Tests.Editor
             picker.Year = 2023;
             Assert.Equal("2023-02-01", picker.Text);
         }
+
+        /// <summary>
+        /// New year bounds show in the year list.
+        /// </summary>
+        [AvaloniaFact]
+        public void DatePicker_ListsTheNewYearBounds()
+        {
+            EditorWindow.AddEditorResources();
+            var picker = new Norlenex.Document.Views.DatePicker { Text = "2023-05-10" };
+            picker.MinYear = 2000;
+            picker.MaxYear = 2050;
+            Assert.Equal((2000, 2049), (picker.Years[0], picker.Years[^1]));
+        }
     }
 }
