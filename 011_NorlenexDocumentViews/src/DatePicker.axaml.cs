@@ -283,7 +283,7 @@ public partial class DatePicker : UserControl
                     {
                         Year = year;
                     }
-                    if (int.TryParse(Text.Substring(5, 2), out month))
+                    if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
@@ -297,13 +297,13 @@ public partial class DatePicker : UserControl
                     {
                         Year = year;
                     }
-                    if (int.TryParse(Text.Substring(5, 2), out month))
+                    if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
                     break;
                 case DateFormat.MMdd:
-                    if (int.TryParse(Text.Substring(0, 2), out month))
+                    if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
@@ -317,7 +317,7 @@ public partial class DatePicker : UserControl
                     {
                         Year = year;
                     }
-                    if (int.TryParse(Text.Substring(5, 2), out month))
+                    if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
@@ -331,13 +331,13 @@ public partial class DatePicker : UserControl
                     {
                         Year = year;
                     }
-                    if (int.TryParse(Text.Substring(5, 2), out month))
+                    if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
                     break;
                 case DateFormat.MM_dd:
-                    if (int.TryParse(Text.Substring(0, 2), out month))
+                    if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
@@ -351,7 +351,7 @@ public partial class DatePicker : UserControl
                     {
                         Year = year;
                     }
-                    if (int.TryParse(Text.Substring(5, 2), out month))
+                    if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
@@ -365,13 +365,13 @@ public partial class DatePicker : UserControl
                     {
                         Year = year;
                     }
-                    if (int.TryParse(Text.Substring(5, 2), out month))
+                    if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }
                     break;
                 case DateFormat.MM__dd:
-                    if (int.TryParse(Text.Substring(0, 2), out month))
+                    if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                     {
                         Month = month;
                     }

@@ -108,16 +108,21 @@ namespace norlenex.Tests.Editor
         }
 
         /// <summary>
-        /// New year bounds show in the year list.
+        /// New year bounds show in the year list, and a month the date can't hold in the Text is
+        /// passed over like a field that is not a number.
         /// </summary>
         [AvaloniaFact]
-        public void DatePicker_ListsTheNewYearBounds()
+        public void DatePicker_ListsTheNewYearBounds_AndPassesOverAMonthOutOfRange()
         {
             EditorWindow.AddEditorResources();
             var picker = new Norlenex.Document.Views.DatePicker { Text = "2023-05-10" };
             picker.MinYear = 2000;
             picker.MaxYear = 2050;
             Assert.Equal((2000, 2049), (picker.Years[0], picker.Years[^1]));
+
+            picker.Text = "2024-13-12";
+            picker.Day = 14;
+            Assert.Equal("2024-05-14", picker.Text);
         }
     }
 }
