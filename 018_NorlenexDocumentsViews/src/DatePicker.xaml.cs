@@ -247,7 +247,7 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
@@ -261,13 +261,13 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
                         break;
                     case DateFormat.MM_dd:
-                        if (int.TryParse(Text.Substring(0, 2), out month))
+                        if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
@@ -281,7 +281,7 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
@@ -295,13 +295,13 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
                         break;
                     case DateFormat.MMdd:
-                        if (int.TryParse(Text.Substring(0, 2), out month))
+                        if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
@@ -315,7 +315,7 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
@@ -329,7 +329,7 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
@@ -339,7 +339,7 @@ namespace Norlenex.Documents.Views
                         }
                         break;
                     case DateFormat.MM_dd_hh_mm_ss_fff:
-                        if (int.TryParse(Text.Substring(0, 2), out month))
+                        if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
