@@ -287,7 +287,7 @@ public partial class DatePicker : UserControl
                     {
                         Month = month;
                     }
-                    if (int.TryParse(Text.Substring(8, 2), out day))
+                    if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                     {
                         Day = day;
                     }
@@ -307,7 +307,7 @@ public partial class DatePicker : UserControl
                     {
                         Month = month;
                     }
-                    if (int.TryParse(Text.Substring(3, 2), out day))
+                    if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                     {
                         Day = day;
                     }
@@ -321,7 +321,7 @@ public partial class DatePicker : UserControl
                     {
                         Month = month;
                     }
-                    if (int.TryParse(Text.Substring(8, 2), out day))
+                    if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                     {
                         Day = day;
                     }
@@ -341,7 +341,7 @@ public partial class DatePicker : UserControl
                     {
                         Month = month;
                     }
-                    if (int.TryParse(Text.Substring(3, 2), out day))
+                    if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                     {
                         Day = day;
                     }
@@ -355,7 +355,7 @@ public partial class DatePicker : UserControl
                     {
                         Month = month;
                     }
-                    if (int.TryParse(Text.Substring(8, 2), out day))
+                    if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                     {
                         Day = day;
                     }
@@ -375,7 +375,7 @@ public partial class DatePicker : UserControl
                     {
                         Month = month;
                     }
-                    if (int.TryParse(Text.Substring(3, 2), out day))
+                    if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                     {
                         Day = day;
                     }

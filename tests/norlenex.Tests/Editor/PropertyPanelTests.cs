@@ -108,11 +108,11 @@ namespace norlenex.Tests.Editor
         }
 
         /// <summary>
-        /// New year bounds show in the year list, and a month the date can't hold in the Text is
-        /// passed over like a field that is not a number.
+        /// New year bounds show in the year list, and a month or day the date can't hold in the Text
+        /// is passed over like a field that is not a number.
         /// </summary>
         [AvaloniaFact]
-        public void DatePicker_ListsTheNewYearBounds_AndPassesOverAMonthOutOfRange()
+        public void DatePicker_ListsTheNewYearBounds_AndPassesOverAMonthOrDayOutOfRange()
         {
             EditorWindow.AddEditorResources();
             var picker = new Norlenex.Document.Views.DatePicker { Text = "2023-05-10" };
@@ -123,6 +123,9 @@ namespace norlenex.Tests.Editor
             picker.Text = "2024-13-12";
             picker.Day = 14;
             Assert.Equal("2024-05-14", picker.Text);
+            picker.Text = "2023-02-30";
+            picker.Year = 2023;
+            Assert.Equal("2023-02-14", picker.Text);
         }
     }
 }
