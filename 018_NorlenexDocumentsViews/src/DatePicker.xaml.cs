@@ -251,7 +251,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -271,7 +271,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(3, 2), out day))
+                        if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -285,7 +285,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -305,7 +305,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(3, 2), out day))
+                        if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -319,7 +319,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -333,7 +333,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -343,7 +343,7 @@ namespace Norlenex.Documents.Views
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(3, 2), out day))
+                        if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
