@@ -247,11 +247,11 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -261,17 +261,17 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
                         break;
                     case DateFormat.MM_dd:
-                        if (int.TryParse(Text.Substring(0, 2), out month))
+                        if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(3, 2), out day))
+                        if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -281,11 +281,11 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -295,17 +295,17 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
                         break;
                     case DateFormat.MMdd:
-                        if (int.TryParse(Text.Substring(0, 2), out month))
+                        if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(3, 2), out day))
+                        if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -315,11 +315,11 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
@@ -329,21 +329,21 @@ namespace Norlenex.Documents.Views
                         {
                             Year = year;
                         }
-                        if (int.TryParse(Text.Substring(5, 2), out month))
+                        if (int.TryParse(Text.Substring(5, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(8, 2), out day))
+                        if (int.TryParse(Text.Substring(8, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
                         break;
                     case DateFormat.MM_dd_hh_mm_ss_fff:
-                        if (int.TryParse(Text.Substring(0, 2), out month))
+                        if (int.TryParse(Text.Substring(0, 2), out month) && month >= 1 && month <= 12)
                         {
                             Month = month;
                         }
-                        if (int.TryParse(Text.Substring(3, 2), out day))
+                        if (int.TryParse(Text.Substring(3, 2), out day) && Days.Contains(day))
                         {
                             Day = day;
                         }
