@@ -1,11 +1,15 @@
 using System;
 using System.Linq;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Norlenex.Document.Views.Edit;
 using Norlenex.Document.Views.Elements;
+using Norlenex.Document.Views.ViewModels.Commands;
+using Norlenex.Document.Views.ViewModels.Paths;
 using Norlenex.Documents.Elements.Paths;
 using norlenex.Tests.Editor;
 using Xunit;
@@ -85,6 +89,30 @@ namespace norlenex.Tests.DocumentViews
             Dispatcher.UIThread.RunJobs();
 
             Assert.Equal(1 + 2, grid.Children.Count);
+        }
+
+        /// <summary>
+        /// The edit-points tool pressed on the middle of a triangle's edge, away from its anchors:
+        /// a new point goes on that edge, a straight segment or the closing edge alike.
+        /// </summary>
+        [AvaloniaFact]
+        public void MoveAnchors_OnAStraightEdge_InsertsAPointThere()
+        {
+            var label = new EditorWindow(50, 30);
+            label.Document.Add(new SVGElement { Data = "M0,0 L20,0 L20,20 Z", Left = 5, Top = 5, Width = 20, Height = 20 });
+            var triangle = (SVGViewModel)label.Document.Elements[0];
+            label.Editor.CurrentAction = new MoveAnchorsAction(label.Editor);
+            void Drag(double x, double y)
+            {
+                label.Window.MouseDown(label.ToWindow(x, y), MouseButton.Left);
+                label.Window.MouseMove(label.ToWindow(x, y + 0.1), RawInputModifiers.LeftMouseButton);
+                label.Window.MouseUp(label.ToWindow(x, y + 0.1), MouseButton.Left);
+            }
+
+            Drag(15, 5.2);
+            Drag(15.2, 14.8);
+
+            Assert.Equal(4, triangle.PathGeometry!.Figures![0].Segments!.Count);
         }
     }
 }

@@ -284,9 +284,9 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                     foreach (var segment in figure.Segments!.ToList())
                     {
                         // A one-segment path from the previous anchor lets each segment be tested
-                        // on its own.
+                        // on its own; closed, its stroke also runs along a curve's chord.
                         var path2 = new PathGeometry();
-                        var figure2 = new PathFigure();
+                        var figure2 = new PathFigure { IsClosed = true };
                         figure2.StartPoint = lastPosition;
                         path2.Figures!.Add(figure2);
                         figure2.Segments!.Add(segment);
@@ -294,9 +294,10 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                         if (path2.Bounds.Intersects(circleBounds))
                         {
                             // The foot point lies on the straight chord between the two anchors,
-                            // even when the segment is a curve.
+                            // even when the segment is a curve. A straight segment has no fill
+                            // area, so the foot is tested on the stroke, and within the circle.
                             var footPoint = new Line(lastPosition, anchorPosition).GetFootPoint(position2);
-                            if (path2.FillContains(footPoint))
+                            if (circle.FillContains(footPoint) && path2.StrokeContains(new Pen(Brushes.Black, 0.01), footPoint))
                             {
                                 var index = figure.Segments!.IndexOf(segment);
                                 var segment2 = new LineSegment()
@@ -325,7 +326,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                             Point = figure.StartPoint
                         };
                         figure2.Segments!.Add(segment2);
-                        if (path.FillContains(footPoint))
+                        if (circle.FillContains(footPoint) && path.StrokeContains(new Pen(Brushes.Black, 0.01), footPoint))
                         {
                             var lineSegment = new LineSegment()
                             {
