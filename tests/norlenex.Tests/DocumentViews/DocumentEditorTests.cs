@@ -114,5 +114,24 @@ namespace norlenex.Tests.DocumentViews
 
             Assert.Equal(4, triangle.PathGeometry!.Figures![0].Segments!.Count);
         }
+
+        /// <summary>
+        /// The edit-points tool on a horizontal line in a frame 2 high: its end point is found and
+        /// dragged down.
+        /// </summary>
+        [AvaloniaFact]
+        public void MoveAnchors_OnAHorizontalLine_MovesItsEndPoint()
+        {
+            var label = new EditorWindow(50, 30);
+            label.Document.Add(new SVGElement { Data = "M0,0 L40,0", Left = 5, Top = 10, Width = 40, Height = 2 });
+            var line = (SVGViewModel)label.Document.Elements[0];
+            label.Editor.CurrentAction = new MoveAnchorsAction(label.Editor);
+
+            label.Window.MouseDown(label.ToWindow(44.8, 10.1), MouseButton.Left);
+            label.Window.MouseMove(label.ToWindow(44.8, 10.3), RawInputModifiers.LeftMouseButton);
+            label.Window.MouseUp(label.ToWindow(44.8, 10.3), MouseButton.Left);
+
+            Assert.True(line.PathGeometry!.Bounds.Height > 0);
+        }
     }
 }

@@ -226,9 +226,10 @@ namespace Norlenex.Document.Views.ViewModels.Commands
             var pathData = viewModel!.PathGeometry;
             var oldBounds = pathData.Bounds;
             // Rates map geometry units to view units. Example: bounds width 200 over view width
-            // 100 gives 2, so an anchor at x 50 is compared at x 25.
-            var widthRate = oldBounds.Width / view.Width;
-            var heightRate = oldBounds.Height / view.Height;
+            // 100 gives 2, so an anchor at x 50 is compared at x 25. A horizontal or vertical
+            // straight path has no extent on one axis and is not stretched, so that rate is 1.
+            var widthRate = oldBounds.Width > 0 ? oldBounds.Width / view.Width : 1;
+            var heightRate = oldBounds.Height > 0 ? oldBounds.Height / view.Height : 1;
             var list = new List<Anchor>();
             bool isIn = false;
             foreach (var figure in pathData.Figures!)
@@ -380,8 +381,8 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                 var pathData = pathViewModel.PathGeometry;
                 var oldBounds = pathData.Bounds;
 
-                var widthRate = oldBounds.Width / item.Width;
-                var heightRate = oldBounds.Height / item.Height;
+                var widthRate = oldBounds.Width > 0 ? oldBounds.Width / item.Width : 1;
+                var heightRate = oldBounds.Height > 0 ? oldBounds.Height / item.Height : 1;
 
                 // Anchor positions are turned into panel coordinates by adding the item's canvas
                 // offset.
