@@ -133,5 +133,24 @@ namespace norlenex.Tests.DocumentViews
 
             Assert.True(line.PathGeometry!.Bounds.Height > 0);
         }
+
+        /// <summary>
+        /// The eraser over the middle point of a horizontal line drawn with the pen (a frame of
+        /// height 0): that point goes.
+        /// </summary>
+        [AvaloniaFact]
+        public void Eraser_OnAHorizontalLine_RemovesThePointUnderIt()
+        {
+            var label = new EditorWindow(50, 30);
+            label.Document.Add(new SVGElement { Data = "M0,0 L10,0 L20,0 L30,0 L40,0", Left = 5, Top = 10, Width = 40, Height = 0 });
+            var line = (SVGViewModel)label.Document.Elements[0];
+            label.Editor.CurrentAction = new EraserAction(label.Editor, 20);
+
+            label.Window.MouseDown(label.ToWindow(25, 10.2), MouseButton.Left);
+            label.Window.MouseMove(label.ToWindow(25, 10.1), RawInputModifiers.LeftMouseButton);
+            label.Window.MouseUp(label.ToWindow(25, 10.1), MouseButton.Left);
+
+            Assert.Equal(3, line.PathGeometry!.Figures![0].Segments!.Count);
+        }
     }
 }

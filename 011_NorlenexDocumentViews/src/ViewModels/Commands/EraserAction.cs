@@ -237,9 +237,11 @@ namespace Norlenex.Document.Views.ViewModels.Commands {
                     PathGeometry pathGeometry = svgViewModel.PathGeometry;
                     Rect oldBounds = pathGeometry.Bounds;
                     // Maps path coordinates to element size: with path width 200 and element width
-                    // 100, scaleX is 2, so a path x of 50 sits at 25.
-                    double scaleX = oldBounds.Width / editor.Width;
-                    double scaleY = oldBounds.Height / editor.Height;
+                    // 100, scaleX is 2, so a path x of 50 sits at 25. A horizontal or vertical
+                    // straight path has no extent on one axis and is not stretched, so that scale
+                    // is 1.
+                    double scaleX = oldBounds.Width > 0 ? oldBounds.Width / editor.Width : 1;
+                    double scaleY = oldBounds.Height > 0 ? oldBounds.Height / editor.Height : 1;
                     _isPathChanged = false;
                     // Snapshots allow segments and figures to be removed inside the loops.
                     foreach (var figureTemp in pathGeometry.Figures.ToList()) {
