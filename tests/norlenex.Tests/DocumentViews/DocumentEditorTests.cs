@@ -135,6 +135,27 @@ namespace norlenex.Tests.DocumentViews
         }
 
         /// <summary>
+        /// The edit-points tool dragged from a triangle's edge and back onto the pressed point:
+        /// the points stay numbers, and the frame its size.
+        /// </summary>
+        [AvaloniaFact]
+        public void MoveAnchors_DraggedBackToThePressedPoint_KeepsThePath()
+        {
+            var label = new EditorWindow(50, 30);
+            label.Document.Add(new SVGElement { Data = "M0,0 L20,0 L20,20 Z", Left = 5, Top = 5, Width = 20, Height = 20 });
+            var triangle = (SVGViewModel)label.Document.Elements[0];
+            label.Editor.CurrentAction = new MoveAnchorsAction(label.Editor);
+
+            label.Window.MouseDown(label.ToWindow(24.8, 15), MouseButton.Left);
+            label.Window.MouseMove(label.ToWindow(24.8, 15.1), RawInputModifiers.LeftMouseButton);
+            label.Window.MouseMove(label.ToWindow(24.8, 15), RawInputModifiers.LeftMouseButton);
+            label.Window.MouseUp(label.ToWindow(24.8, 15), MouseButton.Left);
+
+            Assert.DoesNotContain("NaN", triangle.PathGeometry!.ToString());
+            Assert.Equal((20.0, 20.0), (triangle.Width, triangle.Height));
+        }
+
+        /// <summary>
         /// The eraser over the middle point of a horizontal line drawn with the pen (a frame of
         /// height 0): that point goes.
         /// </summary>

@@ -347,9 +347,9 @@ namespace Norlenex.Document.Views.ViewModels.Commands
             if (e.Properties.IsLeftButtonPressed)
             {
                 var position = e.GetPosition(Editor.ItemsPanel);
-                // With no stored position there is no direction yet, so the first move only
-                // records it.
-                if (!_lastMousePosition.HasValue)
+                // With no stored position, or the pointer back on it, there is no direction (a
+                // zero vector does not normalize), so the move only records it.
+                if (!_lastMousePosition.HasValue || position == _lastMousePosition)
                 {
                     _lastMousePosition = position;
                     return;
