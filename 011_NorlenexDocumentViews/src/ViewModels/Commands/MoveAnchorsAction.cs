@@ -226,9 +226,10 @@ namespace Norlenex.Document.Views.ViewModels.Commands
             var pathData = viewModel!.PathGeometry;
             var oldBounds = pathData.Bounds;
             // Rates map geometry units to view units. Example: bounds width 200 over view width
-            // 100 gives 2, so an anchor at x 50 is compared at x 25.
-            var widthRate = oldBounds.Width / view.Width;
-            var heightRate = oldBounds.Height / view.Height;
+            // 100 gives 2, so an anchor at x 50 is compared at x 25. A horizontal or vertical
+            // straight path has no extent on one axis and is not stretched, so that rate is 1.
+            var widthRate = oldBounds.Width > 0 ? oldBounds.Width / view.Width : 1;
+            var heightRate = oldBounds.Height > 0 ? oldBounds.Height / view.Height : 1;
             var list = new List<Anchor>();
             bool isIn = false;
             foreach (var figure in pathData.Figures!)
@@ -284,9 +285,9 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                     foreach (var segment in figure.Segments!.ToList())
                     {
                         // A one-segment path from the previous anchor lets each segment be tested
-                        // on its own.
+                        // on its own; closed, its stroke also runs along a curve's chord.
                         var path2 = new PathGeometry();
-                        var figure2 = new PathFigure();
+                        var figure2 = new PathFigure { IsClosed = true };
                         figure2.StartPoint = lastPosition;
                         path2.Figures!.Add(figure2);
                         figure2.Segments!.Add(segment);
@@ -294,9 +295,10 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                         if (path2.Bounds.Intersects(circleBounds))
                         {
                             // The foot point lies on the straight chord between the two anchors,
-                            // even when the segment is a curve.
+                            // even when the segment is a curve. A straight segment has no fill
+                            // area, so the foot is tested on the stroke, and within the circle.
                             var footPoint = new Line(lastPosition, anchorPosition).GetFootPoint(position2);
-                            if (path2.FillContains(footPoint))
+                            if (circle.FillContains(footPoint) && path2.StrokeContains(new Pen(Brushes.Black, 0.01), footPoint))
                             {
                                 var index = figure.Segments!.IndexOf(segment);
                                 var segment2 = new LineSegment()
@@ -325,7 +327,7 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                             Point = figure.StartPoint
                         };
                         figure2.Segments!.Add(segment2);
-                        if (path.FillContains(footPoint))
+                        if (circle.FillContains(footPoint) && path.StrokeContains(new Pen(Brushes.Black, 0.01), footPoint))
                         {
                             var lineSegment = new LineSegment()
                             {
@@ -345,9 +347,9 @@ namespace Norlenex.Document.Views.ViewModels.Commands
             if (e.Properties.IsLeftButtonPressed)
             {
                 var position = e.GetPosition(Editor.ItemsPanel);
-                // With no stored position there is no direction yet, so the first move only
-                // records it.
-                if (!_lastMousePosition.HasValue)
+                // With no stored position, or the pointer back on it, there is no direction (a
+                // zero vector does not normalize), so the move only records it.
+                if (!_lastMousePosition.HasValue || position == _lastMousePosition)
                 {
                     _lastMousePosition = position;
                     return;
@@ -379,8 +381,8 @@ namespace Norlenex.Document.Views.ViewModels.Commands
                 var pathData = pathViewModel.PathGeometry;
                 var oldBounds = pathData.Bounds;
 
-                var widthRate = oldBounds.Width / item.Width;
-                var heightRate = oldBounds.Height / item.Height;
+                var widthRate = oldBounds.Width > 0 ? oldBounds.Width / item.Width : 1;
+                var heightRate = oldBounds.Height > 0 ? oldBounds.Height / item.Height : 1;
 
                 // Anchor positions are turned into panel coordinates by adding the item's canvas
                 // offset.
